@@ -548,14 +548,4 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
         }
     }
-
-    public enum AligningState
-    {
-        ReadyToAlign,
-        Aligning,
-        TilesetAlreadyAcquired,
-        NoAutofunctionSelected,
-        OtherJobIsRunning,
-        StoppingAlignment
-    }
 }

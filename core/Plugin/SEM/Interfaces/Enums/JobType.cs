@@ -1,0 +1,6 @@
+namespace Plugin.SEM.Interfaces.Enums
+{
+    public enum JobType
+    {
+    }
+}
