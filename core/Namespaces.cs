@@ -6,3 +6,45 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure
     {
     }
 }
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Interoperability
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.MEA.Datacontainers
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Model.Entities
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Model.Project
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.XTUIInteroperability.CustomReadableTypes
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Datastructures.Microscope
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

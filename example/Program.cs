@@ -15,7 +15,7 @@ namespace Example
             var plugin = new SemPlugin();
             plugin.Initialize(new HostServices());
 
-            foreach (var place in typeof(SemPlugin).GetProperties())
+            foreach (var place in typeof(SemPlugin).GetProperties().Where(p => p.PropertyType.Namespace.EndsWith(".ViewModels")))
             {
                 var viewModel = place.GetValue(plugin);
                 Console.WriteLine(place.Name + ": " + viewModel.GetType().Name);

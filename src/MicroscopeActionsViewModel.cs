@@ -201,7 +201,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // The height keeps the scan aspect ratio. With a 1024x768 scan and an Hfw of 100
                 // µm, the height is 100 * 768/1024 = 75 µm. Multiplying by 1.0 avoids integer
                 // division, which would give 0 here.
-                Length height = settings.Hfw * (resolution.Height * 1.0 / resolution.Width);
+                Rendario.Types.Length height = settings.Hfw * (resolution.Height * 1.0 / resolution.Width);
 
                 var parameters = Translator.CreateSnapshotJobParameters(settings, null, height);
 
@@ -229,7 +229,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 if (settingsService.Settings.Instrument.NavCamIsExternal == null)
                 {
                     // so we can grab the installation configuration
-                    var navcam = dialogService.ShowMessage("Nav-Cam Installed", "Is the Nav-Cam mounted on the chamber door?\n\nClick 'No' if the Nav-Cam is mounted in the standard position.", ButtonPreset.MessageDialogYesNo, DialogIcon.Question);
+                    var navcam = dialogService.ShowMessage("Nav-Cam Installed", "Is the Nav-Cam mounted on the chamber door?\n\nClick 'No' if the Nav-Cam is mounted in the standard position.", ButtonPreset.YesNo, DialogIcon.Question);
 
                     // if the user presses esc to ignore, and then attempts to import navcam, we ask again
                     if (navcam == Result.Yes || navcam == Result.No)

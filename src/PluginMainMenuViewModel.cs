@@ -88,7 +88,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             ShowProjectHTMLBrowserCommand = new MapsCommand(
                 _ =>
                 {
-                    this.ShowProjectHTMLReportExecute();
+                    this.ShowProjectHTMLBrowserExecute();
                 }, nameof(ShowProjectHTMLBrowserCommand));
 
             ShowProjectHTMLReportCommand = new MapsCommand(

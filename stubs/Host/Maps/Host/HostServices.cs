@@ -1,7 +1,14 @@
 // Stand-in for the host program: keeps the services it hands to a plug-in, one instance per service type.
 using System;
 using System.Collections.Generic;
+using Maps.Common.PerseusBase;
+using Maps.Common.Services;
+using Maps.Licensing.Interfaces;
 using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService;
+using Maps.Plugins.Interfaces.Services.DialogService;
+using Maps.Plugins.Interfaces.Services.PluginDescriptors;
 
 namespace Maps.Host
 {
@@ -9,9 +16,54 @@ namespace Maps.Host
     {
         private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
 
+        public HostServices()
+        {
+            Add<IDialogService>(Dialogs);
+            Add<IDialogFactoryService>(Dialogs);
+            Add<IDispatcherService>(new Dispatcher());
+            Add<ISystemLockService>(Lock);
+            Add<IApplicationService>(Application);
+            Add<ISelectionService>(Selection);
+            Add<IViewerService>(Viewer);
+            Add<IZStackBrowserService>(ZStackBrowser);
+            Add<ILayersManagerService>(Layers);
+            Add<IAcquisitionJobDirector>(JobDirector);
+            Add<IJobDirector>(JobDirector);
+            Add<ILayoutService>(Layout);
+            Add<IWorkflowService>(Workflow);
+            Add<ILicenseService>(new LicenseService());
+            Add<IPluginDescriptor>(new PluginDescriptor());
+            MapsServices.Locator = this;
+        }
+
+        public DialogService Dialogs { get; } = new DialogService();
+
+        public SystemLock Lock { get; } = new SystemLock();
+
+        public Application Application { get; } = new Application();
+
+        public Selection Selection { get; } = new Selection();
+
+        public Viewer Viewer { get; } = new Viewer();
+
+        public ZStackBrowser ZStackBrowser { get; } = new ZStackBrowser();
+
+        public LayersManager Layers { get; } = new LayersManager();
+
+        public JobDirector JobDirector { get; } = new JobDirector();
+
+        public LayoutService Layout { get; } = new LayoutService();
+
+        public WorkflowService Workflow { get; } = new WorkflowService();
+
         public T GetService<T>()
         {
             return services.TryGetValue(typeof(T), out var service) ? (T)service : default(T);
+        }
+
+        private void Add<T>(T service)
+        {
+            services[typeof(T)] = service;
         }
     }
 }

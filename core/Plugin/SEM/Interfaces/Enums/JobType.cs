@@ -2,5 +2,7 @@ namespace Plugin.SEM.Interfaces.Enums
 {
     public enum JobType
     {
+        SEM,
+        SBFI,
     }
 }

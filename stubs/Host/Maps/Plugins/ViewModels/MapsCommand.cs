@@ -7,10 +7,16 @@ namespace Maps.Plugins.ViewModels
     public class MapsCommand : IMapsCommand
     {
         private readonly Action<object> execute;
+        private readonly Func<bool> canExecute;
 
-        public MapsCommand(Action<object> execute, string name)
+        public MapsCommand(Action<object> execute, string name = null) : this(execute, null, name)
+        {
+        }
+
+        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name)
         {
             this.execute = execute;
+            this.canExecute = canExecute;
             Name = name;
         }
 
@@ -20,7 +26,7 @@ namespace Maps.Plugins.ViewModels
 
         public bool CanExecute(object parameter)
         {
-            return true;
+            return canExecute == null || canExecute();
         }
 
         public void Execute(object parameter)

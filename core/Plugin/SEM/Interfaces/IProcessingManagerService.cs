@@ -1,0 +1,7 @@
+namespace Plugin.SEM.Interfaces
+{
+    public interface IProcessingManagerService
+    {
+        bool UseProcessingService { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using Maps.Common.PerseusBase;
+using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Common.Metadata;
+
+namespace Plugin.SEM.Interfaces
+{
+    public interface ISemParametersSynchronizer
+    {
+        /// <summary>
+        /// Puts the image file into the open project at the given stage position, field width and rotation, and
+        /// returns the field of view it covers there.
+        /// </summary>
+        FovRectangle SendSnapshotToMaps(string imagePath, BeamType beamType, Position position, Length hfw, Angle? rotation, double? highVoltage);
+    }
+}

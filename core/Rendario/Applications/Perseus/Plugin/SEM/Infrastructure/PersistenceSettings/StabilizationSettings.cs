@@ -1,0 +1,7 @@
+namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSettings
+{
+    public class StabilizationSettings
+    {
+        public bool StopAfterFailedRegistration { get; set; }
+    }
+}

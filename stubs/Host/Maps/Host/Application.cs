@@ -1,0 +1,24 @@
+// Stand-in for the host program: the application and its open project.
+using System;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services;
+
+namespace Maps.Host
+{
+    public class Application : IApplicationService
+    {
+        private IProjectInfo currentProject;
+
+        public IProjectInfo CurrentProject
+        {
+            get => currentProject;
+            set
+            {
+                currentProject = value;
+                CurrentProjectChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler CurrentProjectChanged;
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the host program: records each dialog asked for and answers with what the caller queued.
+using System;
+using System.Collections.Generic;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog.Contents;
+using Maps.Plugins.Interfaces.Services.DialogService;
+
+namespace Maps.Host
+{
+    public class DialogService : IDialogService, IDialogFactoryService
+    {
+        public List<ShownDialog> Shown { get; } = new List<ShownDialog>();
+
+        public Queue<Result> Answers { get; } = new Queue<Result>();
+
+        /// <summary>Receives the view model of each custom-content dialog, as the user would see it.</summary>
+        public Action<object> CustomContent { get; set; }
+
+        public void ShowCustomContentDialog<TViewModel>(string title, TViewModel viewModel)
+        {
+            Shown.Add(new ShownDialog(title, null, null, viewModel));
+            CustomContent?.Invoke(viewModel);
+        }
+
+        public Result ShowMessage(string caption, string message, ButtonPreset buttons = ButtonPreset.Ok, DialogIcon icon = DialogIcon.Information)
+        {
+            Shown.Add(new ShownDialog(caption, message, buttons, null));
+            return Answers.Count > 0 ? Answers.Dequeue() : Result.No;
+        }
+
+        public Result ShowMessage(string titleKey, ButtonPreset buttons, DialogIcon icon, string messageKey, params object[] args)
+        {
+            return ShowMessage(titleKey, messageKey + " " + string.Join(", ", args), buttons, icon);
+        }
+
+        public IProgressDialogViewModel<IProgressContentViewModel> CreateProgressDialog(string title, string message)
+        {
+            var dialog = new ProgressDialog();
+            Shown.Add(new ShownDialog(title, message, null, dialog));
+            return dialog;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for the host program: the job director; a pre-empted job runs until the caller finishes it.
+using System;
+using Maps.Common.PerseusBase;
+using Plugin.SEM.Interfaces;
+
+namespace Maps.Host
+{
+    public class JobDirector : IAcquisitionJobDirector
+    {
+        public object CurrentJob { get; private set; }
+
+        public JobState State => CurrentJob == null ? JobState.Idle : JobState.Busy;
+
+        public event EventHandler<CurrentJobChangedEventArgs> CurrentJobChanged;
+
+        public event EventHandler StateChanged;
+
+        public event EventHandler QueuedJobsChanged;
+
+        public bool CanPreemptJob()
+        {
+            return CurrentJob == null;
+        }
+
+        public bool CanQueueJob(object jobParameters)
+        {
+            return jobParameters != null;
+        }
+
+        public void PreemptJob(object jobParameters)
+        {
+            Run(jobParameters);
+        }
+
+        public void FinishCurrentJob()
+        {
+            Run(null);
+        }
+
+        private void Run(object job)
+        {
+            CurrentJob = job;
+            CurrentJobChanged?.Invoke(this, new CurrentJobChangedEventArgs(job));
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host program: the licence service, which grants no licence.
+using Maps.Licensing.Interfaces;
+
+namespace Maps.Host
+{
+    public class LicenseService : ILicenseService
+    {
+    }
+}

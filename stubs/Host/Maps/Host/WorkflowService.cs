@@ -1,0 +1,23 @@
+// Stand-in for the host program: the workflow in progress, if any.
+using Maps.Plugins.Interfaces.Services;
+using Maps.Plugins.Interfaces.Workflow;
+
+namespace Maps.Host
+{
+    public class WorkflowService : IWorkflowService
+    {
+        public bool WorkflowInProgress => CurrentWorkflow != null;
+
+        public IWorkflow CurrentWorkflow { get; private set; }
+
+        public void StartWorkflow(IWorkflow workflow)
+        {
+            CurrentWorkflow = workflow;
+        }
+
+        public void EndWorkflow(bool shutDown)
+        {
+            CurrentWorkflow = null;
+        }
+    }
+}

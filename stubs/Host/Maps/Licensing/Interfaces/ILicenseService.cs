@@ -1,0 +1,7 @@
+// Stand-in for the host's licensing service.
+namespace Maps.Licensing.Interfaces
+{
+    public interface ILicenseService
+    {
+    }
+}

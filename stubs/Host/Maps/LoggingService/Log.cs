@@ -1,0 +1,23 @@
+// Stand-in for the host's logging service: writes to standard error.
+using System;
+
+namespace Maps.LoggingService
+{
+    public static class Log
+    {
+        public static void Error(object source, string message, Exception exception, string method = null)
+        {
+            Write("ERROR", source, message + (method == null ? "" : " in " + method) + ": " + exception);
+        }
+
+        public static void Trace(object source, string message)
+        {
+            Write("TRACE", source, message);
+        }
+
+        private static void Write(string level, object source, string message)
+        {
+            Console.Error.WriteLine(level + " " + source?.GetType().Name + ": " + message);
+        }
+    }
+}

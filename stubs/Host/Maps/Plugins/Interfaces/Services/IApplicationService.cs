@@ -1,0 +1,12 @@
+// Stand-in for the host's plug-in SDK: the host application and its open project.
+using System;
+
+namespace Maps.Plugins.Interfaces.Services
+{
+    public interface IApplicationService
+    {
+        IProjectInfo CurrentProject { get; }
+
+        event EventHandler CurrentProjectChanged;
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the host's plug-in SDK: runs the guided workflows.
+using Maps.Plugins.Interfaces.Workflow;
+
+namespace Maps.Plugins.Interfaces.Services
+{
+    public interface IWorkflowService
+    {
+        bool WorkflowInProgress { get; }
+
+        IWorkflow CurrentWorkflow { get; }
+
+        void EndWorkflow(bool shutDown);
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host's plug-in SDK: the browser of z-stacks.
+namespace Maps.Plugins.Interfaces.Services
+{
+    public interface IZStackBrowserService
+    {
+        void RequestOpenZStack();
+
+        bool IsTileLayerZStack(ITileLayer tileLayer);
+    }
+}

@@ -1,0 +1,29 @@
+// The first commit imports these namespaces of the host's SDK, which hold none of the types that it uses:
+// one marker each lets those using lines compile.
+namespace Maps.Common.CommonLib.WPF
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.DataTypes
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Implementation.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.CustomContentDialog
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host's job director states, declared in the namespace where the plug-in reads them.
+namespace Plugin.SEM.Interfaces
+{
+    public enum JobState
+    {
+        Idle,
+        Busy,
+        Paused,
+    }
+}

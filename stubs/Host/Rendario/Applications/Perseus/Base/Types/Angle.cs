@@ -1,0 +1,13 @@
+// Replacement for the maker's base library: an angle in degrees.
+namespace Rendario.Applications.Perseus.Base.Types
+{
+    public struct Angle
+    {
+        public Angle(double degrees)
+        {
+            Degrees = degrees;
+        }
+
+        public double Degrees { get; }
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the microscope's user interface: four displays, each showing a beam's or the nav-cam's image,
+// generated from the microscope's current state.
+using System;
+using Maps.Common.Extensions;
+using Plugin.SEM.Interfaces;
+using Rendario.Common.Metadata;
+using Rendario.Imaging;
+using Rendario.Types;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
+{
+    public class SemImaging : ISemImaging
+    {
+        private const double NavCamFieldOfView = 0.05;
+
+        private readonly SemMicroscopeManager microscope;
+        private readonly BeamType?[] displays = { BeamType.Electron, BeamType.Electron, BeamType.Ion, null };
+
+        public SemImaging(SemMicroscopeManager microscope)
+        {
+            this.microscope = microscope;
+        }
+
+        public bool ChamberVented { get; set; }
+
+        /// <summary>What display 1 to 4 shows: a beam's live image, the nav-cam's photo, or nothing.</summary>
+        public void SetDisplay(int display, BeamType? content)
+        {
+            displays[display - 1] = content;
+        }
+
+        public AdornedImage CopyImageFromXTUI(BeamType beamType, int display)
+        {
+            if (!microscope.IsConnected)
+            {
+                throw new InvalidOperationException("The microscope is not connected.");
+            }
+            var content = displays[display - 1];
+            if (content != beamType)
+            {
+                return null;
+            }
+            var navCam = beamType == BeamType.NavCam;
+            var resolution = navCam ? new Rendario.Applications.SAL.ScanResolution(640, 480) : microscope.GetScanResolution(beamType);
+            var hfw = navCam ? NavCamFieldOfView : microscope.GetHfw(beamType).Meters;
+            var pixels = new byte[resolution.Width * resolution.Height];
+            for (var i = 0; i < pixels.Length; i++)
+            {
+                pixels[i] = (byte)((i % resolution.Width + i / resolution.Width + display * 64) % 256);
+            }
+            var stage = microscope.CurrentStagePosition;
+            var metadata = new ImageMetadata
+            {
+                StageSettings = new StageSettings
+                {
+                    StagePosition = new StagePosition
+                    {
+                        X = stage.X.Value.ToRendarioType(),
+                        Y = stage.Y.Value.ToRendarioType(),
+                        Z = stage.Z.Value.ToRendarioType(),
+                        Rotation = new Angle(stage.R?.Degrees ?? 0, AngleUnit.Degrees),
+                    },
+                },
+                ScanSettings = new ScanSettings { ScanRotation = navCam ? null : new Angle(microscope.ScanRotationAngle.Degrees, AngleUnit.Degrees) },
+                Optics = new OpticsSettings
+                {
+                    AccelerationVoltage = navCam ? (double?)null : microscope.GetHighVoltage(beamType),
+                    FullScanFieldOfView = new PointLength(new Length(hfw, LinearUnit.Meters), new Length(hfw * resolution.Height / resolution.Width, LinearUnit.Meters)),
+                },
+            };
+            return new AdornedImage(resolution.Width, resolution.Height, pixels, metadata);
+        }
+
+        /// <summary>The nav-cam photographs the sample only while the chamber is open.</summary>
+        public bool ProperStateForNavCam()
+        {
+            return microscope.IsConnected && ChamberVented;
+        }
+
+        public void GrabNavCamImage(int display)
+        {
+            if (!ProperStateForNavCam())
+            {
+                throw new InvalidOperationException("The nav-cam cannot take an image now.");
+            }
+            SetDisplay(display, BeamType.NavCam);
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Stand-in for the microscope's stage: its mechanical position and the cryo sample plane.
+using System;
+using Plugin.SEM.Interfaces;
+using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.SEM.XTUIInteroperability;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
+{
+    public class SemStage : ISemStage
+    {
+        private Angle? lastSamplePlaneTilt;
+        private Position currentMechanicalPosition = new Position(new Length(0), new Length(0), new Length(0), new Angle(0), new Angle(0), new Angle(0));
+
+        public bool IsSamplePlaneSet { get; private set; }
+
+        public Angle SamplePlaneTilt { get; private set; }
+
+        public bool CanRestoreSamplePlane => !IsSamplePlaneSet && lastSamplePlaneTilt.HasValue;
+
+        public Position CurrentMechanicalPosition
+        {
+            get => currentMechanicalPosition;
+            set
+            {
+                currentMechanicalPosition = value;
+                CurrentMechanicalPositionChanged?.Invoke(this, new StagePositionChangedEventArgs(value));
+            }
+        }
+
+        public event EventHandler<SamplePlaneChangedEventArgs> SamplePlaneChanged;
+
+        public event EventHandler<EventArgs<bool>> CanRestoreSamplePlaneChanged;
+
+        public event EventHandler<StagePositionChangedEventArgs> CurrentMechanicalPositionChanged;
+
+        public void SetSamplePlane()
+        {
+            ChangePlane(true, currentMechanicalPosition.AT ?? new Angle(0));
+        }
+
+        public void UnsetSamplePlane()
+        {
+            lastSamplePlaneTilt = SamplePlaneTilt;
+            ChangePlane(false, new Angle(0));
+        }
+
+        public void RestoreSamplePlane()
+        {
+            if (CanRestoreSamplePlane)
+            {
+                ChangePlane(true, lastSamplePlaneTilt.Value);
+            }
+        }
+
+        /// <summary>
+        /// Stage coordinates are the mechanical ones, measured in the sample plane when it is set: its tilt is
+        /// taken off the mechanical tilt.
+        /// </summary>
+        public Position MechanicalToStage(Position mechanical)
+        {
+            var tilt = (mechanical.AT ?? currentMechanicalPosition.AT ?? new Angle(0)).Degrees - (IsSamplePlaneSet ? SamplePlaneTilt.Degrees : 0);
+            return new Position(mechanical.X, mechanical.Y, mechanical.Z, mechanical.R, new Angle(tilt), mechanical.BT);
+        }
+
+        private void ChangePlane(bool isSet, Angle tilt)
+        {
+            IsSamplePlaneSet = isSet;
+            SamplePlaneTilt = tilt;
+            SamplePlaneChanged?.Invoke(this, new SamplePlaneChangedEventArgs(isSet));
+            CanRestoreSamplePlaneChanged?.Invoke(this, new EventArgs<bool>(CanRestoreSamplePlane));
+        }
+    }
+}
