@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using Maps.Host;
 using Maps.Plugins.Interfaces;
-using Maps.Plugins.ViewModels;
 using Rendario.Applications.Perseus.Plugin.SEM;
 
 namespace Example
@@ -17,15 +16,22 @@ namespace Example
 
             foreach (var place in typeof(SemPlugin).GetProperties().Where(p => p.PropertyType.Namespace.EndsWith(".ViewModels")))
             {
-                var viewModel = place.GetValue(plugin);
-                Console.WriteLine(place.Name + ": " + viewModel.GetType().Name);
-                var commands = viewModel.GetType().GetProperties()
-                    .Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType))
-                    .Select(p => p.GetValue(viewModel) as MapsCommand);
-                foreach (var command in commands.Where(c => c != null))
-                {
-                    Console.WriteLine("  command " + command.Name + (command.CanExecute(null) ? "" : " (disabled)"));
-                }
+                Print(place.Name, place.GetValue(plugin));
+            }
+            foreach (var page in plugin.SettingsPages)
+            {
+                page.ImportSettings();
+                Print("Settings page", page);
+            }
+        }
+
+        private static void Print(string place, object viewModel)
+        {
+            Console.WriteLine(place + ": " + viewModel.GetType().Name);
+            foreach (var property in viewModel.GetType().GetProperties().Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType)))
+            {
+                var command = (IMapsCommand)property.GetValue(viewModel);
+                Console.WriteLine("  command " + property.Name + (command.CanExecute(null) ? "" : " (disabled)"));
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Common.Metadata;
 using Rendario.Types;
+using Angle = Rendario.Applications.Perseus.Base.Types.Angle;
 using Maps.Common.Extensions;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
@@ -158,7 +159,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// <summary>
         /// Gets the currently selected beam type.
         /// </summary>
-        public BeamType CurrentBeamType => semMicroscopeManager?.CurrentBeamType ?? BeamType.ElectronBeam;
+        public BeamType CurrentBeamType => semMicroscopeManager?.CurrentBeamType ?? BeamType.Electron;
 
         /// <summary>
         /// The alignment calibration offset value.

@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using Maps.Common.PerseusBase;
+using Maps.Common.PerseusBase.Settings;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.PluginDescriptors;
+using Maps.Plugins.ViewModels.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels;
@@ -24,6 +27,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
 
         public ToolbarViewModel Toolbar { get; private set; }
 
+        /// <summary>The pages of the host's settings dialog.</summary>
+        public IReadOnlyList<ISettings> SettingsPages { get; private set; }
+
         public void Initialize(IServiceLocator services)
         {
             var applicationService = services.GetService<IApplicationService>();
@@ -32,7 +38,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             SettingsService = new SemSettingsService();
             var parametersSynchronizer = new SemParametersSynchronizer(services.GetService<ILayersManagerService>());
             var navCamManager = new SemNavCamManager(Microscope, parametersSynchronizer);
-            var projectHelper = new SemProjectHelper(applicationService, new JobTypeService());
+            var projectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService());
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,
@@ -41,6 +47,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             {
                 SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, projectHelper, services.GetService<IDialogService>(), jobDirector,
                     services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), new ProcessingManagerService()),
+            };
+            SettingsPages = new ISettings[]
+            {
+                new MicroscopeSettingsViewModel(Microscope, SettingsService, services),
+                new AdvancedSettingsViewModel(SettingsService, services.GetService<IProcessingServiceSettings>()),
+                new NotificationSettingsViewModel(SettingsService, projectHelper),
+                new AmiraSettingsViewModel(projectHelper),
+                new SemTilePreviewSettingsViewModel(Microscope, SettingsService),
             };
         }
     }

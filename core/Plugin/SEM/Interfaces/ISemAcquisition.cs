@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 
@@ -6,5 +7,7 @@ namespace Plugin.SEM.Interfaces
     public interface ISemAcquisition
     {
         ScanResolution GetScanResolution(BeamType beamType);
+
+        IEnumerable<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false);
     }
 }

@@ -1,4 +1,6 @@
+using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
+using Rendario.Types;
 
 namespace Plugin.SEM.Interfaces
 {
@@ -6,6 +8,12 @@ namespace Plugin.SEM.Interfaces
     {
         BeamType BeamType { get; }
 
-        Rendario.Types.Length Hfw { get; set; }
+        Length Hfw { get; set; }
+
+        Dwell DwellTime { get; set; }
+
+        ScanResolution ScanResolution { get; set; }
+
+        ISemMeaSettingsCheckable MeaSettings { get; }
     }
 }

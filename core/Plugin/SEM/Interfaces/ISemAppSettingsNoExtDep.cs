@@ -5,5 +5,7 @@ namespace Plugin.SEM.Interfaces
     public interface ISemAppSettingsNoExtDep
     {
         InstrumentSettings Instrument { get; }
+
+        IProcessingSettings Processing { get; }
     }
 }

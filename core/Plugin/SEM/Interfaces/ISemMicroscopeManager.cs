@@ -30,6 +30,18 @@ namespace Plugin.SEM.Interfaces
 
         Length GetHfw(BeamType beamType);
 
+        /// <summary>The factor by which the beam's field width is corrected after a calibration; 1 for none.</summary>
+        double GetHfwCorrectionMultiplier(BeamType beamType);
+
+        void ClearHfwCorrectionMultiplier(BeamType beamType);
+
+        /// <summary>The beam's scan rotation offset found by an alignment, or null.</summary>
+        Rendario.Types.Angle GetScanRotationCalibrationOffset(BeamType beamType);
+
+        void ClearScanRotationCalibrationOffset(BeamType beamType);
+
+        bool NavCamAvailable { get; }
+
         ISemStage Stage { get; }
 
         ISemImaging Imaging { get; }

@@ -10,5 +10,9 @@ namespace Plugin.SEM.Interfaces
         IApplicationService ApplicationService { get; }
 
         IJobTypeService JobTypeService { get; }
+
+        ISemSettingsService SemSettingsService { get; }
+
+        IMailService MailService { get; }
     }
 }

@@ -35,6 +35,11 @@ namespace Maps.Host
             return ShowMessage(titleKey, messageKey + " " + string.Join(", ", args), buttons, icon);
         }
 
+        public IMessageBoxDialogViewModel CreateSimpleMessageBoxDialog(string title, string message, ButtonPreset buttons, DialogIcon icon)
+        {
+            return new MessageBox(() => ShowMessage(title, message, buttons, icon));
+        }
+
         public IProgressDialogViewModel<IProgressContentViewModel> CreateProgressDialog(string title, string message)
         {
             var dialog = new ProgressDialog();

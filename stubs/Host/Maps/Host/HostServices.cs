@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Maps.Common.PerseusBase;
+using Maps.Common.PerseusBase.Settings;
 using Maps.Common.Services;
 using Maps.Licensing.Interfaces;
 using Maps.Plugins.Interfaces;
@@ -31,6 +32,8 @@ namespace Maps.Host
             Add<IJobDirector>(JobDirector);
             Add<ILayoutService>(Layout);
             Add<IWorkflowService>(Workflow);
+            Add<IImageDataService>(ImageData);
+            Add<IProcessingServiceSettings>(ProcessingService);
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
             MapsServices.Locator = this;
@@ -55,6 +58,10 @@ namespace Maps.Host
         public LayoutService Layout { get; } = new LayoutService();
 
         public WorkflowService Workflow { get; } = new WorkflowService();
+
+        public ImageData ImageData { get; } = new ImageData();
+
+        public ProcessingServiceSettings ProcessingService { get; } = new ProcessingServiceSettings();
 
         public T GetService<T>()
         {

@@ -13,7 +13,7 @@ namespace Maps.Plugins.ViewModels
         {
         }
 
-        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name)
+        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name = null)
         {
             this.execute = execute;
             this.canExecute = canExecute;

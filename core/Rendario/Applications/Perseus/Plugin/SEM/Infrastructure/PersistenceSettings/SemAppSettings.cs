@@ -1,25 +1,57 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
 using Rendario.Common.Metadata;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSettings
 {
-    public class SemAppSettings : ISemAppSettingsNoExtDep
+    public class SemAppSettings : ISemAppSettingsNoExtDep, INotifyPropertyChanged
     {
-        public InstrumentSettings Instrument { get; } = new InstrumentSettings();
-
-        public StabilizationSettings Stabilization { get; } = new StabilizationSettings();
-
-        public bool PreferScanRotationForCreate { get; set; }
-
-        /// <summary>
-        /// How a snapshot or preview is taken with each beam.
-        /// </summary>
-        public List<ISemAcquisitionParameters> PreviewSettings { get; } = new List<ISemAcquisitionParameters>
+        private IProcessingSettings processing = new ProcessingSettings();
+        private List<ISemAcquisitionParameters> previewSettings = new List<ISemAcquisitionParameters>
         {
             new SemAcquisitionParameters(BeamType.Electron),
             new SemAcquisitionParameters(BeamType.Ion),
         };
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public InstrumentSettings Instrument { get; } = new InstrumentSettings();
+
+        public StabilizationSettings Stabilization { get; } = new StabilizationSettings();
+
+        public AcquisitionSettings Acquisition { get; } = new AcquisitionSettings();
+
+        public StageSettings Stage { get; } = new StageSettings();
+
+        public XtuiSettings XtuiSettings { get; } = new XtuiSettings();
+
+        public EmailNotificationSettings EmailNotification { get; } = new EmailNotificationSettings();
+
+        public bool PreferScanRotationForCreate { get; set; }
+
+        public IProcessingSettings Processing
+        {
+            get => processing;
+            set
+            {
+                processing = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Processing)));
+            }
+        }
+
+        /// <summary>
+        /// How a snapshot or preview is taken with each beam.
+        /// </summary>
+        public List<ISemAcquisitionParameters> PreviewSettings
+        {
+            get => previewSettings;
+            set
+            {
+                previewSettings = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(PreviewSettings)));
+            }
+        }
     }
 }

@@ -3,5 +3,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSet
     public class StabilizationSettings
     {
         public bool StopAfterFailedRegistration { get; set; }
+
+        /// <summary>
+        /// Whether drift is corrected from the acquired images rather than from the stage's interferometer.
+        /// </summary>
+        public bool StabilizeToSem { get; set; }
     }
 }

@@ -46,6 +46,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public bool IsVolumeScope { get; set; }
 
+        public bool NavCamAvailable => true;
+
         public BeamType CurrentBeamType
         {
             get => currentBeamType;
@@ -109,6 +111,43 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return Beam(beamType).ScanResolution;
         }
 
+        /// <summary>The scan resolutions of the beam's scan generator; it makes no difference for multi-energy.</summary>
+        public IEnumerable<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false)
+        {
+            Beam(beamType);
+            return new[] { new ScanResolution(768, 512), new ScanResolution(1536, 1024), new ScanResolution(3072, 2048), new ScanResolution(4096, 4096), new ScanResolution(6144, 4096) };
+        }
+
+        public double GetHfwCorrectionMultiplier(BeamType beamType)
+        {
+            return Beam(beamType).HfwCorrectionMultiplier;
+        }
+
+        public void SetHfwCorrectionMultiplier(BeamType beamType, double multiplier)
+        {
+            Beam(beamType).HfwCorrectionMultiplier = multiplier;
+        }
+
+        public void ClearHfwCorrectionMultiplier(BeamType beamType)
+        {
+            Beam(beamType).HfwCorrectionMultiplier = 1;
+        }
+
+        public Rendario.Types.Angle GetScanRotationCalibrationOffset(BeamType beamType)
+        {
+            return Beam(beamType).ScanRotationCalibrationOffset;
+        }
+
+        public void SetScanRotationCalibrationOffset(BeamType beamType, Rendario.Types.Angle offset)
+        {
+            Beam(beamType).ScanRotationCalibrationOffset = offset;
+        }
+
+        public void ClearScanRotationCalibrationOffset(BeamType beamType)
+        {
+            Beam(beamType).ScanRotationCalibrationOffset = null;
+        }
+
         private BeamState Beam(BeamType beamType)
         {
             if (!beams.TryGetValue(beamType, out var beam))
@@ -134,6 +173,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             public double HighVoltage { get; }
 
             public ScanResolution ScanResolution { get; } = new ScanResolution(768, 512);
+
+            public double HfwCorrectionMultiplier { get; set; } = 1;
+
+            public Rendario.Types.Angle ScanRotationCalibrationOffset { get; set; }
         }
     }
 }
