@@ -13,6 +13,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
     {
         private const double NavCamFieldOfView = 0.05;
 
+        /// <summary>The sample shows diagonal stripes of this period, so an image shows where and how wide it looks.</summary>
+        private const double StripePeriod = 20e-6;
+
         private readonly SemMicroscopeManager microscope;
         private readonly BeamType?[] displays = { BeamType.Electron, BeamType.Electron, BeamType.Ion, null };
 
@@ -43,12 +46,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             var navCam = beamType == BeamType.NavCam;
             var resolution = navCam ? new Rendario.Applications.SAL.ScanResolution(640, 480) : microscope.GetScanResolution(beamType);
             var hfw = navCam ? NavCamFieldOfView : microscope.GetHfw(beamType).Meters;
+            var stage = microscope.CurrentStagePosition;
+            var pixelSize = hfw / resolution.Width;
             var pixels = new byte[resolution.Width * resolution.Height];
             for (var i = 0; i < pixels.Length; i++)
             {
-                pixels[i] = (byte)((i % resolution.Width + i / resolution.Width + display * 64) % 256);
+                var stripes = (stage.X.Value.Meters + stage.Y.Value.Meters + (i % resolution.Width + i / resolution.Width) * pixelSize) / StripePeriod;
+                pixels[i] = (byte)((stripes - Math.Floor(stripes)) * 255);
             }
-            var stage = microscope.CurrentStagePosition;
             var metadata = new ImageMetadata
             {
                 StageSettings = new StageSettings
