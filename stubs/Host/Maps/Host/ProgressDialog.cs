@@ -10,11 +10,9 @@ namespace Maps.Host
 
         public bool IsOpen { get; private set; }
 
-        public bool WasShown { get; private set; }
-
         public void ShowDialog()
         {
-            IsOpen = WasShown = true;
+            IsOpen = true;
         }
 
         public void Close()
