@@ -67,9 +67,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         public ApplySettingsResult Apply()
         {
+            processingSettings.PropertyChanged -= Processing_PropertyChanged;
             semProjectHelper.SemSettingsService.Settings.Processing.LiveTrackerEnabled = LiveTrackerEnabled;
             semProjectHelper.SemSettingsService.Settings.Processing.AmiraPrecomputeEnabled = AmiraPrecomputeEnabled;
             semProjectHelper.SemSettingsService.Settings.Processing.GenerateAmiraInfoFiles = GenerateInfoFiles;
+            processingSettings.PropertyChanged += Processing_PropertyChanged;
             IsDirty = false;
 
             return ApplySettingsResult.Succeed;

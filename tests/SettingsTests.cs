@@ -230,11 +230,14 @@ namespace Tests
             Assert.False(page.LiveTrackerEnabled);
 
             page.ImportSettings();
+            page.LiveTrackerEnabled = true;
             page.AmiraPrecomputeEnabled = true;
+            page.GenerateInfoFiles = false;
             Assert.True(page.IsDirty);
             page.Apply();
+            Assert.True(Settings.Processing.LiveTrackerEnabled);
             Assert.True(Settings.Processing.AmiraPrecomputeEnabled);
-            Assert.True(Settings.Processing.GenerateAmiraInfoFiles);
+            Assert.False(Settings.Processing.GenerateAmiraInfoFiles);
             Assert.False(page.IsDirty);
         }
 

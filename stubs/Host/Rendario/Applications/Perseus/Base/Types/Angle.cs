@@ -9,5 +9,7 @@ namespace Rendario.Applications.Perseus.Base.Types
         }
 
         public double Degrees { get; }
+
+        public override string ToString() => Degrees.ToString(System.Globalization.CultureInfo.InvariantCulture) + "°";
     }
 }
