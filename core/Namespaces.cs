@@ -48,3 +48,38 @@ namespace Plugin.SEM.Datastructures.Microscope
     {
     }
 }
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Interfaces
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Interfaces.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Processing.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Model.Hardware
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Datastructures.EventArgs
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -3,7 +3,10 @@ using System;
 using System.Linq;
 using Maps.Host;
 using Maps.Plugins.Interfaces;
+using Plugin.SEM.Interfaces;
+using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM;
+using Rendario.Common.Metadata;
 
 namespace Example
 {
@@ -11,12 +14,19 @@ namespace Example
     {
         public static void Main()
         {
+            var host = new HostServices();
+            var templateLayer = new TileLayer { PluginGuid = PluginGuidHolder.Guid, DisplayName = "Overview" };
+            host.Templates.Templates.Add(new TileSetTemplate(templateLayer, new SemAcquisitionParameters(BeamType.Electron), true));
             var plugin = new SemPlugin();
-            plugin.Initialize(new HostServices());
+            plugin.Initialize(host);
 
-            foreach (var place in typeof(SemPlugin).GetProperties().Where(p => p.PropertyType.Namespace.EndsWith(".ViewModels")))
+            foreach (var place in typeof(SemPlugin).GetProperties().Where(p => p.PropertyType.Namespace.Contains(".ViewModels")))
             {
                 Print(place.Name, place.GetValue(plugin));
+            }
+            foreach (var template in plugin.TileSetTemplates)
+            {
+                Print("Template " + template.TileLayer.DisplayName, template);
             }
             foreach (var page in plugin.SettingsPages)
             {
@@ -25,13 +35,17 @@ namespace Example
             }
         }
 
-        private static void Print(string place, object viewModel)
+        private static void Print(string place, object viewModel, string indent = "")
         {
-            Console.WriteLine(place + ": " + viewModel.GetType().Name);
+            Console.WriteLine(indent + place + ": " + viewModel.GetType().Name);
             foreach (var property in viewModel.GetType().GetProperties().Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType)))
             {
                 var command = (IMapsCommand)property.GetValue(viewModel);
-                Console.WriteLine("  command " + property.Name + (command.CanExecute(null) ? "" : " (disabled)"));
+                Console.WriteLine(indent + "  command " + property.Name + (command.CanExecute(null) ? "" : " (disabled)"));
+            }
+            foreach (var part in viewModel.GetType().GetProperties().Where(p => p.DeclaringType == viewModel.GetType() && p.PropertyType.Name.EndsWith("ViewModel")))
+            {
+                Print(part.Name, part.GetValue(viewModel), indent + "  ");
             }
         }
     }

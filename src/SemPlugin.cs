@@ -1,14 +1,19 @@
 using System.Collections.Generic;
+using System.Linq;
 using Maps.Common.PerseusBase;
 using Maps.Common.PerseusBase.Settings;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.PluginDescriptors;
+using Maps.Plugins.Services.Layers.DataCache;
 using Maps.Plugins.ViewModels.Interfaces;
+using Plugin.SEM.Interfaces;
+using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels;
+using Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM
 {
@@ -21,6 +26,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
 
         public SemSettingsService SettingsService { get; private set; }
 
+        /// <summary>The tile sets of the slicing job, in their order.</summary>
+        public SemTileLayerListService TileLayerList { get; private set; }
+
         public PluginPanelViewModel PluginPanel { get; private set; }
 
         public PluginMainMenuViewModel MainMenu { get; private set; }
@@ -30,6 +38,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         /// <summary>The pages of the host's settings dialog.</summary>
         public IReadOnlyList<ISettings> SettingsPages { get; private set; }
 
+        /// <summary>The selected tile set's page.</summary>
+        public TileSetEditViewModel TileSetEdit { get; private set; }
+
+        /// <summary>The editors of the host's tile-set templates, one a template.</summary>
+        public IReadOnlyList<SemTileSetTemplateViewModel> TileSetTemplates { get; private set; }
+
+        private ISemProjectHelper projectHelper;
+
+        /// <summary>The host shows a job's tile sets in the list that this makes for the job.</summary>
+        public SemTileSetAcquistionDetailsViewModel CreateAcquisitionDetails(ISemJobParameters job)
+        {
+            return new SemTileSetAcquistionDetailsViewModel(job, TileLayerList, projectHelper);
+        }
+
         public void Initialize(IServiceLocator services)
         {
             var applicationService = services.GetService<IApplicationService>();
@@ -38,16 +60,28 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             SettingsService = new SemSettingsService();
             var parametersSynchronizer = new SemParametersSynchronizer(services.GetService<ILayersManagerService>());
             var navCamManager = new SemNavCamManager(Microscope, parametersSynchronizer);
-            var projectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService());
+            var selection = services.GetService<ISelectionService>();
+            var layersManager = services.GetService<ILayersManagerService>();
+            var dispatcher = services.GetService<IDispatcherService>();
+            var tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
+            var templatesService = services.GetService<ITileSetTemplatesService>();
+            var tileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService);
+            TileLayerList = new SemTileLayerListService();
+            projectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService(),
+                new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,
                 services.GetService<IPluginDescriptor>(), new HtmlReportManager(applicationService), new HtmlOfflineData(applicationService), parametersSynchronizer);
-            Toolbar = new ToolbarViewModel(services, Microscope, navCamManager, SettingsService, services.GetService<ISelectionService>(), services.GetService<IZStackBrowserService>())
+            Toolbar = new ToolbarViewModel(services, Microscope, navCamManager, SettingsService, selection, services.GetService<IZStackBrowserService>())
             {
                 SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, projectHelper, services.GetService<IDialogService>(), jobDirector,
                     services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), new ProcessingManagerService()),
             };
+            TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, services.GetService<ILayerLockService>(), Microscope,
+                tileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(layersManager), projectHelper, dispatcher);
+            TileSetTemplates = templatesService.Templates
+                .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, projectHelper)).ToList();
             SettingsPages = new ISettings[]
             {
                 new MicroscopeSettingsViewModel(Microscope, SettingsService, services),

@@ -91,7 +91,7 @@ namespace Tests
             started.Microscope.SetScanRotationCalibrationOffset(BeamType.Electron, new Angle(2, AngleUnit.Degrees));
             started.Host.ImageData.HasNavigationImageAlignment = true;
             page.RefreshSettings();
-            Assert.Equal(5, page.HfwCorrectionValue.Value, 9);
+            Assert.Equal(5, page.HfwCorrectionValue.RawValue, 9);
             Assert.Equal(2, page.ScanRotationAlignmentValue.Degrees);
             Assert.True(page.ClearHfwCorrectionValueCommand.CanExecute(null));
             Assert.True(page.ClearScanRotationAlignmentValueCommand.CanExecute(null));
@@ -102,7 +102,7 @@ namespace Tests
             page.ClearNavCamAlignmentCommand.Execute(null);
 
             Assert.Equal(1, started.Microscope.GetHfwCorrectionMultiplier(BeamType.Electron));
-            Assert.Equal(0, page.HfwCorrectionValue.Value, 9);
+            Assert.Equal(0, page.HfwCorrectionValue.RawValue, 9);
             Assert.Null(started.Microscope.GetScanRotationCalibrationOffset(BeamType.Electron));
             Assert.Equal(0, page.ScanRotationAlignmentValue.Degrees);
             Assert.False(page.ClearHfwCorrectionValueCommand.CanExecute(null));

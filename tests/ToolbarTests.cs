@@ -54,7 +54,7 @@ namespace Tests
 
             started.Host.Selection.CurrentLayer = new TileLayer();
             Assert.False(command.CanExecute(null));
-            started.Host.Selection.CurrentLayer = new TileLayer { Planes = 5 };
+            started.Host.Selection.CurrentLayer = new TileLayer { PlaneInfos = { 1, 2, 3, 4 } };
             Assert.True(command.CanExecute(null));
             Assert.Equal(2, raised);
 

@@ -335,6 +335,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
                         // one image per tile.
                         TotalTiles = validTiles * (numberOfEnergyLevels == 0 ? 1 : numberOfEnergyLevels);
                     }
+                    TilesToAcquire = TotalTiles - TilesAcquired;
                 }
                 else if (projectHelper.SemProjectSettings != null && SemAcquisitionParameters.IsSelectedForAcquisition)
                 {

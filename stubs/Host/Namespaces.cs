@@ -7,13 +7,6 @@ namespace Maps.Common.CommonLib.WPF
     }
 }
 
-namespace Maps.Plugins.DataTypes
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Maps.Plugins.Interfaces.Implementation.Extensions
 {
     internal static class NamespaceMarker
@@ -22,6 +15,34 @@ namespace Maps.Plugins.Interfaces.Implementation.Extensions
 }
 
 namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.CustomContentDialog
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Services.PluginDescriptors
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.ViewModels.TileLayer
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace AutoFunctionLibrarySem
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Common.SAL.Microscope
 {
     internal static class NamespaceMarker
     {

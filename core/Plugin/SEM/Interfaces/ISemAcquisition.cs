@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 
@@ -8,6 +9,19 @@ namespace Plugin.SEM.Interfaces
     {
         ScanResolution GetScanResolution(BeamType beamType);
 
-        IEnumerable<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false);
+        ReadOnlyCollection<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false);
+
+        Limits<Rendario.Common.Quantities.Time> GetDwellTimeLimits(BeamType beamType);
+
+        /// <summary>The dwell times that the beam's scan generator offers.</summary>
+        IEnumerable<Rendario.Common.Quantities.Time> GetDwellTimeList(BeamType beamType);
+
+        bool IsLineIntegrationSupported(BeamType beamType);
+
+        Limits<int> GetLineIntegrationLimits(BeamType beamType);
+
+        bool IsScanInterlacingSupported(BeamType beamType);
+
+        Limits<int> GetScanInterlacingLimits(BeamType beamType);
     }
 }

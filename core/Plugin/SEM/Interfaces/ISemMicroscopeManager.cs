@@ -1,6 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
+using Maps.Plugins.Interfaces;
+using Plugin.SEM.Interfaces.EventArgs;
 using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 
 namespace Plugin.SEM.Interfaces
@@ -15,6 +18,32 @@ namespace Plugin.SEM.Interfaces
         event EventHandler IsConnectedChanged;
 
         bool IsVolumeScope { get; }
+
+        /// <summary>The microscope's model name, as it reports it.</summary>
+        string MicroscopeModel { get; }
+
+        /// <summary>Raised when the stage's axes come or go.</summary>
+        event EventHandler AvailableAxesChanged;
+
+        event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Length>> HfwLimitsChanged;
+
+        event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Length>> WorkingDistanceLimitsChanged;
+
+        event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Time>> DwellTimeLimitsChanged;
+
+        event EventHandler<LimitsChangeEventArgs<int>> LineIntegrationLimitsChanged;
+
+        event EventHandler<LimitsChangeEventArgs<int>> ScanInterlacingLimitsChanged;
+
+        Limits<Rendario.Common.Quantities.Length> GetHfwLimits(BeamType beamType);
+
+        Limits<Rendario.Common.Quantities.Length> GetWorkingDistanceLimits(BeamType beamType);
+
+        /// <summary>Sets the microscope up as the tile set acquires: its beam, field width, dwell and resolution.</summary>
+        void ApplyTileSetDefinition(object sender, ITileLayer tileLayer);
+
+        /// <summary>Copies the microscope's beam, field width, dwell and resolution into the tile set.</summary>
+        void ApplyMicroscopeSettings(ITileLayer tileLayer);
 
         BeamType CurrentBeamType { get; set; }
 

@@ -1,4 +1,7 @@
+using System;
 using Maps.Plugins.Interfaces.Services;
+using Plugin.SEM.Model.Project;
+using Rendario.Applications.Perseus.Base.Types;
 
 namespace Plugin.SEM.Interfaces
 {
@@ -14,5 +17,13 @@ namespace Plugin.SEM.Interfaces
         ISemSettingsService SemSettingsService { get; }
 
         IMailService MailService { get; }
+
+        /// <summary>The open project's settings; null without a project.</summary>
+        SemProjectSettings SemProjectSettings { get; }
+
+        /// <summary>Raised with the name of a project setting that changed.</summary>
+        event EventHandler<EventArgs<string>> SemProjectSettingsChanged;
+
+        IJobAcquisitionSelectionService JobAcquisitionSelectionService { get; }
     }
 }

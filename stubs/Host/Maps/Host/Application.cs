@@ -20,5 +20,10 @@ namespace Maps.Host
         }
 
         public event EventHandler CurrentProjectChanged;
+
+        public long GetAvailableDiskSpace()
+        {
+            return new System.IO.DriveInfo(System.IO.Path.GetFullPath(CurrentProject?.FolderPath ?? System.IO.Path.GetTempPath())).AvailableFreeSpace;
+        }
     }
 }

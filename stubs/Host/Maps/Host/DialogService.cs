@@ -18,6 +18,9 @@ namespace Maps.Host
         /// <summary>Receives the view model of each custom-content dialog, as the user would see it.</summary>
         public Action<object> CustomContent { get; set; }
 
+        /// <summary>Whether the user ticks "don't show again" where a message box offers it.</summary>
+        public bool TickNotAgain { get; set; }
+
         public void ShowCustomContentDialog<TViewModel>(string title, TViewModel viewModel)
         {
             Shown.Add(new ShownDialog(title, null, null, viewModel));
@@ -37,7 +40,14 @@ namespace Maps.Host
 
         public IMessageBoxDialogViewModel CreateSimpleMessageBoxDialog(string title, string message, ButtonPreset buttons, DialogIcon icon)
         {
-            return new MessageBox(() => ShowMessage(title, message, buttons, icon));
+            return new MessageBox(() => ShowMessage(title, message, buttons, icon), () => TickNotAgain);
+        }
+
+        public IWaitingDialog ShowWaitingDialog(string message, string title)
+        {
+            var dialog = new WaitingDialog();
+            Shown.Add(new ShownDialog(title, message, null, dialog));
+            return dialog;
         }
 
         public IProgressDialogViewModel<IProgressContentViewModel> CreateProgressDialog(string title, string message)

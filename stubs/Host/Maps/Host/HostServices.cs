@@ -1,5 +1,6 @@
 // Stand-in for the host program: keeps the services it hands to a plug-in, one instance per service type.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Maps.Common.PerseusBase;
 using Maps.Common.PerseusBase.Settings;
@@ -9,7 +10,9 @@ using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService;
 using Maps.Plugins.Interfaces.Services.DialogService;
-using Maps.Plugins.Interfaces.Services.PluginDescriptors;
+using Maps.Plugins.Interfaces.Services.JobControl;
+
+using Maps.Plugins.Services.Layers.DataCache;
 
 namespace Maps.Host
 {
@@ -34,6 +37,10 @@ namespace Maps.Host
             Add<IWorkflowService>(Workflow);
             Add<IImageDataService>(ImageData);
             Add<IProcessingServiceSettings>(ProcessingService);
+            Add<ILayerLockService>(LayerLocks);
+            Add<IGridDetectionService>(GridDetection);
+            Add<IJobControlTimeEstimationContainerService>(JobTimeEstimation);
+            Add<ITileSetTemplatesService>(Templates);
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
             MapsServices.Locator = this;
@@ -63,8 +70,23 @@ namespace Maps.Host
 
         public ProcessingServiceSettings ProcessingService { get; } = new ProcessingServiceSettings();
 
+        public LayerLockService LayerLocks { get; } = new LayerLockService();
+
+        public GridDetection GridDetection { get; } = new GridDetection();
+
+        public JobTimeEstimation JobTimeEstimation { get; } = new JobTimeEstimation();
+
+        public TileSetTemplates Templates { get; } = new TileSetTemplates();
+
+        /// <summary>The data that plug-ins keep with the layers, by layer guid; each ILayerDataCache&lt;T&gt; reads it.</summary>
+        public ConcurrentDictionary<Guid, object> LayerData { get; } = new ConcurrentDictionary<Guid, object>();
+
         public T GetService<T>()
         {
+            if (typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(ILayerDataCache<>) && !services.ContainsKey(typeof(T)))
+            {
+                services[typeof(T)] = Activator.CreateInstance(typeof(LayerDataCache<>).MakeGenericType(typeof(T).GetGenericArguments()), LayerData);
+            }
             return services.TryGetValue(typeof(T), out var service) ? (T)service : default(T);
         }
 

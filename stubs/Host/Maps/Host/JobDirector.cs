@@ -32,6 +32,18 @@ namespace Maps.Host
             Run(jobParameters);
         }
 
+        /// <summary>The stand-in runs one job at a time and queues none.</summary>
+        public T GetJobFromLayer<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class
+        {
+            return includeRunning && CurrentJob is T job && job is ITileLayerJobParameters parameters && parameters.TileLayerGuid == layerGuid
+                && (filter == null || filter(job)) ? job : null;
+        }
+
+        public bool IsLayerInJob<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class
+        {
+            return GetJobFromLayer(layerGuid, includeRunning, includeQueued, filter) != null;
+        }
+
         public void FinishCurrentJob()
         {
             Run(null);

@@ -1,5 +1,7 @@
 // Stand-in for the host program: the layers of the open project.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
@@ -15,6 +17,11 @@ namespace Maps.Host
             var layer = new ImageLayer(imagePath, name, fov);
             Layers.Add(layer);
             return layer;
+        }
+
+        public ILayer GetLayer(Guid layerGuid)
+        {
+            return Layers.FirstOrDefault(layer => layer.Guid == layerGuid);
         }
     }
 }

@@ -17,6 +17,12 @@ namespace Maps.Host
 
         public ILayout CurrentLayout { get; private set; }
 
+        public bool TilesXYLocked { get; set; }
+
+        public bool TileHFWLocked { get; set; }
+
+        public bool TotalHFWLocked { get; set; }
+
         public void SwitchToLayout(ILayout layout)
         {
             CurrentLayout = layout;

@@ -5,5 +5,14 @@ namespace Maps.Host
 {
     public class LicenseService : ILicenseService
     {
+        public ILicense GetLicense(LicenseOptionName option)
+        {
+            return new License();
+        }
+
+        private class License : ILicense
+        {
+            public bool IsActivated => false;
+        }
     }
 }

@@ -7,15 +7,23 @@ namespace Maps.Host
     public class MessageBox : IMessageBoxDialogViewModel
     {
         private readonly Func<Result> show;
+        private readonly Func<bool> tickNotAgain;
 
-        public MessageBox(Func<Result> show)
+        public MessageBox(Func<Result> show, Func<bool> tickNotAgain)
         {
             this.show = show;
+            this.tickNotAgain = tickNotAgain;
         }
+
+        public bool IsNotAgainVisible { get; set; }
+
+        public bool IsNotAgainChecked { get; private set; }
 
         public Result ShowDialog()
         {
-            return show();
+            var result = show();
+            IsNotAgainChecked = IsNotAgainVisible && tickNotAgain();
+            return result;
         }
     }
 }

@@ -1,9 +1,11 @@
 // Stand-in for the host program: its record of the loaded plug-in.
-using Maps.Plugins.Interfaces.Services.PluginDescriptors;
+using System;
+using Maps.Plugins.Interfaces;
 
 namespace Maps.Host
 {
     public class PluginDescriptor : IPluginDescriptor
     {
+        public Guid PluginGuid { get; set; }
     }
 }

@@ -20,5 +20,10 @@ namespace Maps.Host
         }
 
         public event EventHandler CurrentLayerChanged;
+
+        public void SelectLayer(ILayer layer)
+        {
+            CurrentLayer = layer;
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Maps.Host
 
         public bool IsTileLayerZStack(ITileLayer tileLayer)
         {
-            return tileLayer is TileLayer layer && layer.Planes > 1;
+            return tileLayer is TileLayer layer && layer.PlaneInfos.Count > 1;
         }
     }
 }

@@ -16,6 +16,10 @@ namespace Rendario.Types
         /// <summary>The dwell time in seconds.</summary>
         public double RawValue => seconds;
 
+        public static Dwell operator +(Dwell first, Dwell second) => new Dwell(first.seconds + second.seconds, TimeUnit.Seconds);
+
+        public static Dwell operator -(Dwell first, Dwell second) => new Dwell(first.seconds - second.seconds, TimeUnit.Seconds);
+
         public static bool operator <(Dwell first, Dwell second) => first.seconds < second.seconds;
 
         public static bool operator >(Dwell first, Dwell second) => first.seconds > second.seconds;
@@ -33,6 +37,8 @@ namespace Rendario.Types
         {
             return (seconds / Factor(TimeUnit.MicroSeconds)).ToString(format, CultureInfo.InvariantCulture);
         }
+
+        public override string ToString() => ToString("0.####") + " µs";
 
         private static double Factor(TimeUnit unit)
         {

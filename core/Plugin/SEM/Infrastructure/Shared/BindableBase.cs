@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace Plugin.SEM.Infrastructure.Shared
@@ -21,7 +22,7 @@ namespace Plugin.SEM.Infrastructure.Shared
             {
                 return value;
             }
-            var type = GetType().GetProperty(propertyName)?.PropertyType;
+            var type = GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.PropertyType;
             return type != null && type.IsValueType ? Activator.CreateInstance(type) : null;
         }
 

@@ -4,5 +4,8 @@ namespace Plugin.SEM.Interfaces.Enums
     {
         SEM,
         SBFI,
+        Xt,
+        Acquire,
+        Interpolation,
     }
 }

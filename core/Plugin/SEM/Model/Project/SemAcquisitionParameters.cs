@@ -1,25 +1,89 @@
+using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 using Rendario.Types;
 
 namespace Plugin.SEM.Model.Project
 {
-    public class SemAcquisitionParameters : ISemAcquisitionParameters
+    /// <summary>
+    /// How a tile set is acquired. Each change raises PropertyChanged with the property's name; a change inside
+    /// VsAcquisitionParameters raises "VsAcquisitionParameters." and the inner name, and a change of what the
+    /// data's size depends on also raises "DataSizeParameterChanged".
+    /// </summary>
+    public class SemAcquisitionParameters : BindableBase, ISemAcquisitionParameters
     {
+        /// <summary>Names of the tile layer's and the reduced area's properties that the tile-set pages compare the
+        /// names of model changes with.</summary>
+        public const string TileLayer = nameof(TileLayer), Permissions = nameof(Permissions), Rows = nameof(Rows),
+            Columns = nameof(Columns), Tiles = nameof(Tiles), Location = nameof(Location), IsUsed = nameof(IsUsed);
+
+        /// <summary>Names of the energy levels' and the processing's properties, likewise.</summary>
+        public const string NumberOfEnergyLevels = nameof(NumberOfEnergyLevels), UsedEnergyPositions = nameof(UsedEnergyPositions),
+            NumberOfFramesString = nameof(NumberOfFramesString), ReferenceNumberOfFrames = nameof(ReferenceNumberOfFrames),
+            ProcessAfterAcquisition = nameof(ProcessAfterAcquisition), Deconvolution = nameof(Deconvolution),
+            AutofunctionsDefinitions = nameof(AutofunctionsDefinitions);
+
         public SemAcquisitionParameters(BeamType beamType)
         {
             BeamType = beamType;
+            Hfw = new Length(100, LinearUnit.Micrometers);
+            DwellTime = new Dwell(1, TimeUnit.MicroSeconds);
+            ScanResolution = new ScanResolution(768, 512);
+            LineIntegration = 1;
+            VsAcquisitionParameters.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(VsAcquisitionParameters) + "." + e.PropertyName);
         }
 
-        public BeamType BeamType { get; }
+        public BeamType BeamType { get => Get<BeamType>(); set => Set(value); }
 
-        public Length Hfw { get; set; } = new Length(100, LinearUnit.Micrometers);
+        public AcquisitionType AcquisitionType { get => Get<AcquisitionType>(); set => Set(value); }
 
-        public Dwell DwellTime { get; set; } = new Dwell(1, TimeUnit.MicroSeconds);
+        public Length Hfw { get => Get<Length>(); set => Set(value); }
 
-        public ScanResolution ScanResolution { get; set; } = new ScanResolution(768, 512);
+        public Dwell DwellTime
+        {
+            get => Get<Dwell>();
+            set
+            {
+                if (Set(value))
+                {
+                    OnPropertyChanged("DataSizeParameterChanged");
+                }
+            }
+        }
+
+        public ScanResolution ScanResolution
+        {
+            get => Get<ScanResolution>();
+            set
+            {
+                if (Set(value))
+                {
+                    OnPropertyChanged("DataSizeParameterChanged");
+                }
+            }
+        }
+
+        public uint LineIntegration { get => Get<uint>(); set => Set(value); }
+
+        public JobType CurrentJobType { get => Get<JobType>(); set => Set(value); }
+
+        /// <summary>Whether the tile set was made by the host rather than by this plug-in's user.</summary>
+        public bool IsMapsTileset { get => Get<bool>(); set => Set(value); }
+
+        public bool IsSelectedForAcquisition { get => Get<bool>(); set => Set(value); }
+
+        public bool IsFocusStackEnabled { get => Get<bool>(); set => Set(value); }
+
+        public FocusSettings FocusSettings { get; } = new FocusSettings();
 
         public ISemMeaSettingsCheckable MeaSettings { get; } = new SemMeaSettings();
+
+        public IReducedAreaParameters ReducedAreaParameters { get; } = new ReducedAreaParameters();
+
+        public IProcessingParameters ProcessingParameters { get; } = new ProcessingParameters();
+
+        public IVsAcquisitionParameters VsAcquisitionParameters { get; } = new VsAcquisitionParameters();
     }
 }

@@ -1,7 +1,9 @@
-// Stand-in for the host's common library: conversions between the maker's quantity types.
+// Stand-in for the host's common library: conversions between the maker's quantity types. The host's tile layers
+// keep their lengths and positions in the base library's types, so those convert to themselves.
 using Rendario.Types;
 using BaseAngle = Rendario.Applications.Perseus.Base.Types.Angle;
 using BaseLength = Rendario.Applications.Perseus.Base.Types.Length;
+using BasePosition = Rendario.Applications.Perseus.Base.Types.Position;
 
 namespace Maps.Common.Extensions
 {
@@ -12,6 +14,21 @@ namespace Maps.Common.Extensions
             return new BaseLength(length.GetValue(LinearUnit.Meters));
         }
 
+        public static BaseLength ToBaseType(this BaseLength length)
+        {
+            return length;
+        }
+
+        public static BasePosition ToBaseType(this BasePosition position)
+        {
+            return position;
+        }
+
+        public static BaseLength ToPluginType(this BaseLength length)
+        {
+            return length;
+        }
+
         public static BaseAngle ToBaseType(this Angle angle)
         {
             return new BaseAngle(angle.GetValue(AngleUnit.Degrees));
@@ -20,6 +37,17 @@ namespace Maps.Common.Extensions
         public static Length ToRendarioType(this BaseLength length)
         {
             return new Length(length.Meters, LinearUnit.Meters);
+        }
+
+        /// <summary>A fraction as a percentage: 0.15 gives 15 %.</summary>
+        public static Percentage ToRendarioType(this double fraction)
+        {
+            return new Percentage(fraction * 100);
+        }
+
+        public static PointLength ToPointLength(this BasePosition position)
+        {
+            return new PointLength(position.X?.ToRendarioType(), position.Y?.ToRendarioType());
         }
     }
 }

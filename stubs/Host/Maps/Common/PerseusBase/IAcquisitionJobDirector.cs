@@ -12,5 +12,10 @@ namespace Maps.Common.PerseusBase
         bool CanQueueJob(object jobParameters);
 
         void PreemptJob(object jobParameters);
+
+        /// <summary>The running or queued job of type T that acquires the layer and passes the filter, or null.</summary>
+        T GetJobFromLayer<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class;
+
+        bool IsLayerInJob<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class;
     }
 }

@@ -3,5 +3,6 @@ namespace Maps.Licensing.Interfaces
 {
     public interface ILicenseService
     {
+        ILicense GetLicense(LicenseOptionName option);
     }
 }

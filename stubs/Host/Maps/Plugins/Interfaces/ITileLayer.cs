@@ -1,7 +1,60 @@
-// Stand-in for the host's plug-in SDK: a layer of tiles, possibly stacked in planes.
+// Stand-in for the host's plug-in SDK: a layer of tiles in rows and columns, possibly stacked in planes.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Maps.Plugins.DataTypes;
+using Rendario.Applications.Perseus.Base.Types;
+
 namespace Maps.Plugins.Interfaces
 {
-    public interface ITileLayer : ILayer
+    public interface ITileLayer : ILayer, INotifyPropertyChanged
     {
+        /// <summary>The plug-in whose parameters the layer carries.</summary>
+        Guid PluginGuid { get; }
+
+        string DisplayName { get; set; }
+
+        uint Rows { get; set; }
+
+        uint Columns { get; set; }
+
+        Length TileHfw { get; set; }
+
+        /// <summary>The share of a tile that overlaps its neighbour, as a fraction: 0.1 for 10 %.</summary>
+        double HorizontalOverlap { get; set; }
+
+        double VerticalOverlap { get; set; }
+
+        int TilePixelWidth { get; }
+
+        int TilePixelHeight { get; }
+
+        void SetScanResolution(int width, int height);
+
+        /// <summary>The bits of a pixel: 8 or 16 of grey. TileLayerExtensions gives it as a pixel format.</summary>
+        int BitsPerPixel { get; set; }
+
+        bool HasAcquiredTiles { get; }
+
+        bool AllTilesAreAcquired { get; }
+
+        bool SuspendTileUpdates { get; set; }
+
+        void ResizeWithMask(uint columns, uint rows);
+
+        void TryRefreshGridMask();
+
+        LayerPermission Permissions { get; }
+
+        IEnumerable<ITile> Tiles { get; }
+
+        int CountAcquiredTiles();
+
+        /// <summary>The indices of the layer's focal planes.</summary>
+        IList<int> PlaneInfos { get; }
+
+        TimeSpan? ElapsedAcquisitionTime { get; }
+
+        Position Origin { get; set; }
     }
 }

@@ -7,17 +7,34 @@ namespace Maps.Plugins.ViewModels
     public class MapsCommand : IMapsCommand
     {
         private readonly Action<object> execute;
-        private readonly Func<bool> canExecute;
+        private readonly Func<object, bool> canExecute;
 
-        public MapsCommand(Action<object> execute, string name = null) : this(execute, null, name)
+        public MapsCommand(Action<object> execute, string name = null) : this(execute, (Func<object, bool>)null, name)
         {
         }
 
-        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name = null)
+        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name = null) : this(execute, _ => canExecute == null || canExecute(), name)
+        {
+        }
+
+        public MapsCommand(Action<object> execute, Func<object, bool> canExecute, string name = null)
         {
             this.execute = execute;
             this.canExecute = canExecute;
             Name = name;
+        }
+
+        /// <summary>The last flag is an option of the host's views; the stand-in has none and ignores it.</summary>
+        public MapsCommand(Action<object> execute, string name, bool runsWhenLocked) : this(execute, name)
+        {
+        }
+
+        public MapsCommand(Action<object> execute, Func<bool> canExecute, string name, bool runsWhenLocked) : this(execute, canExecute, name)
+        {
+        }
+
+        public MapsCommand(Action<object> execute, Func<object, bool> canExecute, string name, bool runsWhenLocked) : this(execute, canExecute, name)
+        {
         }
 
         public string Name { get; }
@@ -26,7 +43,7 @@ namespace Maps.Plugins.ViewModels
 
         public bool CanExecute(object parameter)
         {
-            return canExecute == null || canExecute();
+            return canExecute == null || canExecute(parameter);
         }
 
         public void Execute(object parameter)

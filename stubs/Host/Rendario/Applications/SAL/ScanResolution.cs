@@ -9,6 +9,9 @@ namespace Rendario.Applications.SAL
             Height = height;
         }
 
+        /// <summary>No resolution: the project's default applies.</summary>
+        public static ScanResolution NULL { get; } = new ScanResolution(0, 0);
+
         public int Width { get; }
 
         public int Height { get; }

@@ -7,5 +7,7 @@ namespace Rendario.Common.Metadata
         Ion,
         NavCam,
         External,
+        Sem,
+        MultiBeam,
     }
 }

@@ -8,5 +8,8 @@ namespace Maps.Plugins.Interfaces.Services
         IProjectInfo CurrentProject { get; }
 
         event EventHandler CurrentProjectChanged;
+
+        /// <summary>The free bytes on the drive of the open project.</summary>
+        long GetAvailableDiskSpace();
     }
 }

@@ -8,5 +8,13 @@ namespace Maps.Plugins.Interfaces.Services
         ILayout VolumeScopeLayout { get; }
 
         void SwitchToLayout(ILayout layout);
+
+        /// <summary>Which of the grid's dimensions stays as it is when another changes: the tile count, the tile's
+        /// field width or the grid's total field width.</summary>
+        bool TilesXYLocked { get; set; }
+
+        bool TileHFWLocked { get; set; }
+
+        bool TotalHFWLocked { get; set; }
     }
 }

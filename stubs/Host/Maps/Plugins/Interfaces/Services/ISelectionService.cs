@@ -8,5 +8,7 @@ namespace Maps.Plugins.Interfaces.Services
         ILayer CurrentLayer { get; }
 
         event EventHandler CurrentLayerChanged;
+
+        void SelectLayer(ILayer layer);
     }
 }

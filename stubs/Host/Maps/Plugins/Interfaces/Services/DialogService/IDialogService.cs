@@ -9,6 +9,8 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
 
         Result ShowMessage(string caption, string message, ButtonPreset buttons = ButtonPreset.Ok, DialogIcon icon = DialogIcon.Information);
 
+        IWaitingDialog ShowWaitingDialog(string message, string title);
+
         Result ShowMessage(string titleKey, ButtonPreset buttons, DialogIcon icon, string messageKey, params object[] args);
     }
 }

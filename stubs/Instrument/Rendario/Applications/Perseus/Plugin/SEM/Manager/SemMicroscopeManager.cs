@@ -2,7 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Maps.Common.Extensions;
+using Maps.Common.Services;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Services.Layers.DataCache;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.EventArgs;
+using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
@@ -45,6 +51,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public event EventHandler IsConnectedChanged;
 
         public bool IsVolumeScope { get; set; }
+
+        public string MicroscopeModel { get; set; } = "Simulated SEM";
+
+        public event EventHandler AvailableAxesChanged;
+
+        public event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Length>> HfwLimitsChanged;
+
+        public event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Length>> WorkingDistanceLimitsChanged;
+
+        public event EventHandler<LimitsChangeEventArgs<Rendario.Common.Quantities.Time>> DwellTimeLimitsChanged;
+
+        public event EventHandler<LimitsChangeEventArgs<int>> LineIntegrationLimitsChanged;
+
+        public event EventHandler<LimitsChangeEventArgs<int>> ScanInterlacingLimitsChanged;
 
         public bool NavCamAvailable => true;
 
@@ -101,6 +121,104 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             Beam(beamType).ScanRotationDegrees = degrees;
         }
 
+        public Limits<Rendario.Common.Quantities.Length> GetHfwLimits(BeamType beamType)
+        {
+            return Beam(beamType).HfwLimits;
+        }
+
+        /// <summary>A new field-width range for the beam, as after a change of its working distance.</summary>
+        public void SetHfwLimits(BeamType beamType, double minMeters, double maxMeters)
+        {
+            var limits = Beam(beamType).HfwLimits = new Limits<Rendario.Common.Quantities.Length>(new Rendario.Common.Quantities.Length(minMeters), new Rendario.Common.Quantities.Length(maxMeters));
+            HfwLimitsChanged?.Invoke(this, new LimitsChangeEventArgs<Rendario.Common.Quantities.Length>(beamType, limits));
+        }
+
+        public Limits<Rendario.Common.Quantities.Length> GetWorkingDistanceLimits(BeamType beamType)
+        {
+            Beam(beamType);
+            return new Limits<Rendario.Common.Quantities.Length>(new Rendario.Common.Quantities.Length(1e-3), new Rendario.Common.Quantities.Length(50e-3));
+        }
+
+        public Limits<Rendario.Common.Quantities.Time> GetDwellTimeLimits(BeamType beamType)
+        {
+            return Beam(beamType).DwellLimits;
+        }
+
+        public void SetDwellTimeLimits(BeamType beamType, double minSeconds, double maxSeconds)
+        {
+            var limits = Beam(beamType).DwellLimits = new Limits<Rendario.Common.Quantities.Time>(new Rendario.Common.Quantities.Time(minSeconds), new Rendario.Common.Quantities.Time(maxSeconds));
+            DwellTimeLimitsChanged?.Invoke(this, new LimitsChangeEventArgs<Rendario.Common.Quantities.Time>(beamType, limits));
+        }
+
+        /// <summary>The scan generator's dwell steps within the beam's limits: 100 ns, 300 ns, 1 µs, 3 µs and so on.</summary>
+        public IEnumerable<Rendario.Common.Quantities.Time> GetDwellTimeList(BeamType beamType)
+        {
+            var limits = Beam(beamType).DwellLimits;
+            for (var decade = 1e-7; decade <= limits.Max.Seconds; decade *= 10)
+            {
+                foreach (var step in new[] { decade, 3 * decade })
+                {
+                    if (step >= limits.Min.Seconds && step <= limits.Max.Seconds)
+                    {
+                        yield return new Rendario.Common.Quantities.Time(step);
+                    }
+                }
+            }
+        }
+
+        public bool IsLineIntegrationSupported(BeamType beamType)
+        {
+            return true;
+        }
+
+        public Limits<int> GetLineIntegrationLimits(BeamType beamType)
+        {
+            return new Limits<int>(1, 255);
+        }
+
+        public bool IsScanInterlacingSupported(BeamType beamType)
+        {
+            return beamType == BeamType.Electron;
+        }
+
+        public Limits<int> GetScanInterlacingLimits(BeamType beamType)
+        {
+            return new Limits<int>(1, 8);
+        }
+
+        /// <summary>Takes the tile set's beam, field width, dwell and resolution.</summary>
+        public void ApplyTileSetDefinition(object sender, ITileLayer tileLayer)
+        {
+            var parameters = Parameters(tileLayer);
+            CurrentBeamType = parameters.BeamType;
+            var beam = Beam(parameters.BeamType);
+            beam.Hfw = tileLayer.TileHfw.Meters;
+            beam.Dwell = parameters.DwellTime ?? beam.Dwell;
+            beam.ScanResolution = new ScanResolution(tileLayer.TilePixelWidth, tileLayer.TilePixelHeight);
+        }
+
+        /// <summary>Gives the tile set the current beam with its field width, dwell and resolution.</summary>
+        public void ApplyMicroscopeSettings(ITileLayer tileLayer)
+        {
+            var parameters = Parameters(tileLayer);
+            var beam = Beam(CurrentBeamType);
+            parameters.BeamType = CurrentBeamType;
+            parameters.DwellTime = beam.Dwell;
+            parameters.ScanResolution = beam.ScanResolution;
+            tileLayer.TileHfw = new Length(beam.Hfw);
+            tileLayer.SetScanResolution(beam.ScanResolution.Width, beam.ScanResolution.Height);
+        }
+
+        private SemAcquisitionParameters Parameters(ITileLayer tileLayer)
+        {
+            if (!IsConnected)
+            {
+                throw new InvalidOperationException("The microscope is not connected.");
+            }
+            return MapsServices.GetService<ILayerDataCache<SemAcquisitionParameters>>().Get(tileLayer.Guid)
+                ?? throw new ArgumentException("The tile layer has no parameters of this plug-in.");
+        }
+
         public double GetHighVoltage(BeamType beamType)
         {
             return Beam(beamType).HighVoltage;
@@ -112,10 +230,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         }
 
         /// <summary>The scan resolutions of the beam's scan generator; it makes no difference for multi-energy.</summary>
-        public IEnumerable<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false)
+        public ReadOnlyCollection<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false)
         {
             Beam(beamType);
-            return new[] { new ScanResolution(768, 512), new ScanResolution(1536, 1024), new ScanResolution(3072, 2048), new ScanResolution(4096, 4096), new ScanResolution(6144, 4096) };
+            return Array.AsReadOnly(new[] { new ScanResolution(768, 512), new ScanResolution(1536, 1024), new ScanResolution(3072, 2048), new ScanResolution(4096, 4096), new ScanResolution(6144, 4096) });
         }
 
         public double GetHfwCorrectionMultiplier(BeamType beamType)
@@ -172,7 +290,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
             public double HighVoltage { get; }
 
-            public ScanResolution ScanResolution { get; } = new ScanResolution(768, 512);
+            public ScanResolution ScanResolution { get; set; } = new ScanResolution(768, 512);
+
+            public Rendario.Types.Dwell Dwell { get; set; } = new Rendario.Types.Dwell(1, Rendario.Types.TimeUnit.MicroSeconds);
+
+            public Limits<Rendario.Common.Quantities.Length> HfwLimits { get; set; } = new Limits<Rendario.Common.Quantities.Length>(new Rendario.Common.Quantities.Length(10e-9), new Rendario.Common.Quantities.Length(2e-3));
+
+            public Limits<Rendario.Common.Quantities.Time> DwellLimits { get; set; } = new Limits<Rendario.Common.Quantities.Time>(new Rendario.Common.Quantities.Time(25e-9), new Rendario.Common.Quantities.Time(1e-3));
 
             public double HfwCorrectionMultiplier { get; set; } = 1;
 

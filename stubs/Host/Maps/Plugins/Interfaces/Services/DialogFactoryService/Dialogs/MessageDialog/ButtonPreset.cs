@@ -6,5 +6,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
         Ok,
         OK = Ok,
         YesNo,
+        CancelYes,
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the host's plug-in SDK: what the host knows of a loaded plug-in.
-namespace Maps.Plugins.Interfaces.Services.PluginDescriptors
+using System;
+
+namespace Maps.Plugins.Interfaces
 {
     public interface IPluginDescriptor
     {
+        Guid PluginGuid { get; }
     }
 }

@@ -1,0 +1,9 @@
+using System;
+
+namespace Maps.Plugin.SEM.API
+{
+    public class ExternalDiskSpaceEstimationService
+    {
+        public event EventHandler DiskSpaceEstimationChanged;
+    }
+}

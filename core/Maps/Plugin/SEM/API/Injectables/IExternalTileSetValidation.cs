@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace Maps.Plugin.SEM.API.Injectables
+{
+    public interface IExternalTileSetValidation
+    {
+        /// <summary>The scan resolutions that the tile layer may use, of those given.</summary>
+        IEnumerable<Size> FilterScanResolutionsIfNeeded(Guid tileLayerGuid, List<Size> resolutions);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Plugin.SEM.Interfaces.Enums
+{
+    public enum AcquisitionType
+    {
+        Standard,
+    }
+}

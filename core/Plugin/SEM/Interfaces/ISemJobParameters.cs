@@ -1,0 +1,13 @@
+using System;
+
+namespace Plugin.SEM.Interfaces
+{
+    public interface ISemJobParameters
+    {
+        Guid Guid { get; }
+
+        string DisplayName { get; }
+
+        event EventHandler DisplayNameChanged;
+    }
+}

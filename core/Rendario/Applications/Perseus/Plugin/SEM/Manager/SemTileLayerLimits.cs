@@ -1,0 +1,18 @@
+using Maps.Plugins.DataTypes;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
+{
+    /// <summary>
+    /// A tile layer's limits with what the microscope's beam adds: the dwell range and the frames per tile.
+    /// </summary>
+    public class SemTileLayerLimits : TileLayerLimits
+    {
+        public double DwellTimeMinSeconds { get; set; }
+
+        public double DwellTimeMaxSeconds { get; set; }
+
+        public uint NumberOfFramesMin { get; set; }
+
+        public uint NumberOfFramesMax { get; set; }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Services.Layers.DataCache;
+using Plugin.SEM.Interfaces;
+using Plugin.SEM.Model.Project;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
+{
+    /// <summary>
+    /// Times and sizes of the plug-in's tile layers, from their parameters. A tile gives one image per focal plane
+    /// with a focus stack, else one per used energy level, at least one.
+    /// </summary>
+    public class SemTileLayerManager : ISemTileLayerManager
+    {
+        /// <summary>The processing service holds each pixel as a 4-byte float.</summary>
+        private const int ProcessingBytesPerPixel = 4;
+
+        private readonly ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache;
+        private readonly ISemSettingsService settingsService;
+
+        public SemTileLayerManager(ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemSettingsService settingsService)
+        {
+            this.tileLayerDataCache = tileLayerDataCache;
+            this.settingsService = settingsService;
+        }
+
+        public bool DisplayCriticalAcquisitionTimeWarning
+        {
+            get => settingsService.Settings.Acquisition.DisplayCriticalAcquisitionTimeWarning;
+            set => settingsService.Settings.Acquisition.DisplayCriticalAcquisitionTimeWarning = value;
+        }
+
+        /// <summary>A tile that takes longer is critical; with none set in the settings, no tile is.</summary>
+        public TimeSpan CriticalTileAcquisitionTime
+        {
+            get
+            {
+                var critical = settingsService.Settings.Acquisition.CriticalTileAcquisitionTime;
+                return critical > TimeSpan.Zero ? critical : TimeSpan.MaxValue;
+            }
+        }
+
+        /// <summary>Pixels times dwell times line integration times the frames of the reference energy level.</summary>
+        public TimeSpan EstimateSingleTileAcquisitionTime(ITileLayer tileLayer)
+        {
+            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            if (parameters?.DwellTime == null)
+            {
+                return TimeSpan.Zero;
+            }
+            var frames = parameters.MeaSettings.UseNumberOfFrames ? parameters.MeaSettings.ReferenceNumberOfFrames : 1;
+            var seconds = (double)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * parameters.DwellTime.RawValue
+                * Math.Max(1u, parameters.LineIntegration) * frames;
+            return TimeSpan.FromSeconds(seconds);
+        }
+
+        public Task<DataSize> EstimateDataSizeAsync(ITileLayer tileLayer, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            var imageBytes = (long)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * (tileLayer.BitsPerPixel / 8) * ImagesPerTile(tileLayer);
+            return Task.FromResult(new DataSize(tileLayer.Tiles.Count() * imageBytes, tileLayer.CountAcquiredTiles() * imageBytes));
+        }
+
+        /// <summary>None unless the tile set is processed after it is acquired.</summary>
+        public long ComputeSpaceNeededForProcessingService(ITileLayer tileLayer)
+        {
+            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            if (parameters == null || !parameters.ProcessingParameters.ProcessAfterAcquisition)
+            {
+                return 0;
+            }
+            return tileLayer.Tiles.Count() * (long)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * ProcessingBytesPerPixel * ImagesPerTile(tileLayer);
+        }
+
+        private int ImagesPerTile(ITileLayer tileLayer)
+        {
+            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            if (parameters == null)
+            {
+                return 1;
+            }
+            return parameters.IsFocusStackEnabled ? parameters.FocusSettings.FocusStackingData.NumberOfPlanes : Math.Max(1, parameters.MeaSettings.NumberOfUsedEnergyLevels);
+        }
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using Maps.Common.Extensions;
+using Maps.Licensing.Interfaces;
+using Maps.Plugins.DataTypes;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services;
+using Maps.Plugins.Services.Layers.DataCache;
+using Maps.Plugins.ViewModels;
+using Plugin.SEM.Interfaces;
+using Plugin.SEM.Model.Project;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
+{
+    /// <summary>
+    /// Base of the pages that edit the selected tile set. It works out the layer's limits for its beam from the
+    /// microscope (none while the microscope is offline or lacks the beam; a change reaches OnModelChanged as
+    /// "TileLayerLimits") and whether the tile set's acquisition parameters may be edited.
+    /// </summary>
+    public abstract class TilesetBase : SelectionBase
+    {
+        /// <summary>The most tiles a tile set may have.</summary>
+        public const uint TilesMax = 10000;
+
+        protected readonly ILayerLockService layerLockService;
+        protected readonly ITileLayerManager tileLayerManager;
+
+        protected TilesetBase(ISelectionService selectionService, ILayersManagerService layersManagerService,
+            ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ILayerLockService layerLockService,
+            IServiceLocator serviceFactory, ITileLayerManager tileLayerManager, ISemMicroscopeManager microscopeManager,
+            IDispatcherService dispatcherService)
+            : base(selectionService, layersManagerService, tileLayerDataCache, microscopeManager, dispatcherService)
+        {
+            this.layerLockService = layerLockService;
+            this.tileLayerManager = tileLayerManager;
+            LicenseService = serviceFactory.GetService<ILicenseService>();
+            if (microscopeManager != null)
+            {
+                microscopeManager.IsConnectedChanged += MicroscopeManager_IsConnectedChanged;
+                microscopeManager.HfwLimitsChanged += MicroscopeManager_LimitsChanged;
+                microscopeManager.DwellTimeLimitsChanged += MicroscopeManager_LimitsChanged;
+            }
+            TileLayerLimits = Limits();
+        }
+
+        protected ILicenseService LicenseService { get; }
+
+        public TileLayerLimits TileLayerLimits { get; private set; }
+
+        public LayerPermission Permissions => TileLayer?.Permissions ?? LayerPermission.None;
+
+        public bool CanEditAcquisitionParameters
+        {
+            get => Get<bool>();
+            private set => Set(value);
+        }
+
+        protected void CheckTileLayerLimitsExistence()
+        {
+            if (TileLayerLimits == null)
+            {
+                throw new ValidationException("This value cannot be validated while the microscope is not connected.");
+            }
+        }
+
+        protected override void OnModelChanged(string propertyName)
+        {
+            base.OnModelChanged(propertyName);
+            if (propertyName == nameof(SemAcquisitionParameters.BeamType))
+            {
+                UpdateLimits();
+            }
+        }
+
+        /// <summary>
+        /// A tile set's parameters may be edited while it is writable, unlocked and has no acquired tile.
+        /// </summary>
+        protected override void UpdateState()
+        {
+            base.UpdateState();
+            CanEditAcquisitionParameters = TileLayer != null && Permissions.HasFlag(LayerPermission.PermissionToEdit)
+                && !layerLockService[TileLayer.Guid].IsLocked && !TileLayer.HasAcquiredTiles;
+        }
+
+        private protected override void OnSelectionChanged()
+        {
+            TileLayerLimits = Limits();
+        }
+
+        private void MicroscopeManager_IsConnectedChanged(object sender, EventArgs e)
+        {
+            dispatcherService.BeginInvoke(UpdateLimits);
+        }
+
+        private void MicroscopeManager_LimitsChanged<T>(object sender, global::Plugin.SEM.Interfaces.EventArgs.LimitsChangeEventArgs<T> e)
+        {
+            if (SemAcquisitionParameters?.BeamType == e.BeamType)
+            {
+                dispatcherService.BeginInvoke(UpdateLimits);
+            }
+        }
+
+        private void UpdateLimits()
+        {
+            TileLayerLimits = Limits();
+            OnPropertyChanged(nameof(TileLayerLimits));
+            OnModelChanged(nameof(TileLayerLimits));
+        }
+
+        private TileLayerLimits Limits()
+        {
+            var beamType = SemAcquisitionParameters?.BeamType;
+            if (beamType == null || microscopeManager == null || !microscopeManager.IsConnected || !microscopeManager.AvailableBeams.Contains(beamType.Value))
+            {
+                return null;
+            }
+            var hfw = microscopeManager.GetHfwLimits(beamType.Value);
+            var dwell = microscopeManager.Acquisition.GetDwellTimeLimits(beamType.Value);
+            return new SemTileLayerLimits
+            {
+                RowsMin = 1,
+                RowsMax = TilesMax,
+                ColumnsMin = 1,
+                ColumnsMax = TilesMax,
+                TilesMax = TilesMax,
+                TileHfwMin = hfw.Min.ToRendarioType().ToBaseType(),
+                TileHfwMax = hfw.Max.ToRendarioType().ToBaseType(),
+                DwellTimeMinSeconds = dwell.Min.Seconds,
+                DwellTimeMaxSeconds = dwell.Max.Seconds,
+                NumberOfFramesMin = 1,
+                NumberOfFramesMax = 256,
+            };
+        }
+
+        protected override void OnDispose(bool disposing)
+        {
+            if (disposing && microscopeManager != null)
+            {
+                microscopeManager.IsConnectedChanged -= MicroscopeManager_IsConnectedChanged;
+                microscopeManager.HfwLimitsChanged -= MicroscopeManager_LimitsChanged;
+                microscopeManager.DwellTimeLimitsChanged -= MicroscopeManager_LimitsChanged;
+            }
+            base.OnDispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the host program: an annotation layer as the caller places it.
+using System;
+using Maps.Plugins.Interfaces;
+using Rendario.Applications.Perseus.Base.Types;
+
+namespace Maps.Host
+{
+    public class AnnotationLayer : IAnnotationLayer
+    {
+        public Guid Guid { get; } = Guid.NewGuid();
+
+        public bool Visible { get; set; } = true;
+
+        public Position Origin { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host's plug-in SDK: the tile-set templates of the application.
+using System.Collections.Generic;
+
+namespace Maps.Plugins.Interfaces.Services
+{
+    public interface ITileSetTemplatesService
+    {
+        IList<ITileSetTemplate> Templates { get; }
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for the host's plug-in SDK: a named command whose action runs on a worker thread, one run at a time.
+using System;
+using System.Threading.Tasks;
+using Maps.Plugins.Interfaces;
+
+namespace Maps.Plugins.ViewModels
+{
+    public class MapsAsyncCommand : IMapsAsyncCommand
+    {
+        private readonly Action<object> execute;
+        private readonly Func<bool> canExecute;
+        private volatile bool isExecuting;
+
+        /// <summary>The last flag is an option of the host's views; the stand-in has none and ignores it.</summary>
+        public MapsAsyncCommand(Action<object> execute, Func<bool> canExecute, string name, bool runsWhenLocked)
+        {
+            this.execute = execute;
+            this.canExecute = canExecute;
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public bool IsExecuting => isExecuting;
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter)
+        {
+            return !isExecuting && canExecute();
+        }
+
+        public async void Execute(object parameter)
+        {
+            isExecuting = true;
+            RaiseCanExecuteChanged();
+            try
+            {
+                await Task.Run(() => execute(parameter));
+            }
+            finally
+            {
+                isExecuting = false;
+                RaiseCanExecuteChanged();
+            }
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
