@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Maps.Plugins.ViewModels;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSettings;
@@ -198,7 +197,7 @@ namespace Tests
             Assert.True(sink.Mail.Wait(10000));
             Assert.Contains("Subject: Test email", sink.Mail.Result);
             Assert.Contains("All recipients: one@example.com, two@example.com", sink.Mail.Result);
-            Assert.True(WaitFor(() => page.SendTestMailCommand.CanExecute(null)));
+            Assert.True(Started.WaitFor(() => page.SendTestMailCommand.CanExecute(null)));
             Assert.Empty(started.Host.Dialogs.Shown);
         }
 
@@ -213,9 +212,9 @@ namespace Tests
 
             page.RecipientAddresses = "one@example.com";
             page.SendTestMailCommand.Execute(null);
-            Assert.True(WaitFor(() => started.Host.Dialogs.Shown.Count == 2));
+            Assert.True(Started.WaitFor(() => started.Host.Dialogs.Shown.Count == 2));
             Assert.Equal("Cannot send the test email.", started.Host.Dialogs.Shown[1].Text);
-            Assert.True(WaitFor(() => page.SendTestMailCommand.CanExecute(null)));
+            Assert.True(Started.WaitFor(() => page.SendTestMailCommand.CanExecute(null)));
         }
 
         [Fact]
@@ -298,15 +297,6 @@ namespace Tests
             page.SendEmailNotifications = true;
             page.RecipientAddresses = recipients;
             return page;
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (var waited = 0; waited < 10000 && !condition(); waited += 50)
-            {
-                Thread.Sleep(50);
-            }
-            return condition();
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
 using Maps.Host;
+using Maps.Plugins.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Xunit;
@@ -14,8 +16,12 @@ namespace Tests
     /// </summary>
     public class Started
     {
-        public Started()
+        public Started(params ITileSetTemplate[] templates)
         {
+            foreach (var template in templates)
+            {
+                Host.Templates.Templates.Add(template);
+            }
             Plugin.Initialize(Host);
         }
 
@@ -32,6 +38,15 @@ namespace Tests
             var project = new Project("Sample", folder);
             Host.Application.CurrentProject = project;
             return project;
+        }
+
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (var waited = 0; waited < 10000 && !condition(); waited += 50)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
         }
     }
 }
