@@ -83,3 +83,24 @@ namespace Plugin.SEM.Datastructures.EventArgs
     {
     }
 }
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.Interfaces
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.Constants
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

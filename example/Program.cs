@@ -1,5 +1,7 @@
 // The host's part: creates the host stand-in, loads and starts the plug-in, and prints what it exposes.
 using System;
+using System.IO;
+using System.Reflection;
 using System.Linq;
 using Maps.Host;
 using Maps.Plugins.Interfaces;
@@ -22,7 +24,14 @@ namespace Example
 
             foreach (var place in typeof(SemPlugin).GetProperties().Where(p => p.PropertyType.Namespace.Contains(".ViewModels")))
             {
-                Print(place.Name, place.GetValue(plugin));
+                try
+                {
+                    Print(place.Name, place.GetValue(plugin));
+                }
+                catch (TargetInvocationException e) when (e.InnerException is FileNotFoundException || e.InnerException is TypeLoadException)
+                {
+                    Console.WriteLine(place.Name + ": needs WPF");
+                }
             }
             foreach (var template in plugin.TileSetTemplates)
             {

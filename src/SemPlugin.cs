@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Maps.Common.PerseusBase;
@@ -6,6 +7,7 @@ using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.PluginDescriptors;
+using Maps.Licensing.Interfaces;
 using Maps.Plugins.Services.Layers.DataCache;
 using Maps.Plugins.ViewModels.Interfaces;
 using Plugin.SEM.Interfaces;
@@ -14,6 +16,7 @@ using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet;
+using Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM
 {
@@ -44,6 +47,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         /// <summary>The editors of the host's tile-set templates, one a template.</summary>
         public IReadOnlyList<SemTileSetTemplateViewModel> TileSetTemplates { get; private set; }
 
+        /// <summary>The focus options of the selected tile set.</summary>
+        public FocusOptionsViewModel FocusOptions { get; private set; }
+
+        /// <summary>
+        /// The advanced panels of the selected tile set, with its quad settings. Made on first use: its acquisition
+        /// panel and the quad settings need WPF.
+        /// </summary>
+        public AdvancedAcquisitionSettingsViewModel AdvancedAcquisitionSettings => advancedAcquisitionSettings ??= createAdvancedAcquisitionSettings();
+
+        private AdvancedAcquisitionSettingsViewModel advancedAcquisitionSettings;
+        private Func<AdvancedAcquisitionSettingsViewModel> createAdvancedAcquisitionSettings;
         private ISemProjectHelper projectHelper;
 
         /// <summary>The host shows a job's tile sets in the list that this makes for the job.</summary>
@@ -68,7 +82,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             var tileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService);
             TileLayerList = new SemTileLayerListService();
             projectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService(),
-                new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
+                new JobAcquisitionSelectionService(layersManager, tileLayerDataCache), jobDirector);
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,
@@ -78,10 +92,19 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
                 SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, projectHelper, services.GetService<IDialogService>(), jobDirector,
                     services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), new ProcessingManagerService()),
             };
-            TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, services.GetService<ILayerLockService>(), Microscope,
+            var layerLocks = services.GetService<ILayerLockService>();
+            TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
                 tileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(layersManager), projectHelper, dispatcher);
             TileSetTemplates = templatesService.Templates
                 .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, projectHelper)).ToList();
+            FocusOptions = new FocusOptionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
+                services.GetService<IViewerObjectsService>(), services.GetService<IDialogService>(), dispatcher);
+            createAdvancedAcquisitionSettings = () => new AdvancedAcquisitionSettingsViewModel(selection, layersManager, Microscope, tileLayerManager,
+                tileLayerDataCache, services, layerLocks, SettingsService, services.GetService<ILicenseService>(), dispatcher, projectHelper)
+            {
+                QuadSettingsViewModel = new QuadSettingsViewModel(selection, layersManager, Microscope, tileLayerDataCache, tileLayerManager,
+                    services, layerLocks, dispatcher, parametersSynchronizer),
+            };
             SettingsPages = new ISettings[]
             {
                 new MicroscopeSettingsViewModel(Microscope, SettingsService, services),

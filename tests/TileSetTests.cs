@@ -200,7 +200,7 @@ namespace Tests
             var layer = SelectTileSet(2, 2);
             layer.Tiles[0].Acquired = true;
             layer.Tiles[1].Queued = true;
-            Parameters(layer).MeaSettings.NumberOfUsedEnergyLevels = 2;
+            Parameters(layer).MeaSettings.NumberOfEnergyLevels = 2;
             Parameters(layer).ProcessingParameters.ProcessAfterAcquisition = true;
             started.Host.Selection.SelectLayer(layer);
             Assert.Equal(1, Page.TilesAcquired);

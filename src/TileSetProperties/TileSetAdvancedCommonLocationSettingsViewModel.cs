@@ -253,7 +253,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 							// This is the fallback when the range holds neither a whole nor a
 							// one-decimal percentage, which happens on wide tiles where one pixel
 							// is far smaller than 0.1 percent.
-							wholeOverlapValue = Math.Round(100 * value.Value / TileLayer.TilePixelWidth, 2);
+							wholeOverlapValue = Math.Round(100.0 * value.Value / TileLayer.TilePixelWidth, 2);
 						}
 
 						newOverlap = new Percentage(wholeOverlapValue);
@@ -309,7 +309,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 						}
 						else
 						{
-							wholeOverlapValue = Math.Round(100 * value.Value / TileLayer.TilePixelHeight, 2);
+							wholeOverlapValue = Math.Round(100.0 * value.Value / TileLayer.TilePixelHeight, 2);
 						}
 
 						newOverlap = new Percentage(wholeOverlapValue);

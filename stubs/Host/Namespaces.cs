@@ -48,3 +48,24 @@ namespace Common.SAL.Microscope
     {
     }
 }
+
+namespace Maps.Plugins.Services
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Services.LayerProperties
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Constants
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

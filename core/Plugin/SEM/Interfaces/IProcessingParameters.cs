@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Plugin.SEM.Datastructures;
 
 namespace Plugin.SEM.Interfaces
 {
@@ -8,5 +9,8 @@ namespace Plugin.SEM.Interfaces
     public interface IProcessingParameters : INotifyPropertyChanged
     {
         bool ProcessAfterAcquisition { get; set; }
+
+        /// <summary>The acquired planes, by plane index.</summary>
+        ValueNotifyingConcurrentDictionary<int, ISemPlaneInfo> PlaneInfos { get; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using AutoFunctionLibrarySem.Interfaces.Structures;
 
 namespace Plugin.SEM.Interfaces
 {
@@ -11,5 +12,8 @@ namespace Plugin.SEM.Interfaces
         bool IsUsed { get; set; }
 
         Guid ReducedAreaGuid { get; set; }
+
+        /// <summary>The part of each tile's frame that is acquired.</summary>
+        IReducedAreaLocation Location { get; set; }
     }
 }

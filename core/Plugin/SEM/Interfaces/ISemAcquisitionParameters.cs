@@ -1,10 +1,11 @@
+using System.ComponentModel;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 using Rendario.Types;
 
 namespace Plugin.SEM.Interfaces
 {
-    public interface ISemAcquisitionParameters
+    public interface ISemAcquisitionParameters : INotifyPropertyChanged
     {
         BeamType BeamType { get; }
 

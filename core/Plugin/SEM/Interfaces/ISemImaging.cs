@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Maps.Plugins.DataTypes;
+using Plugin.SEM.Interfaces.Enums;
+using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 using Rendario.Imaging;
 
@@ -13,5 +17,14 @@ namespace Plugin.SEM.Interfaces
         bool ProperStateForNavCam();
 
         void GrabNavCamImage(int display);
+
+        /// <summary>The detectors that the quad may acquire with, with the beam.</summary>
+        IEnumerable<Detector> GetAvailableDetectors(BeamType beamType, JobType jobType, int quadIndex);
+
+        /// <summary>The detector that the quad's display shows the beam with, or null.</summary>
+        Detector GetDetectorSettings(BeamType beamType, int quadIndex);
+
+        /// <summary>Whether lines of that many pixels (X) may be interlaced at that dwell, in seconds.</summary>
+        bool CanApplyScanInterlacing(Pair<int> size, double dwellTime);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Plugin.SEM.Interfaces
@@ -9,7 +10,26 @@ namespace Plugin.SEM.Interfaces
     {
         int ReferenceNumberOfFrames { get; set; }
 
-        int NumberOfUsedEnergyLevels { get; set; }
+        int NumberOfEnergyLevels { get; set; }
+
+        /// <summary>The index of the level whose settings the others follow; -1 for none.</summary>
+        int ReferenceEnergyIndex { get; set; }
+
+        ISemMeaEnergyLevel ReferenceEnergyLevel { get; }
+
+        IList<ISemMeaEnergyLevel> EnergyLevels { get; }
+
+        IEnumerable<ISemMeaEnergyLevel> UsedEnergyLevels { get; }
+
+        int NumberOfUsedEnergyLevels { get; }
+
+        /// <summary>Whether the tile set keeps levels of its own rather than another tile set's.</summary>
+        bool IsCustom { get; }
+
+        bool SomeOpticalSettingHasValues();
+
+        /// <summary>Gives every level the current, in amperes.</summary>
+        void PropagateBeamCurrentToEnergyStack(double beamCurrent);
 
         /// <summary>The frames of each used energy level, separated by commas: "1, 2, 4".</summary>
         string NumberOfFramesString { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Maps.Plugins.Interfaces;
 using Plugin.SEM.Interfaces.EventArgs;
@@ -11,7 +12,7 @@ namespace Plugin.SEM.Interfaces
     /// <summary>
     /// The microscope as the plug-in drives it: connection, beams, the current beam's field and the parts below.
     /// </summary>
-    public interface ISemMicroscopeManager
+    public interface ISemMicroscopeManager : IMicroscopeManager
     {
         bool IsConnected { get; }
 
@@ -37,6 +38,31 @@ namespace Plugin.SEM.Interfaces
 
         Limits<Rendario.Common.Quantities.Length> GetHfwLimits(BeamType beamType);
 
+        Rendario.Types.Length GetWorkingDistance(BeamType beamType);
+
+        /// <summary>The beam's acceleration voltage, in volts.</summary>
+        double GetBeamHighVoltage(BeamType beamType);
+
+        /// <summary>The voltages, in volts, that the beam may be set to now.</summary>
+        IList<double> GetCurrentlyAvailableVoltages(BeamType beamType);
+
+        /// <summary>The beam's current, in amperes.</summary>
+        double GetBeamCurrent(BeamType beamType);
+
+        /// <summary>The currents, in amperes, that the beam offers at that voltage.</summary>
+        IList<double> GetAvailableCurrents(BeamType beamType, Rendario.Common.Quantities.Voltage voltage);
+
+        /// <summary>The currents, in amperes, that the beam offers at its voltage now.</summary>
+        IList<double> GetCurrentlyAvailableCurrents(BeamType beamType);
+
+        IBeamModeDescription GetCurrentElectronBeamMode();
+
+        IBeamModes GetAvailableElectronBeamModes();
+
+        bool IsElectronBeamModeAvailable(BeamMode beamMode);
+
+        event EventHandler AvailableElectronBeamModesChanged;
+
         Limits<Rendario.Common.Quantities.Length> GetWorkingDistanceLimits(BeamType beamType);
 
         /// <summary>Sets the microscope up as the tile set acquires: its beam, field width, dwell and resolution.</summary>
@@ -50,8 +76,6 @@ namespace Plugin.SEM.Interfaces
         event EventHandler CurrentBeamTypeChanged;
 
         ReadOnlyCollection<BeamType> AvailableBeams { get; }
-
-        Position CurrentStagePosition { get; }
 
         Length Hfw { get; }
 

@@ -25,5 +25,8 @@ namespace Plugin.SEM.Interfaces
         event EventHandler<EventArgs<string>> SemProjectSettingsChanged;
 
         IJobAcquisitionSelectionService JobAcquisitionSelectionService { get; }
+
+        /// <summary>Whether the host's job director runs a job.</summary>
+        bool IsSomeJobRunning { get; }
     }
 }

@@ -25,6 +25,12 @@ namespace Plugin.SEM.Interfaces
 
         Position MechanicalToStage(Position mechanical);
 
+        /// <summary>The stage's position in stage coordinates, read as the parameters say.</summary>
+        Position GetCurrentStagePosition(SemPositionParameters parameters);
+
+        /// <summary>The lowest and highest position of each axis, in stage coordinates.</summary>
+        Rendario.Applications.SAL.Limits<Position> TravelLimits { get; }
+
         event EventHandler<SamplePlaneChangedEventArgs> SamplePlaneChanged;
 
         event EventHandler<EventArgs<bool>> CanRestoreSamplePlaneChanged;

@@ -1,5 +1,6 @@
 // Stand-in for the host program: an annotation layer as the caller places it.
 using System;
+using Maps.Plugins.DataTypes;
 using Maps.Plugins.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
 
@@ -12,5 +13,9 @@ namespace Maps.Host
         public bool Visible { get; set; } = true;
 
         public Position Origin { get; set; }
+
+        public LayerPermission Permissions { get; set; } = LayerPermission.All;
+
+        public LayerPixelFormat PixelFormat { get; set; } = new LayerPixelFormat(8);
     }
 }

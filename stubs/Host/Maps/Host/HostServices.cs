@@ -41,6 +41,7 @@ namespace Maps.Host
             Add<IGridDetectionService>(GridDetection);
             Add<IJobControlTimeEstimationContainerService>(JobTimeEstimation);
             Add<ITileSetTemplatesService>(Templates);
+            Add<IViewerObjectsService>(ViewerObjects);
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
             MapsServices.Locator = this;
@@ -77,6 +78,8 @@ namespace Maps.Host
         public JobTimeEstimation JobTimeEstimation { get; } = new JobTimeEstimation();
 
         public TileSetTemplates Templates { get; } = new TileSetTemplates();
+
+        public ViewerObjects ViewerObjects { get; } = new ViewerObjects();
 
         /// <summary>The data that plug-ins keep with the layers, by layer guid; each ILayerDataCache&lt;T&gt; reads it.</summary>
         public ConcurrentDictionary<Guid, object> LayerData { get; } = new ConcurrentDictionary<Guid, object>();

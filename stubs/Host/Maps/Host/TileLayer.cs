@@ -13,11 +13,14 @@ namespace Maps.Host
     public class TileLayer : ITileLayer
     {
         private uint columns = 1;
+        private Angle scanRotation;
+        private TileAcquisitionOrder tileAcquisitionOrder;
+        private int referenceChannelIndex;
         private string displayName = "Tile Set";
         private Length tileHfw = new Length(100e-6);
         private double horizontalOverlap = 0.1;
         private double verticalOverlap = 0.1;
-        private int bitsPerPixel = 8;
+        private LayerPixelFormat pixelFormat = new LayerPixelFormat(8);
         private LayerPermission permissions = LayerPermission.All;
         private Position origin = new Position(new Length(0), new Length(0), null, null, null, null);
 
@@ -59,7 +62,7 @@ namespace Maps.Host
             Raise(nameof(TilePixelHeight));
         }
 
-        public int BitsPerPixel { get => bitsPerPixel; set => Change(ref bitsPerPixel, value); }
+        public LayerPixelFormat PixelFormat { get => pixelFormat; set => Change(ref pixelFormat, value); }
 
         public bool HasAcquiredTiles => Tiles.Any(t => t.Acquired);
 
@@ -104,6 +107,14 @@ namespace Maps.Host
         public TimeSpan? ElapsedAcquisitionTime { get; set; }
 
         public Position Origin { get => origin; set => Change(ref origin, value); }
+
+        public Angle ScanRotation { get => scanRotation; set => Change(ref scanRotation, value); }
+
+        public TileAcquisitionOrder TileAcquisitionOrder { get => tileAcquisitionOrder; set => Change(ref tileAcquisitionOrder, value); }
+
+        public int ReferenceChannelIndex { get => referenceChannelIndex; set => Change(ref referenceChannelIndex, value); }
+
+        public int NumberOfChannels { get; set; } = 1;
 
         private void Change<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {

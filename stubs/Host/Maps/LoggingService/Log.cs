@@ -10,9 +10,9 @@ namespace Maps.LoggingService
             Write("ERROR", source, message + (method == null ? "" : " in " + method) + ": " + exception);
         }
 
-        public static void Trace(object source, string message)
+        public static void Trace(object source, string message, string method = null)
         {
-            Write("TRACE", source, message);
+            Write("TRACE", source, message + (method == null ? "" : " in " + method));
         }
 
         private static void Write(string level, object source, string message)

@@ -1,4 +1,6 @@
 // Replacement for the maker's types library: an angle with its unit.
+using System.Globalization;
+
 namespace Rendario.Types
 {
     public class Angle
@@ -14,5 +16,12 @@ namespace Rendario.Types
         {
             return degrees;
         }
+
+        public static bool operator <(Angle first, Angle second) => first.degrees < second.degrees;
+
+        public static bool operator >(Angle first, Angle second) => first.degrees > second.degrees;
+
+        /// <summary>In degrees, in the given number format.</summary>
+        public string ToString(string format) => degrees.ToString(format, CultureInfo.InvariantCulture) + "°";
     }
 }

@@ -13,6 +13,14 @@ namespace Rendario.Types
             seconds = value * Factor(unit);
         }
 
+        public Dwell(TimeSpan time) : this(time.TotalSeconds, TimeUnit.Seconds)
+        {
+        }
+
+        public static Dwell Zero { get; } = new Dwell(0, TimeUnit.Seconds);
+
+        public TimeSpan GetTimeSpan() => TimeSpan.FromSeconds(seconds);
+
         /// <summary>The dwell time in seconds.</summary>
         public double RawValue => seconds;
 

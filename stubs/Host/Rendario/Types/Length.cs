@@ -19,6 +19,9 @@ namespace Rendario.Types
             return meters / Factor(unit);
         }
 
+        /// <summary>The length in meters.</summary>
+        public static explicit operator double(Length length) => length.meters;
+
         public static Length operator *(Length length, double factor) => new Length(length.meters * factor, LinearUnit.Meters);
 
         public static Length operator *(double factor, Length length) => length * factor;

@@ -13,6 +13,9 @@ namespace Rendario.Types
         /// <summary>The share in percent: 15 for 15 %.</summary>
         public double RawValue { get; }
 
+        /// <summary>The share as a fraction: 0.15 for 15 %.</summary>
+        public double ToDouble() => RawValue / 100;
+
         public static bool operator ==(Percentage first, Percentage second) => ReferenceEquals(first, null) ? ReferenceEquals(second, null) : first.Equals(second);
 
         public static bool operator !=(Percentage first, Percentage second) => !(first == second);

@@ -3,5 +3,8 @@ namespace Plugin.SEM.Interfaces.Enums
     public enum AcquisitionType
     {
         Standard,
+        Frame,
+        NPASS,
+        ProperlyCalibrated,
     }
 }

@@ -7,5 +7,12 @@ namespace Plugin.SEM.Interfaces.Enums
         Xt,
         Acquire,
         Interpolation,
+        Standard,
+        Image,
+        Acquisition,
+        MapsTileSet,
+        MapsSnapshot,
+        Refinement,
+        VsAcquisition,
     }
 }

@@ -1,5 +1,6 @@
 using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;
+using Rendario.Applications.SAL;
 
 namespace Plugin.SEM.Model.Project
 {
@@ -13,5 +14,7 @@ namespace Plugin.SEM.Model.Project
         public int QuadIndex { get; }
 
         public bool Enabled { get => Get<bool>(); set => Set(value); }
+
+        public Detector Detector { get => Get<Detector>(); set => Set(value); }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
@@ -12,7 +13,7 @@ namespace Plugin.SEM.Model.Project
     /// VsAcquisitionParameters raises "VsAcquisitionParameters." and the inner name, and a change of what the
     /// data's size depends on also raises "DataSizeParameterChanged".
     /// </summary>
-    public class SemAcquisitionParameters : BindableBase, ISemAcquisitionParameters
+    public class SemAcquisitionParameters : BindableBase, ISemAcquisitionParameters, ISemAcquisitionParametersNoExtDep
     {
         /// <summary>Names of the tile layer's and the reduced area's properties that the tile-set pages compare the
         /// names of model changes with.</summary>
@@ -22,8 +23,7 @@ namespace Plugin.SEM.Model.Project
         /// <summary>Names of the energy levels' and the processing's properties, likewise.</summary>
         public const string NumberOfEnergyLevels = nameof(NumberOfEnergyLevels), UsedEnergyPositions = nameof(UsedEnergyPositions),
             NumberOfFramesString = nameof(NumberOfFramesString), ReferenceNumberOfFrames = nameof(ReferenceNumberOfFrames),
-            ProcessAfterAcquisition = nameof(ProcessAfterAcquisition), Deconvolution = nameof(Deconvolution),
-            AutofunctionsDefinitions = nameof(AutofunctionsDefinitions);
+            ProcessAfterAcquisition = nameof(ProcessAfterAcquisition), Deconvolution = nameof(Deconvolution);
 
         public SemAcquisitionParameters(BeamType beamType)
         {
@@ -32,6 +32,8 @@ namespace Plugin.SEM.Model.Project
             DwellTime = new Dwell(1, TimeUnit.MicroSeconds);
             ScanResolution = new ScanResolution(768, 512);
             LineIntegration = 1;
+            ScanInterlacing = 1;
+            VsAcquisitionParameters = new VsAcquisitionParameters(this);
             VsAcquisitionParameters.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(VsAcquisitionParameters) + "." + e.PropertyName);
         }
 
@@ -67,6 +69,8 @@ namespace Plugin.SEM.Model.Project
 
         public uint LineIntegration { get => Get<uint>(); set => Set(value); }
 
+        public uint ScanInterlacing { get => Get<uint>(); set => Set(value); }
+
         public JobType CurrentJobType { get => Get<JobType>(); set => Set(value); }
 
         /// <summary>Whether the tile set was made by the host rather than by this plug-in's user.</summary>
@@ -74,9 +78,11 @@ namespace Plugin.SEM.Model.Project
 
         public bool IsSelectedForAcquisition { get => Get<bool>(); set => Set(value); }
 
-        public bool IsFocusStackEnabled { get => Get<bool>(); set => Set(value); }
+        public bool IsFocusStackEnabled => FocusSettings.FocusStackingData.IsFocusStackEnabled;
 
         public FocusSettings FocusSettings { get; } = new FocusSettings();
+
+        public IList<IAutofunctionDefinition> AutofunctionsDefinitions { get; } = new List<IAutofunctionDefinition>();
 
         public ISemMeaSettingsCheckable MeaSettings { get; } = new SemMeaSettings();
 
@@ -84,6 +90,8 @@ namespace Plugin.SEM.Model.Project
 
         public IProcessingParameters ProcessingParameters { get; } = new ProcessingParameters();
 
-        public IVsAcquisitionParameters VsAcquisitionParameters { get; } = new VsAcquisitionParameters();
+        public IVsAcquisitionParameters VsAcquisitionParameters { get; }
+
+        public IEarlyTerminationParameters EarlyTerminationParameters { get; } = new EarlyTerminationParameters();
     }
 }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;
+using Rendario.Applications.SAL;
+using Rendario.Common.Metadata;
 
 namespace Plugin.SEM.Model.Project
 {
@@ -10,15 +12,39 @@ namespace Plugin.SEM.Model.Project
     /// </summary>
     public class VsAcquisitionParameters : BindableBase, IVsAcquisitionParameters
     {
-        public VsAcquisitionParameters()
+        private readonly SemAcquisitionParameters owner;
+
+        public VsAcquisitionParameters(SemAcquisitionParameters owner)
         {
+            this.owner = owner;
             Quads = Enumerable.Range(1, 4).Select(index => (IQuadDefinition)new QuadDefinition(index) { Enabled = index == 1 }).ToList();
             foreach (var quad in Quads)
             {
                 quad.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(Quads));
             }
+            ReferenceQuad = Quads[0];
+            AcquireEveryNthCut = 1;
+            LongTermDriftCorrection = new DoublePair();
         }
 
         public IList<IQuadDefinition> Quads { get; }
+
+        public IQuadDefinition ReferenceQuad { get => Get<IQuadDefinition>(); set => Set(value); }
+
+        public BeamType BeamType => owner.BeamType;
+
+        public bool UseCustomBeamCurrent { get => Get<bool>(); set => Set(value); }
+
+        public bool UseBeamMode { get => Get<bool>(); set => Set(value); }
+
+        public BeamMode? BeamMode { get => Get<BeamMode?>(); set => Set(value); }
+
+        public bool DriftCorrected { get => Get<bool>(); set => Set(value); }
+
+        public int AcquireEveryNthCut { get => Get<int>(); set => Set(value); }
+
+        public DoublePair LongTermDriftCorrection { get => Get<DoublePair>(); set => Set(value); }
+
+        public IList<DoublePair> LastCorrections { get; } = new List<DoublePair>();
     }
 }

@@ -45,6 +45,39 @@ namespace Maps.Common.Extensions
             return new Percentage(fraction * 100);
         }
 
+        public static BasePosition ToPluginType(this BasePosition position)
+        {
+            return position;
+        }
+
+        public static BaseAngle ToPluginType(this Angle angle)
+        {
+            return angle.ToBaseType();
+        }
+
+        public static Angle ToRendarioType(this BaseAngle angle)
+        {
+            return new Angle(angle.Degrees, AngleUnit.Degrees);
+        }
+
+        public static Maps.Plugins.DataTypes.LayerPermission SetFlag(this Maps.Plugins.DataTypes.LayerPermission permissions, params Maps.Plugins.DataTypes.LayerPermission[] flags)
+        {
+            foreach (var flag in flags)
+            {
+                permissions |= flag;
+            }
+            return permissions;
+        }
+
+        public static Maps.Plugins.DataTypes.LayerPermission UnsetFlag(this Maps.Plugins.DataTypes.LayerPermission permissions, params Maps.Plugins.DataTypes.LayerPermission[] flags)
+        {
+            foreach (var flag in flags)
+            {
+                permissions &= ~flag;
+            }
+            return permissions;
+        }
+
         public static PointLength ToPointLength(this BasePosition position)
         {
             return new PointLength(position.X?.ToRendarioType(), position.Y?.ToRendarioType());

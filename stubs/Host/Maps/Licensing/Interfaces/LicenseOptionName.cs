@@ -6,5 +6,6 @@ namespace Maps.Licensing.Interfaces
         AutomatedAcquisitions,
         FastScan,
         TileGridManagement,
+        ExtensibilityAccessLevel,
     }
 }

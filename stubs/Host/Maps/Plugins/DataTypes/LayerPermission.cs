@@ -12,6 +12,10 @@ namespace Maps.Plugins.DataTypes
         Dimension = 4,
         CanRename = 8,
         Visible = 16,
-        All = PermissionToEdit | Write | Dimension | CanRename | Visible,
+        Metadata = 32,
+        Move = 64,
+        EditRotation = 128,
+        Editable = 256,
+        All = PermissionToEdit | Write | Dimension | CanRename | Visible | Metadata | Move | EditRotation | Editable,
     }
 }

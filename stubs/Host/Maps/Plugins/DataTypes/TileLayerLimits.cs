@@ -18,5 +18,27 @@ namespace Maps.Plugins.DataTypes
         public Length TileHfwMin { get; set; }
 
         public Length TileHfwMax { get; set; }
+
+        /// <summary>The range of the grid's origin on each stage axis.</summary>
+        public Length OriginMin { get; set; }
+
+        public Length OriginMax { get; set; }
+
+        public Length OriginZMin { get; set; }
+
+        public Length OriginZMax { get; set; }
+
+        public Angle OriginRMin { get; set; }
+
+        public Angle OriginRMax { get; set; }
+
+        public Angle OriginTiltMin { get; set; }
+
+        public Angle OriginTiltMax { get; set; }
+
+        /// <summary>The range of the tiles' overlap, as fractions.</summary>
+        public double OverlapMin { get; set; }
+
+        public double OverlapMax { get; set; }
     }
 }

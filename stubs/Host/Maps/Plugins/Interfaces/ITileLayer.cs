@@ -31,9 +31,6 @@ namespace Maps.Plugins.Interfaces
 
         void SetScanResolution(int width, int height);
 
-        /// <summary>The bits of a pixel: 8 or 16 of grey. TileLayerExtensions gives it as a pixel format.</summary>
-        int BitsPerPixel { get; set; }
-
         bool HasAcquiredTiles { get; }
 
         bool AllTilesAreAcquired { get; }
@@ -44,8 +41,6 @@ namespace Maps.Plugins.Interfaces
 
         void TryRefreshGridMask();
 
-        LayerPermission Permissions { get; }
-
         IEnumerable<ITile> Tiles { get; }
 
         int CountAcquiredTiles();
@@ -55,6 +50,14 @@ namespace Maps.Plugins.Interfaces
 
         TimeSpan? ElapsedAcquisitionTime { get; }
 
-        Position Origin { get; set; }
+        Angle ScanRotation { get; set; }
+
+        TileAcquisitionOrder TileAcquisitionOrder { get; set; }
+
+        /// <summary>The channel (0 to 3) that the tiles are stitched by.</summary>
+        int ReferenceChannelIndex { get; set; }
+
+        /// <summary>The images that each tile has, one a detector channel.</summary>
+        int NumberOfChannels { get; set; }
     }
 }

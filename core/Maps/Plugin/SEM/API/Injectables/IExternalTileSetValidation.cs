@@ -8,5 +8,8 @@ namespace Maps.Plugin.SEM.API.Injectables
     {
         /// <summary>The scan resolutions that the tile layer may use, of those given.</summary>
         IEnumerable<Size> FilterScanResolutionsIfNeeded(Guid tileLayerGuid, List<Size> resolutions);
+
+        /// <summary>Whether the tile layer must be acquired in 16 bits, and why.</summary>
+        bool Is16BitAcquisitionForced(Guid tileLayerGuid, out string reason);
     }
 }

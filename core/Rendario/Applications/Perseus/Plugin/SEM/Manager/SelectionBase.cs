@@ -56,6 +56,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
         }
 
+        protected virtual void OnMicroscopeIsConnected(bool isConnected)
+        {
+        }
+
         /// <summary>
         /// Hands the changes of the part of the parameters under that name to OnModelChanged, by their own names.
         /// </summary>
@@ -98,6 +102,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             {
                 MicroscopeIsConnected = microscopeManager.IsConnected;
                 OnPropertyChanged(nameof(MicroscopeIsConnected));
+                OnMicroscopeIsConnected(MicroscopeIsConnected);
                 UpdateState();
             });
         }

@@ -1,4 +1,8 @@
+using System;
+using System.Linq;
 using Maps.Common.PerseusBase;
+using Maps.Plugins.Interfaces;
+using Plugin.SEM.Model.Project;
 using Maps.Plugins.Interfaces.Services;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
@@ -14,6 +18,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public SemParametersSynchronizer(ILayersManagerService layersManager)
         {
             this.layersManager = layersManager;
+        }
+
+        public void RefreshChannels(ITileLayer tileLayer, SemAcquisitionParameters parameters)
+        {
+            if (tileLayer != null && parameters != null)
+            {
+                tileLayer.NumberOfChannels = Math.Max(1, parameters.VsAcquisitionParameters.Quads.Count(quad => quad.Enabled));
+            }
         }
 
         public FovRectangle SendSnapshotToMaps(string imagePath, BeamType beamType, Position position, Length hfw, Angle? rotation, double? highVoltage)

@@ -1,4 +1,5 @@
 using System;
+using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces.Services;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
@@ -8,8 +9,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 {
     public class SemProjectHelper : ISemProjectHelper
     {
-        public SemProjectHelper(IApplicationService applicationService, IJobTypeService jobTypeService, ISemSettingsService semSettingsService, IMailService mailService, IJobAcquisitionSelectionService jobAcquisitionSelectionService)
+        private readonly IJobDirector jobDirector;
+
+        public SemProjectHelper(IApplicationService applicationService, IJobTypeService jobTypeService, ISemSettingsService semSettingsService, IMailService mailService, IJobAcquisitionSelectionService jobAcquisitionSelectionService, IJobDirector jobDirector)
         {
+            this.jobDirector = jobDirector;
             JobAcquisitionSelectionService = jobAcquisitionSelectionService;
             applicationService.CurrentProjectChanged += (sender, e) => OpenSettings(applicationService.CurrentProject != null);
             OpenSettings(applicationService.CurrentProject != null);
@@ -32,6 +36,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public event EventHandler<EventArgs<string>> SemProjectSettingsChanged;
 
         public IJobAcquisitionSelectionService JobAcquisitionSelectionService { get; }
+
+        public bool IsSomeJobRunning => jobDirector.State != JobState.Idle;
 
         /// <summary>Each project opened starts with its own settings.</summary>
         private void OpenSettings(bool projectOpen)

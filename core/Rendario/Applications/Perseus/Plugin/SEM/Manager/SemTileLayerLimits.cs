@@ -14,5 +14,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public uint NumberOfFramesMin { get; set; }
 
         public uint NumberOfFramesMax { get; set; }
+
+        public bool LineIntegrationSupported { get; set; }
+
+        public uint LineIntegrationMin { get; set; }
+
+        public uint LineIntegrationMax { get; set; }
+
+        public bool ScanInterlacingSupported { get; set; }
+
+        public uint ScanInterlacingMin { get; set; }
+
+        public uint ScanInterlacingMax { get; set; }
     }
 }

@@ -60,7 +60,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public Task<DataSize> EstimateDataSizeAsync(ITileLayer tileLayer, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var imageBytes = (long)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * (tileLayer.BitsPerPixel / 8) * ImagesPerTile(tileLayer);
+            var imageBytes = (long)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * (tileLayer.PixelFormat.BitsPerPixel / 8) * ImagesPerTile(tileLayer);
             return Task.FromResult(new DataSize(tileLayer.Tiles.Count() * imageBytes, tileLayer.CountAcquiredTiles() * imageBytes));
         }
 

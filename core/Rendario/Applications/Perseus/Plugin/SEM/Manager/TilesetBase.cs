@@ -48,6 +48,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public LayerPermission Permissions => TileLayer?.Permissions ?? LayerPermission.None;
 
+        /// <summary>Whether a tile set is selected and unlocked.</summary>
+        public bool EditingAvailable
+        {
+            get => Get<bool>();
+            private set => Set(value);
+        }
+
         public bool CanEditAcquisitionParameters
         {
             get => Get<bool>();
@@ -77,8 +84,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         protected override void UpdateState()
         {
             base.UpdateState();
-            CanEditAcquisitionParameters = TileLayer != null && Permissions.HasFlag(LayerPermission.PermissionToEdit)
-                && !layerLockService[TileLayer.Guid].IsLocked && !TileLayer.HasAcquiredTiles;
+            EditingAvailable = TileLayer != null && !layerLockService[TileLayer.Guid].IsLocked;
+            CanEditAcquisitionParameters = EditingAvailable && Permissions.HasFlag(LayerPermission.PermissionToEdit) && !TileLayer.HasAcquiredTiles;
         }
 
         private protected override void OnSelectionChanged()
@@ -115,6 +122,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             }
             var hfw = microscopeManager.GetHfwLimits(beamType.Value);
             var dwell = microscopeManager.Acquisition.GetDwellTimeLimits(beamType.Value);
+            var acquisition = microscopeManager.Acquisition;
+            var lineIntegration = acquisition.IsLineIntegrationSupported(beamType.Value) ? acquisition.GetLineIntegrationLimits(beamType.Value) : null;
+            var scanInterlacing = acquisition.IsScanInterlacingSupported(beamType.Value) ? acquisition.GetScanInterlacingLimits(beamType.Value) : null;
+            var travel = microscopeManager.Stage.TravelLimits;
             return new SemTileLayerLimits
             {
                 RowsMin = 1,
@@ -128,6 +139,22 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 DwellTimeMaxSeconds = dwell.Max.Seconds,
                 NumberOfFramesMin = 1,
                 NumberOfFramesMax = 256,
+                LineIntegrationSupported = lineIntegration != null,
+                LineIntegrationMin = (uint)(lineIntegration?.Min ?? 1),
+                LineIntegrationMax = (uint)(lineIntegration?.Max ?? 1),
+                ScanInterlacingSupported = scanInterlacing != null,
+                ScanInterlacingMin = (uint)(scanInterlacing?.Min ?? 1),
+                ScanInterlacingMax = (uint)(scanInterlacing?.Max ?? 1),
+                OriginMin = travel.Min.X.Value,
+                OriginMax = travel.Max.X.Value,
+                OriginZMin = travel.Min.Z.Value,
+                OriginZMax = travel.Max.Z.Value,
+                OriginRMin = travel.Min.R.Value,
+                OriginRMax = travel.Max.R.Value,
+                OriginTiltMin = travel.Min.AT.Value,
+                OriginTiltMax = travel.Max.AT.Value,
+                OverlapMin = 0,
+                OverlapMax = 0.8,
             };
         }
 

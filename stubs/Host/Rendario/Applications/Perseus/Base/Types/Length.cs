@@ -1,4 +1,6 @@
 // Replacement for the maker's base library: a length in meters.
+using System;
+
 namespace Rendario.Applications.Perseus.Base.Types
 {
     public struct Length
@@ -8,12 +10,33 @@ namespace Rendario.Applications.Perseus.Base.Types
             Meters = meters;
         }
 
+        public Length(double value, LengthUnit unit)
+        {
+            Meters = value * Factor(unit);
+        }
+
+        public enum LengthUnit
+        {
+            Meter,
+            Millimeter,
+            Micrometer,
+            Nanometer,
+        }
+
         /// <summary>No length at all, unlike zero.</summary>
         public static Length Empty { get; } = new Length(double.NaN);
 
         public double Meters { get; }
 
+        public double Micrometers => Meters / Factor(LengthUnit.Micrometer);
+
         public static Length operator /(Length length, double divisor) => new Length(length.Meters / divisor);
+
+        public static Length operator -(Length first, Length second) => new Length(first.Meters - second.Meters);
+
+        public static bool operator <(Length first, Length second) => first.Meters < second.Meters;
+
+        public static bool operator >(Length first, Length second) => first.Meters > second.Meters;
 
         public static bool operator ==(Length first, Length second) => first.Meters.Equals(second.Meters);
 
@@ -22,5 +45,19 @@ namespace Rendario.Applications.Perseus.Base.Types
         public override bool Equals(object obj) => obj is Length other && this == other;
 
         public override int GetHashCode() => Meters.GetHashCode();
+
+        /// <summary>In µm, or empty for no length.</summary>
+        public override string ToString() => double.IsNaN(Meters) ? string.Empty : Micrometers.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " µm";
+
+        private static double Factor(LengthUnit unit)
+        {
+            switch (unit)
+            {
+                case LengthUnit.Millimeter: return 1e-3;
+                case LengthUnit.Micrometer: return 1e-6;
+                case LengthUnit.Nanometer: return 1e-9;
+                default: return 1;
+            }
+        }
     }
 }

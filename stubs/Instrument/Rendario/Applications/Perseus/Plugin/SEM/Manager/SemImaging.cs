@@ -5,6 +5,10 @@ using Maps.Common.Extensions;
 using Plugin.SEM.Interfaces;
 using Rendario.Common.Metadata;
 using Rendario.Imaging;
+using Maps.Plugins.DataTypes;
+using Plugin.SEM.Interfaces.Enums;
+using Rendario.Applications.SAL;
+using System.Collections.Generic;
 using Rendario.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
@@ -25,6 +29,33 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         }
 
         public bool ChamberVented { get; set; }
+
+        /// <summary>The longest line that may be interlaced, in seconds.</summary>
+        private const double LongestInterlacedLine = 0.1;
+
+        private readonly Dictionary<BeamType, Detector[]> detectors = new Dictionary<BeamType, Detector[]>
+        {
+            { BeamType.Electron, new[] { new Detector(DetectorType.ETD, "ETD"), new Detector(DetectorType.TLD, "TLD"), new Detector(DetectorType.HDBSDZero, "vCD") } },
+            { BeamType.Ion, new[] { new Detector(DetectorType.ICE, "ICE"), new Detector(DetectorType.ETD, "ETD") } },
+        };
+
+        /// <summary>The detector of each display: 1 to 4.</summary>
+        public Detector[] DisplayDetectors { get; } = { new Detector(DetectorType.ETD, "ETD"), new Detector(DetectorType.TLD, "TLD"), new Detector(DetectorType.ICE, "ICE"), null };
+
+        public IEnumerable<Detector> GetAvailableDetectors(BeamType beamType, JobType jobType, int quadIndex)
+        {
+            return detectors.TryGetValue(beamType, out var available) ? available : new Detector[0];
+        }
+
+        public Detector GetDetectorSettings(BeamType beamType, int quadIndex)
+        {
+            return displays[quadIndex - 1] == beamType ? DisplayDetectors[quadIndex - 1] : null;
+        }
+
+        public bool CanApplyScanInterlacing(Pair<int> size, double dwellTime)
+        {
+            return size.X * dwellTime <= LongestInterlacedLine;
+        }
 
         /// <summary>What display 1 to 4 shows: a beam's live image, the nav-cam's photo, or nothing.</summary>
         public void SetDisplay(int display, BeamType? content)
@@ -69,7 +100,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 ScanSettings = new ScanSettings { ScanRotation = navCam ? null : new Angle(microscope.ScanRotationAngle.Degrees, AngleUnit.Degrees) },
                 Optics = new OpticsSettings
                 {
-                    AccelerationVoltage = navCam ? (double?)null : microscope.GetHighVoltage(beamType),
+                    AccelerationVoltage = navCam ? (double?)null : microscope.GetBeamHighVoltage(beamType),
                     FullScanFieldOfView = new PointLength(new Length(hfw, LinearUnit.Meters), new Length(hfw * resolution.Height / resolution.Width, LinearUnit.Meters)),
                 },
             };

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Maps.Common.Extensions;
 using Maps.Common.Services;
 using Maps.Plugins.Interfaces;
@@ -65,6 +66,78 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public event EventHandler<LimitsChangeEventArgs<int>> LineIntegrationLimitsChanged;
 
         public event EventHandler<LimitsChangeEventArgs<int>> ScanInterlacingLimitsChanged;
+
+        public event EventHandler AvailableElectronBeamModesChanged;
+
+        /// <summary>The electron beam modes that the column offers now.</summary>
+        public IList<BeamMode> AvailableElectronBeamModes { get; } = new List<BeamMode> { BeamMode.Standard, BeamMode.Acceleration };
+
+        public BeamMode CurrentElectronBeamMode { get; set; } = BeamMode.Standard;
+
+        public void SetAvailableElectronBeamModes(params BeamMode[] modes)
+        {
+            AvailableElectronBeamModes.Clear();
+            foreach (var mode in modes)
+            {
+                AvailableElectronBeamModes.Add(mode);
+            }
+            AvailableElectronBeamModesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public IBeamModeDescription GetCurrentElectronBeamMode()
+        {
+            return new BeamModeDescription(CurrentElectronBeamMode.ToString(), CurrentElectronBeamMode);
+        }
+
+        public IBeamModes GetAvailableElectronBeamModes()
+        {
+            var modes = new BeamModes();
+            modes.AddRange(AvailableElectronBeamModes.Select(mode => new BeamModeDescription(mode.ToString(), mode)));
+            return modes;
+        }
+
+        public bool IsElectronBeamModeAvailable(BeamMode beamMode)
+        {
+            return AvailableElectronBeamModes.Contains(beamMode);
+        }
+
+        public Rendario.Types.Length GetWorkingDistance(BeamType beamType)
+        {
+            return new Rendario.Types.Length(Beam(beamType).WorkingDistance, Rendario.Types.LinearUnit.Meters);
+        }
+
+        public void SetWorkingDistance(BeamType beamType, double meters)
+        {
+            Beam(beamType).WorkingDistance = meters;
+        }
+
+        public IList<double> GetCurrentlyAvailableVoltages(BeamType beamType)
+        {
+            return Beam(beamType).Voltages;
+        }
+
+        public double GetBeamCurrent(BeamType beamType)
+        {
+            return Beam(beamType).Current;
+        }
+
+        public void SetBeam(BeamType beamType, double volts, double amperes)
+        {
+            Beam(beamType).HighVoltage = volts;
+            Beam(beamType).Current = amperes;
+        }
+
+        /// <summary>The beam's current steps, which scale with the voltage.</summary>
+        public IList<double> GetAvailableCurrents(BeamType beamType, Rendario.Common.Quantities.Voltage voltage)
+        {
+            var beam = Beam(beamType);
+            return beam.CurrentSteps.Select(current => current * voltage.Volts / beam.Voltages.Max()).ToList();
+        }
+
+        public IList<double> GetCurrentlyAvailableCurrents(BeamType beamType)
+        {
+            return GetAvailableCurrents(beamType, new Rendario.Common.Quantities.Voltage(Beam(beamType).HighVoltage));
+        }
 
         public bool NavCamAvailable => true;
 
@@ -219,7 +292,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 ?? throw new ArgumentException("The tile layer has no parameters of this plug-in.");
         }
 
-        public double GetHighVoltage(BeamType beamType)
+        public double GetBeamHighVoltage(BeamType beamType)
         {
             return Beam(beamType).HighVoltage;
         }
@@ -288,7 +361,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
             public double ScanRotationDegrees { get; set; }
 
-            public double HighVoltage { get; }
+            public double HighVoltage { get; set; }
+
+            public double Current { get; set; } = 100e-12;
+
+            public double WorkingDistance { get; set; } = 5e-3;
+
+            public List<double> Voltages { get; } = new List<double> { 1000, 2000, 5000, 10000, 30000 };
+
+            public List<double> CurrentSteps { get; } = new List<double> { 25e-12, 100e-12, 400e-12, 1.6e-9, 6.4e-9 };
 
             public ScanResolution ScanResolution { get; set; } = new ScanResolution(768, 512);
 

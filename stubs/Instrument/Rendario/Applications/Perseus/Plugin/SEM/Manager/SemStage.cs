@@ -62,6 +62,16 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return new Position(mechanical.X, mechanical.Y, mechanical.Z, mechanical.R, new Angle(tilt), mechanical.BT);
         }
 
+        /// <summary>The simulated stage applies no calibrated corrections.</summary>
+        public Position GetCurrentStagePosition(SemPositionParameters parameters)
+        {
+            return MechanicalToStage(CurrentMechanicalPosition);
+        }
+
+        public Rendario.Applications.SAL.Limits<Position> TravelLimits { get; } = new Rendario.Applications.SAL.Limits<Position>(
+            new Position(new Length(-55e-3), new Length(-55e-3), new Length(0), new Angle(-180), new Angle(-10), new Angle(0)),
+            new Position(new Length(55e-3), new Length(55e-3), new Length(65e-3), new Angle(180), new Angle(60), new Angle(0)));
+
         private void ChangePlane(bool isSet, Angle tilt)
         {
             IsSamplePlaneSet = isSet;

@@ -7,5 +7,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
         OK = Ok,
         YesNo,
         CancelYes,
+        OkCancel,
     }
 }

@@ -6,5 +6,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
         No,
         Yes,
         RightButton,
+        Ok,
     }
 }

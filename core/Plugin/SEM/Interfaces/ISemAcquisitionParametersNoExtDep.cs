@@ -1,0 +1,12 @@
+using Plugin.SEM.Interfaces.Enums;
+
+namespace Plugin.SEM.Interfaces
+{
+    /// <summary>
+    /// The part of a tile set's parameters that needs no outside library.
+    /// </summary>
+    public interface ISemAcquisitionParametersNoExtDep
+    {
+        JobType CurrentJobType { get; }
+    }
+}

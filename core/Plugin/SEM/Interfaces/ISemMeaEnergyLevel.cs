@@ -1,0 +1,20 @@
+using System.ComponentModel;
+using Rendario.Types;
+
+namespace Plugin.SEM.Interfaces
+{
+    /// <summary>
+    /// One energy level of a multi-energy acquisition: the beam's voltage and current and the frames it takes.
+    /// </summary>
+    public interface ISemMeaEnergyLevel : INotifyPropertyChanged
+    {
+        Volt BeamHighVoltage { get; set; }
+
+        Ampere BeamCurrent { get; set; }
+
+        int NumberOfFrames { get; set; }
+
+        /// <summary>Whether the level has optical settings of its own.</summary>
+        bool HasOpticalSettings { get; }
+    }
+}

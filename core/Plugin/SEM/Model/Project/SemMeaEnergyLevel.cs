@@ -1,0 +1,22 @@
+using Plugin.SEM.Infrastructure.Shared;
+using Plugin.SEM.Interfaces;
+using Rendario.Types;
+
+namespace Plugin.SEM.Model.Project
+{
+    public class SemMeaEnergyLevel : BindableBase, ISemMeaEnergyLevel
+    {
+        public SemMeaEnergyLevel()
+        {
+            NumberOfFrames = 1;
+        }
+
+        public Volt BeamHighVoltage { get => Get<Volt>(); set => Set(value); }
+
+        public Ampere BeamCurrent { get => Get<Ampere>(); set => Set(value); }
+
+        public int NumberOfFrames { get => Get<int>(); set => Set(value); }
+
+        public bool HasOpticalSettings { get => Get<bool>(); set => Set(value); }
+    }
+}
