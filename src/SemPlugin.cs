@@ -29,6 +29,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
 
         public SemSettingsService SettingsService { get; private set; }
 
+        public SemProjectHelper ProjectHelper { get; private set; }
+
+        public SemTileLayerManager TileLayerManager { get; private set; }
+
         /// <summary>The tile sets of the slicing job, in their order.</summary>
         public SemTileLayerListService TileLayerList { get; private set; }
 
@@ -58,12 +62,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
 
         private AdvancedAcquisitionSettingsViewModel advancedAcquisitionSettings;
         private Func<AdvancedAcquisitionSettingsViewModel> createAdvancedAcquisitionSettings;
-        private ISemProjectHelper projectHelper;
 
         /// <summary>The host shows a job's tile sets in the list that this makes for the job.</summary>
         public SemTileSetAcquistionDetailsViewModel CreateAcquisitionDetails(ISemJobParameters job)
         {
-            return new SemTileSetAcquistionDetailsViewModel(job, TileLayerList, projectHelper);
+            return new SemTileSetAcquistionDetailsViewModel(job, TileLayerList, ProjectHelper);
         }
 
         public void Initialize(IServiceLocator services)
@@ -79,9 +82,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             var dispatcher = services.GetService<IDispatcherService>();
             var tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
             var templatesService = services.GetService<ITileSetTemplatesService>();
-            var tileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService);
+            TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService);
             TileLayerList = new SemTileLayerListService();
-            projectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService(),
+            ProjectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService(),
                 new JobAcquisitionSelectionService(layersManager, tileLayerDataCache), jobDirector);
 
             PluginPanel = new PluginPanelViewModel(services);
@@ -89,28 +92,28 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
                 services.GetService<IPluginDescriptor>(), new HtmlReportManager(applicationService), new HtmlOfflineData(applicationService), parametersSynchronizer);
             Toolbar = new ToolbarViewModel(services, Microscope, navCamManager, SettingsService, selection, services.GetService<IZStackBrowserService>())
             {
-                SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, projectHelper, services.GetService<IDialogService>(), jobDirector,
+                SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, ProjectHelper, services.GetService<IDialogService>(), jobDirector,
                     services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), new ProcessingManagerService()),
             };
             var layerLocks = services.GetService<ILayerLockService>();
             TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
-                tileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(layersManager), projectHelper, dispatcher);
+                TileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(layersManager), ProjectHelper, dispatcher);
             TileSetTemplates = templatesService.Templates
-                .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, projectHelper)).ToList();
+                .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, ProjectHelper)).ToList();
             FocusOptions = new FocusOptionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
                 services.GetService<IViewerObjectsService>(), services.GetService<IDialogService>(), dispatcher);
-            createAdvancedAcquisitionSettings = () => new AdvancedAcquisitionSettingsViewModel(selection, layersManager, Microscope, tileLayerManager,
-                tileLayerDataCache, services, layerLocks, SettingsService, services.GetService<ILicenseService>(), dispatcher, projectHelper)
+            createAdvancedAcquisitionSettings = () => new AdvancedAcquisitionSettingsViewModel(selection, layersManager, Microscope, TileLayerManager,
+                tileLayerDataCache, services, layerLocks, SettingsService, services.GetService<ILicenseService>(), dispatcher, ProjectHelper)
             {
-                QuadSettingsViewModel = new QuadSettingsViewModel(selection, layersManager, Microscope, tileLayerDataCache, tileLayerManager,
+                QuadSettingsViewModel = new QuadSettingsViewModel(selection, layersManager, Microscope, tileLayerDataCache, TileLayerManager,
                     services, layerLocks, dispatcher, parametersSynchronizer),
             };
             SettingsPages = new ISettings[]
             {
                 new MicroscopeSettingsViewModel(Microscope, SettingsService, services),
                 new AdvancedSettingsViewModel(SettingsService, services.GetService<IProcessingServiceSettings>()),
-                new NotificationSettingsViewModel(SettingsService, projectHelper),
-                new AmiraSettingsViewModel(projectHelper),
+                new NotificationSettingsViewModel(SettingsService, ProjectHelper),
+                new AmiraSettingsViewModel(ProjectHelper),
                 new SemTilePreviewSettingsViewModel(Microscope, SettingsService),
             };
         }
