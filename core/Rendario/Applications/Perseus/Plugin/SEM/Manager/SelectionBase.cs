@@ -17,28 +17,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
     /// with the changed property's name; a new selection reaches it as "SemAcquisitionParameters" and "TileLayer".
     /// The constructor calls no virtual member, so derived classes may set up their fields first.
     /// </summary>
-    public abstract class SelectionBase : DisposableBinadbleBase
+    public abstract class SelectionBase : MicroscopeBase
     {
         protected readonly ISelectionService selectionService;
         protected readonly ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache;
-        protected readonly ISemMicroscopeManager microscopeManager;
-        protected readonly IDispatcherService dispatcherService;
         private readonly List<string> registeredParts = new List<string>();
 
         protected SelectionBase(ISelectionService selectionService, ILayersManagerService layersManagerService,
             ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemMicroscopeManager microscopeManager,
             IDispatcherService dispatcherService)
+            : base(microscopeManager, dispatcherService)
         {
             this.selectionService = selectionService;
             this.tileLayerDataCache = tileLayerDataCache;
-            this.microscopeManager = microscopeManager;
-            this.dispatcherService = dispatcherService;
             selectionService.CurrentLayerChanged += SelectionService_CurrentLayerChanged;
-            if (microscopeManager != null)
-            {
-                microscopeManager.IsConnectedChanged += MicroscopeManager_IsConnectedChanged;
-                MicroscopeIsConnected = microscopeManager.IsConnected;
-            }
             Attach(selectionService.CurrentLayer);
         }
 
@@ -46,17 +38,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public SemAcquisitionParameters SemAcquisitionParameters { get; private set; }
 
-        public bool MicroscopeIsConnected { get; private set; }
-
         protected virtual void OnModelChanged(string propertyName)
         {
         }
 
         protected virtual void UpdateState()
-        {
-        }
-
-        protected virtual void OnMicroscopeIsConnected(bool isConnected)
         {
         }
 
@@ -96,15 +82,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
         }
 
-        private void MicroscopeManager_IsConnectedChanged(object sender, EventArgs e)
+        protected override void OnMicroscopeIsConnected(bool isConnected)
         {
-            dispatcherService.BeginInvoke(() =>
-            {
-                MicroscopeIsConnected = microscopeManager.IsConnected;
-                OnPropertyChanged(nameof(MicroscopeIsConnected));
-                OnMicroscopeIsConnected(MicroscopeIsConnected);
-                UpdateState();
-            });
+            base.OnMicroscopeIsConnected(isConnected);
+            UpdateState();
         }
 
         private void Attach(ILayer layer)
@@ -143,10 +124,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             if (disposing)
             {
                 selectionService.CurrentLayerChanged -= SelectionService_CurrentLayerChanged;
-                if (microscopeManager != null)
-                {
-                    microscopeManager.IsConnectedChanged -= MicroscopeManager_IsConnectedChanged;
-                }
                 Detach();
             }
             base.OnDispose(disposing);
