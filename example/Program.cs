@@ -33,6 +33,7 @@ namespace Example
                     Console.WriteLine(place.Name + ": needs WPF");
                 }
             }
+            Print("Project menu", plugin.CreateProjectMenu(Guid.Empty));
             foreach (var template in plugin.TileSetTemplates)
             {
                 Print("Template " + template.TileLayer.DisplayName, template);
@@ -46,7 +47,11 @@ namespace Example
 
         private static void Print(string place, object viewModel, string indent = "")
         {
-            Console.WriteLine(indent + place + ": " + viewModel.GetType().Name);
+            Console.WriteLine(indent + place + ": " + (viewModel?.GetType().Name ?? "none yet"));
+            if (viewModel == null)
+            {
+                return;
+            }
             foreach (var property in viewModel.GetType().GetProperties().Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType)))
             {
                 var command = (IMapsCommand)property.GetValue(viewModel);

@@ -19,7 +19,6 @@ using Maps.Plugins.ViewModels;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
-using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 {
@@ -197,7 +196,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/ConstructSurfaceAreaUtils.cs"
     internal class ConstructSurfaceAreaUtils
     {
-        public static double DefaultLength(Length? x, double defaultValue)
+        public static double DefaultLength(Rendario.Applications.Perseus.Base.Types.Length? x, double defaultValue)
         {
             // A missing length counts as the given default, and a present one is returned in
             // metres.

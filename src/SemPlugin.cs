@@ -14,6 +14,7 @@ using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting;
+using Rendario.Applications.Perseus.Plugin.SEM.MEA;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet;
 using Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties;
@@ -51,6 +52,32 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         /// <summary>The editors of the host's tile-set templates, one a template.</summary>
         public IReadOnlyList<SemTileSetTemplateViewModel> TileSetTemplates { get; private set; }
 
+        public XtuiParametersSynchronizer Xtui { get; private set; }
+
+        /// <summary>Runs the serial block-face job for the host's job director.</summary>
+        public SemJobEngineAdapter JobEngine { get; private set; }
+
+        /// <summary>The slicing panel on the right, with its parts.</summary>
+        public RightPanelViewModel RightPanel { get; private set; }
+
+        /// <summary>The slicing panel's job settings. Made on first use, as they need WPF, and then given to the panel.</summary>
+        public SbfiSettingsViewModel SbfiSettings => RightPanel.VSJobSettingsViewModel ??= createSbfiSettings();
+
+        /// <summary>The z-stack browser's processing tab. Made on first use: it holds a WPF control.</summary>
+        public ProcessingStatusViewModel ProcessingStatus => processingStatus ??= createProcessingStatus();
+
+        /// <summary>The host shows a project's menu with what this makes for the project, or for the selected one.</summary>
+        public ProjectMenuViewModel CreateProjectMenu(Guid projectGuid)
+        {
+            return new ProjectMenuViewModel(projectManager, htmlReportManager, projectGuid);
+        }
+
+        private Func<SbfiSettingsViewModel> createSbfiSettings;
+        private Func<ProcessingStatusViewModel> createProcessingStatus;
+        private ProcessingStatusViewModel processingStatus;
+        private HtmlReportManager htmlReportManager;
+        private IProjectManagerService projectManager;
+
         /// <summary>The focus options of the selected tile set.</summary>
         public FocusOptionsViewModel FocusOptions { get; private set; }
 
@@ -82,14 +109,16 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             var dispatcher = services.GetService<IDispatcherService>();
             var tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
             var templatesService = services.GetService<ITileSetTemplatesService>();
-            TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService);
             TileLayerList = new SemTileLayerListService();
-            ProjectHelper = new SemProjectHelper(applicationService, new JobTypeService(), SettingsService, new MailService(),
-                new JobAcquisitionSelectionService(layersManager, tileLayerDataCache), jobDirector);
+            ProjectHelper = new SemProjectHelper(services, Microscope, new JobTypeService(), SettingsService, new MailService(),
+                new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
+            TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper);
+            Xtui = new XtuiParametersSynchronizer(ProjectHelper);
+            JobEngine = new SemJobEngineAdapter(services.GetService<IAcquisitionJobDirector>(), ProjectHelper, Microscope, Xtui);
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,
-                services.GetService<IPluginDescriptor>(), new HtmlReportManager(applicationService), new HtmlOfflineData(applicationService), parametersSynchronizer);
+                services.GetService<IPluginDescriptor>(), htmlReportManager = new HtmlReportManager(applicationService), new HtmlOfflineData(applicationService), parametersSynchronizer);
             Toolbar = new ToolbarViewModel(services, Microscope, navCamManager, SettingsService, selection, services.GetService<IZStackBrowserService>())
             {
                 SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, ProjectHelper, services.GetService<IDialogService>(), jobDirector,
@@ -108,6 +137,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
                 QuadSettingsViewModel = new QuadSettingsViewModel(selection, layersManager, Microscope, tileLayerDataCache, TileLayerManager,
                     services, layerLocks, dispatcher, parametersSynchronizer),
             };
+            RightPanel = new RightPanelViewModel(ProjectHelper, Microscope, dispatcher)
+            {
+                SbfiEnabledViewModel = new SbfiEnabledViewModel(ProjectHelper),
+                SBFIProgressViewModel = new SbfiProgressViewModel(ProjectHelper, JobEngine, Xtui, Microscope, dispatcher),
+                SlicingPlanViewModel = new SlicingPlanViewModel(selection, layersManager, tileLayerDataCache, ProjectHelper, Microscope, dispatcher),
+                MicrotomeStatusViewModel = new MicrotomeStatusViewModel(),
+            };
+            // The microtome's status is read when its view model is made, so a microscope that connects gets a new one.
+            Microscope.IsConnectedChanged += (sender, e) => RightPanel.MicrotomeStatusViewModel = new MicrotomeStatusViewModel();
+            createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, new JobTools(), tileLayerDataCache, layersManager,
+                new ReducedAreaManager(), TileLayerManager, dispatcher, JobEngine);
+            projectManager = services.GetService<IProjectManagerService>();
+            createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",
+                new ProcessingStatusService(), services.GetService<IZStackBrowserService>());
             SettingsPages = new ISettings[]
             {
                 new MicroscopeSettingsViewModel(Microscope, SettingsService, services),

@@ -1,5 +1,6 @@
 namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 {
+    using Maps.Plugins.Interfaces;
     using Maps.Plugins.Interfaces.Services;
     using Maps.Plugins.ViewModels;
     using global::Plugin.SEM.Infrastructure;

@@ -8,5 +8,11 @@ namespace Plugin.SEM.Infrastructure
         {
             return Math.Abs(first - second) <= precision;
         }
+
+        /// <summary>Whether the two agree to a millionth of the larger, as lengths in meters must.</summary>
+        public static bool DoublesAreCloseEnough2(double first, double second)
+        {
+            return Math.Abs(first - second) <= 1e-6 * Math.Max(Math.Abs(first), Math.Abs(second));
+        }
     }
 }

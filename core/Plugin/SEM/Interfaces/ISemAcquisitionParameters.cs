@@ -16,5 +16,7 @@ namespace Plugin.SEM.Interfaces
         ScanResolution ScanResolution { get; set; }
 
         ISemMeaSettingsCheckable MeaSettings { get; }
+
+        IVsAcquisitionParameters VsAcquisitionParameters { get; }
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Maps.Plugins.DataTypes;
+using Maps.Plugins.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;

@@ -14,7 +14,9 @@ namespace Plugin.SEM.Interfaces
 
         int NumberOfFrames { get; set; }
 
-        /// <summary>Whether the level has optical settings of its own.</summary>
-        bool HasOpticalSettings { get; }
+        /// <summary>How deep below the surface the level images.</summary>
+        Length Depth { get; set; }
+
+        ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics { get; }
     }
 }

@@ -35,5 +35,8 @@ namespace Plugin.SEM.Interfaces
         string NumberOfFramesString { get; set; }
 
         bool UseNumberOfFrames { get; set; }
+
+        /// <summary>The depth between the levels' optical slices, in meters.</summary>
+        double OpticalSpacing { get; set; }
     }
 }

@@ -40,6 +40,9 @@ namespace Plugin.SEM.Interfaces
 
         Rendario.Types.Length GetWorkingDistance(BeamType beamType);
 
+        /// <summary>The beam's scan rotation, in degrees.</summary>
+        double GetScanRotationDeg(BeamType beamType);
+
         /// <summary>The beam's acceleration voltage, in volts.</summary>
         double GetBeamHighVoltage(BeamType beamType);
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Base.Types;
@@ -18,8 +20,33 @@ namespace Plugin.SEM.Interfaces
 
         IMailService MailService { get; }
 
-        /// <summary>The open project's settings; null without a project.</summary>
+        /// <summary>The open project's settings; a project opened gets its own.</summary>
         SemProjectSettings SemProjectSettings { get; }
+
+        IMapsServices Maps { get; }
+
+        IProjectInfo CurrentProject { get; }
+
+        /// <summary>Whether the microscope has a microtome.</summary>
+        bool IsMicrotomeAvailable();
+
+        /// <summary>The plug-in's tile layers that the serial block-face job acquires.</summary>
+        List<ITileLayer> GetSBFITileLayers();
+
+        /// <summary>Of those, the one whose reference energy level has the highest voltage, with its parameters.</summary>
+        ITileLayer FindTilesetAndParametersWithHighestReferenceEnergy(out ISemAcquisitionParameters parameters);
+
+        /// <summary>The surface-analysis area's annotation layer with its parameters, or null.</summary>
+        IAnnotationLayer GetSurfaceAnalysisArea(out ISurfaceAnalysisAreaParameters parameters);
+
+        bool IsSurfaceAnalysisAreaDefined();
+
+        void ShowOrHideSurfaceAnalysisAreaIfExists(bool show);
+
+        ILayerGroup FindOrCreateCanvas(string name);
+
+        /// <summary>A rectangle of the sides (meters) centred on X, Y on the stage turned to rotation, its own angle theta (degrees).</summary>
+        IAnnotationLayer CreateAnnotationLayer(ILayerGroup canvas, string name, double x, double y, double rotation, double width, double height, double theta);
 
         /// <summary>Raised with the name of a project setting that changed.</summary>
         event EventHandler<EventArgs<string>> SemProjectSettingsChanged;

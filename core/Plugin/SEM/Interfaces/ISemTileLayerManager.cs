@@ -6,5 +6,11 @@ namespace Plugin.SEM.Interfaces
     {
         /// <summary>The bytes that the processing service needs for the tile layer's images.</summary>
         long ComputeSpaceNeededForProcessingService(ITileLayer tileLayer);
+
+        /// <summary>Raised when the time that some tile set takes may have changed.</summary>
+        event System.EventHandler SomeTilesetTimeEstimationChanged;
+
+        /// <summary>The time that the serial block-face job still takes to acquire its tile sets after each cut.</summary>
+        System.TimeSpan EstimateSBFITotalAcquisitionTime();
     }
 }

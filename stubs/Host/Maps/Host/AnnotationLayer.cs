@@ -12,6 +12,17 @@ namespace Maps.Host
 
         public bool Visible { get; set; } = true;
 
+        public ILayerGroup Group { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>The rectangle's sides, in meters, and its turn, in degrees.</summary>
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
+        public double Angle { get; set; }
+
         public Position Origin { get; set; }
 
         public LayerPermission Permissions { get; set; } = LayerPermission.All;

@@ -42,6 +42,7 @@ namespace Maps.Host
             Add<IJobControlTimeEstimationContainerService>(JobTimeEstimation);
             Add<ITileSetTemplatesService>(Templates);
             Add<IViewerObjectsService>(ViewerObjects);
+            Add<IProjectManagerService>(Projects);
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
             MapsServices.Locator = this;
@@ -80,6 +81,8 @@ namespace Maps.Host
         public TileSetTemplates Templates { get; } = new TileSetTemplates();
 
         public ViewerObjects ViewerObjects { get; } = new ViewerObjects();
+
+        public ProjectManager Projects { get; } = new ProjectManager();
 
         /// <summary>The data that plug-ins keep with the layers, by layer guid; each ILayerDataCache&lt;T&gt; reads it.</summary>
         public ConcurrentDictionary<Guid, object> LayerData { get; } = new ConcurrentDictionary<Guid, object>();

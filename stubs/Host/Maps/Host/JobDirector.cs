@@ -1,5 +1,6 @@
 // Stand-in for the host program: the job director; a pre-empted job runs until the caller finishes it.
 using System;
+using System.Collections.Generic;
 using Maps.Common.PerseusBase;
 using Plugin.SEM.Interfaces;
 
@@ -42,6 +43,38 @@ namespace Maps.Host
         public bool IsLayerInJob<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class
         {
             return GetJobFromLayer(layerGuid, includeRunning, includeQueued, filter) != null;
+        }
+
+        public List<object> Queue { get; } = new List<object>();
+
+        public void QueueJob(object jobParameters)
+        {
+            Queue.Add(jobParameters);
+            QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void RemoveQueuedJob(object jobParameters)
+        {
+            if (Queue.Remove(jobParameters))
+            {
+                QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void Start()
+        {
+            if (CurrentJob == null && Queue.Count > 0)
+            {
+                var job = Queue[0];
+                Queue.RemoveAt(0);
+                QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+                Run(job);
+            }
+        }
+
+        public void Stop()
+        {
+            FinishCurrentJob();
         }
 
         public void FinishCurrentJob()

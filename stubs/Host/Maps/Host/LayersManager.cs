@@ -1,27 +1,68 @@
-// Stand-in for the host program: the layers of the open project.
+// Stand-in for the host program: the layers of the open project; each one added or removed raises its event.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
+using Rendario.Applications.Perseus.Base.Types;
 
 namespace Maps.Host
 {
     public class LayersManager : ILayersManagerService
     {
+        private readonly List<ILayerGroup> groups = new List<ILayerGroup>();
+
         public List<ILayer> Layers { get; } = new List<ILayer>();
+
+        IEnumerable<ILayer> ILayersManagerService.Layers => Layers;
+
+        public event EventHandler<LayerEventArgs> LayerAdded;
+
+        public event EventHandler<LayerEventArgs> LayerRemoved;
+
+        public void Add(ILayer layer)
+        {
+            Layers.Add(layer);
+            LayerAdded?.Invoke(this, new LayerEventArgs(layer));
+        }
 
         public ILayer ImportImage(string imagePath, string name, FovRectangle fov)
         {
             var layer = new ImageLayer(imagePath, name, fov);
-            Layers.Add(layer);
+            Add(layer);
             return layer;
         }
 
         public ILayer GetLayer(Guid layerGuid)
         {
             return Layers.FirstOrDefault(layer => layer.Guid == layerGuid);
+        }
+
+        public void DeleteLayer(ILayer layer)
+        {
+            if (Layers.Remove(layer))
+            {
+                LayerRemoved?.Invoke(this, new LayerEventArgs(layer));
+            }
+        }
+
+        public ILayerGroup GetOrCreateLayerGroup(string name)
+        {
+            var group = groups.FirstOrDefault(g => g.Name == name);
+            if (group == null)
+            {
+                group = new LayerGroup(name);
+                groups.Add(group);
+            }
+            return group;
+        }
+
+        public IAnnotationLayer CreateAnnotationLayer(ILayerGroup group, string name, Position center, double width, double height, double angle)
+        {
+            var layer = new AnnotationLayer { Group = group, Name = name, Origin = center, Width = width, Height = height, Angle = angle };
+            Add(layer);
+            return layer;
         }
     }
 }

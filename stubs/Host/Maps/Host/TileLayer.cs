@@ -46,6 +46,10 @@ namespace Maps.Host
 
         public Length TileHfw { get => tileHfw; set => Change(ref tileHfw, value); }
 
+        public Length TotalHfw => new Length(tileHfw.Meters * (1 + (Columns - 1.0) * (1 - horizontalOverlap)));
+
+        public Length TotalVfw => new Length(tileHfw.Meters * TilePixelHeight / TilePixelWidth * (1 + (Rows - 1.0) * (1 - verticalOverlap)));
+
         public double HorizontalOverlap { get => horizontalOverlap; set => Change(ref horizontalOverlap, value); }
 
         public double VerticalOverlap { get => verticalOverlap; set => Change(ref verticalOverlap, value); }

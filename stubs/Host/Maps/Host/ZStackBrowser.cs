@@ -6,7 +6,28 @@ namespace Maps.Host
 {
     public class ZStackBrowser : IZStackBrowserService
     {
+        private IPlaneStatusProvider planeStatusProvider;
+
         public bool IsOpen { get; private set; }
+
+        public IPlaneStatusProvider PlaneStatusProvider
+        {
+            get => planeStatusProvider;
+            set
+            {
+                planeStatusProvider = value;
+                PlaneStatusProviderChanged?.Invoke(this, System.EventArgs.Empty);
+            }
+        }
+
+        public event System.EventHandler PlaneStatusProviderChanged;
+
+        public event System.EventHandler PlaneChanged;
+
+        public void ShowPlane()
+        {
+            PlaneChanged?.Invoke(this, System.EventArgs.Empty);
+        }
 
         public void RequestOpenZStack()
         {

@@ -10,6 +10,16 @@ namespace Maps.LoggingService
             Write("ERROR", source, message + (method == null ? "" : " in " + method) + ": " + exception);
         }
 
+        public static void Info(object source, string message, string method = null)
+        {
+            Write("INFO", source, message + (method == null ? "" : " in " + method));
+        }
+
+        public static void Warning(object source, string message)
+        {
+            Write("WARNING", source, message);
+        }
+
         public static void Trace(object source, string message, string method = null)
         {
             Write("TRACE", source, message + (method == null ? "" : " in " + method));

@@ -20,6 +20,9 @@ namespace Rendario.Types
         }
 
         /// <summary>The length in meters.</summary>
+        public double RawValue => meters;
+
+        /// <summary>The length in meters.</summary>
         public static explicit operator double(Length length) => length.meters;
 
         public static Length operator *(Length length, double factor) => new Length(length.meters * factor, LinearUnit.Meters);

@@ -17,6 +17,8 @@ namespace Plugin.SEM.Model.Project
 
         public int NumberOfFrames { get => Get<int>(); set => Set(value); }
 
-        public bool HasOpticalSettings { get => Get<bool>(); set => Set(value); }
+        public Length Depth { get => Get<Length>(); set => Set(value); }
+
+        public ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics { get; } = new SemMeaEnergyLevelSettingParameters();
     }
 }

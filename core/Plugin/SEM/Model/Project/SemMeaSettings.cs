@@ -60,7 +60,7 @@ namespace Plugin.SEM.Model.Project
 
         public bool SomeOpticalSettingHasValues()
         {
-            return EnergyLevels.Any(level => level.HasOpticalSettings);
+            return EnergyLevels.Any(level => !level.SemMeaEnergyLevelOptics.IsDefault);
         }
 
         public void PropagateBeamCurrentToEnergyStack(double beamCurrent)
@@ -72,6 +72,8 @@ namespace Plugin.SEM.Model.Project
         }
 
         public string NumberOfFramesString { get => Get<string>(); set => Set(value); }
+
+        public double OpticalSpacing { get => Get<double>(); set => Set(value); }
 
         public bool UseNumberOfFrames { get => Get<bool>(); set => Set(value); }
     }

@@ -50,6 +50,11 @@ namespace Maps.Common.Extensions
             return position;
         }
 
+        public static BaseAngle ToBaseType(this BaseAngle angle)
+        {
+            return angle;
+        }
+
         public static BaseAngle ToPluginType(this Angle angle)
         {
             return angle.ToBaseType();

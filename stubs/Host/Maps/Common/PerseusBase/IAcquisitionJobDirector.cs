@@ -13,6 +13,10 @@ namespace Maps.Common.PerseusBase
 
         void PreemptJob(object jobParameters);
 
+        void QueueJob(object jobParameters);
+
+        void RemoveQueuedJob(object jobParameters);
+
         /// <summary>The running or queued job of type T that acquires the layer and passes the filter, or null.</summary>
         T GetJobFromLayer<T>(Guid layerGuid, bool includeRunning, bool includeQueued, Func<T, bool> filter) where T : class;
 

@@ -13,5 +13,11 @@ namespace Maps.Common.PerseusBase
         JobState State { get; }
 
         object CurrentJob { get; }
+
+        /// <summary>Runs the queued jobs, one after another.</summary>
+        void Start();
+
+        /// <summary>Stops running jobs: the current one is left to its engine to end.</summary>
+        void Stop();
     }
 }

@@ -20,6 +20,11 @@ namespace Maps.Plugins.Interfaces
 
         Length TileHfw { get; set; }
 
+        /// <summary>The width and the height that the grid covers.</summary>
+        Length TotalHfw { get; }
+
+        Length TotalVfw { get; }
+
         /// <summary>The share of a tile that overlaps its neighbour, as a fraction: 0.1 for 10 %.</summary>
         double HorizontalOverlap { get; set; }
 

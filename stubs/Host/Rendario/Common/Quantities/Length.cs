@@ -5,14 +5,15 @@ namespace Rendario.Common.Quantities
     {
         public Length(double meters)
         {
-            Meters = meters;
+            Value = meters;
         }
 
-        public double Meters { get; }
+        /// <summary>The length in meters.</summary>
+        public double Value { get; }
 
         public Rendario.Types.Length ToRendarioType()
         {
-            return new Rendario.Types.Length(Meters, Rendario.Types.LinearUnit.Meters);
+            return new Rendario.Types.Length(Value, Rendario.Types.LinearUnit.Meters);
         }
     }
 }

@@ -1,13 +1,29 @@
 // Stand-in for the host's plug-in SDK: the layers of the open project.
+using System;
+using System.Collections.Generic;
 using Maps.Common.PerseusBase;
+using Rendario.Applications.Perseus.Base.Types;
 
 namespace Maps.Plugins.Interfaces.Services
 {
     public interface ILayersManagerService
     {
+        IEnumerable<ILayer> Layers { get; }
+
+        event EventHandler<LayerEventArgs> LayerAdded;
+
+        event EventHandler<LayerEventArgs> LayerRemoved;
+
         ILayer ImportImage(string imagePath, string name, FovRectangle fov);
 
         /// <summary>The layer of the project with that guid, or null.</summary>
-        ILayer GetLayer(System.Guid layerGuid);
+        ILayer GetLayer(Guid layerGuid);
+
+        void DeleteLayer(ILayer layer);
+
+        ILayerGroup GetOrCreateLayerGroup(string name);
+
+        /// <summary>A rectangle in the group, centred on the position and turned by the angle, in degrees.</summary>
+        IAnnotationLayer CreateAnnotationLayer(ILayerGroup group, string name, Position center, double width, double height, double angle);
     }
 }

@@ -6,5 +6,11 @@ namespace Maps.Plugins.Interfaces.Services
         void RequestOpenZStack();
 
         bool IsTileLayerZStack(ITileLayer tileLayer);
+
+        IPlaneStatusProvider PlaneStatusProvider { get; }
+
+        event System.EventHandler PlaneStatusProviderChanged;
+
+        event System.EventHandler PlaneChanged;
     }
 }

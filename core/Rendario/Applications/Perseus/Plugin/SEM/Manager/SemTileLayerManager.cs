@@ -20,11 +20,32 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         private readonly ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache;
         private readonly ISemSettingsService settingsService;
+        private readonly ISemProjectHelper projectHelper;
 
-        public SemTileLayerManager(ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemSettingsService settingsService)
+        public SemTileLayerManager(ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemSettingsService settingsService, ISemProjectHelper projectHelper)
         {
             this.tileLayerDataCache = tileLayerDataCache;
             this.settingsService = settingsService;
+            this.projectHelper = projectHelper;
+            projectHelper.SemProjectSettingsChanged += (sender, e) =>
+            {
+                if (e.Data == nameof(IVsJobSettings.NumberOfSlicesToPerform) || e.Data == nameof(IVsJobSettings.CurrentSliceInSBFIJob))
+                {
+                    SomeTilesetTimeEstimationChanged?.Invoke(this, EventArgs.Empty);
+                }
+            };
+        }
+
+        public event EventHandler SomeTilesetTimeEstimationChanged;
+
+        /// <summary>Each slice left takes every tile of the job's tile sets, at each tile's images.</summary>
+        public TimeSpan EstimateSBFITotalAcquisitionTime()
+        {
+            var settings = projectHelper.SemProjectSettings.VsJobSettings;
+            var slicesLeft = Math.Max(0, settings.NumberOfSlicesToPerform.GetValueOrDefault() - settings.CurrentSliceInSBFIJob);
+            var perSlice = projectHelper.GetSBFITileLayers()
+                .Sum(layer => EstimateSingleTileAcquisitionTime(layer).TotalSeconds * layer.Tiles.Count() * ImagesPerTile(layer));
+            return TimeSpan.FromSeconds(perSlice * slicesLeft);
         }
 
         public bool DisplayCriticalAcquisitionTimeWarning

@@ -29,6 +29,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSet
 
         public EmailNotificationSettings EmailNotification { get; } = new EmailNotificationSettings();
 
+        public SlicerSettings Slicer { get; } = new SlicerSettings();
+
+        public DebrisAnalysisSettings DebrisAnalysis { get; } = new DebrisAnalysisSettings();
+
         public bool PreferScanRotationForCreate { get; set; }
 
         public IProcessingSettings Processing

@@ -1,4 +1,5 @@
 using System.IO;
+using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting
@@ -17,7 +18,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager.HtmlReporting
 
         public string GetPathToHtmlReportFile()
         {
-            var project = applicationService.CurrentProject;
+            return GetPathToHtmlReportFile(applicationService.CurrentProject);
+        }
+
+        public string GetPathToHtmlReportFile(IProjectInfo project)
+        {
             return project == null ? null : Path.Combine(project.FolderPath, "Report", "index.html");
         }
     }

@@ -5,7 +5,7 @@ using Maps.Common.Extensions;
 using Plugin.SEM.Interfaces;
 using Rendario.Common.Metadata;
 using Rendario.Imaging;
-using Maps.Plugins.DataTypes;
+using Maps.Plugins.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.SAL;
 using System.Collections.Generic;

@@ -32,6 +32,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             Stage = new SemStage();
             Imaging = new SemImaging(this);
             Slicer = new SemSlicer(this);
+            OptionalDevices = new OptionalDevices(this);
             IsConnected = false;
             SDB.Microscope = this;
         }
@@ -173,6 +174,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public SemSlicer Slicer { get; }
 
+        /// <summary>The devices that the microscope may have: its microtome.</summary>
+        public OptionalDevices OptionalDevices { get; }
+
         ISemSlicer ISemMicroscopeManager.Slicer => Slicer;
 
         ISemStage ISemMicroscopeManager.Stage => Stage;
@@ -192,6 +196,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public void SetScanRotation(BeamType beamType, double degrees)
         {
             Beam(beamType).ScanRotationDegrees = degrees;
+        }
+
+        public double GetScanRotationDeg(BeamType beamType)
+        {
+            return Beam(beamType).ScanRotationDegrees;
         }
 
         public Limits<Rendario.Common.Quantities.Length> GetHfwLimits(BeamType beamType)

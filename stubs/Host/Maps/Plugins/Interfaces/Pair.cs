@@ -1,8 +1,14 @@
 // Stand-in for the host's plug-in SDK: two values of one type, such as a width and a height.
-namespace Maps.Plugins.DataTypes
+namespace Maps.Plugins.Interfaces
 {
     public class Pair<T>
     {
+        public Pair(T x, T y)
+        {
+            X = x;
+            Y = y;
+        }
+
         public T X { get; set; }
 
         public T Y { get; set; }
@@ -12,7 +18,7 @@ namespace Maps.Plugins.DataTypes
     {
         public static Pair<T> Create<T>(T x, T y)
         {
-            return new Pair<T> { X = x, Y = y };
+            return new Pair<T>(x, y);
         }
     }
 }
