@@ -248,7 +248,7 @@ namespace Tests
             started.Plugin.SettingsService.Settings.Acquisition.CriticalTileAcquisitionTime = TimeSpan.FromSeconds(1);
             started.Plugin.SettingsService.Settings.Acquisition.DisplayCriticalAcquisitionTimeWarning = true;
             var layer = SelectTileSet();
-            Assert.Equal(TimeSpan.FromSeconds(768 * 512 * 1e-6), Page.TotalTimeNeeded);
+            Assert.Equal(768 * 512 * 1e-6, Page.TotalTimeNeeded.TotalSeconds, 9);
             Assert.False(Page.TotalTimeIsTooLong);
 
             started.Host.Dialogs.TickNotAgain = true;

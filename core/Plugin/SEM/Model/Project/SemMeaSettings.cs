@@ -7,7 +7,8 @@ using Rendario.Types;
 namespace Plugin.SEM.Model.Project
 {
     /// <summary>
-    /// The energy levels of a tile set; every level is used. A level that changes raises UsedEnergyLevels.
+    /// The energy levels of a tile set; every level is used. A level that changes raises EnergyLevels and
+    /// UsedEnergyLevels.
     /// </summary>
     public class SemMeaSettings : BindableBase, ISemMeaSettingsCheckable
     {
@@ -40,10 +41,15 @@ namespace Plugin.SEM.Model.Project
                 while (EnergyLevels.Count < value)
                 {
                     var level = new SemMeaEnergyLevel();
-                    level.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(UsedEnergyLevels));
+                    level.PropertyChanged += (sender, e) =>
+                    {
+                        OnPropertyChanged(nameof(EnergyLevels));
+                        OnPropertyChanged(nameof(UsedEnergyLevels));
+                    };
                     EnergyLevels.Add(level);
                 }
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(EnergyLevels));
                 OnPropertyChanged(nameof(NumberOfUsedEnergyLevels));
             }
         }

@@ -11,6 +11,7 @@ namespace Plugin.SEM.Model.Project
             CuttingVelocity = 1e-3;
             MSlices = 10;
             NMinutes = 30;
+            SurfaceAnalysisAreaParameters = new SurfaceAnalysisAreaParameters { DwellTime = 1e-6, FrameCount = 1 };
         }
 
         public int? NumberOfSlicesToPerform { get => Get<int?>(); set => Set(value); }

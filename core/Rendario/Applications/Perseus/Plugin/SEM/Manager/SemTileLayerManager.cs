@@ -45,7 +45,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             var slicesLeft = Math.Max(0, settings.NumberOfSlicesToPerform.GetValueOrDefault() - settings.CurrentSliceInSBFIJob);
             var perSlice = projectHelper.GetSBFITileLayers()
                 .Sum(layer => EstimateSingleTileAcquisitionTime(layer).TotalSeconds * layer.Tiles.Count() * ImagesPerTile(layer));
-            return TimeSpan.FromSeconds(perSlice * slicesLeft);
+            return TimeSpan.FromTicks((long)(perSlice * slicesLeft * TimeSpan.TicksPerSecond));
         }
 
         public bool DisplayCriticalAcquisitionTimeWarning
@@ -75,7 +75,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             var frames = parameters.MeaSettings.UseNumberOfFrames ? parameters.MeaSettings.ReferenceNumberOfFrames : 1;
             var seconds = (double)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * parameters.DwellTime.RawValue
                 * Math.Max(1u, parameters.LineIntegration) * frames;
-            return TimeSpan.FromSeconds(seconds);
+            return TimeSpan.FromTicks((long)(seconds * TimeSpan.TicksPerSecond));
         }
 
         public Task<DataSize> EstimateDataSizeAsync(ITileLayer tileLayer, CancellationToken cancellationToken)
