@@ -104,3 +104,24 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared.Extensions
     {
     }
 }
+
+namespace Maps.Plugin.SEM.API.Persistance
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugin.SEM.API.MAPS.ToBeRelocated
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugin.SEM.API.HwModel
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

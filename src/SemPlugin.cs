@@ -126,7 +126,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             };
             var layerLocks = services.GetService<ILayerLockService>();
             TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
-                TileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(layersManager), ProjectHelper, dispatcher);
+                TileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(), ProjectHelper, dispatcher);
             TileSetTemplates = templatesService.Templates
                 .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, ProjectHelper)).ToList();
             FocusOptions = new FocusOptionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
@@ -146,7 +146,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             };
             // The microtome's status is read when its view model is made, so a microscope that connects gets a new one.
             Microscope.IsConnectedChanged += (sender, e) => RightPanel.MicrotomeStatusViewModel = new MicrotomeStatusViewModel();
-            createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, new JobTools(), tileLayerDataCache, layersManager,
+            createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, new JobTools(Microscope), tileLayerDataCache, layersManager,
                 new ReducedAreaManager(), TileLayerManager, dispatcher, JobEngine);
             projectManager = services.GetService<IProjectManagerService>();
             createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",

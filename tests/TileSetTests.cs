@@ -164,8 +164,8 @@ namespace Tests
         {
             started.Microscope.IsConnected = true;
             var area = new AnnotationLayer { Visible = false };
-            started.Host.Layers.Layers.Add(area);
             var layer = SelectTileSet(3, 1);
+            layer.Layers.Add(new LayerGroup("Reduced areas") { Layers = { area } });
             Parameters(layer).ReducedAreaParameters.ReducedAreaGuid = area.Guid;
             var reducedArea = Page.TileSetReducedAreaViewModel;
             Assert.True(reducedArea.CanUseReducedArea);

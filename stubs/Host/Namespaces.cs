@@ -69,3 +69,17 @@ namespace Maps.Plugins.Constants
     {
     }
 }
+
+namespace Maps.Plugins.Views
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Perseus.Base.Log
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -9,5 +9,6 @@ namespace Plugin.SEM.Infrastructure
         Pause,
         StopBeforeCut,
         AbortAndSave,
+        Abort,
     }
 }

@@ -1,18 +1,18 @@
+using System;
 using AutoFunctionLibrarySem.Interfaces.Settings;
 
 namespace Plugin.SEM.Interfaces
 {
     /// <summary>
-    /// An autofunction of a tile set and when it runs: once, briefly at the start, or locally on its tiles.
+    /// An autofunction of a tile set with its settings and the reduced area that it images.
     /// </summary>
-    public interface IAutofunctionDefinition
+    public interface IAutofunctionDefinition : IAutofunctionDefinitionNoExtDep
     {
         ISettings Settings { get; }
 
-        bool OnceSelected { get; set; }
+        Guid? ReducedAreaGuid { get; }
 
-        bool BriefSelected { get; set; }
-
-        bool LocalSelected { get; set; }
+        /// <summary>Tells that the settings changed.</summary>
+        void NotifyChanged();
     }
 }

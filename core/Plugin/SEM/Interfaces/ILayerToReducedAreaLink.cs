@@ -9,7 +9,7 @@ namespace Plugin.SEM.Interfaces
     /// </summary>
     public interface ILayerToReducedAreaLink
     {
-        IAnnotationLayer GetReducedArea(ITileLayer tileLayer, Guid reducedAreaGuid);
+        IAnnotationLayer GetReducedArea(ITileLayer tileLayer, Guid? reducedAreaGuid);
 
         void MoveAllReducedAreas(ITileLayer tileLayer, SemAcquisitionParameters parameters);
     }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.ComponentModel;
+using Maps.Plugins.Interfaces;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
 using Rendario.Types;
@@ -18,5 +20,12 @@ namespace Plugin.SEM.Interfaces
         ISemMeaSettingsCheckable MeaSettings { get; }
 
         IVsAcquisitionParameters VsAcquisitionParameters { get; }
+
+        IEnumerable<IAutofunctionDefinition> AutofunctionsDefinitions { get; }
+
+        ICollection<ISelectedTileList> AutofunctionSelectedTilesLists { get; }
+
+        /// <summary>The centre of the grid's first tile on the stage, in meters.</summary>
+        DoublePair Tile00Center { get; }
     }
 }

@@ -8,5 +8,8 @@ namespace Plugin.SEM.Interfaces
     public interface ISemAcquisitionParametersNoExtDep
     {
         JobType CurrentJobType { get; }
+
+        /// <summary>Whether the host made the tile set rather than this plug-in's user.</summary>
+        bool IsMapsTileset { get; }
     }
 }

@@ -43,6 +43,12 @@ namespace Plugin.SEM.Interfaces
         /// <summary>The beam's scan rotation, in degrees.</summary>
         double GetScanRotationDeg(BeamType beamType);
 
+        /// <summary>Runs the autofunction of that type with the beam; throws InvalidOperationException when it cannot.</summary>
+        void RunAutofunction(AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType type, BeamType beamType, System.Threading.CancellationToken cancellation);
+
+        /// <summary>The scan resolutions that the beam offers now.</summary>
+        IEnumerable<ScanResolution> GetCurrentlyAvailableResolutions(BeamType beamType);
+
         /// <summary>The beam's acceleration voltage, in volts.</summary>
         double GetBeamHighVoltage(BeamType beamType);
 

@@ -27,6 +27,9 @@ namespace Plugin.SEM.Interfaces
 
         IProjectInfo CurrentProject { get; }
 
+        /// <summary>The tile layer's parameters, with the centre of its first tile worked out from the layer.</summary>
+        ISemAcquisitionParameters GetTilesetParameters(ITileLayer tileLayer);
+
         /// <summary>Whether the microscope has a microtome.</summary>
         bool IsMicrotomeAvailable();
 

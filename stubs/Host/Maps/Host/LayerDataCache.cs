@@ -1,6 +1,7 @@
 // Stand-in for the host program: a view of one type onto the data that the host keeps with its layers.
 using System;
 using System.Collections.Concurrent;
+using Maps.Plugins.Interfaces;
 using Maps.Plugins.Services.Layers.DataCache;
 
 namespace Maps.Host
@@ -14,9 +15,9 @@ namespace Maps.Host
             this.data = data;
         }
 
-        public T Get(Guid layerGuid)
+        public T GetParameters(ILayer layer)
         {
-            return data.TryGetValue(layerGuid, out var value) && value is T typed ? typed : default(T);
+            return layer != null && data.TryGetValue(layer.Guid, out var value) && value is T typed ? typed : default(T);
         }
     }
 }

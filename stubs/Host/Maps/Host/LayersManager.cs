@@ -61,6 +61,7 @@ namespace Maps.Host
         public IAnnotationLayer CreateAnnotationLayer(ILayerGroup group, string name, Position center, double width, double height, double angle)
         {
             var layer = new AnnotationLayer { Group = group, Name = name, Origin = center, Width = width, Height = height, Angle = angle };
+            (group as LayerGroup)?.Layers.Add(layer);
             Add(layer);
             return layer;
         }

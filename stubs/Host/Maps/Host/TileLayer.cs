@@ -110,6 +110,10 @@ namespace Maps.Host
 
         public TimeSpan? ElapsedAcquisitionTime { get; set; }
 
+        public List<ILayer> Layers { get; } = new List<ILayer>();
+
+        IEnumerable<ILayer> ITileLayer.Layers => Layers;
+
         public Position Origin { get => origin; set => Change(ref origin, value); }
 
         public Angle ScanRotation { get => scanRotation; set => Change(ref scanRotation, value); }

@@ -15,6 +15,15 @@ namespace Maps.Host
             CurrentWorkflow = workflow;
         }
 
+        public bool CanStartWorkflow => CurrentWorkflow == null;
+
+        public ITileSelectionWorkflow StartTileSelectionWorkflow()
+        {
+            var workflow = new TileSelectionWorkflow();
+            StartWorkflow(workflow);
+            return workflow;
+        }
+
         public void EndWorkflow(bool shutDown)
         {
             CurrentWorkflow = null;

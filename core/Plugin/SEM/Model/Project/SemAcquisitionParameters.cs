@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Plugin.SEM.Infrastructure.Shared;
+using Maps.Plugins.Interfaces;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Autofunctions;
 using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
@@ -34,6 +36,12 @@ namespace Plugin.SEM.Model.Project
             LineIntegration = 1;
             ScanInterlacing = 1;
             VsAcquisitionParameters = new VsAcquisitionParameters(this);
+            foreach (var info in AutofunctionsHelper.All)
+            {
+                var definition = new AutofunctionDefinition(info);
+                definition.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(AutofunctionsDefinitions));
+                AutofunctionsDefinitions.Add(definition);
+            }
             VsAcquisitionParameters.PropertyChanged += (sender, e) => OnPropertyChanged(nameof(VsAcquisitionParameters) + "." + e.PropertyName);
         }
 
@@ -82,7 +90,16 @@ namespace Plugin.SEM.Model.Project
 
         public FocusSettings FocusSettings { get; } = new FocusSettings();
 
+        /// <summary>One for each autofunction that a tile set may run; a change of one raises AutofunctionsDefinitions.</summary>
         public IList<IAutofunctionDefinition> AutofunctionsDefinitions { get; } = new List<IAutofunctionDefinition>();
+
+        IEnumerable<IAutofunctionDefinition> ISemAcquisitionParameters.AutofunctionsDefinitions => AutofunctionsDefinitions;
+
+        /// <summary>The lists of tiles that the user picked for the autofunctions.</summary>
+        public ICollection<ISelectedTileList> AutofunctionSelectedTilesLists { get; } = new List<ISelectedTileList>();
+
+        /// <summary>The centre of the grid's first tile on the stage, in meters.</summary>
+        public DoublePair Tile00Center { get; set; } = new DoublePair();
 
         public ISemMeaSettingsCheckable MeaSettings { get; } = new SemMeaSettings();
 

@@ -5,5 +5,10 @@ namespace AutoFunctionLibrarySem.Interfaces.Types
     {
         WorkingDistance,
         ContrastBrightness,
+        SourceTilt,
+        LensAlignment,
+        StigmatorCentering,
+        Stigmator,
+        PositionAlignment,
     }
 }

@@ -7,5 +7,7 @@ namespace Maps.Licensing.Interfaces
         FastScan,
         TileGridManagement,
         ExtensibilityAccessLevel,
+        AFAB,
+        Advanced,
     }
 }

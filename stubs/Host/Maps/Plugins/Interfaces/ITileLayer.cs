@@ -55,6 +55,9 @@ namespace Maps.Plugins.Interfaces
 
         TimeSpan? ElapsedAcquisitionTime { get; }
 
+        /// <summary>The layers that belong to the tile layer, such as the groups of its reduced areas.</summary>
+        IEnumerable<ILayer> Layers { get; }
+
         Angle ScanRotation { get; set; }
 
         TileAcquisitionOrder TileAcquisitionOrder { get; set; }

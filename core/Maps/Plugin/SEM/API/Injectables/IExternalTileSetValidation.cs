@@ -11,5 +11,8 @@ namespace Maps.Plugin.SEM.API.Injectables
 
         /// <summary>Whether the tile layer must be acquired in 16 bits, and why.</summary>
         bool Is16BitAcquisitionForced(Guid tileLayerGuid, out string reason);
+
+        /// <summary>Whether auto contrast and brightness may not run on the tile layer, why, and how to lift that.</summary>
+        bool IsAutoContrastDisabled(Guid tileLayerGuid, out string reason, out Action<Guid> clear);
     }
 }

@@ -10,5 +10,9 @@ namespace Maps.Plugins.Interfaces.Services
         IWorkflow CurrentWorkflow { get; }
 
         void EndWorkflow(bool shutDown);
+
+        bool CanStartWorkflow { get; }
+
+        ITileSelectionWorkflow StartTileSelectionWorkflow();
     }
 }

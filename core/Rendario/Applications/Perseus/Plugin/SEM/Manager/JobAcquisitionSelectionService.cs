@@ -26,12 +26,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public bool GetFlag_IsPlannedForAcquisition(Guid tileLayerGuid)
         {
-            return tileLayerDataCache.Get(tileLayerGuid)?.IsSelectedForAcquisition ?? false;
+            return tileLayerDataCache.GetParameters(layersManager.GetLayer(tileLayerGuid))?.IsSelectedForAcquisition ?? false;
         }
 
         public void SetFlag_IsPlannedForAcquisition(Guid tileLayerGuid, bool value)
         {
-            var parameters = tileLayerDataCache.Get(tileLayerGuid);
+            var parameters = tileLayerDataCache.GetParameters(layersManager.GetLayer(tileLayerGuid));
             if (parameters != null && parameters.IsSelectedForAcquisition != value)
             {
                 parameters.IsSelectedForAcquisition = value;

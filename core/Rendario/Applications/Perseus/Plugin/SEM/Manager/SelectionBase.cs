@@ -90,7 +90,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         private void Attach(ILayer layer)
         {
-            var parameters = layer is ITileLayer tileLayer ? tileLayerDataCache.Get(tileLayer.Guid) : null;
+            var parameters = layer is ITileLayer tileLayer ? tileLayerDataCache.GetParameters(tileLayer) : null;
             if (parameters == null)
             {
                 return;

@@ -60,6 +60,21 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public IProjectInfo CurrentProject => ApplicationService.CurrentProject;
 
+        /// <summary>The first tile lies at the grid's top left, turned with the grid about its origin.</summary>
+        public ISemAcquisitionParameters GetTilesetParameters(ITileLayer tileLayer)
+        {
+            var parameters = tileLayerDataCache.GetParameters(tileLayer);
+            if (parameters != null)
+            {
+                var tileWidth = tileLayer.TileHfw.Meters;
+                var tileHeight = tileWidth * tileLayer.TilePixelHeight / tileLayer.TilePixelWidth;
+                Rendario.Applications.Common.MathEx.Rotate2DPoint(tileLayer.ScanRotation.Degrees,
+                    (tileWidth - tileLayer.TotalHfw.Meters) / 2, (tileLayer.TotalVfw.Meters - tileHeight) / 2, out var dx, out var dy);
+                parameters.Tile00Center = new DoublePair { X = (tileLayer.Origin.X?.Meters ?? 0) + dx, Y = (tileLayer.Origin.Y?.Meters ?? 0) + dy };
+            }
+            return parameters;
+        }
+
         public bool IsMicrotomeAvailable()
         {
             return microscopeManager.IsVolumeScope;
@@ -68,13 +83,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public List<ITileLayer> GetSBFITileLayers()
         {
             return LayersManagerService.Layers.OfType<ITileLayer>()
-                .Where(layer => tileLayerDataCache.Get(layer.Guid)?.IsSelectedForAcquisition == true).ToList();
+                .Where(layer => tileLayerDataCache.GetParameters(layer)?.IsSelectedForAcquisition == true).ToList();
         }
 
         public ITileLayer FindTilesetAndParametersWithHighestReferenceEnergy(out ISemAcquisitionParameters parameters)
         {
             var found = GetSBFITileLayers()
-                .Select(layer => (layer, parameters: tileLayerDataCache.Get(layer.Guid)))
+                .Select(layer => (layer, parameters: tileLayerDataCache.GetParameters(layer)))
                 .Where(pair => pair.parameters.MeaSettings.ReferenceEnergyLevel?.BeamHighVoltage != null)
                 .OrderByDescending(pair => pair.parameters.MeaSettings.ReferenceEnergyLevel.BeamHighVoltage.RawValue)
                 .FirstOrDefault();

@@ -67,7 +67,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         /// <summary>Pixels times dwell times line integration times the frames of the reference energy level.</summary>
         public TimeSpan EstimateSingleTileAcquisitionTime(ITileLayer tileLayer)
         {
-            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            var parameters = tileLayerDataCache.GetParameters(tileLayer);
             if (parameters?.DwellTime == null)
             {
                 return TimeSpan.Zero;
@@ -88,7 +88,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         /// <summary>None unless the tile set is processed after it is acquired.</summary>
         public long ComputeSpaceNeededForProcessingService(ITileLayer tileLayer)
         {
-            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            var parameters = tileLayerDataCache.GetParameters(tileLayer);
             if (parameters == null || !parameters.ProcessingParameters.ProcessAfterAcquisition)
             {
                 return 0;
@@ -98,7 +98,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         private int ImagesPerTile(ITileLayer tileLayer)
         {
-            var parameters = tileLayerDataCache.Get(tileLayer.Guid);
+            var parameters = tileLayerDataCache.GetParameters(tileLayer);
             if (parameters == null)
             {
                 return 1;

@@ -1,11 +1,11 @@
-// Stand-in for the host's plug-in SDK: the data a plug-in keeps with each layer, by the layer's guid.
-using System;
+// Stand-in for the host's plug-in SDK: the data a plug-in keeps with each layer.
+using Maps.Plugins.Interfaces;
 
 namespace Maps.Plugins.Services.Layers.DataCache
 {
     public interface ILayerDataCache<T>
     {
         /// <summary>The layer's data, or the default when it has none of this type.</summary>
-        T Get(Guid layerGuid);
+        T GetParameters(ILayer layer);
     }
 }

@@ -198,6 +198,54 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             Beam(beamType).ScanRotationDegrees = degrees;
         }
 
+        /// <summary>The working distance at which the simulated sample is in focus, in meters.</summary>
+        public double SampleWorkingDistance { get; set; } = 4e-3;
+
+        /// <summary>How long each autofunction takes.</summary>
+        public TimeSpan AutofunctionDuration { get; set; } = TimeSpan.FromMilliseconds(50);
+
+        /// <summary>The autofunctions run, in their order.</summary>
+        public List<(AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType Type, BeamType Beam)> AutofunctionRuns { get; } = new List<(AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType, BeamType)>();
+
+        /// <summary>The beam's detector contrast and brightness, in percent.</summary>
+        public (double Contrast, double Brightness) GetContrastBrightness(BeamType beamType)
+        {
+            return (Beam(beamType).Contrast, Beam(beamType).Brightness);
+        }
+
+        /// <summary>Focus finds the sample's working distance; contrast and brightness fill the detector's range.</summary>
+        public void RunAutofunction(AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType type, BeamType beamType, System.Threading.CancellationToken cancellation)
+        {
+            if (!IsConnected)
+            {
+                throw new InvalidOperationException("The microscope is not connected.");
+            }
+            var beam = Beam(beamType);
+            if (cancellation.WaitHandle.WaitOne(AutofunctionDuration))
+            {
+                throw new OperationCanceledException(cancellation);
+            }
+            switch (type)
+            {
+                case AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType.WorkingDistance:
+                    beam.WorkingDistance = SampleWorkingDistance;
+                    break;
+                case AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType.ContrastBrightness:
+                    beam.Contrast = 50;
+                    beam.Brightness = 50;
+                    break;
+            }
+            lock (AutofunctionRuns)
+            {
+                AutofunctionRuns.Add((type, beamType));
+            }
+        }
+
+        public IEnumerable<ScanResolution> GetCurrentlyAvailableResolutions(BeamType beamType)
+        {
+            return GetAvailableResolutions(beamType);
+        }
+
         public double GetScanRotationDeg(BeamType beamType)
         {
             return Beam(beamType).ScanRotationDegrees;
@@ -297,7 +345,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             {
                 throw new InvalidOperationException("The microscope is not connected.");
             }
-            return MapsServices.GetService<ILayerDataCache<SemAcquisitionParameters>>().Get(tileLayer.Guid)
+            return MapsServices.GetService<ILayerDataCache<SemAcquisitionParameters>>().GetParameters(tileLayer)
                 ?? throw new ArgumentException("The tile layer has no parameters of this plug-in.");
         }
 
@@ -375,6 +423,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             public double Current { get; set; } = 100e-12;
 
             public double WorkingDistance { get; set; } = 5e-3;
+
+            public double Contrast { get; set; } = 30;
+
+            public double Brightness { get; set; } = 40;
 
             public List<double> Voltages { get; } = new List<double> { 1000, 2000, 5000, 10000, 30000 };
 

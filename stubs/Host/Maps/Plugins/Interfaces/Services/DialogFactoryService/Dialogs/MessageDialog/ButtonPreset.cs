@@ -1,4 +1,4 @@
-// Stand-in for the host's dialog SDK: the buttons a message dialog offers; plug-ins spell Ok two ways.
+// Stand-in for the host's dialog SDK: the buttons a message dialog offers; plug-ins spell some of them in more ways.
 namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog
 {
     public enum ButtonPreset
@@ -8,5 +8,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
         YesNo,
         CancelYes,
         OkCancel,
+        Okay = Ok,
+        Ok_Cancel = OkCancel,
     }
 }

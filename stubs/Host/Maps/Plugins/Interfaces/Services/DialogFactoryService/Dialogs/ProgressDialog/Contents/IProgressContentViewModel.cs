@@ -3,5 +3,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.Progress
 {
     public interface IProgressContentViewModel
     {
+        /// <summary>In percent.</summary>
+        void UpdateProgress(double progress);
     }
 }
