@@ -125,3 +125,31 @@ namespace Maps.Plugin.SEM.API.HwModel
     {
     }
 }
+
+namespace Maps.Plugin.SEM.API.AcquireRequestObjects
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.XTUIInteroperability
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Manager
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -52,14 +52,28 @@ namespace Example
             {
                 return;
             }
-            foreach (var property in viewModel.GetType().GetProperties().Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType)))
+            var properties = viewModel.GetType().GetProperties().Where(Loads).ToList();
+            foreach (var property in properties.Where(p => typeof(IMapsCommand).IsAssignableFrom(p.PropertyType)))
             {
                 var command = (IMapsCommand)property.GetValue(viewModel);
                 Console.WriteLine(indent + "  command " + property.Name + (command.CanExecute(null) ? "" : " (disabled)"));
             }
-            foreach (var part in viewModel.GetType().GetProperties().Where(p => p.DeclaringType == viewModel.GetType() && p.PropertyType.Name.EndsWith("ViewModel")))
+            foreach (var part in properties.Where(p => p.DeclaringType == viewModel.GetType() && p.PropertyType.Name.EndsWith("ViewModel")))
             {
                 Print(part.Name, part.GetValue(viewModel), indent + "  ");
+            }
+        }
+
+        /// <summary>Whether the property's type loads here: a WPF type does not.</summary>
+        private static bool Loads(PropertyInfo property)
+        {
+            try
+            {
+                return property.PropertyType != null;
+            }
+            catch (FileNotFoundException)
+            {
+                return false;
             }
         }
     }

@@ -169,10 +169,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 case nameof(Tileset.HasAcquiredTiles):
                 case nameof(ISemAcquisitionParametersNoExtDep.CurrentJobType):
-                case nameof(ISemAcquisitionParametersNoExtDep.AllTilesAreAcquired):
+                case nameof(TileLayer.AllTilesAreAcquired):
                     this.RefreshCommandsExecutability();
                     break;
-                case nameof(ISemAcquisitionParameters.SemAcquisitionParameters):
+                case nameof(SemAcquisitionParameters):
                     this.RefreshCommandsExecutability();
                     break;
                 default:
@@ -308,9 +308,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             Log.Trace(this, "[Button] Align all");
 
-            if (this.EnergySetupViewModel.AligningState == ViewModels.AligningState.NotAligned)
+            if (this.EnergySetupViewModel.AligningState == ViewModels.AligningState.ReadyToAlign)
             {
-                // Only NotAligned starts a job; the tileset object is prepared from the current
+                // Only ReadyToAlign starts a job; the tileset object is prepared from the current
                 // parameters and the autofunction list is copied with ToSafeList so the job sees a
                 // snapshot taken when the button is pressed.
                 var j = new AlignEnergiesJobParameters(AligningType.WithCurrentMicroscopeStatus, this.TileLayer.PrepareInternalTilesetObjectForAligningEnergies(this.SemAcquisitionParameters, true))

@@ -10,6 +10,8 @@ using Maps.Plugins.Interfaces.Services.PluginDescriptors;
 using Maps.Licensing.Interfaces;
 using Maps.Plugins.Services.Layers.DataCache;
 using Maps.Plugins.ViewModels.Interfaces;
+using Maps.Plugins.ViewModels.Messaging;
+using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
@@ -54,6 +56,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
 
         public XtuiParametersSynchronizer Xtui { get; private set; }
 
+        /// <summary>Sets the microscope up for an acquisition and reads it back.</summary>
+        public AcquisitionManager AcquisitionManager { get; private set; }
+
+        /// <summary>Runs the plug-in's single jobs through the host's job director.</summary>
+        public JobTools JobTools { get; private set; }
+
         /// <summary>Runs the serial block-face job for the host's job director.</summary>
         public SemJobEngineAdapter JobEngine { get; private set; }
 
@@ -77,6 +85,18 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         private ProcessingStatusViewModel processingStatus;
         private HtmlReportManager htmlReportManager;
         private IProjectManagerService projectManager;
+
+        /// <summary>The autofunctions of the selected tile set.</summary>
+        public AutofunctionsViewModel Autofunctions { get; private set; }
+
+        /// <summary>The energy levels of the selected tile set, with their aligning. Made on first use: its settings need WPF.</summary>
+        public EnergySetupViewModel EnergySetup => energySetup ??= createEnergySetup();
+
+        private EnergySetupViewModel energySetup;
+        private Func<EnergySetupViewModel> createEnergySetup;
+
+        /// <summary>The z-stack browser's energy filter.</summary>
+        public ZStackEnergiesViewModel ZStackEnergies { get; private set; }
 
         /// <summary>The focus options of the selected tile set.</summary>
         public FocusOptionsViewModel FocusOptions { get; private set; }
@@ -113,8 +133,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             ProjectHelper = new SemProjectHelper(services, Microscope, new JobTypeService(), SettingsService, new MailService(),
                 new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
             TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper);
-            Xtui = new XtuiParametersSynchronizer(ProjectHelper);
+            Xtui = new XtuiParametersSynchronizer(ProjectHelper, Microscope);
             JobEngine = new SemJobEngineAdapter(services.GetService<IAcquisitionJobDirector>(), ProjectHelper, Microscope, Xtui);
+            JobTools = new JobTools(Microscope, AcquisitionManager = new AcquisitionManager(Microscope), services.GetService<IAcquisitionJobDirector>(), new DataStorageSettings(applicationService));
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,
@@ -146,8 +167,16 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             };
             // The microtome's status is read when its view model is made, so a microscope that connects gets a new one.
             Microscope.IsConnectedChanged += (sender, e) => RightPanel.MicrotomeStatusViewModel = new MicrotomeStatusViewModel();
-            createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, new JobTools(Microscope), tileLayerDataCache, layersManager,
+            createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, JobTools, tileLayerDataCache, layersManager,
                 new ReducedAreaManager(), TileLayerManager, dispatcher, JobEngine);
+            var events = services.GetService<IEventAggregator>();
+            Autofunctions = new AutofunctionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, services.GetService<IViewerObjectsService>(),
+                services.GetService<IWorkflowService>(), new AutofunctionsManager(templatesService), ProjectHelper, JobTools, events,
+                services.GetService<IDialogService>(), services.GetService<ILicenseService>(), dispatcher);
+            createEnergySetup = () => new EnergySetupViewModel(selection, layersManager, tileLayerDataCache, layerLocks, AcquisitionManager,
+                services.GetService<IDialogService>(), JobTools, ProjectHelper, services, TileLayerManager, dispatcher, SettingsService, Xtui, JobEngine,
+                templatesService, Autofunctions, events);
+            ZStackEnergies = new ZStackEnergiesViewModel(services.GetService<IZStackBrowserService>(), tileLayerDataCache);
             projectManager = services.GetService<IProjectManagerService>();
             createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",
                 new ProcessingStatusService(), services.GetService<IZStackBrowserService>());

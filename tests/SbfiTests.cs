@@ -6,6 +6,7 @@ using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Maps.Plugins.ViewModels;
 using Plugin.SEM.Infrastructure;
+using Plugin.SEM.Infrastructure.PublicStates;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
 using Plugin.SEM.Model.Project;
@@ -66,21 +67,21 @@ namespace Tests
             ReadyForSbfi(3);
             var progress = started.Plugin.RightPanel.SBFIProgressViewModel;
             var runStop = new StartStopSbfiJobViewModel(Dispatcher, started.Plugin.ProjectHelper, started.Plugin.JobEngine);
-            Assert.True(PublicStates.S.SBFIJob_CanStart.V);
+            Assert.True(S.SBFIJob_CanStart.V);
             Assert.Equal("Run SBFI Job", runStop.StartStopJobTitle);
 
             runStop.StartStopJobCommand.Execute(null);
-            Assert.True(Started.WaitFor(() => JobSettings.CurrentSliceInSBFIJob == 3 && !PublicStates.S.SBFIJob_IsRunning.V));
+            Assert.True(Started.WaitFor(() => JobSettings.CurrentSliceInSBFIJob == 3 && !S.SBFIJob_IsRunning.V));
             Assert.Equal("3 / 3", progress.SlicingProgress_ValueStr);
             Assert.Equal(3, progress.UserNumberOfSlicesPerformed);
             Assert.Equal("0.150 μm", progress.UserDepthOfCuts_ValueStr);
             Assert.Equal("0.000 150 mm", progress.LastSlicedFeed_ValueStr);
             Assert.Equal((3, 150e-9), (started.Plugin.Xtui.SampleSlicingStatus.Slices, Math.Round(started.Plugin.Xtui.SampleSlicingStatus.Depth, 15)));
             Assert.Equal(JobState.Idle, started.Host.JobDirector.State);
-            Assert.False(PublicStates.S.SBFIJob_CanStart.V);
+            Assert.False(S.SBFIJob_CanStart.V);
 
             JobSettings.NumberOfSlicesToPerform = 5;
-            Assert.True(PublicStates.S.SBFIJob_CanStart.V);
+            Assert.True(S.SBFIJob_CanStart.V);
             progress.ResetUserNumberOfSlicesPerformedCommand.Execute(null);
             progress.ResetUserDepthOfCutsCommand.Execute(null);
             Assert.Equal(0, progress.UserNumberOfSlicesPerformed);
@@ -98,16 +99,16 @@ namespace Tests
             Assert.True(progress.StopBeforeCutCommand.CanExecute(null));
 
             progress.StopBeforeCutCommand.Execute(null);
-            Assert.True(Started.WaitFor(() => !PublicStates.S.SBFIJob_IsRunning.V));
+            Assert.True(Started.WaitFor(() => !S.SBFIJob_IsRunning.V));
             var cut = JobSettings.CurrentSliceInSBFIJob;
             Assert.InRange(cut, 1, 999999);
             Assert.Null(started.Host.JobDirector.CurrentJob);
-            Assert.True(PublicStates.S.SBFIJob_CanStart.V);
+            Assert.True(S.SBFIJob_CanStart.V);
 
             started.Host.JobDirector.Start();
             Assert.True(Started.WaitFor(() => JobSettings.CurrentSliceInSBFIJob > cut));
             progress.AbortJobCommand.Execute(null);
-            Assert.True(Started.WaitFor(() => !PublicStates.S.SBFIJob_IsRunning.V));
+            Assert.True(Started.WaitFor(() => !S.SBFIJob_IsRunning.V));
             Assert.False(progress.AbortJobCommand.CanExecute(null));
         }
 

@@ -83,3 +83,38 @@ namespace Perseus.Base.Log
     {
     }
 }
+
+namespace Maps.Plugins.Interfaces.Microscope
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Configuration
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Common.Quantities
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Common.AdornedImage
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Autofunctions.Enums
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,18 +1,20 @@
-namespace Plugin.SEM.Infrastructure
+namespace Plugin.SEM.Infrastructure.PublicStates
 {
     /// <summary>
-    /// The states of the plug-in's serial block-face job, which every view shows.
+    /// The states of the plug-in's jobs, which every view shows.
     /// </summary>
-    public class PublicStates
+    public static class S
     {
-        public static PublicStates S { get; } = new PublicStates();
+        public static StateFlag<bool> SBFIJob_CanStart { get; } = new StateFlag<bool>(false);
 
-        public StateFlag<bool> SBFIJob_CanStart { get; } = new StateFlag<bool>(false);
+        public static StateFlag<bool> SBFIJob_IsRunning { get; } = new StateFlag<bool>(false);
 
-        public StateFlag<bool> SBFIJob_IsRunning { get; } = new StateFlag<bool>(false);
+        public static StateFlag<bool> SBFIJob_IsStopping { get; } = new StateFlag<bool>(false);
 
-        public StateFlag<bool> SBFIJob_IsStopping { get; } = new StateFlag<bool>(false);
+        public static StateFlag<StopType> SBFIJob_StopType { get; } = new StateFlag<StopType>(StopType.None);
 
-        public StateFlag<StopType> SBFIJob_StopType { get; } = new StateFlag<StopType>(StopType.None);
+        public static StateFlag<bool> AligningOfSingleEnergyIsRunning { get; } = new StateFlag<bool>(false);
+
+        public static StateFlag<bool> TestAcquireIsRunning { get; } = new StateFlag<bool>(false);
     }
 }

@@ -27,6 +27,11 @@ namespace Plugin.SEM.Infrastructure
             }
         }
 
+        public void Set(T value)
+        {
+            V = value;
+        }
+
         public event Action ValueChanged;
     }
 }

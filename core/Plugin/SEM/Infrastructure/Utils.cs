@@ -4,6 +4,12 @@ namespace Plugin.SEM.Infrastructure
 {
     public static class Utils
     {
+        /// <summary>Whether two voltages, in volts, are within 10 V, as the microscope sets them.</summary>
+        public static bool AreVoltagesTheSame(double first, double second)
+        {
+            return Math.Abs(first - second) < 10;
+        }
+
         public static bool DoublesAreCloseEnough(double first, double second, double precision)
         {
             return Math.Abs(first - second) <= precision;

@@ -19,6 +19,10 @@ namespace Plugin.SEM.Interfaces
 
         ISemMeaSettingsCheckable MeaSettings { get; }
 
+        Enums.JobType CurrentJobType { get; }
+
+        Enums.VacuumMode TemplateVacuumMode { get; }
+
         IVsAcquisitionParameters VsAcquisitionParameters { get; }
 
         IEnumerable<IAutofunctionDefinition> AutofunctionsDefinitions { get; }

@@ -26,5 +26,10 @@ namespace Plugin.SEM.Interfaces
 
         /// <summary>Whether lines of that many pixels (X) may be interlaced at that dwell, in seconds.</summary>
         bool CanApplyScanInterlacing(Pair<int> size, double dwellTime);
+
+        /// <summary>Stops the beam's live scan; whether it was scanning.</summary>
+        bool StopAcquiring(BeamType beamType);
+
+        void StartAcquiring(BeamType beamType);
     }
 }

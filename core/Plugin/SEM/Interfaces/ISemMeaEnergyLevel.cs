@@ -6,7 +6,7 @@ namespace Plugin.SEM.Interfaces
     /// <summary>
     /// One energy level of a multi-energy acquisition: the beam's voltage and current and the frames it takes.
     /// </summary>
-    public interface ISemMeaEnergyLevel : INotifyPropertyChanged
+    public interface ISemMeaEnergyLevel : ISemMeaEnergyLevelNoExtDep, INotifyPropertyChanged
     {
         Volt BeamHighVoltage { get; set; }
 
@@ -16,7 +16,5 @@ namespace Plugin.SEM.Interfaces
 
         /// <summary>How deep below the surface the level images.</summary>
         Length Depth { get; set; }
-
-        ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics { get; }
     }
 }

@@ -52,6 +52,15 @@ namespace Plugin.SEM.Interfaces
         /// <summary>The beam's acceleration voltage, in volts.</summary>
         double GetBeamHighVoltage(BeamType beamType);
 
+        /// <summary>Raised with the beam's new voltage.</summary>
+        event EventHandler<BeamPropertyChangedEventArgs<Rendario.Common.Quantities.Voltage>> HighVoltageChanges;
+
+        /// <summary>The working distance that the beam's focus refers to.</summary>
+        Rendario.Common.Quantities.Length GetWorkingDistanceReference(BeamType beamType);
+
+        /// <summary>Turns detector names between the microscope's user interface and the plug-in.</summary>
+        IDetectorNameTranslator DetectorNameTranslator { get; }
+
         /// <summary>The voltages, in volts, that the beam may be set to now.</summary>
         IList<double> GetCurrentlyAvailableVoltages(BeamType beamType);
 

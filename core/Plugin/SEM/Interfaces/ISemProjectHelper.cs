@@ -25,6 +25,8 @@ namespace Plugin.SEM.Interfaces
 
         IMapsServices Maps { get; }
 
+        IJobDirectorService JobDirectorService { get; }
+
         IProjectInfo CurrentProject { get; }
 
         /// <summary>The tile layer's parameters, with the centre of its first tile worked out from the layer.</summary>
@@ -35,6 +37,9 @@ namespace Plugin.SEM.Interfaces
 
         /// <summary>The plug-in's tile layers that the serial block-face job acquires.</summary>
         List<ITileLayer> GetSBFITileLayers();
+
+        /// <summary>The project's tile sets that have this plug-in's parameters.</summary>
+        IEnumerable<ITileLayer> GetAllTileLayers();
 
         /// <summary>Of those, the one whose reference energy level has the highest voltage, with its parameters.</summary>
         ITileLayer FindTilesetAndParametersWithHighestReferenceEnergy(out ISemAcquisitionParameters parameters);

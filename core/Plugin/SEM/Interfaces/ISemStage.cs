@@ -19,6 +19,9 @@ namespace Plugin.SEM.Interfaces
 
         void SetSamplePlane();
 
+        /// <summary>Forgets the position corrections that aligning found, which the position shown takes in.</summary>
+        void ClearUIPositionCorrections();
+
         void UnsetSamplePlane();
 
         void RestoreSamplePlane();

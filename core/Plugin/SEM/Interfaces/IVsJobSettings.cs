@@ -13,6 +13,9 @@ namespace Plugin.SEM.Interfaces
         /// <summary>The cuts and their depth since the user last set them to zero.</summary>
         int UserNumberOfSlicesPerformed { get; set; }
 
+        /// <summary>The slices cut in the project, which no user resets.</summary>
+        int TotalNumberOfSlicesPerformed { get; set; }
+
         double UserDepthOfCuts { get; set; }
 
         /// <summary>Where the feed stood at the last cut.</summary>

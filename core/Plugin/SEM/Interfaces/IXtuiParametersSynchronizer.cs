@@ -1,3 +1,6 @@
+using System;
+using Rendario.Applications.Perseus.Plugin.SEM.XTUIInteroperability;
+
 namespace Plugin.SEM.Interfaces
 {
     /// <summary>
@@ -7,5 +10,16 @@ namespace Plugin.SEM.Interfaces
     {
         /// <summary>Shows the project's slicing counters in the XT UI.</summary>
         void Update_SampleSlicingStatus();
+
+        /// <summary>Raised when the XT UI comes or goes.</summary>
+        event EventHandler AvailabilityChanged;
+
+        bool IsAvailable();
+
+        /// <summary>The XT UI's column presets of the beam mode and beam, by their names.</summary>
+        PresetsGroup GetColumnPresets(string beamMode, string beamType);
+
+        /// <summary>Stores the preset in the XT UI under its name.</summary>
+        void SetColumnPreset(ColumnPreset preset);
     }
 }

@@ -8,7 +8,7 @@ namespace Maps.Host
 {
     public class AnnotationLayer : IAnnotationLayer
     {
-        public Guid Guid { get; } = Guid.NewGuid();
+        public Guid Guid { get; set; } = Guid.NewGuid();
 
         public bool Visible { get; set; } = true;
 

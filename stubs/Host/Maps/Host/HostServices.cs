@@ -13,6 +13,7 @@ using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.JobControl;
 
 using Maps.Plugins.Services.Layers.DataCache;
+using Maps.Plugins.ViewModels.Messaging;
 
 namespace Maps.Host
 {
@@ -45,10 +46,13 @@ namespace Maps.Host
             Add<IProjectManagerService>(Projects);
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
+            Add<IEventAggregator>(Events);
             MapsServices.Locator = this;
         }
 
         public DialogService Dialogs { get; } = new DialogService();
+
+        public EventAggregator Events { get; } = new EventAggregator();
 
         public SystemLock Lock { get; } = new SystemLock();
 

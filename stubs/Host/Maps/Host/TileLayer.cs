@@ -108,6 +108,8 @@ namespace Maps.Host
 
         public IList<int> PlaneInfos { get; } = new List<int> { 0 };
 
+        public uint Planes => (uint)PlaneInfos.Count;
+
         public TimeSpan? ElapsedAcquisitionTime { get; set; }
 
         public List<ILayer> Layers { get; } = new List<ILayer>();

@@ -22,11 +22,52 @@ namespace Maps.Host
 
         public event System.EventHandler PlaneStatusProviderChanged;
 
-        public event System.EventHandler PlaneChanged;
+        public event System.EventHandler<ZStackPlaneChangedEventArgs> PlaneChanged;
 
-        public void ShowPlane()
+        public event System.EventHandler<ZStackTileLayerChangedEventArgs> TileLayerChanged;
+
+        public event System.EventHandler<ZStackValidatePlaneEventArgs> ValidatePlane;
+
+        public ITileLayer TileLayer { get; private set; }
+
+        public int PlaneIndex { get; private set; }
+
+        /// <summary>The label that the plug-in gave the shown plane.</summary>
+        public string PlaneText { get; private set; }
+
+        public bool CanNavigatePlanes { get; private set; } = true;
+
+        public void ShowTileLayer(ITileLayer tileLayer)
         {
-            PlaneChanged?.Invoke(this, System.EventArgs.Empty);
+            TileLayer = tileLayer;
+            TileLayerChanged?.Invoke(this, new ZStackTileLayerChangedEventArgs(tileLayer));
+            ShowPlane(0);
+        }
+
+        /// <summary>Shows the plane if the plug-ins allow it; gives whether they did.</summary>
+        public bool ShowPlane(int planeIndex)
+        {
+            var validate = new ZStackValidatePlaneEventArgs(TileLayer, planeIndex);
+            ValidatePlane?.Invoke(this, validate);
+            if (!validate.IsValid)
+            {
+                return false;
+            }
+            PlaneIndex = planeIndex;
+            var changed = new ZStackPlaneChangedEventArgs(TileLayer, planeIndex);
+            PlaneChanged?.Invoke(this, changed);
+            PlaneText = changed.PlaneText;
+            return true;
+        }
+
+        public void ChangePlanesNavigationAbility(bool canNavigate)
+        {
+            CanNavigatePlanes = canNavigate;
+        }
+
+        public void ForcePlaneUpdate()
+        {
+            ShowPlane(PlaneIndex);
         }
 
         public void RequestOpenZStack()

@@ -5,9 +5,9 @@ namespace Maps.LoggingService
 {
     public static class Log
     {
-        public static void Error(object source, string message, Exception exception, string method = null)
+        public static void Error(object source, string message, Exception exception = null, string method = null)
         {
-            Write("ERROR", source, message + (method == null ? "" : " in " + method) + ": " + exception);
+            Write("ERROR", source, message + (method == null ? "" : " in " + method) + (exception == null ? "" : ": " + exception));
         }
 
         public static void Info(object source, string message, string method = null)

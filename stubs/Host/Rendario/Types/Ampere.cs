@@ -9,6 +9,6 @@ namespace Rendario.Types
         }
 
         /// <summary>The current in amperes.</summary>
-        public double RawValue { get; }
+        public double RawValue { get; set; }
     }
 }

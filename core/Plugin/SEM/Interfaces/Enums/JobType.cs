@@ -14,5 +14,9 @@ namespace Plugin.SEM.Interfaces.Enums
         MapsSnapshot,
         Refinement,
         VsAcquisition,
+        Survey,
+        SerialSectioning,
+        Montage,
+        FullSetup,
     }
 }

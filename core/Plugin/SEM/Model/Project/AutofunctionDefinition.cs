@@ -1,6 +1,5 @@
 using System;
 using AutoFunctionLibrarySem.Interfaces.Settings;
-using AutoFunctionLibrarySem.Interfaces.Types;
 using AutoFunctionLibrarySem.Settings;
 using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Plugin.SEM.Infrastructure.Shared;
 using Maps.Plugins.Interfaces;
 using Plugin.SEM.Interfaces;
-using Plugin.SEM.Interfaces.Autofunctions;
 using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.SAL;
 using Rendario.Common.Metadata;
@@ -15,7 +13,7 @@ namespace Plugin.SEM.Model.Project
     /// VsAcquisitionParameters raises "VsAcquisitionParameters." and the inner name, and a change of what the
     /// data's size depends on also raises "DataSizeParameterChanged".
     /// </summary>
-    public class SemAcquisitionParameters : BindableBase, ISemAcquisitionParameters, ISemAcquisitionParametersNoExtDep
+    public class SemAcquisitionParameters : SemAcquisitionParametersNoExtDep, ISemAcquisitionParameters
     {
         /// <summary>Names of the tile layer's and the reduced area's properties that the tile-set pages compare the
         /// names of model changes with.</summary>
@@ -79,11 +77,6 @@ namespace Plugin.SEM.Model.Project
 
         public uint ScanInterlacing { get => Get<uint>(); set => Set(value); }
 
-        public JobType CurrentJobType { get => Get<JobType>(); set => Set(value); }
-
-        /// <summary>Whether the tile set was made by the host rather than by this plug-in's user.</summary>
-        public bool IsMapsTileset { get => Get<bool>(); set => Set(value); }
-
         public bool IsSelectedForAcquisition { get => Get<bool>(); set => Set(value); }
 
         public bool IsFocusStackEnabled => FocusSettings.FocusStackingData.IsFocusStackEnabled;
@@ -100,8 +93,6 @@ namespace Plugin.SEM.Model.Project
 
         /// <summary>The centre of the grid's first tile on the stage, in meters.</summary>
         public DoublePair Tile00Center { get; set; } = new DoublePair();
-
-        public ISemMeaSettingsCheckable MeaSettings { get; } = new SemMeaSettings();
 
         public IReducedAreaParameters ReducedAreaParameters { get; } = new ReducedAreaParameters();
 

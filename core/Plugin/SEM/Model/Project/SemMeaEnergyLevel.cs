@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Plugin.SEM.Infrastructure.Shared;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Enums;
 using Rendario.Types;
 
 namespace Plugin.SEM.Model.Project
@@ -20,5 +22,12 @@ namespace Plugin.SEM.Model.Project
         public Length Depth { get => Get<Length>(); set => Set(value); }
 
         public ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics { get; } = new SemMeaEnergyLevelSettingParameters();
+
+        public Dictionary<AutoFunctionInfo, AutofunctionResult> SemMeaAligningResults { get; } = new Dictionary<AutoFunctionInfo, AutofunctionResult>();
+
+        public override string ToString()
+        {
+            return $"{BeamHighVoltage?.RawValue} V";
+        }
     }
 }

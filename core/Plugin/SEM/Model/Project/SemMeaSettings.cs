@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Plugin.SEM.Infrastructure.Shared;
@@ -7,11 +8,14 @@ using Rendario.Types;
 namespace Plugin.SEM.Model.Project
 {
     /// <summary>
-    /// The energy levels of a tile set; every level is used. A level that changes raises EnergyLevels and
-    /// UsedEnergyLevels.
+    /// The energy levels of a tile set. A level that changes raises EnergyLevels and UsedEnergyLevels. With a
+    /// starting energy set, the levels lie OpticalSpacing apart below the starting depth in the material, and each
+    /// takes the landing energy of its depth.
     /// </summary>
     public class SemMeaSettings : BindableBase, ISemMeaSettingsCheckable
     {
+        private List<ISemMeaEnergyLevel> memory;
+
         public SemMeaSettings()
         {
             ReferenceNumberOfFrames = 1;
@@ -19,11 +23,14 @@ namespace Plugin.SEM.Model.Project
             UseNumberOfFrames = true;
             IsCustom = true;
             ReferenceEnergyIndex = -1;
+            Material = Material.Resin;
         }
 
         public int ReferenceNumberOfFrames { get => Get<int>(); set => Set(value); }
 
         public IList<ISemMeaEnergyLevel> EnergyLevels { get; } = new List<ISemMeaEnergyLevel>();
+
+        public IList<bool> UsedEnergyPositions { get; } = new List<bool>();
 
         public int NumberOfEnergyLevels
         {
@@ -37,20 +44,16 @@ namespace Plugin.SEM.Model.Project
                 while (EnergyLevels.Count > value)
                 {
                     EnergyLevels.RemoveAt(EnergyLevels.Count - 1);
+                    UsedEnergyPositions.RemoveAt(UsedEnergyPositions.Count - 1);
                 }
                 while (EnergyLevels.Count < value)
                 {
-                    var level = new SemMeaEnergyLevel();
-                    level.PropertyChanged += (sender, e) =>
-                    {
-                        OnPropertyChanged(nameof(EnergyLevels));
-                        OnPropertyChanged(nameof(UsedEnergyLevels));
-                    };
-                    EnergyLevels.Add(level);
+                    Add(new SemMeaEnergyLevel());
                 }
+                PlaceLevels();
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(EnergyLevels));
-                OnPropertyChanged(nameof(NumberOfUsedEnergyLevels));
+                RaiseUsed();
             }
         }
 
@@ -58,11 +61,91 @@ namespace Plugin.SEM.Model.Project
 
         public ISemMeaEnergyLevel ReferenceEnergyLevel => ReferenceEnergyIndex >= 0 && ReferenceEnergyIndex < EnergyLevels.Count ? EnergyLevels[ReferenceEnergyIndex] : null;
 
-        public IEnumerable<ISemMeaEnergyLevel> UsedEnergyLevels => EnergyLevels;
+        public IEnumerable<ISemMeaEnergyLevel> UsedEnergyLevels => EnergyLevels.Where((level, i) => UsedEnergyPositions[i]);
 
         public int NumberOfUsedEnergyLevels => UsedEnergyLevels.Count();
 
+        public void SetMeaEnergyUseFlag(int index, bool used)
+        {
+            if (UsedEnergyPositions[index] != used)
+            {
+                UsedEnergyPositions[index] = used;
+                RaiseUsed();
+            }
+        }
+
+        public double StartingEnergy
+        {
+            get => Get<double>();
+            set
+            {
+                if (Set(value))
+                {
+                    PlaceLevels();
+                }
+            }
+        }
+
+        public Material Material
+        {
+            get => Get<Material>();
+            set
+            {
+                if (Set(value))
+                {
+                    PlaceLevels();
+                }
+            }
+        }
+
+        public double OpticalSpacing
+        {
+            get => Get<double>();
+            set
+            {
+                if (Set(value))
+                {
+                    PlaceLevels();
+                }
+            }
+        }
+
         public bool IsCustom { get => Get<bool>(); private set => Set(value); }
+
+        public Guid ReferencedTileLayerGuid { get => Get<Guid>(); private set => Set(value); }
+
+        public bool ApplyAlignments { get => Get<bool>(); set => Set(value); }
+
+        public void SwitchMeaSettingsToUseOtherTileLayer(Guid tileLayerGuid)
+        {
+            if (IsCustom)
+            {
+                memory = EnergyLevels.ToList();
+            }
+            ReferencedTileLayerGuid = tileLayerGuid;
+            IsCustom = false;
+        }
+
+        public void SwitchMeaSettingsToCustom()
+        {
+            if (memory != null)
+            {
+                EnergyLevels.Clear();
+                UsedEnergyPositions.Clear();
+                memory.ForEach(Add);
+                memory = null;
+                OnPropertyChanged(nameof(NumberOfEnergyLevels));
+                OnPropertyChanged(nameof(EnergyLevels));
+                RaiseUsed();
+            }
+            ReferencedTileLayerGuid = Guid.Empty;
+            IsCustom = true;
+        }
+
+        public void ClearMemory()
+        {
+            memory = null;
+        }
 
         public bool SomeOpticalSettingHasValues()
         {
@@ -79,8 +162,39 @@ namespace Plugin.SEM.Model.Project
 
         public string NumberOfFramesString { get => Get<string>(); set => Set(value); }
 
-        public double OpticalSpacing { get => Get<double>(); set => Set(value); }
-
         public bool UseNumberOfFrames { get => Get<bool>(); set => Set(value); }
+
+        private void Add(ISemMeaEnergyLevel level)
+        {
+            level.PropertyChanged += (sender, e) =>
+            {
+                OnPropertyChanged(nameof(EnergyLevels));
+                OnPropertyChanged(nameof(UsedEnergyLevels));
+            };
+            EnergyLevels.Add(level);
+            UsedEnergyPositions.Add(true);
+        }
+
+        private void PlaceLevels()
+        {
+            if (StartingEnergy <= 0 || Material == null)
+            {
+                return;
+            }
+            var startingDepth = Material.GetDepth(StartingEnergy);
+            for (var i = 0; i < EnergyLevels.Count; i++)
+            {
+                var depth = startingDepth + i * OpticalSpacing * 1e9;
+                EnergyLevels[i].Depth = new Length(depth, LinearUnit.Nanometers);
+                EnergyLevels[i].BeamHighVoltage = new Volt(Math.Round(Material.GetLandingEnergy(depth)), VoltUnit.Volts);
+            }
+        }
+
+        private void RaiseUsed()
+        {
+            OnPropertyChanged(nameof(UsedEnergyPositions));
+            OnPropertyChanged(nameof(UsedEnergyLevels));
+            OnPropertyChanged(nameof(NumberOfUsedEnergyLevels));
+        }
     }
 }

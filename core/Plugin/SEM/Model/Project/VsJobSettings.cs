@@ -20,6 +20,8 @@ namespace Plugin.SEM.Model.Project
 
         public int UserNumberOfSlicesPerformed { get => Get<int>(); set => Set(value); }
 
+        public int TotalNumberOfSlicesPerformed { get => Get<int>(); set => Set(value); }
+
         public double UserDepthOfCuts { get => Get<double>(); set => Set(value); }
 
         public double FeedLastCuttingPosition { get => Get<double>(); set => Set(value); }

@@ -16,6 +16,9 @@ namespace Maps.Plugins.DataTypes
         Move = 64,
         EditRotation = 128,
         Editable = 256,
-        All = PermissionToEdit | Write | Dimension | CanRename | Visible | Metadata | Move | EditRotation | Editable,
+        StartsAnalysis = 512,
+        LockLayer = 1024,
+        Edit = 2048,
+        All = PermissionToEdit | Write | Dimension | CanRename | Visible | Metadata | Move | EditRotation | Editable | StartsAnalysis | LockLayer | Edit,
     }
 }

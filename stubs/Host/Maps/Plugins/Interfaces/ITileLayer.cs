@@ -53,6 +53,9 @@ namespace Maps.Plugins.Interfaces
         /// <summary>The indices of the layer's focal planes.</summary>
         IList<int> PlaneInfos { get; }
 
+        /// <summary>The number of focal planes.</summary>
+        uint Planes { get; }
+
         TimeSpan? ElapsedAcquisitionTime { get; }
 
         /// <summary>The layers that belong to the tile layer, such as the groups of its reduced areas.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the host's job director states, declared in the namespace where the plug-in reads them.
+// Stand-in for the host's job director and job states, declared in the namespace where the plug-in reads them.
 namespace Plugin.SEM.Interfaces
 {
     public enum JobState
@@ -6,5 +6,12 @@ namespace Plugin.SEM.Interfaces
         Idle,
         Busy,
         Paused,
+        Available,
+        Initializing,
+        Started,
+        RequestingStop,
+        Interrupting,
+        Canceled,
+        Finished,
     }
 }

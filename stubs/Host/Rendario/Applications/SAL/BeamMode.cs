@@ -6,5 +6,6 @@ namespace Rendario.Applications.SAL
         Standard,
         Acceleration,
         AdaptiveBeamTracking,
+        SEM,
     }
 }

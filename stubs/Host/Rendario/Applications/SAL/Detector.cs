@@ -3,6 +3,10 @@ namespace Rendario.Applications.SAL
 {
     public class Detector
     {
+        public Detector()
+        {
+        }
+
         public Detector(DetectorType detType, string name)
         {
             DetType = detType;
@@ -12,6 +16,8 @@ namespace Rendario.Applications.SAL
         public DetectorType DetType { get; set; }
 
         public string Name { get; }
+
+        public DetectorMode Detectormode { get; set; }
 
         /// <summary>The detector kinds by their names in the microscope's interface.</summary>
         public static class Types

@@ -7,5 +7,6 @@ namespace Rendario.Applications.SAL
         TLD,
         HDBSDZero,
         ICE,
+        MixedSESSE,
     }
 }

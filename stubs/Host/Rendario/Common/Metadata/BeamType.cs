@@ -3,7 +3,9 @@ namespace Rendario.Common.Metadata
 {
     public enum BeamType
     {
-        Electron,
+        // Declared before Electron so that the electron beam's name stays "Electron".
+        SEM = 0,
+        Electron = 0,
         Ion,
         NavCam,
         External,

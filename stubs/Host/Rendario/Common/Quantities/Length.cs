@@ -1,15 +1,13 @@
 // Replacement for the maker's quantities library: a length as the microscope reports it.
 namespace Rendario.Common.Quantities
 {
-    public class Length
+    public class Length : Quantity
     {
-        public Length(double meters)
-        {
-            Value = meters;
-        }
-
         /// <summary>The length in meters.</summary>
-        public double Value { get; }
+        public Length(double meters)
+            : base(meters)
+        {
+        }
 
         public Rendario.Types.Length ToRendarioType()
         {

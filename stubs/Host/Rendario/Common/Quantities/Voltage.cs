@@ -1,13 +1,11 @@
-// Replacement for the maker's quantities library: a voltage as the microscope takes it.
+// Replacement for the maker's quantities library: a voltage, in volts, as the microscope takes it.
 namespace Rendario.Common.Quantities
 {
-    public class Voltage
+    public class Voltage : Quantity
     {
         public Voltage(double volts)
+            : base(volts)
         {
-            Volts = volts;
         }
-
-        public double Volts { get; }
     }
 }

@@ -6,5 +6,8 @@ namespace Maps.Plugins.Interfaces.Services
     public interface ITileSetTemplatesService
     {
         IList<ITileSetTemplate> Templates { get; }
+
+        /// <summary>The template that new tile sets are made from.</summary>
+        ITileSetTemplate ActivateTemplate { get; }
     }
 }

@@ -11,6 +11,16 @@ namespace Maps.Plugins.Interfaces.Services
 
         event System.EventHandler PlaneStatusProviderChanged;
 
-        event System.EventHandler PlaneChanged;
+        event System.EventHandler<ZStackPlaneChangedEventArgs> PlaneChanged;
+
+        event System.EventHandler<ZStackTileLayerChangedEventArgs> TileLayerChanged;
+
+        event System.EventHandler<ZStackValidatePlaneEventArgs> ValidatePlane;
+
+        /// <summary>Whether the user may step through the planes.</summary>
+        void ChangePlanesNavigationAbility(bool canNavigate);
+
+        /// <summary>Shows the current plane again, as the plug-in may now label or allow it otherwise.</summary>
+        void ForcePlaneUpdate();
     }
 }

@@ -16,7 +16,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 
         protected CancellationToken StopToken => stop.Token;
 
+        /// <summary>Raised with the job's progress, in percent.</summary>
+        public event System.EventHandler<double> ProgressChanged;
+
         public abstract void Process();
+
+        protected void ReportProgress(double percent)
+        {
+            ProgressChanged?.Invoke(this, percent);
+        }
 
         public void Stop(StopType stopType)
         {

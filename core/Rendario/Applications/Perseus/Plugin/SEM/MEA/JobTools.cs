@@ -1,19 +1,97 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Maps.Common.PerseusBase;
+using Maps.Common.PerseusBase.Jobs;
+using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
+using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
-    /// The plug-in's help with its jobs: the microscope they run on and the factory that makes them.
+    /// The plug-in's help with its jobs: the microscope they run on, the factory that makes them, and the running of
+    /// single jobs through the host's job director. When the director turns to a job queued here, the job runs on a
+    /// worker thread, its parameters tell its state, and the director is stopped when it ends. A director that
+    /// turns away from the job stops it.
     /// </summary>
     public class JobTools
     {
-        public JobTools(ISemMicroscopeManager microscopeManager)
+        private readonly IAcquisitionJobDirector jobDirector;
+        private readonly List<IJob> queued = new List<IJob>();
+        private (IJob Parameters, Job Job) running;
+
+        public JobTools(ISemMicroscopeManager microscopeManager, IAcquisitionManager acquisitionManager, IAcquisitionJobDirector jobDirector,
+            DataStorageSettings dataStorageSettings)
         {
             MicroscopeManager = microscopeManager;
+            AcquisitionManager = acquisitionManager;
+            DataStorageSettings = dataStorageSettings;
+            this.jobDirector = jobDirector;
+            jobDirector.CurrentJobChanged += JobDirector_CurrentJobChanged;
         }
 
         public ISemMicroscopeManager MicroscopeManager { get; }
 
+        public IAcquisitionManager AcquisitionManager { get; }
+
+        public DataStorageSettings DataStorageSettings { get; }
+
         public JobsFactory JobsFactory { get; } = new JobsFactory();
+
+        /// <summary>Whether the host's job director runs a job.</summary>
+        public bool IsSomeJobActive => jobDirector.State != JobState.Idle;
+
+        public void EnqueueAndStartSingleJob(IJob jobParameters)
+        {
+            lock (queued)
+            {
+                queued.Add(jobParameters);
+            }
+            jobParameters.JobState = JobState.Available;
+            jobDirector.QueueJob(jobParameters);
+            jobDirector.Start();
+        }
+
+        private void JobDirector_CurrentJobChanged(object sender, CurrentJobChangedEventArgs e)
+        {
+            var current = running;
+            if (current.Job != null && e.Job != current.Parameters)
+            {
+                current.Parameters.JobState = JobState.RequestingStop;
+                current.Job.Stop(StopType.Abort);
+            }
+            if (e.Job is IJob parameters)
+            {
+                lock (queued)
+                {
+                    if (!queued.Remove(parameters))
+                    {
+                        return;
+                    }
+                }
+                parameters.JobState = JobState.Initializing;
+                var job = JobsFactory.CreateJobFromParameters(parameters, this);
+                running = (parameters, job);
+                Task.Run(() => Run(parameters, job));
+            }
+        }
+
+        private void Run(IJob parameters, Job job)
+        {
+            try
+            {
+                parameters.JobState = JobState.Started;
+                job.Process();
+            }
+            finally
+            {
+                running = default;
+                parameters.JobState = job.Result.Status == JobResultsEnum.Success ? JobState.Finished : JobState.Canceled;
+                if (jobDirector.CurrentJob == parameters)
+                {
+                    jobDirector.Stop();
+                }
+            }
+        }
     }
 }

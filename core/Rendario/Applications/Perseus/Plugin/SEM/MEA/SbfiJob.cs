@@ -34,6 +34,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 settings.FeedLastCuttingPosition = slicer.Cut(settings.SliceThickness, settings.CuttingVelocity);
                 settings.CurrentSliceInSBFIJob++;
                 settings.UserNumberOfSlicesPerformed++;
+                settings.TotalNumberOfSlicesPerformed++;
                 settings.UserDepthOfCuts += settings.SliceThickness;
                 xtui.Update_SampleSlicingStatus();
                 SliceCut?.Invoke(this, EventArgs.Empty);

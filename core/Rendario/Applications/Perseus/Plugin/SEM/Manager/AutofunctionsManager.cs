@@ -9,8 +9,8 @@ using Plugin.SEM.Model.Project;
 namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 {
     /// <summary>
-    /// Gives an autofunction the settings of the same autofunction in the current template: the first of the
-    /// plug-in's tile-set templates, or the autofunction library's own settings when there is none.
+    /// Gives an autofunction the settings of the same autofunction in the current template: the host's active
+    /// tile-set template, or the autofunction library's own settings when there is none.
     /// </summary>
     public class AutofunctionsManager
     {
@@ -41,7 +41,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         private AutoFunctionLibrarySem.Interfaces.Settings.ISettings TemplateSettings(IAutofunctionDefinition definition)
         {
-            var template = templatesService.Templates.Select(t => t.PluginParametersObject).OfType<SemAcquisitionParameters>().FirstOrDefault();
+            var template = templatesService.ActivateTemplate?.PluginParametersObject as SemAcquisitionParameters;
             return template?.AutofunctionsDefinitions.FirstOrDefault(d => d.Name == definition.Name)?.Settings
                 ?? AutofunctionSettings.Create(definition.Settings.Type);
         }

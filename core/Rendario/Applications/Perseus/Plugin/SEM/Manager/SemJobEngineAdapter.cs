@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
 using Plugin.SEM.Infrastructure;
+using Plugin.SEM.Infrastructure.PublicStates;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA;
@@ -30,10 +31,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             this.projectHelper = projectHelper;
             this.microscopeManager = microscopeManager;
             this.xtui = xtui;
-            var states = PublicStates.S;
-            states.SBFIJob_IsRunning.V = false;
-            states.SBFIJob_IsStopping.V = false;
-            states.SBFIJob_StopType.V = StopType.None;
+            S.SBFIJob_IsRunning.V = false;
+            S.SBFIJob_IsStopping.V = false;
+            S.SBFIJob_StopType.V = StopType.None;
             projectHelper.JobTypeService.JobTypeChanged += (sender, e) => UpdateQueue();
             projectHelper.SemProjectSettingsChanged += (sender, e) => UpdateCanStart();
             microscopeManager.Slicer.ReadyForSBFIChanged += (sender, e) => UpdateCanStart();
@@ -61,17 +61,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         private void RequestStop(StopType stopType)
         {
-            if (PublicStates.S.SBFIJob_IsRunning.V)
+            if (S.SBFIJob_IsRunning.V)
             {
-                PublicStates.S.SBFIJob_StopType.V = stopType;
-                PublicStates.S.SBFIJob_IsStopping.V = true;
+                S.SBFIJob_StopType.V = stopType;
+                S.SBFIJob_IsStopping.V = true;
             }
         }
 
         private void UpdateQueue()
         {
             var sbfi = projectHelper.JobTypeService.JobType == JobType.SBFI;
-            if (sbfi && !queued && !PublicStates.S.SBFIJob_IsRunning.V)
+            if (sbfi && !queued && !S.SBFIJob_IsRunning.V)
             {
                 queued = true;
                 jobDirector.QueueJob(jobParameters);
@@ -87,7 +87,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         private void UpdateCanStart()
         {
             var settings = projectHelper.SemProjectSettings.VsJobSettings;
-            PublicStates.S.SBFIJob_CanStart.V = queued && jobDirector.State == JobState.Idle
+            S.SBFIJob_CanStart.V = queued && jobDirector.State == JobState.Idle
                 && microscopeManager.Slicer.IsSlicerReadyForSBFI(out _)
                 && settings.CurrentSliceInSBFIJob < settings.NumberOfSlicesToPerform.GetValueOrDefault();
         }
@@ -98,18 +98,18 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             {
                 lock (runLock)
                 {
-                    if (PublicStates.S.SBFIJob_IsRunning.V)
+                    if (S.SBFIJob_IsRunning.V)
                     {
                         return;
                     }
                     queued = false;
-                    PublicStates.S.SBFIJob_IsRunning.V = true;
+                    S.SBFIJob_IsRunning.V = true;
                 }
                 var job = new SbfiJob(projectHelper.SemProjectSettings.VsJobSettings, microscopeManager.Slicer, xtui);
                 job.SliceCut += (s, a) => StateChanged?.Invoke(job, EventArgs.Empty);
                 Task.Run(() => Run(job));
             }
-            else if (PublicStates.S.SBFIJob_IsRunning.V && !PublicStates.S.SBFIJob_IsStopping.V)
+            else if (S.SBFIJob_IsRunning.V && !S.SBFIJob_IsStopping.V)
             {
                 RequestStop(StopType.Pause);
             }
@@ -119,13 +119,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
             try
             {
-                job.Run(() => PublicStates.S.SBFIJob_StopType.V, default);
+                job.Run(() => S.SBFIJob_StopType.V, default);
             }
             finally
             {
-                PublicStates.S.SBFIJob_IsRunning.V = false;
-                PublicStates.S.SBFIJob_IsStopping.V = false;
-                PublicStates.S.SBFIJob_StopType.V = StopType.None;
+                S.SBFIJob_IsRunning.V = false;
+                S.SBFIJob_IsStopping.V = false;
+                S.SBFIJob_StopType.V = StopType.None;
                 if (jobDirector.CurrentJob == jobParameters)
                 {
                     jobDirector.Stop();

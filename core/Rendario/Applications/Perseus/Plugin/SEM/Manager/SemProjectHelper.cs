@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Maps.Common.PerseusBase;
+using Maps.Common.PerseusBase.Jobs;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
@@ -23,6 +24,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             this.microscopeManager = microscopeManager;
             ApplicationService = services.GetService<IApplicationService>();
             JobDirector = services.GetService<IJobDirector>();
+            JobDirectorService = new JobDirectorService(services.GetService<IAcquisitionJobDirector>());
             DialogService = services.GetService<IDialogService>();
             LayersManagerService = services.GetService<ILayersManagerService>();
             tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
@@ -54,6 +56,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public IJobDirector JobDirector { get; }
 
+        public IJobDirectorService JobDirectorService { get; }
+
         public IDialogService DialogService { get; }
 
         public ILayersManagerService LayersManagerService { get; }
@@ -78,6 +82,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public bool IsMicrotomeAvailable()
         {
             return microscopeManager.IsVolumeScope;
+        }
+
+        public IEnumerable<ITileLayer> GetAllTileLayers()
+        {
+            return LayersManagerService.Layers.OfType<ITileLayer>().Where(layer => tileLayerDataCache.GetParameters(layer) != null).ToList();
         }
 
         public List<ITileLayer> GetSBFITileLayers()

@@ -3,7 +3,7 @@ using Maps.Plugins.DataTypes;
 namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 {
     /// <summary>
-    /// A tile layer's limits with what the microscope's beam adds: the dwell range and the frames per tile.
+    /// A tile layer's limits with what the microscope's beam adds: the dwell range, the frames per tile and the voltages.
     /// </summary>
     public class SemTileLayerLimits : TileLayerLimits
     {
@@ -26,5 +26,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public uint ScanInterlacingMin { get; set; }
 
         public uint ScanInterlacingMax { get; set; }
+
+        /// <summary>The beam's voltages, in volts.</summary>
+        public double HighVoltageMin { get; set; }
+
+        public double HighVoltageMax { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Maps.Common.Extensions;
 using Maps.Licensing.Interfaces;
 using Maps.Plugins.DataTypes;
@@ -126,6 +127,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             var lineIntegration = acquisition.IsLineIntegrationSupported(beamType.Value) ? acquisition.GetLineIntegrationLimits(beamType.Value) : null;
             var scanInterlacing = acquisition.IsScanInterlacingSupported(beamType.Value) ? acquisition.GetScanInterlacingLimits(beamType.Value) : null;
             var travel = microscopeManager.Stage.TravelLimits;
+            var voltages = microscopeManager.GetCurrentlyAvailableVoltages(beamType.Value);
             return new SemTileLayerLimits
             {
                 RowsMin = 1,
@@ -155,6 +157,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 OriginTiltMax = travel.Max.AT.Value,
                 OverlapMin = 0,
                 OverlapMax = 0.8,
+                HighVoltageMin = voltages.Min(),
+                HighVoltageMax = voltages.Max(),
             };
         }
 

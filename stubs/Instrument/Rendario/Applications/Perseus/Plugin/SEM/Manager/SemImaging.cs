@@ -107,6 +107,19 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return new AdornedImage(resolution.Width, resolution.Height, pixels, metadata);
         }
 
+        /// <summary>The beams whose live scan runs.</summary>
+        public HashSet<BeamType> Acquiring { get; } = new HashSet<BeamType>();
+
+        public bool StopAcquiring(BeamType beamType)
+        {
+            return Acquiring.Remove(beamType);
+        }
+
+        public void StartAcquiring(BeamType beamType)
+        {
+            Acquiring.Add(beamType);
+        }
+
         /// <summary>The nav-cam photographs the sample only while the chamber is open.</summary>
         public bool ProperStateForNavCam()
         {

@@ -124,15 +124,57 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public void SetBeam(BeamType beamType, double volts, double amperes)
         {
+            var changed = Beam(beamType).HighVoltage != volts;
             Beam(beamType).HighVoltage = volts;
             Beam(beamType).Current = amperes;
+            if (changed)
+            {
+                HighVoltageChanges?.Invoke(this, new BeamPropertyChangedEventArgs<Rendario.Common.Quantities.Voltage>(beamType, new Rendario.Common.Quantities.Voltage(volts)));
+            }
         }
+
+        public event EventHandler<BeamPropertyChangedEventArgs<Rendario.Common.Quantities.Voltage>> HighVoltageChanges;
+
+        /// <summary>Sets what the optics give: contrast, brightness and working distance.</summary>
+        public void SetOptics(BeamType beamType, global::Plugin.SEM.Interfaces.DataStructures.AbsoluteOpticalSettings optics)
+        {
+            var beam = Beam(beamType);
+            beam.Contrast = optics.Contrast ?? beam.Contrast;
+            beam.Brightness = optics.Brightness ?? beam.Brightness;
+            beam.WorkingDistance = optics.WorkingDistance ?? beam.WorkingDistance;
+        }
+
+        public void SetScan(BeamType beamType, Rendario.Types.Dwell dwell, ScanResolution resolution, int frames)
+        {
+            var beam = Beam(beamType);
+            beam.Dwell = dwell ?? beam.Dwell;
+            beam.ScanResolution = resolution;
+            beam.Frames = frames;
+        }
+
+        public Rendario.Types.Dwell GetDwell(BeamType beamType)
+        {
+            return Beam(beamType).Dwell;
+        }
+
+        public int GetFrames(BeamType beamType)
+        {
+            return Beam(beamType).Frames;
+        }
+
+        /// <summary>The focus refers to the beam's working distance.</summary>
+        public Rendario.Common.Quantities.Length GetWorkingDistanceReference(BeamType beamType)
+        {
+            return new Rendario.Common.Quantities.Length(Beam(beamType).WorkingDistance);
+        }
+
+        public IDetectorNameTranslator DetectorNameTranslator { get; } = new DetectorNameTranslator();
 
         /// <summary>The beam's current steps, which scale with the voltage.</summary>
         public IList<double> GetAvailableCurrents(BeamType beamType, Rendario.Common.Quantities.Voltage voltage)
         {
             var beam = Beam(beamType);
-            return beam.CurrentSteps.Select(current => current * voltage.Volts / beam.Voltages.Max()).ToList();
+            return beam.CurrentSteps.Select(current => current * voltage.Value / beam.Voltages.Max()).ToList();
         }
 
         public IList<double> GetCurrentlyAvailableCurrents(BeamType beamType)
@@ -433,6 +475,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             public List<double> CurrentSteps { get; } = new List<double> { 25e-12, 100e-12, 400e-12, 1.6e-9, 6.4e-9 };
 
             public ScanResolution ScanResolution { get; set; } = new ScanResolution(768, 512);
+
+            public int Frames { get; set; } = 1;
 
             public Rendario.Types.Dwell Dwell { get; set; } = new Rendario.Types.Dwell(1, Rendario.Types.TimeUnit.MicroSeconds);
 

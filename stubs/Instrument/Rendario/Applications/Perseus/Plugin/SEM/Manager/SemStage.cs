@@ -33,6 +33,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public event EventHandler<StagePositionChangedEventArgs> CurrentMechanicalPositionChanged;
 
+        /// <summary>The position corrections that aligning found.</summary>
+        public System.Collections.Generic.List<DoublePair> UIPositionCorrections { get; } = new System.Collections.Generic.List<DoublePair>();
+
+        public void ClearUIPositionCorrections()
+        {
+            UIPositionCorrections.Clear();
+        }
+
         public void SetSamplePlane()
         {
             ChangePlane(true, currentMechanicalPosition.AT ?? new Angle(0));

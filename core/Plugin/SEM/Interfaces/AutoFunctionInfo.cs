@@ -1,6 +1,10 @@
-// Replacement for the maker's autofunction library: an autofunction as the user knows it: its name and what it adjusts.
-namespace AutoFunctionLibrarySem.Interfaces.Types
+using AutoFunctionLibrarySem.Interfaces.Types;
+
+namespace Plugin.SEM.Interfaces
 {
+    /// <summary>
+    /// An autofunction as the user knows it: its name and what it adjusts.
+    /// </summary>
     public class AutoFunctionInfo
     {
         public AutoFunctionInfo(string displayName, AutoFunctionType type)

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using AutoFunctionLibrarySem.Interfaces.Types;
 
-namespace Plugin.SEM.Interfaces.Autofunctions
+namespace Plugin.SEM.Interfaces
 {
     /// <summary>
     /// The autofunctions that a tile set may run, in the order that they run.
@@ -48,5 +49,8 @@ namespace Plugin.SEM.Interfaces.Autofunctions
         {
             sourceTiltInfo, sourceTiltMapsInfo, contrastBrightnessInfo, focusInfo, focusMapsInfo, lensAlignmentInfo, focusAfterLensAlignmentInfo, focusAfterLensAlignmentMapsInfo, stigmatorCenteringInfo, stigmatorCenteringMapsInfo, stigmatorInfo, focusAfterStigmatorInfo, roughPositionAlignmentInfo, finalContrastBrightnessInfo, finalFocusInfo, finalFocusMapsInfo, finePositionAlignmentInfo, positionAlignmentInfo,
         };
+
+        /// <summary>The autofunctions that aligning an energy level runs: all but the tile set's own (Maps) ones.</summary>
+        public static IEnumerable<AutoFunctionInfo> availableSbfiAFs { get; } = All.Where(info => !info.DisplayName.EndsWith("(Maps)")).ToList();
     }
 }

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Plugin.SEM.Datastructures.Enums;
+using Plugin.SEM.Infrastructure;
+using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Enums;
+using Rendario.Imaging;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
+{
+    /// <summary>
+    /// Works through some energy levels of a tile set, one after another. Aligning a level sets the microscope to
+    /// its energy, runs the autofunctions chosen for aligning and keeps the optics that they found, with how each
+    /// ended. Taking a level's image grabs the reference quad's display and may save it as the level's final
+    /// image in the tile set's folder.
+    /// </summary>
+    public class EnergyLevelsJob : Job
+    {
+        private readonly Tileset tileset;
+        private readonly JobTools jobTools;
+
+        public EnergyLevelsJob(Tileset tileset, JobTools jobTools, IEnumerable<int> energyIndexes)
+        {
+            this.tileset = tileset;
+            this.jobTools = jobTools;
+            EnergyIndexes = energyIndexes.ToList();
+        }
+
+        public List<int> EnergyIndexes { get; }
+
+        /// <summary>The autofunctions that run at each level; none when the levels are not aligned.</summary>
+        public List<IAutofunctionDefinition> Autofunctions { get; set; } = new List<IAutofunctionDefinition>();
+
+        public bool SendEnergySettings { get; set; }
+
+        /// <summary>Whether the level's optics, with its position shift, are set before its image is taken.</summary>
+        public bool DoPositionCorrection { get; set; }
+
+        public bool TakeImage { get; set; }
+
+        public bool SaveFinalImage { get; set; }
+
+        /// <summary>A public state that tells that the job runs, or null.</summary>
+        public StateFlag<bool> RunningState { get; set; }
+
+        public override void Process()
+        {
+            var parameters = tileset.Parameters;
+            var beamType = parameters.BeamType;
+            var quad = parameters.VsAcquisitionParameters.ReferenceQuad.QuadIndex;
+            var scanRotation = tileset.TileLayer.ScanRotation.Degrees;
+            RunningState?.Set(true);
+            try
+            {
+                for (var i = 0; i < EnergyIndexes.Count; i++)
+                {
+                    var level = parameters.MeaSettings.EnergyLevels[EnergyIndexes[i]];
+                    if (SendEnergySettings)
+                    {
+                        jobTools.AcquisitionManager.SetBasicEnergySettings(beamType, level, null);
+                    }
+                    if (Autofunctions.Count > 0)
+                    {
+                        Align(level, beamType, quad);
+                    }
+                    if (DoPositionCorrection)
+                    {
+                        var optics = level.SemMeaEnergyLevelOptics.CreateOpticalSettingsFromISemMeaEnergyLevelSettingParameters(scanRotation, true);
+                        jobTools.AcquisitionManager.SetSemEnergyLevelOpticalSettings(optics, beamType, quad);
+                    }
+                    if (TakeImage)
+                    {
+                        var image = jobTools.MicroscopeManager.Imaging.CopyImageFromXTUI(beamType, quad);
+                        if (SaveFinalImage && image != null)
+                        {
+                            var folder = jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.AligningTestsAfterAligning, VsVersion.VS2to224);
+                            Directory.CreateDirectory(folder);
+                            SaveJpeg(image, Path.Combine(folder, DataStorageSettings.GetAligningFinalImageFilename((int)Math.Round(level.BeamHighVoltage.RawValue), ".jpg")));
+                        }
+                    }
+                    ReportProgress(100.0 * (i + 1) / EnergyIndexes.Count);
+                }
+                Result = new JobResult(JobResultsEnum.Success);
+            }
+            catch (OperationCanceledException)
+            {
+                Result = new JobResult(JobResultsEnum.Aborted);
+            }
+            finally
+            {
+                RunningState?.Set(false);
+            }
+        }
+
+        private void Align(ISemMeaEnergyLevel level, Rendario.Common.Metadata.BeamType beamType, int quad)
+        {
+            jobTools.AcquisitionManager.SetBasicEnergySettings(beamType, level, null);
+            level.SemMeaAligningResults.Clear();
+            foreach (var autofunction in Autofunctions)
+            {
+                AutofunctionResult result;
+                try
+                {
+                    jobTools.MicroscopeManager.RunAutofunction(autofunction.Settings.Type, beamType, StopToken);
+                    result = AutofunctionResult.ResultStatusOk;
+                }
+                catch (InvalidOperationException)
+                {
+                    result = AutofunctionResult.ResultStatusError;
+                }
+                var info = AutofunctionsHelper.All.FirstOrDefault(candidate => candidate.DisplayName == autofunction.Name);
+                if (info != null)
+                {
+                    level.SemMeaAligningResults[info] = result;
+                }
+            }
+            var found = jobTools.AcquisitionManager.GetSemEnergyLevelSettings(beamType, quad, null);
+            level.SemMeaEnergyLevelOptics.Gain = found.SemMeaEnergyLevelOptics.Gain;
+            level.SemMeaEnergyLevelOptics.Offset = found.SemMeaEnergyLevelOptics.Offset;
+            level.SemMeaEnergyLevelOptics.WorkingDistance = found.SemMeaEnergyLevelOptics.WorkingDistance;
+        }
+
+        private static void SaveJpeg(AdornedImage image, string path)
+        {
+            using (var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb))
+            {
+                for (var y = 0; y < image.Height; y++)
+                {
+                    for (var x = 0; x < image.Width; x++)
+                    {
+                        var grey = image.Pixels[y * image.Width + x];
+                        bitmap.SetPixel(x, y, Color.FromArgb(grey, grey, grey));
+                    }
+                }
+                bitmap.Save(path, ImageFormat.Jpeg);
+            }
+        }
+    }
+}
