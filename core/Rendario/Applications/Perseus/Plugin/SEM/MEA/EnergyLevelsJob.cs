@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Plugin.SEM.Datastructures.Enums;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
@@ -128,14 +129,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         {
             using (var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb))
             {
+                var data = bitmap.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                var row = new byte[data.Stride];
                 for (var y = 0; y < image.Height; y++)
                 {
                     for (var x = 0; x < image.Width; x++)
                     {
-                        var grey = image.Pixels[y * image.Width + x];
-                        bitmap.SetPixel(x, y, Color.FromArgb(grey, grey, grey));
+                        row[3 * x] = row[3 * x + 1] = row[3 * x + 2] = image.Pixels[y * image.Width + x];
                     }
+                    Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, data.Stride);
                 }
+                bitmap.UnlockBits(data);
                 bitmap.Save(path, ImageFormat.Jpeg);
             }
         }
