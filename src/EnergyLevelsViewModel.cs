@@ -524,7 +524,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             ISemAcquisitionParameters actual = acquisitionManager.GetSemImageAcquisitionSettings(beamType, TileLayer);
             if (!Utils.AreVoltagesTheSame(semMeaEnergyLevel.BeamHighVoltage.RawValue, newEnergyLevelSettings.BeamHighVoltage.RawValue))
             {
-                string errorMessage = $"Current microscope settings corresponds to energy level {FormatHighVoltage(semMeaEnergyLevel.BeamHighVoltage)}, but you have selected energy level {FormatHighVoltage(newEnergyLevelSettings.BeamHighVoltage)}.";
+                string errorMessage = $"Current microscope settings corresponds to energy level {FormatHighVoltage(newEnergyLevelSettings.BeamHighVoltage)}, but you have selected energy level {FormatHighVoltage(semMeaEnergyLevel.BeamHighVoltage)}.";
                 errorMessage += $"\nNote: You can set proper microscope settings by double clicking the energy levels table.";
                 errors.Add(errorMessage);
             }

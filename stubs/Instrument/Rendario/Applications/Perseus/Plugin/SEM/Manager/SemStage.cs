@@ -33,12 +33,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public event EventHandler<StagePositionChangedEventArgs> CurrentMechanicalPositionChanged;
 
-        /// <summary>The position corrections that aligning found.</summary>
-        public System.Collections.Generic.List<DoublePair> UIPositionCorrections { get; } = new System.Collections.Generic.List<DoublePair>();
-
+        /// <summary>The simulated stage keeps no position corrections, so there are none to forget.</summary>
         public void ClearUIPositionCorrections()
         {
-            UIPositionCorrections.Clear();
         }
 
         public void SetSamplePlane()
