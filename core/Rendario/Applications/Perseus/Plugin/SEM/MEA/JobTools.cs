@@ -10,9 +10,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
     /// The plug-in's help with its jobs: the microscope they run on, the factory that makes them, and the running of
-    /// single jobs through the host's job director. When the director turns to a job queued here, the job runs on a
-    /// worker thread, its parameters tell its state, and the director is stopped when it ends. A director that
-    /// turns away from the job stops it.
+    /// single jobs through the host's job director: at once when it is idle, else queued. When the director turns
+    /// to a job handed on here, the job runs on a worker thread, its parameters tell its state, and the director is
+    /// stopped when it ends. A director that turns away from the job stops it.
     /// </summary>
     public class JobTools
     {
@@ -48,8 +48,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 queued.Add(jobParameters);
             }
             jobParameters.JobState = JobState.Available;
-            jobDirector.QueueJob(jobParameters);
-            jobDirector.Start();
+            if (jobDirector.CanPreemptJob())
+            {
+                jobDirector.PreemptJob(jobParameters);
+            }
+            else
+            {
+                jobDirector.QueueJob(jobParameters);
+            }
         }
 
         private void JobDirector_CurrentJobChanged(object sender, CurrentJobChangedEventArgs e)
