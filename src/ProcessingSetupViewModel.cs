@@ -179,7 +179,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
       else if (!IsAvailable) CannotStartReason = MessageNotAvailable;
       else if (IsPausing) CannotStartReason = MessagePausing;
       else if (IsResetting) CannotStartReason = MessageResetting;
-      else if (IsTilesetBeingProcessed || IsAnyNotProcessedPlane) CannotStartReason = MessageProcessing;
+      else if (IsTilesetBeingProcessed || StartProcessingCommand.IsExecuting && IsAnyNotProcessedPlane) CannotStartReason = MessageProcessing;
       else if (ProcessAfterAcquisition) CannotStartReason = "Processing... (waiting for new planes)";
       else
       {
@@ -246,7 +246,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     {
       if (IsLoading) CannotPauseReason = MessageLoading;
       else if (!IsAvailable) CannotPauseReason = MessageNotAvailable;
-      else if (!PauseProcessingCommand.CanExecute(null)) CannotPauseReason = MessagePausing;
+      else if (PauseProcessingCommand.IsExecuting) CannotPauseReason = MessagePausing;
       else if (IsResetting) CannotPauseReason = MessageResetting;
       else if (!IsProcessing && !IsTilesetBeingProcessed && !ProcessAfterAcquisition) CannotPauseReason = MessageNoProcessing;
       else
@@ -345,7 +345,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     {
       if (IsLoading) CannotResetReason = MessageLoading;
       else if (!IsAvailable) CannotResetReason = MessageNotAvailable;
-      else if (!ResetProcessingCommand.CanExecute(null)) CannotResetReason = MessageResetting;
+      else if (ResetProcessingCommand.IsExecuting) CannotResetReason = MessageResetting;
       else if (IsPausing) CannotResetReason = MessagePausing;
       else if (!IsProcessing && !IsTilesetBeingProcessed && !ProcessAfterAcquisition && !IsAnyProcessedData)
         CannotResetReason = "No data to be reset";
@@ -526,19 +526,19 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     {
       // The states are mutually exclusive, and the order decides which wins: resetting over
       // pausing over processing.
-      if (!ResetProcessingCommand.CanExecute(null))
+      if (ResetProcessingCommand.IsExecuting)
       {
         IsResetting = true;
         IsProcessing = false;
         IsPausing = false;
       }
-      else if (!PauseProcessingCommand.CanExecute(null))
+      else if (PauseProcessingCommand.IsExecuting)
       {
         IsPausing = true;
         IsProcessing = false;
         IsResetting = false;
       }
-      else if (!StartProcessingCommand.CanExecute(null))
+      else if (StartProcessingCommand.IsExecuting)
       {
         IsProcessing = true;
         IsResetting = false;

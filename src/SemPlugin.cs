@@ -86,6 +86,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         private HtmlReportManager htmlReportManager;
         private IProjectManagerService projectManager;
 
+        /// <summary>The processing of the selected tile set.</summary>
+        public ProcessingSetupViewModel ProcessingSetup { get; private set; }
+
         /// <summary>The autofunctions of the selected tile set.</summary>
         public AutofunctionsViewModel Autofunctions { get; private set; }
 
@@ -132,7 +135,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             TileLayerList = new SemTileLayerListService();
             ProjectHelper = new SemProjectHelper(services, Microscope, new JobTypeService(), SettingsService, new MailService(),
                 new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
-            TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper);
+            var processingManager = new ProcessingManagerService(services.GetService<IProcessingServiceSettings>());
+            var processingStatus = new ProcessingStatusService(processingManager, layersManager, tileLayerDataCache);
+            TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper, processingManager);
             Xtui = new XtuiParametersSynchronizer(ProjectHelper, Microscope);
             JobEngine = new SemJobEngineAdapter(services.GetService<IAcquisitionJobDirector>(), ProjectHelper, Microscope, Xtui);
             JobTools = new JobTools(Microscope, AcquisitionManager = new AcquisitionManager(Microscope), services.GetService<IAcquisitionJobDirector>(), new DataStorageSettings(applicationService));
@@ -143,7 +148,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             Toolbar = new ToolbarViewModel(services, Microscope, navCamManager, SettingsService, selection, services.GetService<IZStackBrowserService>())
             {
                 SbfiToggleViewModel = new SbfiToggleViewModel(Microscope, ProjectHelper, services.GetService<IDialogService>(), jobDirector,
-                    services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), new ProcessingManagerService()),
+                    services.GetService<ILayoutService>(), services.GetService<IWorkflowService>(), processingManager),
             };
             var layerLocks = services.GetService<ILayerLockService>();
             TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
@@ -179,7 +184,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             ZStackEnergies = new ZStackEnergiesViewModel(services.GetService<IZStackBrowserService>(), tileLayerDataCache);
             projectManager = services.GetService<IProjectManagerService>();
             createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",
-                new ProcessingStatusService(), services.GetService<IZStackBrowserService>());
+                processingStatus, services.GetService<IZStackBrowserService>());
+            ProcessingSetup = new ProcessingSetupViewModel(selection, layersManager, tileLayerDataCache, processingManager, dispatcher,
+                new ProcessingPlannerService(processingManager, ProjectHelper, tileLayerDataCache), ProjectHelper, processingStatus, TileLayerManager,
+                processingManager, services.GetService<IDialogService>());
             SettingsPages = new ISettings[]
             {
                 new MicroscopeSettingsViewModel(Microscope, SettingsService, services),

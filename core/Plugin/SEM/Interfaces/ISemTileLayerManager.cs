@@ -7,6 +7,9 @@ namespace Plugin.SEM.Interfaces
         /// <summary>The bytes that the processing service needs for the tile layer's images.</summary>
         long ComputeSpaceNeededForProcessingService(ITileLayer tileLayer);
 
+        /// <summary>Deletes what the processing service made of the tile layer's images.</summary>
+        void DeleteProcessedData(ITileLayer tileLayer);
+
         /// <summary>Raised when the time that some tile set takes may have changed.</summary>
         event System.EventHandler SomeTilesetTimeEstimationChanged;
 

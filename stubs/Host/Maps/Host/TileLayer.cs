@@ -110,6 +110,8 @@ namespace Maps.Host
 
         public uint Planes => (uint)PlaneInfos.Count;
 
+        public int FirstPlaneIndex => PlaneInfos.Count == 0 ? 0 : PlaneInfos.Min();
+
         public TimeSpan? ElapsedAcquisitionTime { get; set; }
 
         public List<ILayer> Layers { get; } = new List<ILayer>();

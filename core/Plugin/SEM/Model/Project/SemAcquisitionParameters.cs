@@ -96,7 +96,7 @@ namespace Plugin.SEM.Model.Project
 
         public IReducedAreaParameters ReducedAreaParameters { get; } = new ReducedAreaParameters();
 
-        public IProcessingParameters ProcessingParameters { get; } = new ProcessingParameters();
+        public ProcessingParameters ProcessingParameters { get; } = new ProcessingParameters();
 
         public IVsAcquisitionParameters VsAcquisitionParameters { get; }
 

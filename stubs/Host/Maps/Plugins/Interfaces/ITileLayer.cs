@@ -56,6 +56,9 @@ namespace Maps.Plugins.Interfaces
         /// <summary>The number of focal planes.</summary>
         uint Planes { get; }
 
+        /// <summary>The index of the first focal plane.</summary>
+        int FirstPlaneIndex { get; }
+
         TimeSpan? ElapsedAcquisitionTime { get; }
 
         /// <summary>The layers that belong to the tile layer, such as the groups of its reduced areas.</summary>

@@ -7,12 +7,23 @@ namespace Maps.Plugins.ViewModels
 {
     public class MapsAsyncCommand : IMapsAsyncCommand
     {
-        private readonly Action<object> execute;
+        private readonly Func<object, Task> execute;
         private readonly Func<bool> canExecute;
         private volatile bool isExecuting;
 
         /// <summary>The last flag is an option of the host's views; the stand-in has none and ignores it.</summary>
         public MapsAsyncCommand(Action<object> execute, Func<bool> canExecute, string name, bool runsWhenLocked)
+            : this(parameter => Task.Run(() => execute(parameter)), canExecute, name)
+        {
+        }
+
+        /// <summary>A command that runs until the task ends.</summary>
+        public MapsAsyncCommand(Func<Task> execute, Func<bool> canExecute, string name, bool runsWhenLocked)
+            : this(parameter => Task.Run(execute), canExecute, name)
+        {
+        }
+
+        private MapsAsyncCommand(Func<object, Task> execute, Func<bool> canExecute, string name)
         {
             this.execute = execute;
             this.canExecute = canExecute;
@@ -36,7 +47,7 @@ namespace Maps.Plugins.ViewModels
             RaiseCanExecuteChanged();
             try
             {
-                await Task.Run(() => execute(parameter));
+                await execute(parameter);
             }
             finally
             {

@@ -24,9 +24,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         private readonly List<string> registeredParts = new List<string>();
 
         protected SelectionBase(ISelectionService selectionService, ILayersManagerService layersManagerService,
-            ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemMicroscopeManager microscopeManager,
-            IDispatcherService dispatcherService)
-            : base(microscopeManager, dispatcherService)
+            ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemMicroscopeManager microscopeManager = null,
+            IDispatcherService dispatcher = null)
+            : base(microscopeManager, dispatcher)
         {
             this.selectionService = selectionService;
             this.tileLayerDataCache = tileLayerDataCache;

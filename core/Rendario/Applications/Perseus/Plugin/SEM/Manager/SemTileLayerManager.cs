@@ -21,12 +21,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         private readonly ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache;
         private readonly ISemSettingsService settingsService;
         private readonly ISemProjectHelper projectHelper;
+        private readonly ProcessingManagerService processingManager;
 
-        public SemTileLayerManager(ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemSettingsService settingsService, ISemProjectHelper projectHelper)
+        public SemTileLayerManager(ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache, ISemSettingsService settingsService, ISemProjectHelper projectHelper,
+            ProcessingManagerService processingManager)
         {
             this.tileLayerDataCache = tileLayerDataCache;
             this.settingsService = settingsService;
             this.projectHelper = projectHelper;
+            this.processingManager = processingManager;
             projectHelper.SemProjectSettingsChanged += (sender, e) =>
             {
                 if (e.Data == nameof(IVsJobSettings.NumberOfSlicesToPerform) || e.Data == nameof(IVsJobSettings.CurrentSliceInSBFIJob))
@@ -86,6 +89,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         }
 
         /// <summary>None unless the tile set is processed after it is acquired.</summary>
+        /// <summary>Has the processing service forget what it processed of the tile layer.</summary>
+        public void DeleteProcessedData(ITileLayer tileLayer)
+        {
+            var server = processingManager.Server ?? throw new InvalidOperationException("The processing service is not available.");
+            server.Delete(projectHelper.CurrentProject.Guid, tileLayer.Guid);
+        }
+
         public long ComputeSpaceNeededForProcessingService(ITileLayer tileLayer)
         {
             var parameters = tileLayerDataCache.GetParameters(tileLayer);
