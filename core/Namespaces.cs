@@ -153,3 +153,45 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEAProcessing
     {
     }
 }
+
+namespace Plugin.SEM.Interfaces.Services
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Infrastructure.MultiEnergy
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.Interface.Job
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Plugin.SEM.MEA.Infrastructure
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.Workflowable
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.Converter
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

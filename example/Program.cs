@@ -33,6 +33,10 @@ namespace Example
                     Console.WriteLine(place.Name + ": needs WPF");
                 }
             }
+            foreach (var step in plugin.WorkflowSteps)
+            {
+                Console.WriteLine("Workflow step: " + step.DisplayName);
+            }
             Print("Project menu", plugin.CreateProjectMenu(Guid.Empty));
             foreach (var template in plugin.TileSetTemplates)
             {

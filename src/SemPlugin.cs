@@ -86,6 +86,27 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         private HtmlReportManager htmlReportManager;
         private IProjectManagerService projectManager;
 
+        /// <summary>The VolumeScope workflow, which the host runs, and the labels of its steps in their order.</summary>
+        public VolumeScopeWorkflow Workflow { get; private set; }
+
+        public IReadOnlyList<WorkflowItemViewModel> WorkflowSteps { get; private set; }
+
+        /// <summary>The workflow's steps, in its order. Data and z-stack definition are made on first use: they need WPF.</summary>
+        public OverviewWorkflowItemViewModel Overview { get; private set; }
+
+        public DataDefinitionWorkflowItemViewModel DataDefinition => dataDefinition ??= createDataDefinition();
+
+        public ZStackDefinitionWorkflowItemViewModel ZStackDefinition => zStackDefinition ??= createZStackDefinition();
+
+        public RunJobWorkflowItemViewModel RunJob { get; private set; }
+
+        public DataVisualizationWorkflowItemViewModel DataVisualization { get; private set; }
+
+        private DataDefinitionWorkflowItemViewModel dataDefinition;
+        private Func<DataDefinitionWorkflowItemViewModel> createDataDefinition;
+        private ZStackDefinitionWorkflowItemViewModel zStackDefinition;
+        private Func<ZStackDefinitionWorkflowItemViewModel> createZStackDefinition;
+
         /// <summary>The processing of the selected tile set.</summary>
         public ProcessingSetupViewModel ProcessingSetup { get; private set; }
 
@@ -182,6 +203,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
                 services.GetService<IDialogService>(), JobTools, ProjectHelper, services, TileLayerManager, dispatcher, SettingsService, Xtui, JobEngine,
                 templatesService, Autofunctions, events);
             ZStackEnergies = new ZStackEnergiesViewModel(services.GetService<IZStackBrowserService>(), tileLayerDataCache);
+            var workflowService = services.GetService<IWorkflowService>();
+            Workflow = new VolumeScopeWorkflow();
+            WorkflowSteps = Workflow.Steps.Select(step => new WorkflowItemViewModel(Workflow, workflowService, step)).ToList();
+            Overview = new OverviewWorkflowItemViewModel(Xtui, AcquisitionManager, ProjectHelper, JobTools, Microscope, SettingsService,
+                services.GetService<IDialogService>(), dispatcher, templatesService, services.GetService<IViewerService>());
+            createDataDefinition = () => new DataDefinitionWorkflowItemViewModel(selection, layersManager, tileLayerDataCache, ProjectHelper, Microscope, dispatcher,
+                TileSetEdit, AdvancedAcquisitionSettings.TileSetAdvancedCommonAcquisitionSettingsViewModel);
+            createZStackDefinition = () => new ZStackDefinitionWorkflowItemViewModel(services, JobTools, ProjectHelper, tileLayerDataCache, SettingsService,
+                AcquisitionManager, selection, layersManager, TileLayerManager, Xtui, Autofunctions, JobEngine, templatesService, dispatcher, EnergySetup);
+            RunJob = new RunJobWorkflowItemViewModel(selection, layersManager, tileLayerDataCache, ProjectHelper, dispatcher, JobEngine, Xtui, Microscope);
+            DataVisualization = new DataVisualizationWorkflowItemViewModel(selection, services.GetService<IZStackBrowserService>(), dispatcher);
             projectManager = services.GetService<IProjectManagerService>();
             createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",
                 processingStatus, services.GetService<IZStackBrowserService>());

@@ -118,3 +118,10 @@ namespace Autofunctions.Enums
     {
     }
 }
+
+namespace Rendario.Types.Units
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -10,6 +10,12 @@ namespace Plugin.SEM.Infrastructure
             return Math.Abs(first - second) < 10;
         }
 
+        /// <summary>Whether two depths, in meters, are within 0.1 nm.</summary>
+        public static bool AreDepthsTheSame(double first, double second)
+        {
+            return Math.Abs(first - second) < 1e-10;
+        }
+
         public static bool DoublesAreCloseEnough(double first, double second, double precision)
         {
             return Math.Abs(first - second) <= precision;

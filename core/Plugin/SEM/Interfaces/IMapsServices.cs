@@ -14,5 +14,7 @@ namespace Plugin.SEM.Interfaces
         IDialogService DialogService { get; }
 
         ILayersManagerService LayersManagerService { get; }
+
+        ISelectionService SelectionService { get; }
     }
 }

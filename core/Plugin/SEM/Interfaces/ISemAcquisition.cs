@@ -9,6 +9,14 @@ namespace Plugin.SEM.Interfaces
     {
         ScanResolution GetScanResolution(BeamType beamType);
 
+        Rendario.Common.Quantities.Time GetDwellTime(BeamType beamType);
+
+        int GetNumberOfFrames(BeamType beamType);
+
+        int GetLineIntegration(BeamType beamType);
+
+        int GetScanInterlacing(BeamType beamType);
+
         ReadOnlyCollection<ScanResolution> GetAvailableResolutions(BeamType beamType, bool multiEnergy = false);
 
         Limits<Rendario.Common.Quantities.Time> GetDwellTimeLimits(BeamType beamType);

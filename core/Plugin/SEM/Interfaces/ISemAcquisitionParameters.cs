@@ -17,6 +17,10 @@ namespace Plugin.SEM.Interfaces
 
         ScanResolution ScanResolution { get; set; }
 
+        uint LineIntegration { get; }
+
+        bool IsSelectedForAcquisition { get; set; }
+
         ISemMeaSettingsCheckable MeaSettings { get; }
 
         Enums.JobType CurrentJobType { get; }

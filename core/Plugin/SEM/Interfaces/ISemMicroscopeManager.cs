@@ -43,6 +43,16 @@ namespace Plugin.SEM.Interfaces
         /// <summary>The beam's scan rotation, in degrees.</summary>
         double GetScanRotationDeg(BeamType beamType);
 
+        void SetScanRotationDeg(BeamType beamType, double degrees);
+
+        Enums.VacuumMode GetVacuumMode();
+
+        /// <summary>Puts the electron column in the beam mode.</summary>
+        void SetElectronOpticalUsecase(BeamMode beamMode);
+
+        /// <summary>Sets the beam's field width; with applyCorrection, corrected by the beam's HFW correction.</summary>
+        void SetHfw(BeamType beamType, Rendario.Common.Quantities.Length hfw, bool applyCorrection);
+
         /// <summary>Runs the autofunction of that type with the beam; throws InvalidOperationException when it cannot.</summary>
         void RunAutofunction(AutoFunctionLibrarySem.Interfaces.Types.AutoFunctionType type, BeamType beamType, System.Threading.CancellationToken cancellation);
 

@@ -35,8 +35,32 @@ namespace Plugin.SEM.Interfaces
         /// <summary>Whether the microscope has a microtome.</summary>
         bool IsMicrotomeAvailable();
 
-        /// <summary>The plug-in's tile layers that the serial block-face job acquires.</summary>
+        /// <summary>The plug-in's tile layers of the serial block-face job: those that the user made.</summary>
         List<ITileLayer> GetSBFITileLayers();
+
+        /// <summary>Of those, the ones that the job acquires.</summary>
+        List<ITileLayer> GetSBFITileLayersCheckedForAcquisition();
+
+        /// <summary>Whether the VolumeScope workflow runs; a change raises VsWorkflowActivatedChanged with the new value.</summary>
+        bool VsWorkflowActive { get; }
+
+        event EventHandler<bool> VsWorkflowActivatedChanged;
+
+        event EventHandler CurrentProjectChanging;
+
+        event EventHandler CurrentProjectChanged;
+
+        /// <summary>The host's active tile-set template.</summary>
+        ITileSetTemplate ActiveTemplate { get; }
+
+        /// <summary>The template that the settings name for the vacuum mode, or null.</summary>
+        ITileSetTemplate GetDefaultTemplateForMode(Enums.VacuumMode vacuumMode);
+
+        /// <summary>A tile set made from the template, centred at the position and turned with the stage.</summary>
+        ITileLayer CreateTileLayerFromTemplate(ITileSetTemplate template, DataStructures.AcquisitionPosition position, string name, ILayerGroup parent, double rotation_deg);
+
+        /// <summary>A copy of the tile set, with a copy of its parameters, at the position.</summary>
+        ITileLayer CopyAndUpdateTileLayer(ITileLayer tileLayer, Position position);
 
         /// <summary>The project's tile sets that have this plug-in's parameters.</summary>
         IEnumerable<ITileLayer> GetAllTileLayers();

@@ -19,6 +19,9 @@ namespace Plugin.SEM.Interfaces
 
         void SetSamplePlane();
 
+        /// <summary>Moves the stage to the position in stage coordinates; an axis not given stays.</summary>
+        void MoveTo(Position position, SemPositionParameters parameters);
+
         /// <summary>Forgets the position corrections that aligning found, which the position shown takes in.</summary>
         void ClearUIPositionCorrections();
 

@@ -21,5 +21,8 @@ namespace Plugin.SEM.Interfaces
 
         /// <summary>Stores the preset in the XT UI under its name.</summary>
         void SetColumnPreset(ColumnPreset preset);
+
+        /// <summary>Opens the XT UI's user guidance at the page.</summary>
+        void ShowUserGuidance(string workflowName, string page);
     }
 }

@@ -14,10 +14,13 @@ namespace Maps.Host
             get => currentProject;
             set
             {
+                CurrentProjectChanging?.Invoke(this, EventArgs.Empty);
                 currentProject = value;
                 CurrentProjectChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        public event EventHandler CurrentProjectChanging;
 
         public event EventHandler CurrentProjectChanged;
 

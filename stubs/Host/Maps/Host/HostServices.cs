@@ -23,6 +23,7 @@ namespace Maps.Host
 
         public HostServices()
         {
+            Layers = new LayersManager(LayerData);
             Add<IDialogService>(Dialogs);
             Add<IDialogFactoryService>(Dialogs);
             Add<IDispatcherService>(new Dispatcher());
@@ -64,7 +65,10 @@ namespace Maps.Host
 
         public ZStackBrowser ZStackBrowser { get; } = new ZStackBrowser();
 
-        public LayersManager Layers { get; } = new LayersManager();
+        /// <summary>The data that plug-ins keep with the layers, by layer guid; each ILayerDataCache&lt;T&gt; reads it.</summary>
+        public ConcurrentDictionary<Guid, object> LayerData { get; } = new ConcurrentDictionary<Guid, object>();
+
+        public LayersManager Layers { get; }
 
         public JobDirector JobDirector { get; } = new JobDirector();
 
@@ -88,8 +92,6 @@ namespace Maps.Host
 
         public ProjectManager Projects { get; } = new ProjectManager();
 
-        /// <summary>The data that plug-ins keep with the layers, by layer guid; each ILayerDataCache&lt;T&gt; reads it.</summary>
-        public ConcurrentDictionary<Guid, object> LayerData { get; } = new ConcurrentDictionary<Guid, object>();
 
         public T GetService<T>()
         {

@@ -1,5 +1,6 @@
 // Stand-in for the host program: the layers of the open project; each one added or removed raises its event.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Maps.Common.PerseusBase;
@@ -12,6 +13,12 @@ namespace Maps.Host
     public class LayersManager : ILayersManagerService
     {
         private readonly List<ILayerGroup> groups = new List<ILayerGroup>();
+        private readonly ConcurrentDictionary<Guid, object> layerData;
+
+        public LayersManager(ConcurrentDictionary<Guid, object> layerData)
+        {
+            this.layerData = layerData;
+        }
 
         public List<ILayer> Layers { get; } = new List<ILayer>();
 
@@ -45,6 +52,26 @@ namespace Maps.Host
             {
                 LayerRemoved?.Invoke(this, new LayerEventArgs(layer));
             }
+        }
+
+        public ITileLayer CreateTileLayer(ITileLayer source, string name, Guid pluginGuid, object pluginParameters, ILayerGroup parent)
+        {
+            var layer = new TileLayer
+            {
+                DisplayName = name,
+                PluginGuid = pluginGuid,
+                TileHfw = source.TileHfw,
+                HorizontalOverlap = source.HorizontalOverlap,
+                VerticalOverlap = source.VerticalOverlap,
+                Origin = source.Origin,
+                ScanRotation = source.ScanRotation,
+            };
+            layer.ResizeWithMask(source.Columns, source.Rows);
+            layer.SetScanResolution(source.TilePixelWidth, source.TilePixelHeight);
+            layerData[layer.Guid] = pluginParameters;
+            (parent as LayerGroup)?.Layers.Add(layer);
+            Add(layer);
+            return layer;
         }
 
         public ILayerGroup GetOrCreateLayerGroup(string name)

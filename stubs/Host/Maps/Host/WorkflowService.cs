@@ -1,4 +1,4 @@
-// Stand-in for the host program: the workflow in progress, if any.
+// Stand-in for the host program: the workflow in progress, if any; the caller starts a workflow as the user would.
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Workflow;
 
@@ -10,9 +10,12 @@ namespace Maps.Host
 
         public IWorkflow CurrentWorkflow { get; private set; }
 
+        public event System.EventHandler CurrentWorkflowChanged;
+
         public void StartWorkflow(IWorkflow workflow)
         {
             CurrentWorkflow = workflow;
+            CurrentWorkflowChanged?.Invoke(this, System.EventArgs.Empty);
         }
 
         public bool CanStartWorkflow => CurrentWorkflow == null;
@@ -27,6 +30,7 @@ namespace Maps.Host
         public void EndWorkflow(bool shutDown)
         {
             CurrentWorkflow = null;
+            CurrentWorkflowChanged?.Invoke(this, System.EventArgs.Empty);
         }
     }
 }

@@ -12,6 +12,12 @@ namespace Rendario.Types
             meters = value * Factor(unit);
         }
 
+        /// <summary>A length in meters.</summary>
+        public Length(double meters)
+            : this(meters, LinearUnit.Meters)
+        {
+        }
+
         public static Length Zero { get; } = new Length(0, LinearUnit.Meters);
 
         public double GetValue(LinearUnit unit)

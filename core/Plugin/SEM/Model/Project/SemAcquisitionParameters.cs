@@ -25,6 +25,11 @@ namespace Plugin.SEM.Model.Project
             NumberOfFramesString = nameof(NumberOfFramesString), ReferenceNumberOfFrames = nameof(ReferenceNumberOfFrames),
             ProcessAfterAcquisition = nameof(ProcessAfterAcquisition), Deconvolution = nameof(Deconvolution);
 
+        public SemAcquisitionParameters()
+            : this(BeamType.Electron)
+        {
+        }
+
         public SemAcquisitionParameters(BeamType beamType)
         {
             BeamType = beamType;
@@ -44,6 +49,32 @@ namespace Plugin.SEM.Model.Project
         }
 
         public BeamType BeamType { get => Get<BeamType>(); set => Set(value); }
+
+        /// <summary>Takes the other tile set's beam, scan, job and energy levels.</summary>
+        public void CopyFrom(ISemAcquisitionParameters other)
+        {
+            BeamType = other.BeamType;
+            Hfw = other.Hfw;
+            DwellTime = other.DwellTime;
+            ScanResolution = other.ScanResolution;
+            LineIntegration = other.LineIntegration;
+            CurrentJobType = other.CurrentJobType;
+            TemplateVacuumMode = other.TemplateVacuumMode;
+            IsSelectedForAcquisition = other.IsSelectedForAcquisition;
+            var mea = MeaSettings;
+            var source = other.MeaSettings;
+            mea.NumberOfEnergyLevels = source.NumberOfEnergyLevels;
+            mea.OpticalSpacing = source.OpticalSpacing;
+            mea.StartingEnergy = source.StartingEnergy;
+            mea.ReferenceNumberOfFrames = source.ReferenceNumberOfFrames;
+            for (var i = 0; i < source.NumberOfEnergyLevels; i++)
+            {
+                var (level, from) = (mea.EnergyLevels[i], source.EnergyLevels[i]);
+                (level.BeamHighVoltage, level.BeamCurrent, level.NumberOfFrames, level.Depth) = (from.BeamHighVoltage, from.BeamCurrent, from.NumberOfFrames, from.Depth);
+                mea.SetMeaEnergyUseFlag(i, source.UsedEnergyPositions[i]);
+            }
+            mea.ReferenceEnergyIndex = source.ReferenceEnergyIndex;
+        }
 
         public AcquisitionType AcquisitionType { get => Get<AcquisitionType>(); set => Set(value); }
 

@@ -1,10 +1,17 @@
+using Plugin.SEM.Infrastructure.Shared;
+
 namespace Plugin.SEM.Model.Project
 {
     /// <summary>
-    /// The plug-in's settings of one project.
+    /// A project's settings of the plug-in; a change of the VolumeScope job settings is raised under its name.
     /// </summary>
-    public class SemProjectSettings
+    public class SemProjectSettings : BindableBase
     {
+        public SemProjectSettings()
+        {
+            VsJobSettings.PropertyChanged += (sender, e) => OnPropertyChanged(e.PropertyName);
+        }
+
         public VsJobSettings VsJobSettings { get; } = new VsJobSettings();
     }
 }

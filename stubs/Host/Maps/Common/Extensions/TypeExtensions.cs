@@ -9,6 +9,11 @@ namespace Maps.Common.Extensions
 {
     public static class TypeExtensions
     {
+        public static Rendario.Common.Quantities.Length ToQuantity(this BaseLength length)
+        {
+            return new Rendario.Common.Quantities.Length(length.Meters);
+        }
+
         public static BaseLength ToBaseType(this Length length)
         {
             return new BaseLength(length.GetValue(LinearUnit.Meters));

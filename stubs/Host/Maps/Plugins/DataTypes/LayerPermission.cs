@@ -19,6 +19,7 @@ namespace Maps.Plugins.DataTypes
         StartsAnalysis = 512,
         LockLayer = 1024,
         Edit = 2048,
-        All = PermissionToEdit | Write | Dimension | CanRename | Visible | Metadata | Move | EditRotation | Editable | StartsAnalysis | LockLayer | Edit,
+        Delete = 4096,
+        All = PermissionToEdit | Write | Dimension | CanRename | Visible | Metadata | Move | EditRotation | Editable | StartsAnalysis | LockLayer | Edit | Delete,
     }
 }

@@ -7,5 +7,6 @@ namespace Rendario.Applications.SAL
         Acceleration,
         AdaptiveBeamTracking,
         SEM,
+        Operational,
     }
 }

@@ -7,6 +7,8 @@ namespace Maps.Plugins.Interfaces.Services
     {
         IProjectInfo CurrentProject { get; }
 
+        event EventHandler CurrentProjectChanging;
+
         event EventHandler CurrentProjectChanged;
 
         /// <summary>The free bytes on the drive of the open project.</summary>

@@ -23,6 +23,9 @@ namespace Maps.Plugins.Interfaces.Services
 
         ILayerGroup GetOrCreateLayerGroup(string name);
 
+        /// <summary>A new tile layer with the source's grid, keeping the plug-in's data; in the group when one is given.</summary>
+        ITileLayer CreateTileLayer(ITileLayer source, string name, Guid pluginGuid, object pluginParameters, ILayerGroup parent);
+
         /// <summary>A rectangle in the group, centred on the position and turned by the angle, in degrees.</summary>
         IAnnotationLayer CreateAnnotationLayer(ILayerGroup group, string name, Position center, double width, double height, double angle);
     }

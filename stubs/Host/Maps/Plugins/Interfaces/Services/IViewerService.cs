@@ -9,6 +9,6 @@ namespace Maps.Plugins.Interfaces.Services
 
         void CenterOn(FovRectangle fov, bool animate);
 
-        void CenterAndZoomOn(FovRectangle fov, bool animate);
+        void CenterAndZoomOn(FovRectangle fov, bool animate = true);
     }
 }

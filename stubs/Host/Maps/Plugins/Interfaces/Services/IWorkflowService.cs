@@ -9,6 +9,9 @@ namespace Maps.Plugins.Interfaces.Services
 
         IWorkflow CurrentWorkflow { get; }
 
+        /// <summary>Raised when a workflow starts or ends.</summary>
+        event System.EventHandler CurrentWorkflowChanged;
+
         void EndWorkflow(bool shutDown);
 
         bool CanStartWorkflow { get; }

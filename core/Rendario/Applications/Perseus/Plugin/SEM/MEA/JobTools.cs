@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
@@ -17,7 +18,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
     public class JobTools
     {
         private readonly IAcquisitionJobDirector jobDirector;
-        private readonly List<IJob> queued = new List<IJob>();
+        private readonly Dictionary<IJob, Action> queued = new Dictionary<IJob, Action>();
         private (IJob Parameters, Job Job) running;
 
         public JobTools(ISemMicroscopeManager microscopeManager, IAcquisitionManager acquisitionManager, IAcquisitionJobDirector jobDirector,
@@ -41,11 +42,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         /// <summary>Whether the host's job director runs a job.</summary>
         public bool IsSomeJobActive => jobDirector.State != JobState.Idle;
 
-        public void EnqueueAndStartSingleJob(IJob jobParameters)
+        /// <summary>Raised when the director turns to another job, or to none.</summary>
+        public event EventHandler CurrentJobChanged;
+
+        /// <summary>Runs the job; onFinished runs after it ends, however it ended.</summary>
+        public void EnqueueAndStartSingleJob(IJob jobParameters, Action onFinished = null)
         {
             lock (queued)
             {
-                queued.Add(jobParameters);
+                queued.Add(jobParameters, onFinished);
             }
             jobParameters.JobState = JobState.Available;
             if (jobDirector.CanPreemptJob())
@@ -66,11 +71,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 current.Parameters.JobState = JobState.RequestingStop;
                 current.Job.Stop(StopType.Abort);
             }
+            CurrentJobChanged?.Invoke(this, EventArgs.Empty);
             if (e.Job is IJob parameters)
             {
+                Action onFinished;
                 lock (queued)
                 {
-                    if (!queued.Remove(parameters))
+                    if (!queued.TryGetValue(parameters, out onFinished) || !queued.Remove(parameters))
                     {
                         return;
                     }
@@ -78,11 +85,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 parameters.JobState = JobState.Initializing;
                 var job = JobsFactory.CreateJobFromParameters(parameters, this);
                 running = (parameters, job);
-                Task.Run(() => Run(parameters, job));
+                Task.Run(() => Run(parameters, job, onFinished));
             }
         }
 
-        private void Run(IJob parameters, Job job)
+        private void Run(IJob parameters, Job job, Action onFinished)
         {
             try
             {
@@ -97,6 +104,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 {
                     jobDirector.Stop();
                 }
+                onFinished?.Invoke();
             }
         }
     }

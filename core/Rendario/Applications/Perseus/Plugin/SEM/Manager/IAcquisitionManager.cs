@@ -12,13 +12,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
     public interface IAcquisitionManager
     {
         /// <summary>The level's voltage and current, and the optics when given.</summary>
-        void SetBasicEnergySettings(BeamType beamType, ISemMeaEnergyLevel energyLevel, AbsoluteOpticalSettings opticalSettings);
+        void SetBasicEnergySettings(BeamType beamType, ISemMeaEnergyLevel energyLevel, AbsoluteOpticalSettings opticalSettings = null);
 
         /// <summary>The tile set's beam: its mode and current.</summary>
         void SetSemBeamSettings(SemAcquisitionParameters parameters);
 
-        /// <summary>The tile set's scan for the level: resolution, dwell, field width and frames.</summary>
-        void SetSemImageAcquisitionSettings(SemAcquisitionParameters parameters, ITileLayer tileLayer, ISemMeaEnergyLevel energyLevel);
+        /// <summary>The tile set's scan for the level: resolution, dwell, field width (the tile layer's, else the parameters') and frames.</summary>
+        void SetSemImageAcquisitionSettings(ISemAcquisitionParameters parameters, ITileLayer tileLayer, ISemMeaEnergyLevel energyLevel);
 
         void SetSemEnergyLevelOpticalSettings(AbsoluteOpticalSettings opticalSettings, BeamType beamType, int quadIndex);
 

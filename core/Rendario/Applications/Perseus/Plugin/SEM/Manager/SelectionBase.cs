@@ -38,6 +38,25 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public SemAcquisitionParameters SemAcquisitionParameters { get; private set; }
 
+        /// <summary>Parts of the selected tile set, as the model's changes name them.</summary>
+        protected ISemMeaSettingsCheckable MeaSettings => SemAcquisitionParameters?.MeaSettings;
+
+        protected IList<bool> UsedEnergyPositions => MeaSettings?.UsedEnergyPositions;
+
+        protected IList<ISemMeaEnergyLevel> EnergyLevels => MeaSettings?.EnergyLevels;
+
+        protected string NumberOfFramesString => MeaSettings?.NumberOfFramesString;
+
+        protected uint? LineIntegration => SemAcquisitionParameters?.LineIntegration;
+
+        protected Rendario.Types.Dwell DwellTime => SemAcquisitionParameters?.DwellTime;
+
+        protected string DisplayName => TileLayer?.DisplayName;
+
+        protected int? TilePixelWidth => TileLayer?.TilePixelWidth;
+
+        protected Rendario.Applications.Perseus.Base.Types.Length? TileHfw => TileLayer?.TileHfw;
+
         protected virtual void OnModelChanged(string propertyName)
         {
         }

@@ -8,6 +8,8 @@ using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Services.Layers.DataCache;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.DataStructures;
+using Plugin.SEM.Interfaces.Enums;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Base.Types;
 
@@ -17,6 +19,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
     {
         private readonly ISemMicroscopeManager microscopeManager;
         private readonly ILayerDataCache<SemAcquisitionParameters> tileLayerDataCache;
+        private readonly ITileSetTemplatesService templatesService;
 
         public SemProjectHelper(IServiceLocator services, ISemMicroscopeManager microscopeManager, IJobTypeService jobTypeService, ISemSettingsService semSettingsService,
             IMailService mailService, IJobAcquisitionSelectionService jobAcquisitionSelectionService)
@@ -27,12 +30,28 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             JobDirectorService = new JobDirectorService(services.GetService<IAcquisitionJobDirector>());
             DialogService = services.GetService<IDialogService>();
             LayersManagerService = services.GetService<ILayersManagerService>();
+            SelectionService = services.GetService<ISelectionService>();
+            templatesService = services.GetService<ITileSetTemplatesService>();
+            var workflowService = services.GetService<IWorkflowService>();
+            workflowService.CurrentWorkflowChanged += (sender, e) =>
+            {
+                if (VsWorkflowActive != workflowService.CurrentWorkflow is VolumeScopeWorkflow)
+                {
+                    VsWorkflowActive = !VsWorkflowActive;
+                    VsWorkflowActivatedChanged?.Invoke(this, VsWorkflowActive);
+                }
+            };
             tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
             JobAcquisitionSelectionService = jobAcquisitionSelectionService;
             JobTypeService = jobTypeService;
             SemSettingsService = semSettingsService;
             MailService = mailService;
-            ApplicationService.CurrentProjectChanged += (sender, e) => OpenSettings();
+            ApplicationService.CurrentProjectChanging += (sender, e) => CurrentProjectChanging?.Invoke(this, e);
+            ApplicationService.CurrentProjectChanged += (sender, e) =>
+            {
+                OpenSettings();
+                CurrentProjectChanged?.Invoke(this, e);
+            };
             OpenSettings();
         }
 
@@ -61,6 +80,43 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public IDialogService DialogService { get; }
 
         public ILayersManagerService LayersManagerService { get; }
+
+        public ISelectionService SelectionService { get; }
+
+        public bool VsWorkflowActive { get; private set; }
+
+        public event EventHandler<bool> VsWorkflowActivatedChanged;
+
+        public event EventHandler CurrentProjectChanging;
+
+        public event EventHandler CurrentProjectChanged;
+
+        public ITileSetTemplate ActiveTemplate => templatesService.ActivateTemplate;
+
+        public ITileSetTemplate GetDefaultTemplateForMode(VacuumMode vacuumMode)
+        {
+            return SemSettingsService.Settings.TemplatesSettings.DefaultTemplates.TryGetValue(vacuumMode, out var name)
+                ? templatesService.Templates.FirstOrDefault(template => template.TileLayer.DisplayName == name) : null;
+        }
+
+        public ITileLayer CreateTileLayerFromTemplate(ITileSetTemplate template, AcquisitionPosition position, string name, ILayerGroup parent, double rotation_deg)
+        {
+            var parameters = new SemAcquisitionParameters();
+            parameters.CopyFrom((ISemAcquisitionParameters)template.PluginParametersObject);
+            var layer = LayersManagerService.CreateTileLayer(template.TileLayer, name, PluginGuidHolder.Guid, parameters, parent);
+            layer.ScanRotation = new Angle(position.Rotation);
+            layer.Origin = new Position(new Length(position.X), new Length(position.Y), layer.Origin.Z, new Angle(rotation_deg), layer.Origin.AT, layer.Origin.BT);
+            return layer;
+        }
+
+        public ITileLayer CopyAndUpdateTileLayer(ITileLayer tileLayer, Position position)
+        {
+            var parameters = new SemAcquisitionParameters();
+            parameters.CopyFrom(tileLayerDataCache.GetParameters(tileLayer));
+            var copy = LayersManagerService.CreateTileLayer(tileLayer, tileLayer.DisplayName + " copy", PluginGuidHolder.Guid, parameters, null);
+            copy.Origin = new Position(position.X, position.Y, tileLayer.Origin.Z, tileLayer.Origin.R, tileLayer.Origin.AT, tileLayer.Origin.BT);
+            return copy;
+        }
 
         public IProjectInfo CurrentProject => ApplicationService.CurrentProject;
 
@@ -92,7 +148,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public List<ITileLayer> GetSBFITileLayers()
         {
             return LayersManagerService.Layers.OfType<ITileLayer>()
-                .Where(layer => tileLayerDataCache.GetParameters(layer)?.IsSelectedForAcquisition == true).ToList();
+                .Where(layer => tileLayerDataCache.GetParameters(layer)?.IsMapsTileset == false).ToList();
+        }
+
+        public List<ITileLayer> GetSBFITileLayersCheckedForAcquisition()
+        {
+            return GetSBFITileLayers().Where(layer => tileLayerDataCache.GetParameters(layer).IsSelectedForAcquisition).ToList();
         }
 
         public ITileLayer FindTilesetAndParametersWithHighestReferenceEnergy(out ISemAcquisitionParameters parameters)

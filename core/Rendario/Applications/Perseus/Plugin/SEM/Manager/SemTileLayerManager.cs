@@ -46,7 +46,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
             var settings = projectHelper.SemProjectSettings.VsJobSettings;
             var slicesLeft = Math.Max(0, settings.NumberOfSlicesToPerform.GetValueOrDefault() - settings.CurrentSliceInSBFIJob);
-            var perSlice = projectHelper.GetSBFITileLayers()
+            var perSlice = projectHelper.GetSBFITileLayersCheckedForAcquisition()
                 .Sum(layer => EstimateSingleTileAcquisitionTime(layer).TotalSeconds * layer.Tiles.Count() * ImagesPerTile(layer));
             return TimeSpan.FromTicks((long)(perSlice * slicesLeft * TimeSpan.TicksPerSecond));
         }

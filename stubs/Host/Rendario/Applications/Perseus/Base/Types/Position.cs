@@ -3,6 +3,12 @@ namespace Rendario.Applications.Perseus.Base.Types
 {
     public class Position
     {
+        /// <summary>A position in the plane, in meters.</summary>
+        public Position(double x, double y)
+            : this(new Length(x), new Length(y), null, null, null, null)
+        {
+        }
+
         public Position(Length? x, Length? y, Length? z, Angle? r, Angle? at, Angle? bt)
         {
             X = x;

@@ -27,6 +27,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSet
 
         public XtuiSettings XtuiSettings { get; } = new XtuiSettings();
 
+        public TemplatesSettings TemplatesSettings { get; } = new TemplatesSettings();
+
+        /// <summary>The scan rotation that the workflow sets the microscope to, in degrees.</summary>
+        public double DefaultScanRotation_deg { get; set; }
+
         public EmailNotificationSettings EmailNotification { get; } = new EmailNotificationSettings();
 
         public SlicerSettings Slicer { get; } = new SlicerSettings();

@@ -8,5 +8,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSet
         public string ServiceAddress { get; set; } = "localhost";
 
         public int ServicePort { get; set; } = 7520;
+
+        /// <summary>The XT UI's user guidance for approaching the sample, and its page to open.</summary>
+        public string ApproachWorkflowName { get; set; } = "Sample Approach";
+
+        public string ApproachWorkflowPage { get; set; } = "Start";
     }
 }

@@ -18,7 +18,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             this.microscope = microscope;
         }
 
-        public void SetBasicEnergySettings(BeamType beamType, ISemMeaEnergyLevel energyLevel, AbsoluteOpticalSettings opticalSettings)
+        public void SetBasicEnergySettings(BeamType beamType, ISemMeaEnergyLevel energyLevel, AbsoluteOpticalSettings opticalSettings = null)
         {
             microscope.SetBeam(beamType, energyLevel.BeamHighVoltage.RawValue, energyLevel.BeamCurrent?.RawValue ?? microscope.GetBeamCurrent(beamType));
             if (opticalSettings != null)
@@ -40,9 +40,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             }
         }
 
-        public void SetSemImageAcquisitionSettings(SemAcquisitionParameters parameters, ITileLayer tileLayer, ISemMeaEnergyLevel energyLevel)
+        public void SetSemImageAcquisitionSettings(ISemAcquisitionParameters parameters, ITileLayer tileLayer, ISemMeaEnergyLevel energyLevel)
         {
-            microscope.SetHfw(parameters.BeamType, tileLayer.TileHfw.Meters);
+            microscope.SetHfw(parameters.BeamType, tileLayer?.TileHfw.Meters ?? parameters.Hfw.GetValue(LinearUnit.Meters));
             microscope.SetScan(parameters.BeamType, parameters.DwellTime, parameters.ScanResolution, energyLevel?.NumberOfFrames ?? 1);
         }
 

@@ -8,6 +8,7 @@ using Maps.Common.Services;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Services.Layers.DataCache;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Enums;
 using Plugin.SEM.Interfaces.EventArgs;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Base.Types;
@@ -157,9 +158,46 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return Beam(beamType).Dwell;
         }
 
+        public Rendario.Common.Quantities.Time GetDwellTime(BeamType beamType)
+        {
+            return new Rendario.Common.Quantities.Time(Beam(beamType).Dwell.RawValue);
+        }
+
         public int GetFrames(BeamType beamType)
         {
             return Beam(beamType).Frames;
+        }
+
+        public int GetNumberOfFrames(BeamType beamType)
+        {
+            return GetFrames(beamType);
+        }
+
+        public int GetLineIntegration(BeamType beamType)
+        {
+            return Beam(beamType).LineIntegration;
+        }
+
+        public int GetScanInterlacing(BeamType beamType)
+        {
+            return Beam(beamType).ScanInterlacing;
+        }
+
+        public VacuumMode VacuumMode { get; set; }
+
+        public VacuumMode GetVacuumMode()
+        {
+            return VacuumMode;
+        }
+
+        public void SetElectronOpticalUsecase(BeamMode beamMode)
+        {
+            CurrentElectronBeamMode = beamMode;
+        }
+
+        public void SetHfw(BeamType beamType, Rendario.Common.Quantities.Length hfw, bool applyCorrection)
+        {
+            SetHfw(beamType, hfw.Value * (applyCorrection ? GetHfwCorrectionMultiplier(beamType) : 1));
         }
 
         /// <summary>The focus refers to the beam's working distance.</summary>
@@ -235,7 +273,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             Beam(beamType).Hfw = meters;
         }
 
-        public void SetScanRotation(BeamType beamType, double degrees)
+        public void SetScanRotationDeg(BeamType beamType, double degrees)
         {
             Beam(beamType).ScanRotationDegrees = degrees;
         }
@@ -477,6 +515,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             public ScanResolution ScanResolution { get; set; } = new ScanResolution(768, 512);
 
             public int Frames { get; set; } = 1;
+
+            public int LineIntegration { get; set; } = 1;
+
+            public int ScanInterlacing { get; set; } = 1;
 
             public Rendario.Types.Dwell Dwell { get; set; } = new Rendario.Types.Dwell(1, Rendario.Types.TimeUnit.MicroSeconds);
 

@@ -38,6 +38,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
         }
 
+        /// <summary>Stage coordinates become mechanical ones by putting the sample plane's tilt back.</summary>
+        public void MoveTo(Position position, SemPositionParameters parameters)
+        {
+            var current = CurrentMechanicalPosition;
+            var tilt = position.AT.HasValue ? new Angle(position.AT.Value.Degrees + (IsSamplePlaneSet ? SamplePlaneTilt.Degrees : 0)) : current.AT;
+            CurrentMechanicalPosition = new Position(position.X ?? current.X, position.Y ?? current.Y, position.Z ?? current.Z, position.R ?? current.R, tilt, position.BT ?? current.BT);
+        }
+
         public void SetSamplePlane()
         {
             ChangePlane(true, currentMechanicalPosition.AT ?? new Angle(0));

@@ -1,5 +1,5 @@
-// Stand-in for the microscope's user interface (XT UI) link: it keeps the slicing status that the plug-in shows
-// there and the column presets stored there, and is available while the microscope is connected.
+// Stand-in for the microscope's user interface (XT UI) link, available while the microscope is connected: it keeps
+// the slicing status that the plug-in shows there, the column presets stored there and the user guidance it shows.
 using System;
 using System.Linq;
 using Plugin.SEM.Interfaces;
@@ -46,6 +46,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         public void SetColumnPreset(ColumnPreset preset)
         {
             ColumnPresets.AddOrModifyPreset(preset);
+        }
+
+        /// <summary>The user guidance that the XT UI shows, and its page.</summary>
+        public (string Workflow, string Page) UserGuidance { get; private set; }
+
+        public void ShowUserGuidance(string workflowName, string page)
+        {
+            UserGuidance = (workflowName, page);
         }
     }
 }

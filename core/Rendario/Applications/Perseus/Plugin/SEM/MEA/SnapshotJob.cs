@@ -1,0 +1,50 @@
+using System;
+using Maps.Common.PerseusBase;
+using Plugin.SEM.Interfaces;
+using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
+using Rendario.Types;
+
+namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
+{
+    /// <summary>
+    /// Sets the beam's field width, moves the stage when a position is given, and takes the quad's image; the field of
+    /// view is where the stage stands, turned with the scan.
+    /// </summary>
+    public class SnapshotJob : Job
+    {
+        private readonly SnapshotJobParameters parameters;
+        private readonly ISemMicroscopeManager microscopeManager;
+
+        public SnapshotJob(SnapshotJobParameters parameters, ISemMicroscopeManager microscopeManager)
+        {
+            this.parameters = parameters;
+            this.microscopeManager = microscopeManager;
+        }
+
+        public override void Process()
+        {
+            var beamType = parameters.BeamType;
+            var noCorrection = SemPositionParameters.GetAcquisitionNoCorrection(beamType);
+            try
+            {
+                microscopeManager.SetHfw(beamType, new Rendario.Common.Quantities.Length(parameters.Width.GetValue(LinearUnit.Meters)), false);
+                if (parameters.Position != null)
+                {
+                    microscopeManager.Stage.MoveTo(parameters.Position, noCorrection);
+                }
+                if (microscopeManager.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index) == null)
+                {
+                    throw new InvalidOperationException("The quad shows no image of the beam.");
+                }
+                var stage = microscopeManager.Stage.GetCurrentStagePosition(noCorrection);
+                parameters.Fov = new FovRectangle(stage.X?.Meters ?? 0, stage.Y?.Meters ?? 0, parameters.Width.GetValue(LinearUnit.Meters),
+                    parameters.Height.GetValue(LinearUnit.Meters), microscopeManager.GetScanRotationDeg(beamType));
+                Result = new JobResult(JobResultsEnum.Success);
+            }
+            catch (InvalidOperationException e)
+            {
+                Result = new JobResult(JobResultsEnum.Failed, e.Message);
+            }
+        }
+    }
+}
