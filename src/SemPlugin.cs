@@ -161,7 +161,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper, processingManager);
             Xtui = new XtuiParametersSynchronizer(ProjectHelper, Microscope);
             JobEngine = new SemJobEngineAdapter(services.GetService<IAcquisitionJobDirector>(), ProjectHelper, Microscope, Xtui);
-            JobTools = new JobTools(Microscope, AcquisitionManager = new AcquisitionManager(Microscope), services.GetService<IAcquisitionJobDirector>(), new DataStorageSettings(applicationService));
+            JobTools = new JobTools(Microscope, AcquisitionManager = new AcquisitionManager(Microscope), services.GetService<IAcquisitionJobDirector>(), new DataStorageSettings(applicationService),
+                layersManager);
 
             PluginPanel = new PluginPanelViewModel(services);
             MainMenu = new PluginMainMenuViewModel(services, jobDirector, SettingsService, Microscope, navCamManager,

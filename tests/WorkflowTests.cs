@@ -103,6 +103,7 @@ namespace Tests
             Assert.Equal((2u, 2u), (aligning.Columns, aligning.Rows));
             Assert.False(((SemAcquisitionParameters)Host.LayerData[aligning.Guid]).IsSelectedForAcquisition);
             Assert.Equal((1e-3, 2e-3, 80e-6), (Host.Viewer.View.CenterX, Host.Viewer.View.CenterY, Host.Viewer.View.Width));
+            Assert.True(System.IO.File.Exists(Host.Layers.Layers.OfType<ImageLayer>().Single(layer => layer.Name == "Snapshot").ImagePath));
             Assert.Equal(aligning.TotalHfw.Meters, started.Microscope.GetHfw(BeamType.Electron).Meters, 12);
             Assert.True(Started.WaitFor(() => started.Plugin.Overview.TakeOverviewAndCreateTilesetCommand.CanExecute(null)));
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
@@ -21,6 +22,13 @@ namespace Plugin.SEM.Infrastructure
         {
             var tileset = Path.Combine(applicationService.CurrentProject.FolderPath, tileLayer.Guid.ToString("N"));
             return version == VsVersion.Current ? Path.Combine(tileset, subDir.ToString()) : Path.Combine(tileset, "v2", subDir.ToString());
+        }
+
+        /// <summary>Where a snapshot's image is kept: in the project's Snapshots folder, which this makes.</summary>
+        public string GetSnapshotImagePath(Guid snapshotGuid)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(applicationService.CurrentProject.FolderPath, "Snapshots")).FullName;
+            return Path.Combine(folder, snapshotGuid.ToString("N") + ".tif");
         }
 
         /// <summary>The name of the image that aligning took last at the landing energy, in volts.</summary>

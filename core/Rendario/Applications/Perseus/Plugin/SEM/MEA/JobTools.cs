@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
 using Maps.Common.PerseusBase.Jobs;
+using Maps.Plugins.Interfaces.Services;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
@@ -22,8 +23,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         private (IJob Parameters, Job Job) running;
 
         public JobTools(ISemMicroscopeManager microscopeManager, IAcquisitionManager acquisitionManager, IAcquisitionJobDirector jobDirector,
-            DataStorageSettings dataStorageSettings)
+            DataStorageSettings dataStorageSettings, ILayersManagerService layersManager)
         {
+            LayersManager = layersManager;
             MicroscopeManager = microscopeManager;
             AcquisitionManager = acquisitionManager;
             DataStorageSettings = dataStorageSettings;
@@ -36,6 +38,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         public IAcquisitionManager AcquisitionManager { get; }
 
         public DataStorageSettings DataStorageSettings { get; }
+
+        /// <summary>The project's layers, where a job's images go.</summary>
+        public ILayersManagerService LayersManager { get; }
 
         public JobsFactory JobsFactory { get; } = new JobsFactory();
 

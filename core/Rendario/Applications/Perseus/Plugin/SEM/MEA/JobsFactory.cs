@@ -21,7 +21,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 case AutofunctionsJobParameters autofunctions:
                     return new AutofunctionsJob(autofunctions, jobTools.MicroscopeManager);
                 case SnapshotJobParameters snapshot:
-                    return new SnapshotJob(snapshot, jobTools.MicroscopeManager);
+                    return new SnapshotJob(snapshot, jobTools);
                 case AlignEnergyJobParameters alignEnergy:
                     return new EnergyLevelsJob(alignEnergy.Tileset, jobTools, new[] { alignEnergy.EnergyIndex })
                     {

@@ -2,27 +2,29 @@ using System;
 using Maps.Common.PerseusBase;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
+using Rendario.Imaging.IO;
 using Rendario.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
-    /// Sets the beam's field width, moves the stage when a position is given, and takes the quad's image; the field of
-    /// view is where the stage stands, turned with the scan.
+    /// Sets the beam's field width, moves the stage when a position is given, and takes the quad's image into the
+    /// project as an image layer; its field of view is where the stage stands, turned with the scan.
     /// </summary>
     public class SnapshotJob : Job
     {
         private readonly SnapshotJobParameters parameters;
-        private readonly ISemMicroscopeManager microscopeManager;
+        private readonly JobTools jobTools;
 
-        public SnapshotJob(SnapshotJobParameters parameters, ISemMicroscopeManager microscopeManager)
+        public SnapshotJob(SnapshotJobParameters parameters, JobTools jobTools)
         {
             this.parameters = parameters;
-            this.microscopeManager = microscopeManager;
+            this.jobTools = jobTools;
         }
 
         public override void Process()
         {
+            var microscopeManager = jobTools.MicroscopeManager;
             var beamType = parameters.BeamType;
             var noCorrection = SemPositionParameters.GetAcquisitionNoCorrection(beamType);
             try
@@ -32,13 +34,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 {
                     microscopeManager.Stage.MoveTo(parameters.Position, noCorrection);
                 }
-                if (microscopeManager.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index) == null)
-                {
-                    throw new InvalidOperationException("The quad shows no image of the beam.");
-                }
+                var image = microscopeManager.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index)
+                    ?? throw new InvalidOperationException("The quad shows no image of the beam.");
                 var stage = microscopeManager.Stage.GetCurrentStagePosition(noCorrection);
-                parameters.Fov = new FovRectangle(stage.X?.Meters ?? 0, stage.Y?.Meters ?? 0, parameters.Width.GetValue(LinearUnit.Meters),
+                var fov = new FovRectangle(stage.X?.Meters ?? 0, stage.Y?.Meters ?? 0, parameters.Width.GetValue(LinearUnit.Meters),
                     parameters.Height.GetValue(LinearUnit.Meters), microscopeManager.GetScanRotationDeg(beamType));
+                var path = jobTools.DataStorageSettings.GetSnapshotImagePath(Guid.NewGuid());
+                AdornedImageIO.Save(path, image);
+                jobTools.LayersManager.ImportImage(path, "Snapshot", fov);
+                parameters.Fov = fov;
                 Result = new JobResult(JobResultsEnum.Success);
             }
             catch (InvalidOperationException e)
