@@ -195,3 +195,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.Converter
     {
     }
 }
+
+namespace Plugin.SEM.Infrastructure.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

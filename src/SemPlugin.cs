@@ -107,6 +107,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
         private ZStackDefinitionWorkflowItemViewModel zStackDefinition;
         private Func<ZStackDefinitionWorkflowItemViewModel> createZStackDefinition;
 
+        /// <summary>The viewer's right-click menu, and the layer tree's menu of a tile set.</summary>
+        public ViewerContextMenuViewModel ViewerContextMenu { get; private set; }
+
+        public LayerTreeTileLayerContextMenuViewModel LayerTreeContextMenu { get; private set; }
+
         /// <summary>The processing of the selected tile set.</summary>
         public ProcessingSetupViewModel ProcessingSetup { get; private set; }
 
@@ -215,6 +220,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
                 AcquisitionManager, selection, layersManager, TileLayerManager, Xtui, Autofunctions, JobEngine, templatesService, dispatcher, EnergySetup);
             RunJob = new RunJobWorkflowItemViewModel(selection, layersManager, tileLayerDataCache, ProjectHelper, dispatcher, JobEngine, Xtui, Microscope);
             DataVisualization = new DataVisualizationWorkflowItemViewModel(selection, services.GetService<IZStackBrowserService>(), dispatcher);
+            ViewerContextMenu = new ViewerContextMenuViewModel(services, Microscope, services.GetService<IPluginDescriptor>(), TileLayerManager, tileLayerDataCache,
+                JobTools.JobsFactory, SettingsService);
+            LayerTreeContextMenu = new LayerTreeTileLayerContextMenuViewModel(services, Microscope, TileLayerManager, services.GetService<IPluginDescriptor>(),
+                tileLayerDataCache, JobTools);
             projectManager = services.GetService<IProjectManagerService>();
             createProcessingStatus = () => new ProcessingStatusViewModel(new System.Windows.Controls.Control(), PluginGuidHolder.Guid, "Processing",
                 processingStatus, services.GetService<IZStackBrowserService>());

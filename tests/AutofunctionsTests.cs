@@ -146,8 +146,8 @@ namespace Tests
             var row = Row(AutofunctionsHelper.contrastBrightnessInfo);
             started.Microscope.IsConnected = false;
             row.ExecuteNow(null);
-            Assert.True(Started.WaitFor(() => Host.Dialogs.Shown.Any(dialog => dialog.Title == "Autofunction failed")));
-            Assert.Equal("The microscope is not connected.", Host.Dialogs.Shown.Last().Text);
+            Assert.True(Started.WaitFor(() => Host.Dialogs.Shown.Count == 3));
+            Assert.Equal(("Autofunction failed", "The microscope is not connected."), (Host.Dialogs.Shown[2].Title, Host.Dialogs.Shown[2].Text));
         }
 
         [Fact]

@@ -49,13 +49,6 @@ namespace Common.SAL.Microscope
     }
 }
 
-namespace Maps.Plugins.Services
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Maps.Plugins.Interfaces.Services.LayerProperties
 {
     internal static class NamespaceMarker
@@ -120,6 +113,13 @@ namespace Autofunctions.Enums
 }
 
 namespace Rendario.Types.Units
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Popups
 {
     internal static class NamespaceMarker
     {

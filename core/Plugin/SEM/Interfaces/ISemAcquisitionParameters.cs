@@ -7,7 +7,7 @@ using Rendario.Types;
 
 namespace Plugin.SEM.Interfaces
 {
-    public interface ISemAcquisitionParameters : INotifyPropertyChanged
+    public interface ISemAcquisitionParameters : IAcquisitionParameters, INotifyPropertyChanged
     {
         BeamType BeamType { get; }
 

@@ -44,6 +44,8 @@ namespace Plugin.SEM.Interfaces
         /// <summary>Forgets the own levels kept in memory.</summary>
         void ClearMemory();
 
+        void CopyFrom(ISemMeaSettingsCheckable source);
+
         /// <summary>Whether the tile set keeps levels of its own rather than another tile set's.</summary>
         bool IsCustom { get; }
 

@@ -121,6 +121,15 @@ namespace Plugin.SEM.Interfaces
 
         void ClearScanRotationCalibrationOffset(BeamType beamType);
 
+        /// <summary>Whether the beam's scan rotation may be calibrated.</summary>
+        bool GetScanRotationCalibrationAvailable(BeamType beamType);
+
+        /// <summary>Whether a snapshot may be taken at a field width of its own.</summary>
+        bool SnapshotHereWithHfwSupported { get; }
+
+        /// <summary>Raised with whether the stage can rotate now.</summary>
+        event EventHandler<EventArgs<bool>> CanRotateStageChanged;
+
         bool NavCamAvailable { get; }
 
         ISemStage Stage { get; }

@@ -11,7 +11,27 @@ namespace Maps.Host
 {
     public class DialogService : IDialogService, IDialogFactoryService
     {
-        public List<ShownDialog> Shown { get; } = new List<ShownDialog>();
+        private readonly List<ShownDialog> shown = new List<ShownDialog>();
+
+        /// <summary>The dialogs shown so far, as they stand now; the plug-in may show more from other threads.</summary>
+        public IReadOnlyList<ShownDialog> Shown
+        {
+            get
+            {
+                lock (shown)
+                {
+                    return shown.ToArray();
+                }
+            }
+        }
+
+        private void Record(ShownDialog dialog)
+        {
+            lock (shown)
+            {
+                shown.Add(dialog);
+            }
+        }
 
         public Queue<Result> Answers { get; } = new Queue<Result>();
 
@@ -23,13 +43,13 @@ namespace Maps.Host
 
         public void ShowCustomContentDialog<TViewModel>(string title, TViewModel viewModel)
         {
-            Shown.Add(new ShownDialog(title, null, null, viewModel));
+            Record(new ShownDialog(title, null, null, viewModel));
             CustomContent?.Invoke(viewModel);
         }
 
         public Result ShowMessage(string caption, string message, ButtonPreset buttons = ButtonPreset.Ok, DialogIcon icon = DialogIcon.Information)
         {
-            Shown.Add(new ShownDialog(caption, message, buttons, null));
+            Record(new ShownDialog(caption, message, buttons, null));
             return Answers.Count > 0 ? Answers.Dequeue() : Result.No;
         }
 
@@ -46,14 +66,14 @@ namespace Maps.Host
         public IWaitingDialog ShowWaitingDialog(string message, string title)
         {
             var dialog = new WaitingDialog();
-            Shown.Add(new ShownDialog(title, message, null, dialog));
+            Record(new ShownDialog(title, message, null, dialog));
             return dialog;
         }
 
         public IProgressDialogViewModel<IProgressContentViewModel> CreateProgressDialog(string title, string message)
         {
             var dialog = new ProgressDialog();
-            Shown.Add(new ShownDialog(title, message, null, dialog));
+            Record(new ShownDialog(title, message, null, dialog));
             return dialog;
         }
     }

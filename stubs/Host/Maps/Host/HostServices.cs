@@ -12,6 +12,7 @@ using Maps.Plugins.Interfaces.Services.DialogFactoryService;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.JobControl;
 
+using Maps.Plugins.Services;
 using Maps.Plugins.Services.Layers.DataCache;
 using Maps.Plugins.ViewModels.Messaging;
 
@@ -48,12 +49,15 @@ namespace Maps.Host
             Add<ILicenseService>(new LicenseService());
             Add<IPluginDescriptor>(new PluginDescriptor());
             Add<IEventAggregator>(Events);
+            Add<IStitchingService>(Stitching);
             MapsServices.Locator = this;
         }
 
         public DialogService Dialogs { get; } = new DialogService();
 
         public EventAggregator Events { get; } = new EventAggregator();
+
+        public Stitching Stitching { get; } = new Stitching();
 
         public SystemLock Lock { get; } = new SystemLock();
 

@@ -19,5 +19,10 @@ namespace Maps.Host
         {
             return layer != null && data.TryGetValue(layer.Guid, out var value) && value is T typed ? typed : default(T);
         }
+
+        public T GetOrCreateParameters(ILayer layer)
+        {
+            return (T)data.GetOrAdd(layer.Guid, guid => Activator.CreateInstance<T>());
+        }
     }
 }

@@ -74,6 +74,42 @@ namespace Maps.Host
             return layer;
         }
 
+        // The stand-in neither resets, resizes nor re-planes a tile layer, so it never raises these.
+#pragma warning disable CS0067
+        public event EventHandler<LayerEventArgs> TileLayerReset;
+
+        public event EventHandler<LayerEventArgs> TileLayerResized;
+
+        public event EventHandler<LayerEventArgs> TileLayerPlaneReset;
+#pragma warning restore CS0067
+
+        public ILayerGroup FindParent(Guid layerGuid)
+        {
+            return groups.FirstOrDefault(group => group.Layers.Any(layer => layer.Guid == layerGuid));
+        }
+
+        /// <summary>The sub-tiles share the tile's field: each is a count-th of its width, with no overlap.</summary>
+        public ITileLayer CreateSubTiles(ITileLayer tileLayer, ITile tile, uint count, ILayerGroup parent, ITileLayerManager tileLayerManager)
+        {
+            var tileWidth = tileLayer.TileHfw.Meters;
+            var tileHeight = tileWidth * tileLayer.TilePixelHeight / tileLayer.TilePixelWidth;
+            var origin = tileLayer.Origin;
+            var layer = new TileLayer
+            {
+                DisplayName = tileLayer.DisplayName + " sub-tiles",
+                PluginGuid = tileLayer.PluginGuid,
+                TileHfw = new Length(tileWidth / count),
+                ScanRotation = tileLayer.ScanRotation,
+                Origin = new Position(new Length((origin?.X?.Meters ?? 0) + tile.Column * tileWidth * (1 - tileLayer.HorizontalOverlap)),
+                    new Length((origin?.Y?.Meters ?? 0) - tile.Row * tileHeight * (1 - tileLayer.VerticalOverlap)), origin?.Z, origin?.R, origin?.AT, origin?.BT),
+            };
+            layer.ResizeWithMask(count, count);
+            layer.SetScanResolution(tileLayer.TilePixelWidth, tileLayer.TilePixelHeight);
+            (parent as LayerGroup)?.Layers.Add(layer);
+            Add(layer);
+            return layer;
+        }
+
         public ILayerGroup GetOrCreateLayerGroup(string name)
         {
             var group = groups.FirstOrDefault(g => g.Name == name);

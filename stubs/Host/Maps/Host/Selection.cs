@@ -1,5 +1,7 @@
-// Stand-in for the host program: the layer the user selected.
+// Stand-in for the host program: the layer and the tiles that the user selected, as the caller selects them.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 
@@ -24,6 +26,19 @@ namespace Maps.Host
         public void SelectLayer(ILayer layer)
         {
             CurrentLayer = layer;
+            SelectedLayersChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public event EventHandler SelectedLayersChanged;
+
+        public IList<ITile> SelectedTiles { get; private set; } = new List<ITile>();
+
+        public event EventHandler SelectedTilesChanged;
+
+        public void SelectTiles(params ITile[] tiles)
+        {
+            SelectedTiles = tiles.ToList();
+            SelectedTilesChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

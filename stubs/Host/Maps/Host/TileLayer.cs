@@ -26,6 +26,11 @@ namespace Maps.Host
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        public TileLayer()
+        {
+            ResizeWithMask(1, 1);
+        }
+
         public Guid Guid { get; } = Guid.NewGuid();
 
         public Guid PluginGuid { get; set; }
@@ -85,7 +90,9 @@ namespace Maps.Host
                 for (var column = 0; column < columns; column++)
                 {
                     var index = row * oldColumns + column;
-                    Tiles.Add(column < oldColumns && index < old.Count ? old[(int)index] : new Tile());
+                    var tile = column < oldColumns && index < old.Count ? old[(int)index] : new Tile();
+                    (tile.TileLayerGuid, tile.Column, tile.Row) = (Guid, column, row);
+                    Tiles.Add(tile);
                 }
             }
             this.columns = columns;
@@ -102,7 +109,23 @@ namespace Maps.Host
 
         public List<Tile> Tiles { get; private set; } = new List<Tile> { new Tile() };
 
-        IEnumerable<ITile> ITileLayer.Tiles => Tiles;
+        ITileGrid ITileLayer.Tiles => new TileGrid(this);
+
+        private class TileGrid : ITileGrid
+        {
+            private readonly TileLayer layer;
+
+            public TileGrid(TileLayer layer)
+            {
+                this.layer = layer;
+            }
+
+            public ITile this[int column, int row] => layer.Tiles[row * (int)layer.Columns + column];
+
+            public IEnumerator<ITile> GetEnumerator() => layer.Tiles.GetEnumerator();
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        }
 
         public int CountAcquiredTiles() => Tiles.Count(t => t.Acquired);
 

@@ -18,5 +18,6 @@ namespace Plugin.SEM.Interfaces.Enums
         SerialSectioning,
         Montage,
         FullSetup,
+        ReducedArea,
     }
 }

@@ -50,6 +50,25 @@ namespace Plugin.SEM.Model.Project
 
         public BeamType BeamType { get => Get<BeamType>(); set => Set(value); }
 
+        void IAcquisitionParameters.CopyFrom(IAcquisitionParameters other)
+        {
+            CopyFrom((ISemAcquisitionParameters)other);
+        }
+
+        /// <summary>The factor by which the microscope's field width was corrected when the tile set was acquired.</summary>
+        public double HfwCorrectionMultiplier { get; set; } = 1;
+
+        /// <summary>The scan-rotation offset that the microscope applied when the tile set was acquired, or null.</summary>
+        public Rendario.Common.Quantities.Angle ScanRotationCorrectionOffset { get; set; }
+
+        /// <summary>A copy to acquire with, which the acquisition may change.</summary>
+        public SemAcquisitionParameters ToAQSettings()
+        {
+            var copy = new SemAcquisitionParameters();
+            copy.CopyFrom(this);
+            return copy;
+        }
+
         /// <summary>Takes the other tile set's beam, scan, job and energy levels.</summary>
         public void CopyFrom(ISemAcquisitionParameters other)
         {
@@ -61,19 +80,7 @@ namespace Plugin.SEM.Model.Project
             CurrentJobType = other.CurrentJobType;
             TemplateVacuumMode = other.TemplateVacuumMode;
             IsSelectedForAcquisition = other.IsSelectedForAcquisition;
-            var mea = MeaSettings;
-            var source = other.MeaSettings;
-            mea.NumberOfEnergyLevels = source.NumberOfEnergyLevels;
-            mea.OpticalSpacing = source.OpticalSpacing;
-            mea.StartingEnergy = source.StartingEnergy;
-            mea.ReferenceNumberOfFrames = source.ReferenceNumberOfFrames;
-            for (var i = 0; i < source.NumberOfEnergyLevels; i++)
-            {
-                var (level, from) = (mea.EnergyLevels[i], source.EnergyLevels[i]);
-                (level.BeamHighVoltage, level.BeamCurrent, level.NumberOfFrames, level.Depth) = (from.BeamHighVoltage, from.BeamCurrent, from.NumberOfFrames, from.Depth);
-                mea.SetMeaEnergyUseFlag(i, source.UsedEnergyPositions[i]);
-            }
-            mea.ReferenceEnergyIndex = source.ReferenceEnergyIndex;
+            MeaSettings.CopyFrom(other.MeaSettings);
         }
 
         public AcquisitionType AcquisitionType { get => Get<AcquisitionType>(); set => Set(value); }

@@ -142,6 +142,22 @@ namespace Plugin.SEM.Model.Project
             IsCustom = true;
         }
 
+        /// <summary>Takes the other's levels with their voltage, current, frames, depth and use, and its reference.</summary>
+        public void CopyFrom(ISemMeaSettingsCheckable source)
+        {
+            NumberOfEnergyLevels = source.NumberOfEnergyLevels;
+            OpticalSpacing = source.OpticalSpacing;
+            StartingEnergy = source.StartingEnergy;
+            ReferenceNumberOfFrames = source.ReferenceNumberOfFrames;
+            for (var i = 0; i < source.NumberOfEnergyLevels; i++)
+            {
+                var (level, from) = (EnergyLevels[i], source.EnergyLevels[i]);
+                (level.BeamHighVoltage, level.BeamCurrent, level.NumberOfFrames, level.Depth) = (from.BeamHighVoltage, from.BeamCurrent, from.NumberOfFrames, from.Depth);
+                SetMeaEnergyUseFlag(i, source.UsedEnergyPositions[i]);
+            }
+            ReferenceEnergyIndex = source.ReferenceEnergyIndex;
+        }
+
         public void ClearMemory()
         {
             memory = null;

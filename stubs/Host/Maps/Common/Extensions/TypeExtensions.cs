@@ -9,6 +9,21 @@ namespace Maps.Common.Extensions
 {
     public static class TypeExtensions
     {
+        public static Maps.Common.PerseusBase.Limits<BaseLength> ToBaseType(this Rendario.Applications.SAL.Limits<Rendario.Common.Quantities.Length> limits)
+        {
+            return new Maps.Common.PerseusBase.Limits<BaseLength>(new BaseLength(limits.Min.Value), new BaseLength(limits.Max.Value));
+        }
+
+        public static Rendario.Common.Quantities.Angle ToQuantity(this BaseAngle angle)
+        {
+            return new Rendario.Common.Quantities.Angle(angle.Degrees);
+        }
+
+        public static BaseAngle ToBaseType(this Rendario.Common.Quantities.Angle angle)
+        {
+            return new BaseAngle(angle.Value);
+        }
+
         public static Rendario.Common.Quantities.Length ToQuantity(this BaseLength length)
         {
             return new Rendario.Common.Quantities.Length(length.Meters);

@@ -8,6 +8,7 @@ namespace Maps.Plugins.DataTypes
     {
         None = 0,
         PermissionToEdit = 1,
+        CanEdit = PermissionToEdit,
         Write = 2,
         Dimension = 4,
         CanRename = 8,

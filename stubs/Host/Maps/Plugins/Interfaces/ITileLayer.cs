@@ -46,7 +46,7 @@ namespace Maps.Plugins.Interfaces
 
         void TryRefreshGridMask();
 
-        IEnumerable<ITile> Tiles { get; }
+        ITileGrid Tiles { get; }
 
         int CountAcquiredTiles();
 

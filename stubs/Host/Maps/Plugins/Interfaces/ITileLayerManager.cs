@@ -7,5 +7,8 @@ namespace Maps.Plugins.Interfaces
     public interface ITileLayerManager
     {
         Task<DataSize> EstimateDataSizeAsync(ITileLayer tileLayer, CancellationToken cancellationToken);
+
+        /// <summary>Whether the tile layer is the plug-in's, with its parameters.</summary>
+        bool CanServe(ITileLayer tileLayer);
     }
 }

@@ -3,10 +3,11 @@ namespace Plugin.SEM.Interfaces
 {
     public enum JobState
     {
-        Idle,
+        // Available is the director's idle state under its other name; declared first so that the name stays Idle.
+        Available = 0,
+        Idle = 0,
         Busy,
         Paused,
-        Available,
         Initializing,
         Started,
         RequestingStop,

@@ -23,6 +23,19 @@ namespace Maps.Plugins.Interfaces.Services
 
         ILayerGroup GetOrCreateLayerGroup(string name);
 
+        /// <summary>The group that holds the layer, or null.</summary>
+        ILayerGroup FindParent(Guid layerGuid);
+
+        /// <summary>A new tile layer in the group that covers the tile with count by count tiles; the manager serves it.</summary>
+        ITileLayer CreateSubTiles(ITileLayer tileLayer, ITile tile, uint count, ILayerGroup parent, ITileLayerManager tileLayerManager);
+
+        /// <summary>Raised when a tile layer's tiles are reset, when its grid is resized, and when its planes are reset.</summary>
+        event EventHandler<LayerEventArgs> TileLayerReset;
+
+        event EventHandler<LayerEventArgs> TileLayerResized;
+
+        event EventHandler<LayerEventArgs> TileLayerPlaneReset;
+
         /// <summary>A new tile layer with the source's grid, keeping the plug-in's data; in the group when one is given.</summary>
         ITileLayer CreateTileLayer(ITileLayer source, string name, Guid pluginGuid, object pluginParameters, ILayerGroup parent);
 

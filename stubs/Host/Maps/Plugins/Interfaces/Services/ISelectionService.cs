@@ -1,5 +1,6 @@
 // Stand-in for the host's plug-in SDK: the layer the user selected.
 using System;
+using System.Collections.Generic;
 
 namespace Maps.Plugins.Interfaces.Services
 {
@@ -10,5 +11,13 @@ namespace Maps.Plugins.Interfaces.Services
         event EventHandler CurrentLayerChanged;
 
         void SelectLayer(ILayer layer);
+
+        /// <summary>Raised when the layers selected in the layer tree change.</summary>
+        event EventHandler SelectedLayersChanged;
+
+        /// <summary>The tiles that the user selected in the viewer.</summary>
+        IList<ITile> SelectedTiles { get; }
+
+        event EventHandler SelectedTilesChanged;
     }
 }

@@ -13,8 +13,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
     /// <summary>
     /// The plug-in's help with its jobs: the microscope they run on, the factory that makes them, and the running of
     /// single jobs through the host's job director: at once when it is idle, else queued. When the director turns
-    /// to a job handed on here, the job runs on a worker thread, its parameters tell its state, and the director is
-    /// stopped when it ends. A director that turns away from the job stops it.
+    /// to one of the plug-in's jobs, handed on here or put in by another, the job runs on a worker thread, its
+    /// parameters tell its state, and the director is stopped when it ends. A director that turns away from the job
+    /// stops it.
     /// </summary>
     public class JobTools
     {
@@ -42,7 +43,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         /// <summary>The project's layers, where a job's images go.</summary>
         public ILayersManagerService LayersManager { get; }
 
-        public JobsFactory JobsFactory { get; } = new JobsFactory();
+        public JobFactory JobsFactory { get; } = new JobFactory();
 
         /// <summary>Whether the host's job director runs a job.</summary>
         public bool IsSomeJobActive => jobDirector.State != JobState.Idle;
@@ -57,7 +58,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
             {
                 queued.Add(jobParameters, onFinished);
             }
-            jobParameters.JobState = JobState.Available;
+            jobParameters.JobState = JobState.Idle;
             if (jobDirector.CanPreemptJob())
             {
                 jobDirector.PreemptJob(jobParameters);
@@ -77,15 +78,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 current.Job.Stop(StopType.Abort);
             }
             CurrentJobChanged?.Invoke(this, EventArgs.Empty);
-            if (e.Job is IJob parameters)
+            if (e.Job is IJob parameters && JobsFactory.Makes(parameters))
             {
                 Action onFinished;
                 lock (queued)
                 {
-                    if (!queued.TryGetValue(parameters, out onFinished) || !queued.Remove(parameters))
-                    {
-                        return;
-                    }
+                    queued.TryGetValue(parameters, out onFinished);
+                    queued.Remove(parameters);
                 }
                 parameters.JobState = JobState.Initializing;
                 var job = JobsFactory.CreateJobFromParameters(parameters, this);

@@ -12,6 +12,7 @@ using Plugin.SEM.Interfaces.DataStructures;
 using Plugin.SEM.Interfaces.Enums;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.SEM.MEA;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 {
@@ -120,17 +121,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public IProjectInfo CurrentProject => ApplicationService.CurrentProject;
 
-        /// <summary>The first tile lies at the grid's top left, turned with the grid about its origin.</summary>
+        /// <summary>The centre of the first tile is worked out from the layer.</summary>
         public ISemAcquisitionParameters GetTilesetParameters(ITileLayer tileLayer)
         {
             var parameters = tileLayerDataCache.GetParameters(tileLayer);
             if (parameters != null)
             {
-                var tileWidth = tileLayer.TileHfw.Meters;
-                var tileHeight = tileWidth * tileLayer.TilePixelHeight / tileLayer.TilePixelWidth;
-                Rendario.Applications.Common.MathEx.Rotate2DPoint(tileLayer.ScanRotation.Degrees,
-                    (tileWidth - tileLayer.TotalHfw.Meters) / 2, (tileLayer.TotalVfw.Meters - tileHeight) / 2, out var dx, out var dy);
-                parameters.Tile00Center = new DoublePair { X = (tileLayer.Origin.X?.Meters ?? 0) + dx, Y = (tileLayer.Origin.Y?.Meters ?? 0) + dy };
+                parameters.Tile00Center = Tileset.Tile00Center(tileLayer);
             }
             return parameters;
         }

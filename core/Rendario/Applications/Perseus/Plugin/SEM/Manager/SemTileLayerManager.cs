@@ -89,6 +89,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         }
 
         /// <summary>None unless the tile set is processed after it is acquired.</summary>
+        public bool CanServe(ITileLayer tileLayer)
+        {
+            return tileLayer?.PluginGuid == PluginGuidHolder.Guid && tileLayerDataCache.GetParameters(tileLayer) != null;
+        }
+
         /// <summary>Has the processing service forget what it processed of the tile layer.</summary>
         public void DeleteProcessedData(ITileLayer tileLayer)
         {

@@ -11,7 +11,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
     {
         public static Tileset PrepareInternalTilesetObjectForAligningEnergies(this ITileLayer tileLayer, SemAcquisitionParameters parameters, bool isCurrentPositionRequired)
         {
-            return new Tileset(tileLayer, parameters, isCurrentPositionRequired);
+            var tileset = new Tileset();
+            tileset.FromTileLayer(tileLayer, parameters, isCurrentPositionRequired);
+            return tileset;
         }
 
         public static SnapshotJobParameters CreateSnapshotJobParameters(ISemAcquisitionParameters settings, Position position, Rendario.Types.Length height)

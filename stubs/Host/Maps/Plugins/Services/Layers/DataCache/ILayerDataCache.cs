@@ -7,5 +7,8 @@ namespace Maps.Plugins.Services.Layers.DataCache
     {
         /// <summary>The layer's data, or the default when it has none of this type.</summary>
         T GetParameters(ILayer layer);
+
+        /// <summary>The layer's data, made new for it when it has none.</summary>
+        T GetOrCreateParameters(ILayer layer);
     }
 }

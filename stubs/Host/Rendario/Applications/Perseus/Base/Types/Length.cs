@@ -23,6 +23,8 @@ namespace Rendario.Applications.Perseus.Base.Types
             Nanometer,
         }
 
+        public static Length FromMicrometers(double micrometers) => new Length(micrometers, LengthUnit.Micrometer);
+
         /// <summary>No length at all, unlike zero.</summary>
         public static Length Empty { get; } = new Length(double.NaN);
 

@@ -471,6 +471,26 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             Beam(beamType).ScanRotationCalibrationOffset = offset;
         }
 
+        public void SetScanRotationCalibrationOffset(BeamType beamType, Rendario.Common.Quantities.Angle offset)
+        {
+            SetScanRotationCalibrationOffset(beamType, new Rendario.Types.Angle(offset.Value, Rendario.Types.AngleUnit.Degrees));
+        }
+
+        public bool ScanRotationCalibrationAvailable { get; set; } = true;
+
+        public bool GetScanRotationCalibrationAvailable(BeamType beamType)
+        {
+            Beam(beamType);
+            return ScanRotationCalibrationAvailable;
+        }
+
+        public bool SnapshotHereWithHfwSupported { get; set; } = true;
+
+        /// <summary>The simulated stage always rotates, so this is never raised.</summary>
+#pragma warning disable CS0067
+        public event EventHandler<EventArgs<bool>> CanRotateStageChanged;
+#pragma warning restore CS0067
+
         public void ClearScanRotationCalibrationOffset(BeamType beamType)
         {
             Beam(beamType).ScanRotationCalibrationOffset = null;

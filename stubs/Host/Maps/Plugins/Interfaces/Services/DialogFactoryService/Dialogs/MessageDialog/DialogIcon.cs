@@ -3,9 +3,12 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
 {
     public enum DialogIcon
     {
-        Information,
-        Question,
-        Warning,
-        Error,
+        // The other spellings come first, so that each icon's name stays the plain one.
+        ShowInformationIcon = 0,
+        ShowExclamationIcon = 2,
+        Information = 0,
+        Question = 1,
+        Warning = 2,
+        Error = 3,
     }
 }

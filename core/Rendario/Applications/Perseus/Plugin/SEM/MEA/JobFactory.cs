@@ -6,14 +6,26 @@ using Plugin.SEM.Interfaces;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
+using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs.JobsParameters;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
     /// Makes the job that the parameters describe.
     /// </summary>
-    public class JobsFactory
+    public class JobFactory
     {
+        /// <summary>
+        /// Whether a job is made from such parameters: the SBFI job has an engine of its own, and a tile set's
+        /// acquisition is the plug-in's only once it is filled in.
+        /// </summary>
+        public bool Makes(object parameters)
+        {
+            return parameters is AutofunctionsJobParameters || parameters is SnapshotJobParameters || parameters is PreviewTilesJobParameters
+                || parameters is AlignEnergyJobParameters || parameters is AlignEnergiesJobParameters || parameters is ReadIllustrationImageJobParameters
+                || parameters is SemTilelayerAcquisitionJobParameters { Tileset: not null };
+        }
+
         public Job CreateJobFromParameters(object parameters, JobTools jobTools)
         {
             switch (parameters)
@@ -22,6 +34,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                     return new AutofunctionsJob(autofunctions, jobTools.MicroscopeManager);
                 case SnapshotJobParameters snapshot:
                     return new SnapshotJob(snapshot, jobTools);
+                case PreviewTilesJobParameters preview:
+                    return new PreviewTilesJob(preview, jobTools);
                 case AlignEnergyJobParameters alignEnergy:
                     return new EnergyLevelsJob(alignEnergy.Tileset, jobTools, new[] { alignEnergy.EnergyIndex })
                     {

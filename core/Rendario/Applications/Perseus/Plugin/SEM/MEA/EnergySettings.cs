@@ -6,11 +6,16 @@ using Plugin.SEM.Interfaces.DataStructures;
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
-    /// The optical corrections of a tile set's energy levels, as a job applies them.
+    /// The energy levels of a tile set as a job applies them, with their optical corrections.
     /// </summary>
-    public class TilesetEnergySettings
+    public class EnergySettings
     {
         public List<AbsoluteOpticalSettings> Corrections { get; } = new List<AbsoluteOpticalSettings>();
+
+        public List<ISemMeaEnergyLevel> EnergyLevels { get; } = new List<ISemMeaEnergyLevel>();
+
+        /// <summary>The reference level's index in EnergyLevels.</summary>
+        public int ReferenceEnergyIndex { get; private set; }
 
         /// <summary>Takes each level's optics, at the scan rotation in degrees; with onlyFound, the levels with some.</summary>
         public void ExtractCorrectionsFromMeaSettings(double scanRotation, IEnumerable<ISemMeaEnergyLevel> energyLevels, bool onlyFound)
@@ -20,6 +25,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
             {
                 Corrections.Add(level.SemMeaEnergyLevelOptics.CreateOpticalSettingsFromISemMeaEnergyLevelSettingParameters(scanRotation, true));
             }
+        }
+
+        /// <summary>Takes the used levels, with the corrections of all (or only those found), and the reference among them.</summary>
+        public void FromMeaEnergyLevel(ISemMeaSettingsCheckable meaSettings, double scanRotation, bool onlyFound)
+        {
+            EnergyLevels.Clear();
+            EnergyLevels.AddRange(meaSettings.UsedEnergyLevels);
+            ReferenceEnergyIndex = System.Math.Max(0, EnergyLevels.IndexOf(meaSettings.ReferenceEnergyLevel));
+            ExtractCorrectionsFromMeaSettings(scanRotation, EnergyLevels, onlyFound);
         }
     }
 }
