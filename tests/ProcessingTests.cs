@@ -138,7 +138,7 @@ namespace Tests
             StartServer(300);
             var (layer, parameters) = AcquiredTileSet(4);
             Setup.StartProcessingCommand.Execute(null);
-            Assert.True(Started.WaitFor(() => Setup.IsTilesetBeingProcessed));
+            Assert.True(Started.WaitFor(() => Setup.IsTilesetBeingProcessed && !Setup.IsAnyNotProcessedPlane));
             Assert.True(Setup.PauseProcessingCommand.CanExecute(null));
 
             Setup.PauseProcessingCommand.Execute(null);
