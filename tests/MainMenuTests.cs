@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Maps.Host;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Rendario.Applications.Perseus.Base.Types;
-using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
 using Rendario.Common.Metadata;
 using LinearUnit = Rendario.Types.LinearUnit;
 using Xunit;
@@ -15,7 +15,7 @@ namespace Tests
         private readonly Started started = new Started();
 
         [Fact]
-        public void SnapshotTakesTheLiveFieldWidthIntoThePreviewSettingsAndPreemptsAJob()
+        public void SnapshotTakesTheLiveFieldWidthIntoThePreviewSettingsAndRunsTheJob()
         {
             started.Microscope.IsConnected = true;
             started.OpenProject();
@@ -26,10 +26,11 @@ namespace Tests
 
             var preview = started.Plugin.SettingsService.Settings.PreviewSettings.First(p => p.BeamType == BeamType.Electron);
             Assert.Equal(60e-6, preview.Hfw.GetValue(LinearUnit.Meters), 12);
-            var job = Assert.IsType<SnapshotJobParameters>(started.Host.JobDirector.CurrentJob);
-            Assert.Equal(BeamType.Electron, job.BeamType);
-            Assert.Equal(40e-6, job.Height.GetValue(LinearUnit.Meters), 12);
-            Assert.False(menu.SnapshotCommand.CanExecute(null));
+            Assert.True(Started.WaitFor(() => started.Host.Layers.Layers.OfType<ImageLayer>().Any() && started.Host.JobDirector.CurrentJob == null));
+            var snapshot = started.Host.Layers.Layers.OfType<ImageLayer>().Single();
+            Assert.Equal(60e-6, snapshot.Fov.Width, 12);
+            Assert.Equal(40e-6, snapshot.Fov.Height, 12);
+            Assert.True(menu.SnapshotCommand.CanExecute(null));
         }
 
         [Fact]
