@@ -4,6 +4,7 @@ using System.Linq;
 using Maps.Host;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
 using Rendario.Common.Metadata;
 using LinearUnit = Rendario.Types.LinearUnit;
 using Xunit;
