@@ -14,8 +14,8 @@ using Rendario.Imaging;
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
-    /// Works through some energy levels of a tile set, one after another. Aligning a level sets the microscope to
-    /// its energy, runs the autofunctions chosen for aligning and keeps the optics that they found, with how each
+    /// Works through some energy levels of a tile set, one after another, sending each level's energy when asked.
+    /// Aligning a level runs the autofunctions chosen for aligning and keeps the optics that they found, with how each
     /// ended. Taking a level's image grabs the reference quad's display and may save it as the level's final
     /// image in the tile set's folder.
     /// </summary>
@@ -99,7 +99,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 
         private void Align(ISemMeaEnergyLevel level, Rendario.Common.Metadata.BeamType beamType, int quad)
         {
-            jobTools.AcquisitionManager.SetBasicEnergySettings(beamType, level, null);
             level.SemMeaAligningResults.Clear();
             foreach (var autofunction in Autofunctions)
             {

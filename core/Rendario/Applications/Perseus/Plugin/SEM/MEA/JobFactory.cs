@@ -15,18 +15,16 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
     /// </summary>
     public class JobFactory
     {
-        /// <summary>
-        /// Whether a job is made from such parameters: the SBFI job has an engine of its own, and a tile set's
-        /// acquisition is the plug-in's only once it is filled in.
-        /// </summary>
-        public bool Makes(object parameters)
+        public Job CreateJobFromParameters(object parameters, JobTools jobTools)
         {
-            return parameters is AutofunctionsJobParameters || parameters is SnapshotJobParameters || parameters is PreviewTilesJobParameters
-                || parameters is AlignEnergyJobParameters || parameters is AlignEnergiesJobParameters || parameters is ReadIllustrationImageJobParameters
-                || parameters is SemTilelayerAcquisitionJobParameters { Tileset: not null };
+            return TryCreateJob(parameters, jobTools) ?? throw new ArgumentException("No job is made from " + parameters?.GetType().Name + ".");
         }
 
-        public Job CreateJobFromParameters(object parameters, JobTools jobTools)
+        /// <summary>
+        /// The job that the parameters describe, or null when the plug-in makes none of them: the SBFI job has an
+        /// engine of its own, and a tile set's acquisition is the plug-in's only once it is filled in.
+        /// </summary>
+        public Job TryCreateJob(object parameters, JobTools jobTools)
         {
             switch (parameters)
             {
@@ -39,12 +37,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 case AlignEnergyJobParameters alignEnergy:
                     return new EnergyLevelsJob(alignEnergy.Tileset, jobTools, new[] { alignEnergy.EnergyIndex })
                     {
+                        SendEnergySettings = true,
                         Autofunctions = alignEnergy.Autofunctions.Where(autofunction => autofunction.AlignSelected).ToList(),
                         RunningState = S.AligningOfSingleEnergyIsRunning,
                     };
                 case AlignEnergiesJobParameters alignEnergies:
                     return new EnergyLevelsJob(alignEnergies.Tileset, jobTools, UsedIndexes(alignEnergies.Tileset.Parameters))
                     {
+                        SendEnergySettings = true,
                         Autofunctions = alignEnergies.Autofunctions.Where(autofunction => autofunction.AlignSelected).ToList(),
                     };
                 case ReadIllustrationImageJobParameters illustration:
@@ -55,7 +55,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                         TakeImage = true,
                         SaveFinalImage = illustration.SaveFinalImage,
                     };
-                case SemTilelayerAcquisitionJobParameters acquisition:
+                case SemTilelayerAcquisitionJobParameters acquisition when acquisition.Tileset != null:
                     return new EnergyLevelsJob(acquisition.Tileset, jobTools, acquisition.EnergyIndexes)
                     {
                         Autofunctions = acquisition.Autofunctions,
@@ -65,7 +65,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                         SaveFinalImage = true,
                     };
                 default:
-                    throw new ArgumentException("No job is made from " + parameters?.GetType().Name + ".");
+                    return null;
             }
         }
 

@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
 using Maps.Common.PerseusBase.Jobs;
 using Maps.Plugins.Interfaces.Services;
+using Rendario.Imaging;
+using Rendario.Imaging.IO;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
@@ -43,6 +45,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         /// <summary>The project's layers, where a job's images go.</summary>
         public ILayersManagerService LayersManager { get; }
 
+        /// <summary>Keeps the image in the project's Snapshots folder and shows it in the project as an image layer.</summary>
+        public void AddImageLayer(AdornedImage image, string name, FovRectangle fov)
+        {
+            var path = DataStorageSettings.GetSnapshotImagePath(Guid.NewGuid());
+            AdornedImageIO.Save(path, image);
+            LayersManager.ImportImage(path, name, fov);
+        }
+
         public JobFactory JobsFactory { get; } = new JobFactory();
 
         /// <summary>Whether the host's job director runs a job.</summary>
@@ -78,7 +88,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 current.Job.Stop(StopType.Abort);
             }
             CurrentJobChanged?.Invoke(this, EventArgs.Empty);
-            if (e.Job is IJob parameters && JobsFactory.Makes(parameters))
+            if (e.Job is IJob parameters && JobsFactory.TryCreateJob(parameters, this) is Job job)
             {
                 Action onFinished;
                 lock (queued)
@@ -87,7 +97,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                     queued.Remove(parameters);
                 }
                 parameters.JobState = JobState.Initializing;
-                var job = JobsFactory.CreateJobFromParameters(parameters, this);
                 running = (parameters, job);
                 Task.Run(() => Run(parameters, job, onFinished));
             }

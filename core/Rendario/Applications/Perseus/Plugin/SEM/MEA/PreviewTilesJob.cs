@@ -3,7 +3,6 @@ using Maps.Common.PerseusBase;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs.JobsParameters;
-using Rendario.Imaging.IO;
 using Rendario.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
@@ -48,9 +47,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                     microscope.Stage.MoveTo(new Position(tile.CenterX, tile.CenterY), noCorrection);
                     var image = microscope.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index)
                         ?? throw new InvalidOperationException("The quad shows no image of the beam.");
-                    var path = jobTools.DataStorageSettings.GetSnapshotImagePath(Guid.NewGuid());
-                    AdornedImageIO.Save(path, image);
-                    jobTools.LayersManager.ImportImage(path, $"Preview {tile.Index.X},{tile.Index.Y}",
+                    jobTools.AddImageLayer(image, $"Preview {tile.Index.X},{tile.Index.Y}",
                         new FovRectangle(tile.CenterX, tile.CenterY, width, height, parameters.ScanRotation));
                     ReportProgress(100.0 * (i + 1) / parameters.Tiles.Count);
                 }

@@ -2,7 +2,6 @@ using System;
 using Maps.Common.PerseusBase;
 using Plugin.SEM.Interfaces;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
-using Rendario.Imaging.IO;
 using Rendario.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
@@ -39,9 +38,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 var stage = microscopeManager.Stage.GetCurrentStagePosition(noCorrection);
                 var fov = new FovRectangle(stage.X?.Meters ?? 0, stage.Y?.Meters ?? 0, parameters.Width.GetValue(LinearUnit.Meters),
                     parameters.Height.GetValue(LinearUnit.Meters), microscopeManager.GetScanRotationDeg(beamType));
-                var path = jobTools.DataStorageSettings.GetSnapshotImagePath(Guid.NewGuid());
-                AdornedImageIO.Save(path, image);
-                jobTools.LayersManager.ImportImage(path, "Snapshot", fov);
+                jobTools.AddImageLayer(image, "Snapshot", fov);
                 parameters.Fov = fov;
                 Result = new JobResult(JobResultsEnum.Success);
             }

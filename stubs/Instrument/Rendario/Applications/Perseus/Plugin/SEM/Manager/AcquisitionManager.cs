@@ -71,7 +71,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             {
                 BeamHighVoltage = new Volt(microscope.GetBeamHighVoltage(beamType), VoltUnit.Volts),
                 BeamCurrent = new Ampere(microscope.GetBeamCurrent(beamType), AmpereUnit.Ampere),
-                NumberOfFrames = microscope.GetFrames(beamType),
+                NumberOfFrames = microscope.GetNumberOfFrames(beamType),
             };
             level.SemMeaEnergyLevelOptics.Gain = contrast;
             level.SemMeaEnergyLevelOptics.Offset = brightness;

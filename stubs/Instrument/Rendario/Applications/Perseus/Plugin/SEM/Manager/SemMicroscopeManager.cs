@@ -163,14 +163,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return new Rendario.Common.Quantities.Time(Beam(beamType).Dwell.RawValue);
         }
 
-        public int GetFrames(BeamType beamType)
-        {
-            return Beam(beamType).Frames;
-        }
-
         public int GetNumberOfFrames(BeamType beamType)
         {
-            return GetFrames(beamType);
+            return Beam(beamType).Frames;
         }
 
         public int GetLineIntegration(BeamType beamType)
