@@ -507,8 +507,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             OnPropertyChanged(nameof(SetFocus2Command));
             OnPropertyChanged(nameof(SetFocus3Command));
             OnPropertyChanged(nameof(GetFocusCommand));
-            // CanEditFocus is announced here without being recomputed, so it keeps its last value
-            // until UpdateState runs again.
+            // The base has UpdateState recompute CanEditFocus first.
             OnPropertyChanged(nameof(CanEditFocus));
         }
         
@@ -817,7 +816,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             SetPointsVisibility();
         }
 
-        protected void UpdateState()
+        protected override void UpdateState()
         {
             if (SemAcquisitionParameters != null)
             {

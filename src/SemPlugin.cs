@@ -158,9 +158,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             var dispatcher = services.GetService<IDispatcherService>();
             var tileLayerDataCache = services.GetService<ILayerDataCache<SemAcquisitionParameters>>();
             var templatesService = services.GetService<ITileSetTemplatesService>();
-            TileLayerList = new SemTileLayerListService();
+            var reducedAreaLink = new LayerToReducedAreaLink();
+            var reducedAreaManager = new ReducedAreaManager(layersManager, tileLayerDataCache, reducedAreaLink);
             ProjectHelper = new SemProjectHelper(services, Microscope, new JobTypeService(), SettingsService, new MailService(),
                 new JobAcquisitionSelectionService(layersManager, tileLayerDataCache));
+            TileLayerList = new SemTileLayerListService(ProjectHelper, layersManager, tileLayerDataCache);
             var processingManager = new ProcessingManagerService(services.GetService<IProcessingServiceSettings>());
             var processingStatus = new ProcessingStatusService(processingManager, layersManager, tileLayerDataCache);
             TileLayerManager = new SemTileLayerManager(tileLayerDataCache, SettingsService, ProjectHelper, processingManager);
@@ -179,7 +181,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             };
             var layerLocks = services.GetService<ILayerLockService>();
             TileSetEdit = new TileSetEditViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
-                TileLayerManager, services, SettingsService, new ReducedAreaManager(), new LayerToReducedAreaLink(), ProjectHelper, dispatcher);
+                TileLayerManager, services, SettingsService, reducedAreaManager, reducedAreaLink, ProjectHelper, dispatcher);
             TileSetTemplates = templatesService.Templates
                 .Select(template => new SemTileSetTemplateViewModel(Microscope, dispatcher, template, services, templatesService, ProjectHelper)).ToList();
             FocusOptions = new FocusOptionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, Microscope,
@@ -200,7 +202,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM
             // The microtome's status is read when its view model is made, so a microscope that connects gets a new one.
             Microscope.IsConnectedChanged += (sender, e) => RightPanel.MicrotomeStatusViewModel = new MicrotomeStatusViewModel();
             createSbfiSettings = () => new SbfiSettingsViewModel(Microscope, ProjectHelper, JobTools, tileLayerDataCache, layersManager,
-                new ReducedAreaManager(), TileLayerManager, dispatcher, JobEngine);
+                reducedAreaManager, TileLayerManager, dispatcher, JobEngine);
             var events = services.GetService<IEventAggregator>();
             Autofunctions = new AutofunctionsViewModel(selection, layersManager, tileLayerDataCache, layerLocks, services.GetService<IViewerObjectsService>(),
                 services.GetService<IWorkflowService>(), new AutofunctionsManager(templatesService), ProjectHelper, JobTools, events,

@@ -167,9 +167,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public void Drop(IDropInfo dropInfo)
         {
             var viewmodel = dropInfo.Data as TileLayerJobViewModel;
-            // InsertIndex is the gap between items, not the target item's index, and the move is
-            // handed to the dragged item's own command.
-            viewmodel.SendToPositionCommand.Execute(dropInfo.InsertIndex);
+            // InsertIndex is the gap between items; below the dragged item that gap is one index
+            // past the item's final index. The move is handed to the dragged item's own command.
+            viewmodel.SendToPositionCommand.Execute(dropInfo.InsertIndex - (dropInfo.InsertIndex > TileLayerJobs.IndexOf(viewmodel) ? 1 : 0));
         }
         #endregion
     }

@@ -69,7 +69,7 @@ namespace Tests
             location.OriginX = new Length(2, LinearUnit.Millimeters);
             Assert.Equal(2e-3, layer.Origin.X.Value.Meters, 12);
             Assert.Equal(0, layer.Origin.Y.Value.Meters);
-            Assert.Throws<ValidationException>(() => location.OriginY = new Length(60, LinearUnit.Millimeters));
+            Assert.Equal("Must be between -55 mm and 55 mm", Assert.Throws<ValidationException>(() => location.OriginY = new Length(60, LinearUnit.Millimeters)).Message);
 
             location.OverlapHorizontal = new Percentage(20);
             Assert.Equal(0.2, layer.HorizontalOverlap, 12);
@@ -209,7 +209,9 @@ namespace Tests
             var layer = SelectTileSet(JobType.Acquisition);
             Assert.True(focus.Visibility);
             Assert.Contains(FocusStrategy.Interpolated, focus.FocusStrategies);
+            Assert.False(focus.CanEditFocus);
             started.Microscope.IsConnected = true;
+            Assert.True(focus.CanEditFocus);
             started.Microscope.SetWorkingDistance(BeamType.Electron, 4e-3);
 
             focus.SelectedFocusOption = FocusStrategy.AutoFunctionWd;

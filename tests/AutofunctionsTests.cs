@@ -102,14 +102,22 @@ namespace Tests
             Assert.Empty(Host.Dialogs.Shown);
             Assert.True(definition.LocalSelected);
 
-            Assert.False(row.ReducedAreaVisibility);
-            var group = new LayerGroup("Autofunctions");
-            var area = new AnnotationLayer { Guid = definition.ReducedAreaGuid.Value, Visible = false };
-            group.Layers.Add(area);
-            ((TileLayer)Host.Selection.CurrentLayer).Layers.Add(group);
-            row.UpdateAutofunction(definition);
+            var area = (AnnotationLayer)Host.Layers.GetLayer(definition.ReducedAreaGuid.Value);
+            Assert.True(row.ReducedAreaVisibility);
+            Assert.False(row.IsVisible);
             row.IsVisible = true;
             Assert.True(area.Visible);
+        }
+
+        [Fact]
+        public void SelectingAReducedAreaOfTheTileSetKeepsItsAutofunctions()
+        {
+            var parameters = SelectTileSet();
+            var layer = Host.Selection.CurrentLayer;
+            var focus = parameters.AutofunctionsDefinitions.Single(d => d.Name == AutofunctionsHelper.focusInfo.DisplayName);
+            Host.Selection.SelectLayer(Host.Layers.GetLayer(focus.ReducedAreaGuid.Value));
+            Assert.Same(layer, Autofunctions.TileLayer);
+            Assert.Equal(parameters.AutofunctionsDefinitions.Count, Autofunctions.ListOfAutofunctionVMs.Count);
         }
 
         [Fact]

@@ -175,7 +175,7 @@ namespace Tests
             var debris = new DebrisSettingsDetailsViewModel(started.Microscope, started.Plugin.ProjectHelper, Dispatcher, started.Host.Layers, new Editable());
 
             debris.ConstructDebrisTilesetCommand.Execute(null);
-            var area = started.Host.Layers.Layers.OfType<AnnotationLayer>().Single();
+            var area = started.Host.Layers.Layers.OfType<AnnotationLayer>().Single(layer => layer.Group.Name == "Surface Analysis");
             Assert.Equal("Surface Analysis", area.Group.Name);
             Assert.Equal(1e-3, area.Origin.X.Value.Meters, 9);
             Assert.Equal(first.TotalHfw.Meters + 1e-5, area.Width, 9);
@@ -185,12 +185,12 @@ namespace Tests
 
             debris.ConstructDebrisTilesetCommand.Execute(null);
             Assert.Equal("Warning", started.Host.Dialogs.Shown.Single().Title);
-            Assert.Same(area, started.Host.Layers.Layers.OfType<AnnotationLayer>().Single());
+            Assert.Same(area, started.Host.Layers.Layers.OfType<AnnotationLayer>().Single(layer => layer.Group.Name == "Surface Analysis"));
 
             first.TileHfw = new Rendario.Applications.Perseus.Base.Types.Length(30e-6);
             started.Host.Dialogs.Answers.Enqueue(Result.Yes);
             debris.ConstructDebrisTilesetCommand.Execute(null);
-            area = started.Host.Layers.Layers.OfType<AnnotationLayer>().Single();
+            area = started.Host.Layers.Layers.OfType<AnnotationLayer>().Single(layer => layer.Group.Name == "Surface Analysis");
             Assert.Equal(81e-6, area.Width, 9);
             Assert.Equal(54e-6, area.Height, 9);
 

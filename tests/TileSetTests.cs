@@ -12,6 +12,7 @@ using Rendario.Common.Metadata;
 using Rendario.Types;
 using Xunit;
 using BaseLength = Rendario.Applications.Perseus.Base.Types.Length;
+using Position = Rendario.Applications.Perseus.Base.Types.Position;
 
 namespace Tests
 {
@@ -26,7 +27,7 @@ namespace Tests
             var layer = new TileLayer { PluginGuid = PluginGuidHolder.Guid };
             layer.ResizeWithMask(columns, rows);
             started.Host.LayerData[layer.Guid] = new SemAcquisitionParameters(beamType);
-            started.Host.Layers.Layers.Add(layer);
+            started.Host.Layers.Add(layer);
             started.Host.Selection.SelectLayer(layer);
             return layer;
         }
@@ -160,13 +161,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AReducedAreaIsUsedOnlyOnASingleRowAndFollowsTheGrid()
+        public void AReducedAreaIsUsedOnlyOnASingleRowAndKeepsItsPlaceOnTheGrid()
         {
             started.Microscope.IsConnected = true;
-            var area = new AnnotationLayer { Visible = false };
             var layer = SelectTileSet(3, 1);
-            layer.Layers.Add(new LayerGroup("Reduced areas") { Layers = { area } });
-            Parameters(layer).ReducedAreaParameters.ReducedAreaGuid = area.Guid;
+            var area = (AnnotationLayer)started.Host.Layers.GetLayer(Parameters(layer).ReducedAreaParameters.ReducedAreaGuid);
+            Assert.False(area.Visible);
+            Assert.Equal((100e-6, 100e-6 * 512 / 768), (area.Width, area.Height));
             var reducedArea = Page.TileSetReducedAreaViewModel;
             Assert.True(reducedArea.CanUseReducedArea);
 
@@ -174,11 +175,17 @@ namespace Tests
             Assert.True(Parameters(layer).ReducedAreaParameters.IsUsed);
             Assert.True(area.Visible);
             Assert.Same(area, started.Host.Selection.CurrentLayer);
+            Assert.Same(layer, Page.TileLayer);
 
+            layer.Origin = new Position(0.5e-3, 0);
+            area.Origin = new Position(0.53e-3, 0);
             started.Host.Selection.SelectLayer(layer);
-            var origin = new Rendario.Applications.Perseus.Base.Types.Position(new BaseLength(1e-3), new BaseLength(2e-3), null, null, null, null);
-            layer.Origin = origin;
-            Assert.True(Started.WaitFor(() => area.Origin == origin));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(0.53e-3, area.Origin.X.Value.Meters, 12);
+            layer.Origin = new Position(1.5e-3, 2e-3);
+            Assert.True(Started.WaitFor(() => Math.Abs(area.Origin.X.Value.Meters - 1.53e-3) < 1e-12 && Math.Abs(area.Origin.Y.Value.Meters - 2e-3) < 1e-12));
+            layer.ScanRotation = new Rendario.Applications.Perseus.Base.Types.Angle(90);
+            Assert.True(Started.WaitFor(() => Math.Abs(area.Origin.X.Value.Meters - 1.5e-3) < 1e-12 && Math.Abs(area.Origin.Y.Value.Meters - 2.03e-3) < 1e-12));
 
             Page.TileSetDimensionsViewModel.Rows = 2;
             Assert.False(Parameters(layer).ReducedAreaParameters.IsUsed);
@@ -207,8 +214,8 @@ namespace Tests
             Assert.Equal(4, Page.TotalTiles);
             Assert.Equal(3, Page.TilesToAcquire);
             Assert.Equal(4L * 768 * 512 * 4 * 2, Page.ProcessingSpaceNeeded);
-            Assert.True(Started.WaitFor(() => Page.DiskSpaceNeeded.SpaceNeeded == 3L * 768 * 512 * 2));
-            Assert.Equal(4L * 768 * 512 * 2, Page.DiskSpaceNeeded.TotalSpace);
+            Assert.True(Started.WaitFor(() => Page.AcquisitionSpaceNeeded == 3L * 768 * 512 * 2));
+            Assert.Equal(4L * 768 * 512 * 2 + Page.ProcessingSpaceNeeded, Page.DiskSpaceNeeded.TotalSpace);
 
             Parameters(layer).CurrentJobType = global::Plugin.SEM.Interfaces.Enums.JobType.Interpolation;
             Parameters(layer).IsSelectedForAcquisition = true;
@@ -339,21 +346,27 @@ namespace Tests
         }
 
         [Fact]
-        public void TheSlicingJobsTileSetsAreReorderedWithinTheList()
+        public void TheSlicingJobListsTheCheckedTileSetsInTheUsersOrder()
         {
             var list = started.Plugin.TileLayerList;
-            var tileSets = new[] { "A", "B", "C" }.Select(name => new SemTilelayerAcquisitionJobParameters(Guid.NewGuid(), name)).ToList();
-            tileSets.ForEach(list.SbfiModeTilesetsParameters.Add);
             var changes = 0;
             list.ListOfTilelayersChanged += (sender, e) => changes++;
+            var layers = "ABCD".Select(name => SelectTileSet()).ToList();
+            layers.ForEach(layer => layer.DisplayName = "ABCD"[layers.IndexOf(layer)].ToString());
+            string Order() => string.Concat(list.SbfiModeTilesetsParameters.Select(p => p.DisplayName));
+            layers.Take(3).ToList().ForEach(layer => Parameters(layer).IsSelectedForAcquisition = true);
+            Assert.Equal("ABC", Order());
 
-            list.MoveTilelayerJobInList(tileSets[2], -1);
-            Assert.Equal("ACB", string.Concat(list.SbfiModeTilesetsParameters.Select(p => p.DisplayName)));
-            list.MoveTilelayerJobToIndex(tileSets[0], 5);
-            Assert.Equal("CBA", string.Concat(list.SbfiModeTilesetsParameters.Select(p => p.DisplayName)));
-            list.MoveTilelayerJobInList(tileSets[1], -3);
-            Assert.Equal("BCA", string.Concat(list.SbfiModeTilesetsParameters.Select(p => p.DisplayName)));
-            Assert.Equal(3, changes);
+            list.MoveTilelayerJobInList(list.SbfiModeTilesetsParameters[2], -1);
+            Assert.Equal("ACB", Order());
+            list.MoveTilelayerJobToIndex(list.SbfiModeTilesetsParameters[0], 5);
+            Assert.Equal("CBA", Order());
+            started.Plugin.ProjectHelper.JobAcquisitionSelectionService.SetFlag_IsPlannedForAcquisition(layers[1].Guid, false);
+            Parameters(layers[3]).IsSelectedForAcquisition = true;
+            Assert.Equal("CAD", Order());
+            started.Host.Layers.DeleteLayer(layers[2]);
+            Assert.Equal("AD", Order());
+            Assert.Equal(8, changes);
         }
     }
 }

@@ -116,6 +116,10 @@ namespace Tests
             var parameters = (SemAcquisitionParameters)Host.LayerData[source.Guid];
             parameters.MeaSettings.NumberOfEnergyLevels = 2;
             parameters.MeaSettings.SetMeaEnergyUseFlag(1, false);
+            parameters.ScanInterlacing = 3;
+            (parameters.VsAcquisitionParameters.UseBeamMode, parameters.VsAcquisitionParameters.BeamMode) = (true, Rendario.Applications.SAL.BeamMode.Acceleration);
+            parameters.VsAcquisitionParameters.Quads[2].Enabled = true;
+            parameters.VsAcquisitionParameters.ReferenceQuad = parameters.VsAcquisitionParameters.Quads[2];
 
             var copy = started.Plugin.ProjectHelper.CopyAndUpdateTileLayer(source, new Base.Position(3e-3, -1e-3));
             var copied = (SemAcquisitionParameters)Host.LayerData[copy.Guid];
@@ -124,6 +128,10 @@ namespace Tests
             Assert.NotSame(parameters, copied);
             Assert.Equal(new[] { true, false }, copied.MeaSettings.UsedEnergyPositions);
             Assert.True(copied.IsSelectedForAcquisition);
+            Assert.Equal(3u, copied.ScanInterlacing);
+            Assert.Equal(Rendario.Applications.SAL.BeamMode.Acceleration, copied.VsAcquisitionParameters.BeamMode);
+            Assert.Same(copied.VsAcquisitionParameters.Quads[2], copied.VsAcquisitionParameters.ReferenceQuad);
+            Assert.True(copied.VsAcquisitionParameters.Quads[2].Enabled);
         }
 
         [Fact]

@@ -19,6 +19,8 @@ namespace Plugin.SEM.Interfaces
 
         uint LineIntegration { get; }
 
+        uint ScanInterlacing { get; }
+
         bool IsSelectedForAcquisition { get; set; }
 
         ISemMeaSettingsCheckable MeaSettings { get; }

@@ -121,6 +121,13 @@ namespace Maps.Host
             return group;
         }
 
+        public ILayerGroup CreateLayerGroup(ITileLayer tileLayer, string name)
+        {
+            var group = new LayerGroup(name);
+            ((TileLayer)tileLayer).Layers.Add(group);
+            return group;
+        }
+
         public IAnnotationLayer CreateAnnotationLayer(ILayerGroup group, string name, Position center, double width, double height, double angle)
         {
             var layer = new AnnotationLayer { Group = group, Name = name, Origin = center, Width = width, Height = height, Angle = angle };

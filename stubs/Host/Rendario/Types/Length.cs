@@ -1,4 +1,5 @@
 // Replacement for the maker's types library: a length with its unit.
+using System;
 using System.Globalization;
 
 namespace Rendario.Types
@@ -60,7 +61,7 @@ namespace Rendario.Types
         /// <summary>The value in the largest of mm, µm and nm that keeps it at 1 or more, in the given number format.</summary>
         public string ToString(string format)
         {
-            var unit = meters >= 1e-3 ? LinearUnit.Millimeters : meters >= 1e-6 ? LinearUnit.Micrometers : LinearUnit.Nanometers;
+            var unit = Math.Abs(meters) >= 1e-3 ? LinearUnit.Millimeters : Math.Abs(meters) >= 1e-6 ? LinearUnit.Micrometers : LinearUnit.Nanometers;
             var symbol = unit == LinearUnit.Millimeters ? "mm" : unit == LinearUnit.Micrometers ? "µm" : "nm";
             return GetValue(unit).ToString(format, CultureInfo.InvariantCulture) + " " + symbol;
         }

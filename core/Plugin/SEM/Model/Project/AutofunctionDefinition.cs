@@ -25,7 +25,7 @@ namespace Plugin.SEM.Model.Project
         public ISettings Settings { get; }
 
         /// <summary>The annotation layer of the part of the frame that the autofunction images.</summary>
-        public Guid? ReducedAreaGuid { get; }
+        public Guid? ReducedAreaGuid { get; set; }
 
         public bool AlignSelected { get => Get<bool>(); set => Set(value); }
 

@@ -69,7 +69,7 @@ namespace Plugin.SEM.Model.Project
             return copy;
         }
 
-        /// <summary>Takes the other tile set's beam, scan, job and energy levels.</summary>
+        /// <summary>Takes the other tile set's beam, scan, job, energy levels and VolumeScope settings.</summary>
         public void CopyFrom(ISemAcquisitionParameters other)
         {
             BeamType = other.BeamType;
@@ -77,10 +77,12 @@ namespace Plugin.SEM.Model.Project
             DwellTime = other.DwellTime;
             ScanResolution = other.ScanResolution;
             LineIntegration = other.LineIntegration;
+            ScanInterlacing = other.ScanInterlacing;
             CurrentJobType = other.CurrentJobType;
             TemplateVacuumMode = other.TemplateVacuumMode;
             IsSelectedForAcquisition = other.IsSelectedForAcquisition;
             MeaSettings.CopyFrom(other.MeaSettings);
+            ((VsAcquisitionParameters)VsAcquisitionParameters).CopyFrom(other.VsAcquisitionParameters);
         }
 
         public AcquisitionType AcquisitionType { get => Get<AcquisitionType>(); set => Set(value); }

@@ -29,6 +29,18 @@ namespace Plugin.SEM.Model.Project
 
         public IList<IQuadDefinition> Quads { get; }
 
+        /// <summary>Takes the other tile set's settings: beam mode, custom current, drift correction, cuts and quads.</summary>
+        public void CopyFrom(IVsAcquisitionParameters other)
+        {
+            (UseBeamMode, BeamMode, UseCustomBeamCurrent, DriftCorrected, AcquireEveryNthCut) =
+                (other.UseBeamMode, other.BeamMode, other.UseCustomBeamCurrent, other.DriftCorrected, other.AcquireEveryNthCut);
+            for (var i = 0; i < Quads.Count; i++)
+            {
+                (Quads[i].Enabled, Quads[i].Detector) = (other.Quads[i].Enabled, other.Quads[i].Detector);
+            }
+            ReferenceQuad = Quads[other.Quads.IndexOf(other.ReferenceQuad)];
+        }
+
         public IQuadDefinition ReferenceQuad { get => Get<IQuadDefinition>(); set => Set(value); }
 
         public BeamType BeamType => owner.BeamType;

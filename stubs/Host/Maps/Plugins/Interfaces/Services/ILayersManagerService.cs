@@ -23,6 +23,9 @@ namespace Maps.Plugins.Interfaces.Services
 
         ILayerGroup GetOrCreateLayerGroup(string name);
 
+        /// <summary>A new group of layers that belongs to the tile layer.</summary>
+        ILayerGroup CreateLayerGroup(ITileLayer tileLayer, string name);
+
         /// <summary>The group that holds the layer, or null.</summary>
         ILayerGroup FindParent(Guid layerGuid);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Services.Layers.DataCache;
@@ -86,6 +87,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
         {
             dispatcherService.BeginInvoke(() =>
             {
+                // A layer of the tile set's own groups, such as its reduced area, keeps the tile set.
+                if (TileLayer != null && TileLayer.Layers.OfType<ILayerGroup>().Any(group => group.Layers.Contains(selectionService.CurrentLayer)))
+                {
+                    return;
+                }
                 Detach();
                 Attach(selectionService.CurrentLayer);
                 OnPropertyChanged(nameof(TileLayer));

@@ -81,11 +81,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             return TimeSpan.FromTicks((long)(seconds * TimeSpan.TicksPerSecond));
         }
 
+        /// <summary>The total holds the space that the processing service needs too.</summary>
         public Task<DataSize> EstimateDataSizeAsync(ITileLayer tileLayer, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             var imageBytes = (long)tileLayer.TilePixelWidth * tileLayer.TilePixelHeight * (tileLayer.PixelFormat.BitsPerPixel / 8) * ImagesPerTile(tileLayer);
-            return Task.FromResult(new DataSize(tileLayer.Tiles.Count() * imageBytes, tileLayer.CountAcquiredTiles() * imageBytes));
+            return Task.FromResult(new DataSize(tileLayer.Tiles.Count() * imageBytes + ComputeSpaceNeededForProcessingService(tileLayer),
+                tileLayer.CountAcquiredTiles() * imageBytes));
         }
 
         /// <summary>None unless the tile set is processed after it is acquired.</summary>
