@@ -353,7 +353,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 || e.Data == nameof(ISurfaceAnalysisAreaParameters.FrameCount))
             {
 
-                this.RefreshProperties();
+                this.ReloadProject();
             }
             else if (e.Data == nameof(ISemProjectHelper.SemProjectSettings))
             {

@@ -139,6 +139,8 @@ namespace Tests
             var (layer, parameters) = AcquiredTileSet(4);
             Setup.StartProcessingCommand.Execute(null);
             Assert.True(Started.WaitFor(() => Setup.IsTilesetBeingProcessed && !Setup.IsAnyNotProcessedPlane));
+            Assert.False(Setup.StartProcessingCommand.CanExecute(null));
+            Assert.Equal("Processing...", Setup.CannotStartReason);
             Assert.True(Setup.PauseProcessingCommand.CanExecute(null));
 
             Setup.PauseProcessingCommand.Execute(null);

@@ -68,6 +68,9 @@ namespace Tests
             var progress = started.Plugin.RightPanel.SBFIProgressViewModel;
             var runStop = new StartStopSbfiJobViewModel(Dispatcher, started.Plugin.ProjectHelper, started.Plugin.JobEngine);
             Assert.True(S.SBFIJob_CanStart.V);
+            started.Microscope.IsConnected = false;
+            Assert.False(S.SBFIJob_CanStart.V);
+            started.Microscope.IsConnected = true;
             Assert.Equal("Run SBFI Job", runStop.StartStopJobTitle);
 
             runStop.StartStopJobCommand.Execute(null);
@@ -95,6 +98,8 @@ namespace Tests
             var progress = started.Plugin.RightPanel.SBFIProgressViewModel;
             started.Host.JobDirector.Start();
             Assert.True(Started.WaitFor(() => JobSettings.CurrentSliceInSBFIJob > 0));
+            Assert.True(started.Plugin.ProcessingSetup.IsSbfiJobRunning);
+            Assert.False(started.Plugin.ProcessingSetup.CanChangeParameters);
             Assert.True(progress.AbortJobCommand.CanExecute(null));
             Assert.True(progress.StopBeforeCutCommand.CanExecute(null));
 
@@ -173,8 +178,13 @@ namespace Tests
                 new Rendario.Applications.Perseus.Base.Types.Length(0), null, null, null, null);
             started.Plugin.SettingsService.Settings.DebrisAnalysis.CreateDebrisAreaOnCurrentScanrotation = true;
             var debris = new DebrisSettingsDetailsViewModel(started.Microscope, started.Plugin.ProjectHelper, Dispatcher, started.Host.Layers, new Editable());
+            debris.DwellTime = new Dwell(5, TimeUnit.MicroSeconds);
+            (started.Plugin.SettingsService.Settings.DebrisAnalysis.DwellTime, started.Plugin.SettingsService.Settings.DebrisAnalysis.FrameCount) = (2e-6, 4);
 
             debris.ConstructDebrisTilesetCommand.Execute(null);
+            Assert.Equal((2e-6, 4), (debris.DwellTime.RawValue, debris.Frames));
+            debris.DwellTime = new Dwell(5, TimeUnit.MicroSeconds);
+            Assert.Equal(5e-6, JobSettings.SurfaceAnalysisAreaParameters.DwellTime, 12);
             var area = started.Host.Layers.Layers.OfType<AnnotationLayer>().Single(layer => layer.Group.Name == "Surface Analysis");
             Assert.Equal("Surface Analysis", area.Group.Name);
             Assert.Equal(1e-3, area.Origin.X.Value.Meters, 9);

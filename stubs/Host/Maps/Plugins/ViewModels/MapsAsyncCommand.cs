@@ -36,9 +36,10 @@ namespace Maps.Plugins.ViewModels
 
         public event EventHandler CanExecuteChanged;
 
+        /// <summary>The predicate is asked even while the command runs, so that it may tell why it waits.</summary>
         public bool CanExecute(object parameter)
         {
-            return !isExecuting && canExecute();
+            return canExecute() && !isExecuting;
         }
 
         public async void Execute(object parameter)

@@ -37,6 +37,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             projectHelper.JobTypeService.JobTypeChanged += (sender, e) => UpdateQueue();
             projectHelper.SemProjectSettingsChanged += (sender, e) => UpdateCanStart();
             microscopeManager.Slicer.ReadyForSBFIChanged += (sender, e) => UpdateCanStart();
+            microscopeManager.IsConnectedChanged += (sender, e) => UpdateCanStart();
             jobDirector.StateChanged += (sender, e) => UpdateCanStart();
             jobDirector.CurrentJobChanged += JobDirector_CurrentJobChanged;
             UpdateQueue();
@@ -105,6 +106,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                     queued = false;
                     S.SBFIJob_IsRunning.V = true;
                 }
+                jobParameters.JobState = JobState.Started;
                 var job = new SbfiJob(projectHelper.SemProjectSettings.VsJobSettings, microscopeManager.Slicer, xtui);
                 job.SliceCut += (s, a) => StateChanged?.Invoke(job, EventArgs.Empty);
                 Task.Run(() => Run(job));
@@ -123,6 +125,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
             }
             finally
             {
+                jobParameters.JobState = JobState.Finished;
                 S.SBFIJob_IsRunning.V = false;
                 S.SBFIJob_IsStopping.V = false;
                 S.SBFIJob_StopType.V = StopType.None;
