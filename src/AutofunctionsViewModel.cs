@@ -448,9 +448,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 {
                     if (SemAcquisitionParameters != null)
                     {
-                        // Autofunctions are available only for the electron beam; setting false
-                        // clears every selection in ClearAllAutoFunctions.
-                        AutofunctionsAreAvailable = SemAcquisitionParameters.BeamType == BeamType.Electron;
+                        // Autofunctions are available only for the electron beam. The rows still
+                        // belong to the tile set selected before, so the flag is stored without
+                        // clearing them; a beam change of the tile set itself clears its selections.
+                        Set(SemAcquisitionParameters.BeamType == BeamType.Electron, nameof(AutofunctionsAreAvailable));
                     }
 
                     RegenerateVmsIfNeeded(true);

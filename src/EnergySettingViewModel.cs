@@ -140,8 +140,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     {
                         hvMin = Math.Max((double)((SemTileLayerLimits)TileLayerLimits).HighVoltageMin, SemMeaSettings.Material.GetLandingEnergy(SemMeaSettings.Material.MinimumSliceDepth));
                         // OpticalSpacing is stored in metres, so dividing by 1e-9 converts it to
-                        // nanometres to match maxDepth.
-                        double startingDepth = maxDepth - OpticalSpacing.Value / 1e-9 * (NumberOfEnergies.Value - 1);
+                        // nanometres to match maxDepth; rounding keeps the largest spacing's start
+                        // at the minimum slice depth rather than a rounding error above it.
+                        double startingDepth = maxDepth - Math.Round(OpticalSpacing.Value / 1e-9, 6) * (NumberOfEnergies.Value - 1);
                         hvMax = Math.Min((double)((SemTileLayerLimits)TileLayerLimits).HighVoltageMax, SemMeaSettings.Material.GetLandingEnergy(startingDepth));
                     }
 

@@ -53,7 +53,10 @@ namespace Tests
         [Fact]
         public void AutofunctionsAreOnlyForTheElectronBeamAndOtherBeamsClearTheSelections()
         {
+            var blockA = SelectTileSet();
+            Row(AutofunctionsHelper.focusInfo).LocalSelected = true;
             var parameters = SelectTileSet(BeamType.Ion);
+            Assert.Contains(blockA.AutofunctionsDefinitions, definition => definition.LocalSelected);
             Assert.False(Autofunctions.AutofunctionsAreAvailable);
 
             Row(AutofunctionsHelper.focusInfo).LocalSelected = true;
@@ -124,6 +127,7 @@ namespace Tests
         public void RunningOneNowRunsItOnTheMicroscopeBehindAProgressDialog()
         {
             SelectTileSet();
+            ((TileLayer)Host.Selection.CurrentLayer).Origin = new Rendario.Applications.Perseus.Base.Types.Position(0.91e-3, 2.03e-3);
             started.Microscope.IsConnected = true;
             var row = Row(AutofunctionsHelper.focusInfo);
             Assert.True(row.ExecuteNowCommand.CanExecute(null));
@@ -134,6 +138,8 @@ namespace Tests
             var progress = (ProgressDialog)Host.Dialogs.Shown.Single(dialog => dialog.Title == "Running Focus").Content;
             Assert.True(Started.WaitFor(() => !progress.IsOpen));
             Assert.Equal(started.Microscope.SampleWorkingDistance, started.Microscope.GetWorkingDistance(BeamType.Electron).GetValue(Rendario.Types.LinearUnit.Meters), 9);
+            var stage = started.Microscope.Stage.CurrentMechanicalPosition;
+            Assert.Equal((0.91e-3, 2.03e-3), (stage.X.Value.Meters, stage.Y.Value.Meters));
         }
 
         [Fact]

@@ -81,6 +81,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheLowestVoltageReachesTheShallowestSliceSoEveryOfferedStackHasAStartingEnergy()
+        {
+            var (layer, parameters) = TileSet(4);
+            started.Microscope.IsConnected = true;
+            Host.Selection.SelectLayer(layer);
+            var limits = (SemTileLayerLimits)started.Plugin.TileSetEdit.TileLayerLimits;
+            var material = parameters.MeaSettings.Material;
+            Assert.True(limits.HighVoltageMin <= material.GetLandingEnergy(material.MinimumSliceDepth));
+        }
+
+        [Fact]
         public void AnUnusedLevelLeavesTheStackAndTheReferenceMovesToAUsedOne()
         {
             var (_, parameters) = TileSet(3);
@@ -147,6 +158,7 @@ namespace Tests
         [Fact]
         public void AligningAllRunsTheAligningAutofunctionsAtEachUsedLevelAndKeepsWhatTheyFound()
         {
+            started.OpenProject();
             var (layer, parameters) = TileSet(3);
             parameters.MeaSettings.SetMeaEnergyUseFlag(1, false);
             started.Microscope.IsConnected = true;
@@ -160,6 +172,9 @@ namespace Tests
             Assert.Equal(AutofunctionResult.ResultStatusOk, levels[0].SemMeaAligningResults[AutofunctionsHelper.focusInfo]);
             Assert.True(levels[1].SemMeaEnergyLevelOptics.IsDefault);
             Assert.Equal(levels[2].BeamHighVoltage.RawValue, started.Microscope.GetBeamHighVoltage(BeamType.Electron));
+            var storage = started.Plugin.JobTools.DataStorageSettings;
+            Assert.Equal(2, Directory.GetFiles(storage.GetTilesetSubDirPath(layer, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current), "*.jpg").Length);
+            Assert.Equal("Focus: ResultStatusOk", File.ReadAllText(Directory.GetFiles(storage.GetTilesetSubDirPath(layer, TilesetSubDirs.Aligning, VsVersion.Ver2)).First()).Trim());
             Assert.True(Started.WaitFor(() => !started.Plugin.ProjectHelper.JobDirectorService.State.AJobIsRunning));
             Assert.False(started.Plugin.JobTools.IsSomeJobActive);
         }
@@ -186,6 +201,7 @@ namespace Tests
         [Fact]
         public void AligningOneLevelTellsThatItRunsAndAlignsOnlyThatLevel()
         {
+            started.OpenProject();
             var (layer, parameters) = TileSet(2);
             started.Microscope.IsConnected = true;
             parameters.AutofunctionsDefinitions.Single(d => d.Name == AutofunctionsHelper.contrastBrightnessInfo.DisplayName).AlignSelected = true;
@@ -198,6 +214,8 @@ namespace Tests
                 Autofunctions = parameters.AutofunctionsDefinitions.ToSafeList(),
                 EnergyIndex = 1,
             };
+            var changes = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            parameters.MeaSettings.PropertyChanged += (sender, e) => changes.Enqueue(e.PropertyName);
             started.Plugin.JobTools.EnqueueAndStartSingleJob(job);
             Assert.True(Started.WaitFor(() => job.JobState == JobState.Finished));
             S.AligningOfSingleEnergyIsRunning.ValueChanged -= watch;
@@ -206,6 +224,7 @@ namespace Tests
             Assert.False(S.AligningOfSingleEnergyIsRunning.V);
             Assert.Equal(50, parameters.MeaSettings.EnergyLevels[1].SemMeaEnergyLevelOptics.Gain);
             Assert.True(parameters.MeaSettings.EnergyLevels[0].SemMeaEnergyLevelOptics.IsDefault);
+            Assert.Contains("EnergyLevels", changes);
         }
 
         [Fact]

@@ -174,6 +174,7 @@ namespace Tests
             var parameters = (SemAcquisitionParameters)started.Host.LayerData[first.Guid];
             parameters.MeaSettings.ReferenceEnergyIndex = 0;
             parameters.MeaSettings.EnergyLevels[0].BeamHighVoltage = new Volt(2000, VoltUnit.Volts);
+            parameters.VsAcquisitionParameters.UseCustomBeamCurrent = true;
             first.Origin = new Rendario.Applications.Perseus.Base.Types.Position(new Rendario.Applications.Perseus.Base.Types.Length(1e-3),
                 new Rendario.Applications.Perseus.Base.Types.Length(0), null, null, null, null);
             started.Plugin.SettingsService.Settings.DebrisAnalysis.CreateDebrisAreaOnCurrentScanrotation = true;
@@ -191,6 +192,7 @@ namespace Tests
             Assert.Equal(first.TotalHfw.Meters + 1e-5, area.Width, 9);
             Assert.Equal(first.TotalVfw.Meters + 1e-5, area.Height, 9);
             Assert.Equal("2.000 keV", debris.Energy_str);
+            Assert.Equal(parameters.MeaSettings.EnergyLevels[0].BeamCurrent.RawValue, ((SurfaceAnalysisAreaParameters)JobSettings.SurfaceAnalysisAreaParameters).BeamCurrent);
             Assert.True(started.Plugin.ProjectHelper.IsSurfaceAnalysisAreaDefined());
 
             debris.ConstructDebrisTilesetCommand.Execute(null);

@@ -8,8 +8,10 @@ namespace Plugin.SEM.Model.Project
 {
     public class SemMeaEnergyLevel : BindableBase, ISemMeaEnergyLevel
     {
+        /// <summary>A level starts at 100 pA, until a custom current, a column preset or the microscope gives it its own.</summary>
         public SemMeaEnergyLevel()
         {
+            BeamCurrent = new Ampere(100e-12, AmpereUnit.Ampere);
             NumberOfFrames = 1;
         }
 
@@ -24,6 +26,12 @@ namespace Plugin.SEM.Model.Project
         public ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics { get; } = new SemMeaEnergyLevelSettingParameters();
 
         public Dictionary<AutoFunctionInfo, AutofunctionResult> SemMeaAligningResults { get; } = new Dictionary<AutoFunctionInfo, AutofunctionResult>();
+
+        /// <summary>Tells those who follow the level, such as the rows of the energy list, that it was aligned anew.</summary>
+        public void NotifyAligned()
+        {
+            OnPropertyChanged(nameof(SemMeaAligningResults));
+        }
 
         public override string ToString()
         {

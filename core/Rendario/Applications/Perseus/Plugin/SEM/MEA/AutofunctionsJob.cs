@@ -1,12 +1,14 @@
 using System;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.DataStructures;
+using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.Perseus.Plugin.SEM.MEA.Jobs;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
 {
     /// <summary>
-    /// Runs the parameters' autofunctions one after another on the microscope, at the parameters' position. A
+    /// Goes to the parameters' position and scan rotation, then runs the parameters' autofunctions one after another. A
     /// microscope that fails ends the job as failed, with its reason.
     /// </summary>
     public class AutofunctionsJob : Job
@@ -24,6 +26,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         {
             try
             {
+                if (parameters.AcquisitionPosition is AcquisitionPosition position)
+                {
+                    microscopeManager.Stage.MoveTo(new Position(position.X, position.Y), SemPositionParameters.GetAcquisitionNoCorrection(parameters.BeamType));
+                    microscopeManager.SetScanRotationDeg(parameters.BeamType, position.Rotation);
+                }
                 foreach (var autofunction in parameters.Autofunctions)
                 {
                     microscopeManager.RunAutofunction(autofunction.Settings.Type, parameters.BeamType, StopToken);

@@ -9,6 +9,7 @@ using Plugin.SEM.Datastructures.Enums;
 using Plugin.SEM.Infrastructure;
 using Plugin.SEM.Interfaces;
 using Plugin.SEM.Interfaces.Enums;
+using Plugin.SEM.Model.Project;
 using Rendario.Imaging;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
@@ -16,7 +17,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
     /// <summary>
     /// Works through some energy levels of a tile set, one after another, sending each level's energy when asked.
     /// Aligning a level runs the autofunctions chosen for aligning and keeps the optics that they found, with how each
-    /// ended. Taking a level's image grabs the reference quad's display and may save it as the level's final
+    /// ended; the tile set's aligning folders keep the level's image after aligning and those results. Taking a level's image grabs the reference quad's display and may save it as the level's final
     /// image in the tile set's folder.
     /// </summary>
     public class EnergyLevelsJob : Job
@@ -122,6 +123,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
             level.SemMeaEnergyLevelOptics.Gain = found.SemMeaEnergyLevelOptics.Gain;
             level.SemMeaEnergyLevelOptics.Offset = found.SemMeaEnergyLevelOptics.Offset;
             level.SemMeaEnergyLevelOptics.WorkingDistance = found.SemMeaEnergyLevelOptics.WorkingDistance;
+            (level as SemMeaEnergyLevel)?.NotifyAligned();
+            var energy = (int)Math.Round(level.BeamHighVoltage.RawValue);
+            var image = jobTools.MicroscopeManager.Imaging.CopyImageFromXTUI(beamType, quad);
+            if (image != null)
+            {
+                var images = Directory.CreateDirectory(jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current));
+                SaveJpeg(image, Path.Combine(images.FullName, DataStorageSettings.GetAligningFinalImageFilename(energy, ".jpg")));
+            }
+            var results = Directory.CreateDirectory(jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.Aligning, VsVersion.Ver2));
+            File.WriteAllLines(Path.Combine(results.FullName, $"AligningResults_{energy}V.txt"),
+                level.SemMeaAligningResults.Select(result => result.Key.DisplayName + ": " + result.Value));
         }
 
         private static void SaveJpeg(AdornedImage image, string path)

@@ -523,7 +523,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
             public double Brightness { get; set; } = 40;
 
-            public List<double> Voltages { get; } = new List<double> { 1000, 2000, 5000, 10000, 30000 };
+            /// <summary>The lowest lands below the shallowest slice that the material allows (about 540 V in resin).</summary>
+            public List<double> Voltages { get; } = new List<double> { 500, 1000, 2000, 5000, 10000, 30000 };
 
             public List<double> CurrentSteps { get; } = new List<double> { 25e-12, 100e-12, 400e-12, 1.6e-9, 6.4e-9 };
 
