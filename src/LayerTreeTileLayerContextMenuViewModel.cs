@@ -216,8 +216,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
 		/// <summary>
 		/// Multiplies the stitching HFW correction by the layer's existing multiplier and sends the
-		/// product to the microscope. When scan rotation calibration is available, it also adds the
-		/// layer's stored rotation offset to the stitching offset. The user then sees the result,
+		/// product to the microscope. When scan rotation calibration is available and stitching found
+		/// a rotation, it also adds the layer's stored rotation offset to the stitching offset. The user then sees the result,
 		/// e.g. a product of 1.02 shows as 2%.
 		/// </summary>
 		private void SetMagAndRotationAlignment()
@@ -238,7 +238,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
 				var magCorrectionPercent = (newHfwCorrectionValue - 1) * 100;
 
-				if (this.microscopeManager.GetScanRotationCalibrationAvailable(beamType))
+				if (this.microscopeManager.GetScanRotationCalibrationAvailable(beamType) && this.serviceFactory.GetService<IStitchingService>().CanGetScanRotationOffset(tileLayer))
 				{
 					var newRotationOffset = this.serviceFactory.GetService<IStitchingService>().GetScanRotationOffset(tileLayer).ToQuantity();
 

@@ -47,7 +47,7 @@ namespace Tests
         [Fact]
         public void ASnapshotIsTakenWhereTheUserClickedAtTheFieldWidthChosen()
         {
-            started.Microscope.SetHfwLimits(BeamType.Electron, 5e-6, 600e-6);
+            started.Microscope.SetHfwLimits(BeamType.Electron, 10e-6, 500e-6);
             Assert.Equal(new[] { 10.0, 50, 100, 200, 500 }, Viewer.SnapshotAvailableHfws.Select(option => Math.Round(option.Length.GetValue(Rendario.Types.LinearUnit.Micrometers))));
             Assert.True(Viewer.SnapshotHereCommand.CanExecute(null));
 
@@ -84,12 +84,18 @@ namespace Tests
             var corner = Host.Layers.Layers.OfType<ImageLayer>().ElementAt(1);
             Assert.Equal(100e-6 * (1 - layer.HorizontalOverlap), centre.Fov.CenterX - corner.Fov.CenterX, 9);
             Assert.Equal(-100e-6 * 512 / 768 * (1 - layer.VerticalOverlap), centre.Fov.CenterY - corner.Fov.CenterY, 9);
+
+            ((SemAcquisitionParameters)Host.LayerData[layer.Guid]).BeamType = BeamType.Ion;
+            Host.Selection.SelectLayer(layer);
+            Viewer.PreviewTilesCommand.Execute(null);
+            Assert.True(Started.WaitFor(() => ImageLayers().Count() == 10 && Host.JobDirector.CurrentJob == null));
         }
 
         [Fact]
         public void OneSelectedTileIsSubTiledIntoANewQueuedTileSet()
         {
             var layer = SelectTileSet(2, 2);
+            (layer.Origin, layer.ScanRotation) = (new Base.Position(0.5e-3, -0.2e-3), new Base.Angle(30));
             ((SemAcquisitionParameters)Host.LayerData[layer.Guid]).DwellTime = new Rendario.Types.Dwell(3, Rendario.Types.TimeUnit.MicroSeconds);
             Assert.False(Viewer.SubTileEnabled);
             Host.Selection.SelectTiles(layer.Tiles[3]);
@@ -101,6 +107,9 @@ namespace Tests
             Assert.Equal((3u, 3u), (subTiles.Columns, subTiles.Rows));
             Assert.All(subTiles.Tiles, tile => Assert.True(tile.Queued));
             Assert.Equal(100e-6 / 3, subTiles.TileHfw.Meters, 12);
+            Assert.Equal(100e-6, subTiles.TotalHfw.Meters, 12);
+            var tile = Rendario.Applications.Perseus.Plugin.SEM.Manager.Translator.PrepareInternalTilesetObjectForAligningEnergies(layer, (SemAcquisitionParameters)Host.LayerData[layer.Guid], false).Tiles[3];
+            Assert.Equal((tile.CenterX, tile.CenterY), (subTiles.Origin.X.Value.Meters, subTiles.Origin.Y.Value.Meters));
             Assert.Equal(3e-6, ((SemAcquisitionParameters)Host.LayerData[subTiles.Guid]).DwellTime.RawValue, 12);
             Assert.Same(Host.Layers.FindParent(layer.Guid), Host.Layers.FindParent(subTiles.Guid));
         }
@@ -175,6 +184,11 @@ namespace Tests
             Assert.Equal("Tile set HFW is corrected by 2% and scan rotation corrected by 0.5° for future tile set acquisitions.", Host.Dialogs.Shown.Single().Text);
 
             started.Microscope.ScanRotationCalibrationAvailable = false;
+            LayerTree.SetMagAndRotationAlignmentCommand.Execute(null);
+            Assert.Equal("Magnification Alignment", Host.Dialogs.Shown.Last().Title);
+
+            started.Microscope.ScanRotationCalibrationAvailable = true;
+            Host.Stitching.SetResult(layer, 1.01, null);
             LayerTree.SetMagAndRotationAlignmentCommand.Execute(null);
             Assert.Equal("Magnification Alignment", Host.Dialogs.Shown.Last().Title);
         }

@@ -32,6 +32,12 @@ namespace Tests
             Assert.Equal(60e-6, snapshot.Fov.Width, 12);
             Assert.Equal(40e-6, snapshot.Fov.Height, 12);
             Assert.True(menu.SnapshotCommand.CanExecute(null));
+
+            started.Microscope.CurrentBeamType = BeamType.Ion;
+            started.Microscope.SetHfw(BeamType.Ion, 150e-6);
+            menu.SnapshotCommand.Execute(null);
+            Assert.True(Started.WaitFor(() => started.Host.Layers.Layers.OfType<ImageLayer>().Count() == 2 && started.Host.JobDirector.CurrentJob == null));
+            Assert.Equal(150e-6, started.Host.Layers.Layers.OfType<ImageLayer>().Last().Fov.Width, 12);
         }
 
         [Fact]

@@ -88,20 +88,27 @@ namespace Maps.Host
             return groups.FirstOrDefault(group => group.Layers.Any(layer => layer.Guid == layerGuid));
         }
 
-        /// <summary>The sub-tiles share the tile's field: each is a count-th of its width, with no overlap.</summary>
+        /// <summary>
+        /// The sub-tiles share the tile's field: each is a count-th of its width, with no overlap, in a grid centred on
+        /// the tile (a layer's origin is its grid's centre) and turned with the layer's grid.
+        /// </summary>
         public ITileLayer CreateSubTiles(ITileLayer tileLayer, ITile tile, uint count, ILayerGroup parent, ITileLayerManager tileLayerManager)
         {
             var tileWidth = tileLayer.TileHfw.Meters;
             var tileHeight = tileWidth * tileLayer.TilePixelHeight / tileLayer.TilePixelWidth;
             var origin = tileLayer.Origin;
+            Rendario.Applications.Common.MathEx.Rotate2DPoint(tileLayer.ScanRotation.Degrees,
+                (tile.Column - (tileLayer.Columns - 1) / 2.0) * tileWidth * (1 - tileLayer.HorizontalOverlap),
+                -(tile.Row - (tileLayer.Rows - 1) / 2.0) * tileHeight * (1 - tileLayer.VerticalOverlap), out var dx, out var dy);
             var layer = new TileLayer
             {
                 DisplayName = tileLayer.DisplayName + " sub-tiles",
                 PluginGuid = tileLayer.PluginGuid,
                 TileHfw = new Length(tileWidth / count),
+                HorizontalOverlap = 0,
+                VerticalOverlap = 0,
                 ScanRotation = tileLayer.ScanRotation,
-                Origin = new Position(new Length((origin?.X?.Meters ?? 0) + tile.Column * tileWidth * (1 - tileLayer.HorizontalOverlap)),
-                    new Length((origin?.Y?.Meters ?? 0) - tile.Row * tileHeight * (1 - tileLayer.VerticalOverlap)), origin?.Z, origin?.R, origin?.AT, origin?.BT),
+                Origin = new Position(new Length((origin?.X?.Meters ?? 0) + dx), new Length((origin?.Y?.Meters ?? 0) + dy), origin?.Z, origin?.R, origin?.AT, origin?.BT),
             };
             layer.ResizeWithMask(count, count);
             layer.SetScanResolution(tileLayer.TilePixelWidth, tileLayer.TilePixelHeight);

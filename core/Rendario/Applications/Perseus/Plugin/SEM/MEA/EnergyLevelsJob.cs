@@ -53,7 +53,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
         {
             var parameters = tileset.Parameters;
             var beamType = parameters.BeamType;
-            var quad = parameters.VsAcquisitionParameters.ReferenceQuad.QuadIndex;
+            var quad = jobTools.DisplayShowing(beamType, parameters.VsAcquisitionParameters.ReferenceQuad.QuadIndex);
             var scanRotation = tileset.TileLayer.ScanRotation.Degrees;
             RunningState?.Set(true);
             try

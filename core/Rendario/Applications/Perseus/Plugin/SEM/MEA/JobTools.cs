@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
 using Maps.Common.PerseusBase.Jobs;
@@ -51,6 +52,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
             var path = DataStorageSettings.GetSnapshotImagePath(Guid.NewGuid());
             AdornedImageIO.Save(path, image);
             LayersManager.ImportImage(path, name, fov);
+        }
+
+        /// <summary>The display that a job grabs the beam's image from: the quad's own when it shows the beam, else the first that does.</summary>
+        public int DisplayShowing(Rendario.Common.Metadata.BeamType beamType, int quad)
+        {
+            return new[] { quad, 1, 2, 3, 4 }.Where(display => MicroscopeManager.Imaging.GetDetectorSettings(beamType, display) != null).DefaultIfEmpty(quad).First();
         }
 
         public JobFactory JobsFactory { get; } = new JobFactory();

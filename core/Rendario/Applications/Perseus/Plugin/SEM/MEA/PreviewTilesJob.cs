@@ -45,7 +45,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                     StopToken.ThrowIfCancellationRequested();
                     var tile = parameters.Tiles[i];
                     microscope.Stage.MoveTo(new Position(tile.CenterX, tile.CenterY), noCorrection);
-                    var image = microscope.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index)
+                    var image = microscope.Imaging.CopyImageFromXTUI(beamType, jobTools.DisplayShowing(beamType, parameters.Quad.Index))
                         ?? throw new InvalidOperationException("The quad shows no image of the beam.");
                     jobTools.AddImageLayer(image, $"Preview {tile.Index.X},{tile.Index.Y}",
                         new FovRectangle(tile.CenterX, tile.CenterY, width, height, parameters.ScanRotation));

@@ -33,7 +33,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                 {
                     microscopeManager.Stage.MoveTo(parameters.Position, noCorrection);
                 }
-                var image = microscopeManager.Imaging.CopyImageFromXTUI(beamType, parameters.Quad.Index)
+                var image = microscopeManager.Imaging.CopyImageFromXTUI(beamType, jobTools.DisplayShowing(beamType, parameters.Quad.Index))
                     ?? throw new InvalidOperationException("The quad shows no image of the beam.");
                 var stage = microscopeManager.Stage.GetCurrentStagePosition(noCorrection);
                 var fov = new FovRectangle(stage.X?.Meters ?? 0, stage.Y?.Meters ?? 0, parameters.Width.GetValue(LinearUnit.Meters),

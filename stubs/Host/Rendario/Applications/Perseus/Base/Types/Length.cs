@@ -12,7 +12,7 @@ namespace Rendario.Applications.Perseus.Base.Types
 
         public Length(double value, LengthUnit unit)
         {
-            Meters = value * Factor(unit);
+            Meters = value / PerMeter(unit);
         }
 
         public enum LengthUnit
@@ -30,7 +30,7 @@ namespace Rendario.Applications.Perseus.Base.Types
 
         public double Meters { get; }
 
-        public double Micrometers => Meters / Factor(LengthUnit.Micrometer);
+        public double Micrometers => Meters * PerMeter(LengthUnit.Micrometer);
 
         public static Length operator /(Length length, double divisor) => new Length(length.Meters / divisor);
 
@@ -51,13 +51,14 @@ namespace Rendario.Applications.Perseus.Base.Types
         /// <summary>In µm, or empty for no length.</summary>
         public override string ToString() => double.IsNaN(Meters) ? string.Empty : Micrometers.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " µm";
 
-        private static double Factor(LengthUnit unit)
+        /// <summary>How many of the unit make a meter; dividing by it keeps whole units exact, as 10 µm is 1e-5 m.</summary>
+        private static double PerMeter(LengthUnit unit)
         {
             switch (unit)
             {
-                case LengthUnit.Millimeter: return 1e-3;
-                case LengthUnit.Micrometer: return 1e-6;
-                case LengthUnit.Nanometer: return 1e-9;
+                case LengthUnit.Millimeter: return 1e3;
+                case LengthUnit.Micrometer: return 1e6;
+                case LengthUnit.Nanometer: return 1e9;
                 default: return 1;
             }
         }
