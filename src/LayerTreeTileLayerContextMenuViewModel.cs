@@ -217,8 +217,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 		/// <summary>
 		/// Multiplies the stitching HFW correction by the layer's existing multiplier and sends the
 		/// product to the microscope. When scan rotation calibration is available and stitching found
-		/// a rotation, it also adds the layer's stored rotation offset to the stitching offset. The user then sees the result,
-		/// e.g. a product of 1.02 shows as 2%.
+		/// a rotation, it also adds the layer's stored rotation offset to the stitching offset. The
+		/// user then sees the result, e.g. a product of 1.02 shows as 2%.
 		/// </summary>
 		private void SetMagAndRotationAlignment()
 		{

@@ -17,8 +17,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
     /// <summary>
     /// Works through some energy levels of a tile set, one after another, sending each level's energy when asked.
     /// Aligning a level runs the autofunctions chosen for aligning and keeps the optics that they found, with how each
-    /// ended; the tile set's aligning folders keep the level's image after aligning and those results. Taking a level's image grabs the reference quad's display and may save it as the level's final
-    /// image in the tile set's folder.
+    /// ended; the tile set's aligning folders keep the level's image after aligning and those results. Taking a
+    /// level's image grabs the reference quad's display and may save it as the level's final image in the tile set's
+    /// folder.
     /// </summary>
     public class EnergyLevelsJob : Job
     {
@@ -79,9 +80,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
                         var image = jobTools.MicroscopeManager.Imaging.CopyImageFromXTUI(beamType, quad);
                         if (SaveFinalImage && image != null)
                         {
-                            var folder = jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.AligningTestsAfterAligning, VsVersion.VS2to224);
-                            Directory.CreateDirectory(folder);
-                            SaveJpeg(image, Path.Combine(folder, DataStorageSettings.GetAligningFinalImageFilename((int)Math.Round(level.BeamHighVoltage.RawValue), ".jpg")));
+                            SaveFinalJpeg(image, level, TilesetSubDirs.AligningTestsAfterAligning, VsVersion.VS2to224);
                         }
                     }
                     ReportProgress(100.0 * (i + 1) / EnergyIndexes.Count);
@@ -124,16 +123,23 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.MEA
             level.SemMeaEnergyLevelOptics.Offset = found.SemMeaEnergyLevelOptics.Offset;
             level.SemMeaEnergyLevelOptics.WorkingDistance = found.SemMeaEnergyLevelOptics.WorkingDistance;
             (level as SemMeaEnergyLevel)?.NotifyAligned();
-            var energy = (int)Math.Round(level.BeamHighVoltage.RawValue);
             var image = jobTools.MicroscopeManager.Imaging.CopyImageFromXTUI(beamType, quad);
             if (image != null)
             {
-                var images = Directory.CreateDirectory(jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current));
-                SaveJpeg(image, Path.Combine(images.FullName, DataStorageSettings.GetAligningFinalImageFilename(energy, ".jpg")));
+                SaveFinalJpeg(image, level, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current);
             }
             var results = Directory.CreateDirectory(jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, TilesetSubDirs.Aligning, VsVersion.Ver2));
-            File.WriteAllLines(Path.Combine(results.FullName, $"AligningResults_{energy}V.txt"),
+            File.WriteAllLines(Path.Combine(results.FullName, $"AligningResults_{Volts(level)}V.txt"),
                 level.SemMeaAligningResults.Select(result => result.Key.DisplayName + ": " + result.Value));
+        }
+
+        private static int Volts(ISemMeaEnergyLevel level) => (int)Math.Round(level.BeamHighVoltage.RawValue);
+
+        /// <summary>Saves the level's image as its final image in that folder of the tile set, which this makes.</summary>
+        private void SaveFinalJpeg(AdornedImage image, ISemMeaEnergyLevel level, TilesetSubDirs subDir, VsVersion version)
+        {
+            var folder = Directory.CreateDirectory(jobTools.DataStorageSettings.GetTilesetSubDirPath(tileset.TileLayer, subDir, version));
+            SaveJpeg(image, Path.Combine(folder.FullName, DataStorageSettings.GetAligningFinalImageFilename(Volts(level), ".jpg")));
         }
 
         private static void SaveJpeg(AdornedImage image, string path)

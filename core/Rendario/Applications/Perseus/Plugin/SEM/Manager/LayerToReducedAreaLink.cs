@@ -19,8 +19,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
 
         public IAnnotationLayer GetReducedArea(ITileLayer tileLayer, Guid? reducedAreaGuid)
         {
-            return tileLayer?.Layers.OfType<ILayerGroup>().SelectMany(group => group.Layers)
-                .FirstOrDefault(layer => layer.Guid == reducedAreaGuid) as IAnnotationLayer;
+            return tileLayer == null ? null : GroupedLayers(tileLayer).FirstOrDefault(layer => layer.Guid == reducedAreaGuid) as IAnnotationLayer;
+        }
+
+        /// <summary>The layers in the tile layer's groups, where its reduced areas lie.</summary>
+        private static IEnumerable<ILayer> GroupedLayers(ITileLayer tileLayer)
+        {
+            return tileLayer.Layers.OfType<ILayerGroup>().SelectMany(group => group.Layers);
         }
 
         /// <summary>The first call for a tile layer takes its areas to be in their place on the grid as it is.</summary>
@@ -36,7 +41,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 if (placedOn.TryGetValue(tileLayer.Guid, out var old))
                 {
                     var turn = grid.Degrees - old.Degrees;
-                    foreach (var area in tileLayer.Layers.OfType<ILayerGroup>().SelectMany(group => group.Layers).OfType<IAnnotationLayer>())
+                    foreach (var area in GroupedLayers(tileLayer).OfType<IAnnotationLayer>())
                     {
                         var at = area.Origin;
                         Rendario.Applications.Common.MathEx.Rotate2DPoint(turn, (at?.X?.Meters ?? 0) - old.X, (at?.Y?.Meters ?? 0) - old.Y, out var dx, out var dy);
