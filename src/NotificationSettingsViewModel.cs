@@ -330,9 +330,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 {
                     MailServiceConfiguration.Save(ConfigFileFullPath);
                 }
-                catch
+                catch (Exception e)
                 {
                     IsConfigFileValid = false;
+                    Log.Error(this, "Could not save the mail configuration", e);
+                    return ApplySettingsResult.Failed;
                 }
             }
             else
@@ -456,6 +458,7 @@ All recipients: {string.Join(", ", recipients)}"
                 ConfigFileFullPath = openFileDialog.FileName;
                 ValidateConfigAndReload();
             }
+            openFileDialog.Dispose();
         }
     }
 }

@@ -493,8 +493,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     Process.Start(destFile);   // default browser (should open the file)
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(this, "Cannot open the project report", ex);
             }
         }
         #endregion
@@ -520,8 +521,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     Process.Start(file);   // default browser (should open the file)
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(this, "Cannot open the image data browser", ex);
             }
         }
         #endregion
@@ -548,8 +550,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     Process.Start(file);   
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(this, "Cannot open the VolumeScope manual", ex);
             }
         }
 

@@ -31,7 +31,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.semMicroscopeManager = semMicroscopeManager;
 
             // Creating AvailableResolutionsList
-            if (semMicroscopeManager != null && semMicroscopeManager.AvailableBeams.Contains(semAcquisitionParameters.BeamType))
+            if (semMicroscopeManager != null && semAcquisitionParameters != null && semMicroscopeManager.AvailableBeams.Contains(semAcquisitionParameters.BeamType))
             {
                 var availableResolutions = new List<ScanResolution>();
                 var acqResolutions =
@@ -95,7 +95,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     if (value > DwellMax || value < DwellMin)
                     {
                         IsValid = false;
-                        IsDirty = false; // hack  to vithou null reference exception
+                        OnImageGrabSettingsChanged();
                         // The limits are formatted with up to four decimals, for example "Must be
                         // between 0.05 and 1" under the Dwell formatting.
                         throw new ValidationException(string.Format("Must be between {0} and {1}",
@@ -137,7 +137,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     if (value > NumberOfFramesMax || value < NumberOfFramesMin)
                     {
                         IsValid = false;
-                        IsDirty = false; // hack  to vithou null reference exception
+                        OnImageGrabSettingsChanged();
                         throw new ValidationException(string.Format("Must be between {0} and {1}",
                             NumberOfFramesMin, NumberOfFramesMax));
                     }

@@ -150,6 +150,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 							scanInterlacingLimits = semMicroscopeManager.Acquisition.GetScanInterlacingLimits(beamType);
 						}
 
+						RaiseLimitsChanged();
 						return;
 					}
 				}
@@ -198,6 +199,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 				lineIntegrationLimits = new Rendario.Applications.SAL.Limits<int>(1, 255);
 				ScanInterlacingSupported = true;
 				scanInterlacingLimits = new Rendario.Applications.SAL.Limits<int>(1, 8);
+			}
+			RaiseLimitsChanged();
+		}
+
+		private void RaiseLimitsChanged()
+		{
+			foreach (var name in new[] { nameof(TileHfwMax), nameof(TileHfwMin), nameof(TotalHfwMin), nameof(WorkingDistanceMax), nameof(WorkingDistanceMin), nameof(DwellTimeMax), nameof(DwellTimeMin), nameof(LineIntegrationMax), nameof(LineIntegrationMin), nameof(ScanInterlacingMax), nameof(ScanInterlacingMin) })
+			{
+				OnPropertyChanged(name);
 			}
 		}
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Maps.Plugins.ViewModels;
+using Maps.Plugins.ViewModels.Interfaces;
 using Plugin.SEM.Model.Project;
 using Rendario.Applications.Perseus.Plugin.SEM.Infrastructure.PersistenceSettings;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
@@ -183,6 +184,10 @@ namespace Tests
             Assert.Equal(path, Settings.EmailNotification.ConfigFileFullPath);
             Assert.Contains("microscope@example.com", File.ReadAllText(path));
             Assert.False(page.IsDirty);
+
+            page.ConfigFileFullPath = Path.Combine(path + ".missing", "mail.xml");
+            Assert.Equal(ApplySettingsResult.Failed, page.Apply());
+            Assert.True(page.IsDirty);
             File.Delete(path);
         }
 
@@ -266,9 +271,11 @@ namespace Tests
         public void GrabSettingsRejectDwellAndFramesOutOfRange()
         {
             var electron = Page<SemTilePreviewSettingsViewModel>().ElectronBeamSettings;
+            electron.ScanResolution = new ScanResolution(1536, 1024);
 
             Assert.Throws<ValidationException>(() => electron.DwellTime = new Dwell(40, TimeUnit.NanoSeconds));
             Assert.False(electron.IsValid);
+            Assert.True(electron.IsDirty);
             Assert.Throws<ValidationException>(() => electron.DwellTime = new Dwell(2, TimeUnit.MilliSeconds));
             Assert.Throws<ValidationException>(() => electron.NumberOfFrames = 257);
             Assert.Throws<ValidationException>(() => electron.NumberOfFrames = 0);

@@ -315,8 +315,11 @@ namespace Tests
             var parameters = new SemAcquisitionParameters(BeamType.Electron);
             var started = new Started(new TileSetTemplate(layer, parameters));
             var template = started.Plugin.TileSetTemplates.Single();
+            var changes = new System.Collections.Generic.List<string>();
+            template.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
             started.Microscope.IsConnected = true;
             Assert.Equal(2e-3, template.TileHfwMax.GetValue(LinearUnit.Meters), 12);
+            Assert.Contains(nameof(template.TileHfwMax), changes);
 
             template.Rows = 3;
             template.Columns = 4;

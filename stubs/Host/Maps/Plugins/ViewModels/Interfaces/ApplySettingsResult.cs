@@ -6,5 +6,6 @@ namespace Maps.Plugins.ViewModels.Interfaces
         Ok,
         Succeed = Ok,
         Success = Ok,
+        Failed,
     }
 }
