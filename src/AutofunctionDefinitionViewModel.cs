@@ -186,6 +186,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             OnPropertyChanged(nameof(AlignSelectedEnabled));
             OnPropertyChanged(nameof(BriefSelectedEnabled));
             OnPropertyChanged(nameof(LocalSelectedEnabled));
+            OnPropertyChanged(nameof(OnceSelectedEnabled));
             OnPropertyChanged(nameof(CanExecute));
         }
 
@@ -557,6 +558,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             OnPropertyChanged(nameof(LocalSelected));
             OnPropertyChanged(nameof(BriefSelected));
             OnPropertyChanged(nameof(AlignSelected));
+            OnPropertyChanged(nameof(OnceSelectedVisible));
+            OnPropertyChanged(nameof(OnceSelected));
             OnPropertyChanged(nameof(IsVisible));
             OnPropertyChanged(nameof(Settings));
             OnPropertyChanged(nameof(AutofunctionDefinition));

@@ -230,9 +230,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             OnPropertyChanged(nameof(CanEdit));
             OnPropertyChanged(nameof(CanCopy));
-            // Only the copy command is refreshed here. The reset commands depend on CanEdit too,
-            // but get no refresh.
+            // The copy command and the reset commands, which depend on CanEdit, are refreshed.
             CopySettingsCommand.RaiseCanExecuteChanged();
+            ResetReducedAreaCommand.RaiseCanExecuteChanged();
+            ResetSettingsCommand.RaiseCanExecuteChanged();
         }
 
         private void CopySettings()
@@ -273,6 +274,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 case (nameof(AutofunctionDefinitionViewModel.LocalSelected)):
                 case (nameof(AutofunctionDefinitionViewModel.AlignSelected)):
                 case (nameof(AutofunctionDefinitionViewModel.BriefSelected)):
+                case (nameof(AutofunctionDefinitionViewModel.OnceSelected)):
                     ReadChanges();
                     break;
                 default: break;

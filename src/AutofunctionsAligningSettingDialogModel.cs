@@ -24,6 +24,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             // as it starts and stops.
             this.energySetupViewModel = multiEnergyAligningViewModel.EnergySetupViewModel;
             this.energySetupViewModel.PropertyChanged += EnergySetupViewModel_PropertyChanged;
+            Closing += (sender, e) => this.energySetupViewModel.PropertyChanged -= EnergySetupViewModel_PropertyChanged;
 
             // Running AlignAllCommand and CancelCommand together means starting or stopping
             // alignment also closes the dialog.
@@ -96,10 +97,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     alignButton.ToolTip = "Stopping alignment..";
                     break;
 
-                // Any other state sets only the text, so the tooltip from the previous state stays
-                // as it was.
+                // Any other state sets the text and clears the tooltip of the previous state.
                 default:
                     alignButton.Text = "Align";
+                    alignButton.ToolTip = null;
                     break;
             }
         }

@@ -286,9 +286,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else if (CurrentAutofunctionVM != null)
             {
-                // First throws if CurrentAutofunctionVM is not among the listed view models, which
+                // None is current if CurrentAutofunctionVM is not among the listed view models, which
                 // can happen in aligning mode when its align checkbox is hidden.
-                currentSetting = detailedSettingsVMs.First(x => x.Settings == CurrentAutofunctionVM.Settings);
+                currentSetting = detailedSettingsVMs.FirstOrDefault(x => x.Settings == CurrentAutofunctionVM.Settings);
             }
             else
             {

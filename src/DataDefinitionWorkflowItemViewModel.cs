@@ -161,8 +161,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             // The isRefreshing guard stops the SetMeaEnergyUseFlag calls from starting a
             // RefreshValues or a nested apply. Energy flags are never rewritten once the tile
-            // layer has acquired tiles.
-            if (!isRefreshing && SemAcquisitionParameters != null && !TileLayer.HasAcquiredTiles)
+            // layer has acquired tiles, nor while no starting depth is chosen.
+            if (!isRefreshing && SemAcquisitionParameters != null && !TileLayer.HasAcquiredTiles && SelectedStartingDepth != null)
             {
                 isRefreshing = true;
                 try
@@ -312,14 +312,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                         {
                             if (isTileLayerChanged)
                             {
-                                var energy = SemAcquisitionParameters.MeaSettings.UsedEnergyLevels.First();
+                                var energy = SemAcquisitionParameters.MeaSettings.UsedEnergyLevels.FirstOrDefault() ?? availableEnergyLevels.First();
                                 StartingEnergy.SetValueNoLimitsCheck(energy.BeamHighVoltage.RawValue);
                                 startingDepth = energy.Depth;
                             }
                             else
                             {
                                 var energyLevel = SemAcquisitionParameters.MeaSettings.EnergyLevels.FirstOrDefault(e => startingDepth != null && Utils.AreDepthsTheSame(e.Depth.RawValue, startingDepth.RawValue));
-                                StartingEnergy.SetValueNoLimitsCheck(energyLevel?.BeamHighVoltage.RawValue ?? SemAcquisitionParameters.MeaSettings.UsedEnergyLevels.First().BeamHighVoltage.RawValue);
+                                StartingEnergy.SetValueNoLimitsCheck(energyLevel?.BeamHighVoltage.RawValue ?? (SemAcquisitionParameters.MeaSettings.UsedEnergyLevels.FirstOrDefault() ?? availableEnergyLevels.First()).BeamHighVoltage.RawValue);
                             }
                         }
 
@@ -475,7 +475,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             set { Set(value); }
         }
 
-        public string? PhysicalSliceThicknessTooltip => IsEnabled ? "Value cannot be changed as tileset with defined physical slice thickness already exists." : null;
+        public string? PhysicalSliceThicknessTooltip => !CanChangePhysicalSliceThickness ? "Value cannot be changed as tileset with defined physical slice thickness already exists." : null;
 
         public int? SelectedEnergyCount
         {

@@ -209,6 +209,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             {
                 case nameof(tileLayer.HasAcquiredTiles):
                     OnPropertyChanged(nameof(CanChangeUseSelection));
+                    RefreshAligningStatus();
                     break;
                 // A change to the used-level set only affects this row's checkbox.
                 case nameof(semMeaSettings.UsedEnergyLevels):
@@ -218,9 +219,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     OnPropertyChanged(nameof(CanChangeUseSelection));
                     RefreshAligningStatus();
                     break;
-                // The "(ref.)" suffix in HV depends on the reference index.
+                // The "(ref.)" suffix in HV and the use checkbox depend on the reference index.
                 case nameof(semMeaSettings.ReferenceEnergyIndex):
                     OnPropertyChanged(nameof(HV));
+                    OnPropertyChanged(nameof(CanChangeUseSelection));
                     break;
             }
         }

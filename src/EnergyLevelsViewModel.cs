@@ -575,13 +575,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 // Runs on the worker thread started by Task.Run. An error shows a message and
                 // returns, and so does a warning the user declines. Either way the optics are not
-                // copied, the illustration job does not run, and imaging is not restarted, even
-                // when it was stopped above.
+                // copied and the illustration job does not run; imaging is restarted when it was
+                // stopped above.
                 if (!CheckConditions(SemMeaEnergyLevel, SemAcquisitionParameters.BeamType, levelReadFromSem, out IList<string> warnings, out IList<string> errors))
                 {
                     if (errors.Count > 0)
                     {
                         dialogService.ShowMessage("Error while reading from microscope", string.Join("\n", errors), ButtonPreset.OK, DialogIcon.Error);
+                        if (wasImagingRunning)
+                            jobtools.MicroscopeManager.Imaging.StartAcquiring(SemAcquisitionParameters.BeamType);
                         return;
                     }
                     else if (warnings.Count > 0)
@@ -589,6 +591,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                         if (dialogService.ShowMessage("Warning", string.Join("\n", warnings) + "\n\nDo you want to proceed?",
                             ButtonPreset.YesNo, DialogIcon.Warning) != Result.Yes)
                         {
+                            if (wasImagingRunning)
+                                jobtools.MicroscopeManager.Imaging.StartAcquiring(SemAcquisitionParameters.BeamType);
                             return;
                         }
                     }

@@ -98,8 +98,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     // This is how many minimum-thickness slices fit between the minimum and
                     // maximum depth. For example, a 200 nm maximum depth, 20 nm minimum depth and
                     // 30 nm minimum thickness give (200-20)/30 = 6 energies. The division
-                    // truncates, and the result can be 0, which is below the minimum of 1.
-                    int maxNumberOfEnergies = (int)((maxDepth - SemMeaSettings.Material.MinimumSliceDepth) / SemMeaSettings.Material.MinimumSliceThickness);
+                    // truncates, and the result is kept at the minimum of 1 or above.
+                    int maxNumberOfEnergies = Math.Max(minNumberOfEnergies, (int)((maxDepth - SemMeaSettings.Material.MinimumSliceDepth) / SemMeaSettings.Material.MinimumSliceThickness));
 
                     // Limits and value are set without cross-checks so that a temporarily
                     // inconsistent pair is not coerced. Coercion happens only in the explicit
@@ -274,7 +274,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public LimitedPhysicalValueViewModel<double> OpticalSpacing { get; private set; }
         public LimitedValueViewModel<int> NumberOfEnergies { get; private set; }
 
-        public bool IsVisible => SemAcquisitionParameters != null && SemAcquisitionParameters.MeaSettings.IsCustom;
+        public bool IsVisible => SemMeaSettings != null && SemMeaSettings.IsCustom;
 
         public bool IsOpticalSpacingEnabled => NumberOfEnergies.Value > 1;
 

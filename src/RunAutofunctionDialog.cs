@@ -73,12 +73,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 {
                     this.taskInternal = Task.Run(() => job.Process());
                     // Blocks the calling thread until Process ends; any exception it throws
-                    // arrives wrapped in an AggregateException, which is the only type caught
-                    // below.
+                    // arrives wrapped in an AggregateException, caught below with the others.
                     this.taskInternal.Wait();
                 }
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 Log.Error(this, "Error processing autofunction", ex);
                 MapsServices.GetService<IDialogFactoryService>().CreateSimpleMessageBoxDialog("Error", $"Unable to process autofuncion.", ButtonPreset.OK, DialogIcon.Error).ShowDialog();
@@ -92,10 +91,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 progressDialog.Close();
             }
 
-            // Reached even when Start threw before job was assigned or a non-aggregate exception
-            // escaped; with no job this dereference throws. Only the three listed statuses are
-            // reported, any other status passes silently.
-            switch (this.job.Result.Status)
+            // Reached even when Start threw before job was assigned; with no job nothing is
+            // reported. Only the three listed statuses are reported, any other status passes
+            // silently.
+            switch (this.job?.Result.Status)
             {
                 case JobResultsEnum.Success:
                 {

@@ -135,7 +135,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             {
                 if (semProjectHelper.CurrentProject != null)
                 {
-                    var layers = semProjectHelper.GetSBFITileLayers();
+                    var layers = semProjectHelper.GetSBFITileLayersCheckedForAcquisition();
                     // Stepping only makes sense if there is more than one layer, or a single layer
                     // that is not the current one. Stepping would otherwise land on the same
                     // layer.

@@ -83,10 +83,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         }
         private void ZStackBrowserService_ValidatePlane(object sender, ZStackValidatePlaneEventArgs e)
         {
-            if (!CanServe(e.TileLayer))
+            // An empty list filters no plane.
+            if (!CanServe(e.TileLayer) || Energies.Count == 0)
                 return;
             // Planes cycle through the energies: with 3 energies, plane 4 maps to index 1, the
-            // second energy. An empty list makes this modulo throw.
+            // second energy.
             var idx = e.PlaneIndex % Energies.Count;
             if (idx >= 0 && idx < Energies.Count)
             {

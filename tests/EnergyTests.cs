@@ -62,6 +62,13 @@ namespace Tests
             Assert.True(browser.CanNavigatePlanes);
             energies[0].Activated = false;
             Assert.False(browser.CanNavigatePlanes);
+
+            var bare = new TileLayer { PluginGuid = PluginGuidHolder.Guid };
+            bare.PlaneInfos.Add(1);
+            bare.PlaneInfos.Add(2);
+            browser.ShowTileLayer(bare);
+            Assert.Empty(energies);
+            Assert.True(browser.ShowPlane(1));
         }
 
         [Fact]
