@@ -29,10 +29,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private readonly IDispatcherService dispatcherService;
 
         /// <summary>
-        /// A bag rather than a flag, so the same command can run for several tile layers and
+        /// A set rather than a flag, so the same command can run for several tile layers and
         /// IsExecuting answers for the currently selected one.
         /// </summary>
-        private ConcurrentBag<ITileLayer> executingTileLayers = new ConcurrentBag<ITileLayer>();
+        private ConcurrentDictionary<ITileLayer, byte> executingTileLayers = new ConcurrentDictionary<ITileLayer, byte>();
         protected readonly ProcessingSetupViewModel processingSetupViewModel;
 
         public ProcessingSetupCommandBase(ProcessingSetupViewModel processingSetupViewModel, IDispatcherService dispatcherService)
@@ -48,7 +48,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 // Must be added before CanExecute is re-queried, so subclasses see IsExecuting as
                 // true and disable the button while running.
-                executingTileLayers.Add(tileLayer);
+                executingTileLayers.TryAdd(tileLayer, 0);
                 OnPropertyChanged(nameof(this.IsExecuting));
                 RaiseCanExecuteChanged();
 
@@ -68,9 +68,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 }
                 finally
                 {
-                    // TryTake removes an arbitrary item, not necessarily this layer; with one run
-                    // per layer the count still drops by one.
-                    executingTileLayers.TryTake(out var tileLayerToRemove);
+                    // Removes this run's layer, so the layers still running stay executing.
+                    executingTileLayers.TryRemove(tileLayer, out _);
                     OnPropertyChanged(nameof(this.IsExecuting));
                     RaiseCanExecuteChanged();
                     Log.Write($"[-] Processing setup command {Name} finished on {tileLayer.DisplayName}", LogSeverity.Report, "Developer2");
@@ -104,7 +103,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// <summary>
         /// True only while a run is recorded for the layer currently selected in the view model.
         /// </summary>
-        public virtual bool IsExecuting => this.executingTileLayers.Contains(processingSetupViewModel.TileLayer);
+        public virtual bool IsExecuting => this.executingTileLayers.Keys.Contains(processingSetupViewModel.TileLayer);
 
         protected virtual void OnProcessingSetupViewModelPropertyChanged(string propertyName)
         {

@@ -297,6 +297,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
       SemAcquisitionParameters.ProcessingParameters.ProcessAfterAcquisition = false;
       await processingPlanner.AbortAcquisitionSimulationAsync(tileLayer);
 
+      // A running Start is cancelled before the data is removed, so it can neither fail on deleted
+      // planes nor hand on new ones after the reset.
+      await TryCancelAsync(tileLayer);
+
       await Task.Run(() =>
       {
         // Plane states are reset before the files are deleted; a delete failure is logged and
@@ -312,10 +316,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
           throw;
         }
       });
-
-      // A running Start is cancelled only after the data is removed, so its wait on planes ends
-      // rather than waiting on deleted planes.
-      await TryCancelAsync(tileLayer);
 
       SemAcquisitionParameters.ProcessingParameters.ProcessAfterAcquisition = false;
 
@@ -445,7 +445,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
     private void ProcessingStatusService_TileLayerProcessingChanged(object sender, IReadOnlyList<ILayerProcessingStatus> e)
     {
-      if (TileLayer == null) return;
+      if (TileLayer == null || semProjectHelper.CurrentProject == null) return;
       Guid currentProjectGuid = semProjectHelper.CurrentProject.Guid;
       Guid currentLayerGuid = TileLayer.Guid;
 

@@ -119,6 +119,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // try to cancel acquisition
             await this.processingPlannerService.AbortAcquisitionSimulationAsync(tileLayer);
+
+            // try to cancel processing tasks, before their data is deleted
+            await this.processingSetupViewModel.StartProcessingCommand.TryCancelAsync(tileLayer);
+
             // State reset and file deletion run off the UI thread.
             await Task.Run(() =>
             {
@@ -137,9 +141,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     throw ex;
                 }
             });
-
-            // try to cancel processing tasks
-            await this.processingSetupViewModel.StartProcessingCommand.TryCancelAsync(tileLayer);
 
             // stop processing after acquisition
             semAcquisitionParameters.ProcessingParameters.ProcessAfterAcquisition = false;

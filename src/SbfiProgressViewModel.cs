@@ -61,8 +61,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
 
             this.semProjectHelper.ApplicationService.CurrentProjectChanged += ApplicationService_CurrentProjectChanged;
-            // Settings are still null here, so this only raises defaults. They are attached when
-            // the project changes.
+            // The settings of a project that is already open are attached, as on a project change;
+            // otherwise this only raises defaults, and they are attached when the project changes.
+            if (this.semProjectHelper.CurrentProject != null)
+            {
+                ApplicationService_CurrentProjectChanged(this, EventArgs.Empty);
+            }
             ReloadProject();
         }
 
@@ -136,6 +140,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             OnPropertyChanged(nameof(UserDepthOfCuts_ValueStr));
             OnPropertyChanged(nameof(UserNumberOfSlicesPerformed));
             OnPropertyChanged(nameof(LastSlicedFeed_ValueStr));
+            OnPropertyChanged(nameof(IsAvailable));
+            OnPropertyChanged(nameof(SlicingProgress_ValueStr));
         }
 
         /// <summary>

@@ -89,9 +89,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.semProjectHelper.JobAcquisitionSelectionService.CheckedForAcquisitionChanged += JobAcquisitionSelectionService_CheckedForAcquisitionChanged;
             this.semProjectHelper.ApplicationService.CurrentProjectChanged += ApplicationService_CurrentProjectChanged;
             this.semProjectHelper.SemProjectSettingsChanged += SemProjectHelper_SemProjectSettingsChanged;
-            // ReloadProject runs here in the constructor but does not attach the job settings
-            // change handler, so outside changes only propagate after the first project change.
+            // ReloadProject runs here in the constructor, and the job settings change handler is
+            // attached as on a project change.
             ReloadProject();
+            vsJobSettings.PropertyChanged += VsJobSettings_PropertyChanged;
 
             // Called once by hand so the velocity list and editability reflect a microscope that
             // was already connected before this view model existed.

@@ -121,8 +121,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public void SetSbfiJob(bool sbfi)
         {
             var sbfiType = sbfi ? JobType.SBFI : JobType.SEM;
-            // When the requested type is already current, the else branch still forces IsJobSBFI
-            // to false, even if SBFI was requested.
+            // When the requested type is already current, the flag follows it.
             if (this.semProjectHelper.JobTypeService.JobType != sbfiType)
             {
                 if (sbfiType == JobType.SEM && this.workflowService.WorkflowInProgress && this.workflowService.CurrentWorkflow is VolumeScopeWorkflow)
@@ -137,7 +136,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else
             {
-                this.IsJobSBFI = false;
+                this.IsJobSBFI = sbfiType == JobType.SBFI;
             }
 
             // The processing service is used only for block-face jobs.

@@ -137,10 +137,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             // Registered before awaiting, so a concurrent TryCancelAsync can find and cancel this
             // run.
             this.tileLayersExistingTask.TryAdd(tileLayer, (processingExecution, cancellationTokenSource));
-            await processingExecution;
-
-            // TryRemove does nothing if TryCancelAsync has already removed the entry.
-            this.tileLayersExistingTask.TryRemove(tileLayer, out var task);
+            try
+            {
+                await processingExecution;
+            }
+            finally
+            {
+                // TryRemove does nothing if TryCancelAsync has already removed the entry.
+                this.tileLayersExistingTask.TryRemove(tileLayer, out var task);
+            }
         }
 
         private async Task ExecuteAsyncBody(ITileLayer tileLayer, System.Guid projectGuid, CancellationTokenSource cancellationTokenSource, ISemAcquisitionParameters semAcquisitionParameters)

@@ -115,13 +115,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                // This tooltip does not check the pausing state, so a job that is pausing shows
-                // "not ready" while its button is still enabled.
+                // A job that is pausing shows the stop tooltip, as its button offers Stop.
                 if (PublicStates.S.SBFIJob_CanStart.V)
                 {
                     return "Start SBFI job";
                 }
-                if (PublicStates.S.SBFIJob_IsRunning.V)
+                if (PublicStates.S.SBFIJob_IsRunning.V || this.CanPause)
                 {
                     return "Stop SBFI job before next tileset";
                 }

@@ -64,8 +64,12 @@ namespace Tests
         [Fact]
         public void TheSbfiJobCutsTheSlicesAndShowsItsProgress()
         {
-            ReadyForSbfi(3);
             var progress = started.Plugin.RightPanel.SBFIProgressViewModel;
+            var changes = new System.Collections.Generic.List<string>();
+            progress.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+            ReadyForSbfi(3);
+            Assert.Contains(nameof(progress.IsAvailable), changes);
+            var late = new SbfiProgressViewModel(started.Plugin.ProjectHelper, started.Plugin.JobEngine, started.Plugin.Xtui, started.Microscope, Dispatcher);
             var runStop = new StartStopSbfiJobViewModel(Dispatcher, started.Plugin.ProjectHelper, started.Plugin.JobEngine);
             Assert.True(S.SBFIJob_CanStart.V);
             started.Microscope.IsConnected = false;
@@ -77,6 +81,7 @@ namespace Tests
             Assert.True(Started.WaitFor(() => JobSettings.CurrentSliceInSBFIJob == 3 && !S.SBFIJob_IsRunning.V));
             Assert.Equal("3 / 3", progress.SlicingProgress_ValueStr);
             Assert.Equal(3, progress.UserNumberOfSlicesPerformed);
+            Assert.Equal(3, late.UserNumberOfSlicesPerformed);
             Assert.Equal("0.150 μm", progress.UserDepthOfCuts_ValueStr);
             Assert.Equal("0.000 150 mm", progress.LastSlicedFeed_ValueStr);
             Assert.Equal((3, 150e-9), (started.Plugin.Xtui.SampleSlicingStatus.Slices, Math.Round(started.Plugin.Xtui.SampleSlicingStatus.Depth, 15)));

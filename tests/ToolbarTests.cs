@@ -1,5 +1,6 @@
 using Maps.Host;
 using Plugin.SEM.Interfaces;
+using Plugin.SEM.Interfaces.Enums;
 using Rendario.Applications.Perseus.Plugin.SEM.Manager;
 using Rendario.Common.Metadata;
 using Xunit;
@@ -82,6 +83,10 @@ namespace Tests
             toggle.IsJobSBFIChecked = false;
             Assert.False(started.Host.Workflow.WorkflowInProgress);
             Assert.Same(started.Host.Layout.DefaultLayout, started.Host.Layout.CurrentLayout);
+
+            started.Plugin.ProjectHelper.JobTypeService.JobType = JobType.SBFI;
+            toggle.SetSbfiJob(true);
+            Assert.True(toggle.IsJobSBFI);
         }
 
         [Fact]
