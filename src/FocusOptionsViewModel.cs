@@ -355,14 +355,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 {
                     if (SemAcquisitionParameters.FocusSettings.FocusStackingData.NumberOfPlanes != value)
                     {
-                        SemAcquisitionParameters.FocusSettings.FocusStackingData.NumberOfPlanes = value;
-
-                        // The plane count is stored before the range check, just like
-                        // TotalStackDepth. An invalid count stays in the model, and the throw
-                        // surfaces it as a validation error without raising the notifications
-                        // below.
+                        // The range check comes first, so an invalid count never reaches the
+                        // model; the throw surfaces it as a validation error.
                         if (value < minNumberOfPlanes || value > maxNumberOfPlanes)
                             throw new ValidationException($"Must be between {minNumberOfPlanes} and {maxNumberOfPlanes}");
+
+                        SemAcquisitionParameters.FocusSettings.FocusStackingData.NumberOfPlanes = value;
 
                         OnPropertyChanged(nameof(NumberOfPlanes));
                         OnPropertyChanged(nameof(PlaneSpacing));

@@ -192,12 +192,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void SemMicroscopeManager_IsConnectedChanged(object sender, EventArgs e)
         {
-            // IsConnectedChanged may be raised off the UI thread, so the update is marshalled.
-            // MicroscopeIsConnected raises no change notification, and CheckDetector is not
-            // re-run.
+            // IsConnectedChanged may be raised off the UI thread, so the update is marshalled. The
+            // detector's availability is checked again for the new connection.
             this.dispatcherService.BeginInvoke(() =>
                 {
                     this.MicroscopeIsConnected = this.semMicroscopeManager != null && this.semMicroscopeManager.IsConnected;
+                    this.OnPropertyChanged(nameof(this.MicroscopeIsConnected));
+                    this.CheckDetector();
                 });
         }
         #endregion

@@ -136,6 +136,10 @@ namespace Tests
 
             vs.Detector = vs.AvailableDetectors.Keys.Single(d => d.DetType == DetectorType.HDBSDZero);
             Assert.Equal(DetectorType.HDBSDZero, Parameters(layer).VsAcquisitionParameters.Quads[0].Detector.DetType);
+            Parameters(layer).VsAcquisitionParameters.Quads[0].Enabled = false;
+            vs.Detector = vs.AvailableDetectors.Keys.Single(d => d.DetType == DetectorType.ETD);
+            Assert.Equal(DetectorType.ETD, vs.Detector.DetType);
+            Parameters(layer).VsAcquisitionParameters.Quads[0].Enabled = true;
 
             Assert.True(vs.CanUseEveryNthCut);
             vs.AcquireEveryNthCut = 3;
@@ -159,6 +163,7 @@ namespace Tests
         {
             var xt = Panel(cache => new TileSetAdvancedXtAcquisitionSettingsViewModel(Host.Selection, Host.Layers, started.Microscope, cache,
                 started.Plugin.TileLayerManager, Host, Host.LayerLocks, Host.GetService<Maps.Plugins.Interfaces.Services.IDispatcherService>()));
+            Assert.StartsWith("Spiral out", xt.MakeRectInfoText);
             var layer = SelectTileSet(JobType.Xt, 3, 3);
             Assert.Equal(new[] { TileAcquisitionOrder.MeanderX, TileAcquisitionOrder.SpiralOut }, xt.AvailableAcquisitionOrders);
 
@@ -200,6 +205,12 @@ namespace Tests
 
             xtLocation.UseStageZ = false;
             Assert.Null(layer.Origin.Z);
+
+            var stored = new TileLayer { PluginGuid = PluginGuidHolder.Guid, Origin = new Base.Position(new Base.Length(0), new Base.Length(0), new Base.Length(5e-3), null, null, null) };
+            Host.LayerData[stored.Guid] = new SemAcquisitionParameters(BeamType.Electron);
+            Host.Selection.SelectLayer(stored);
+            Assert.True(xtLocation.UseStageZ);
+            Assert.Equal(5e-3, stored.Origin.Z.Value.Meters, 12);
         }
 
         [Fact]
@@ -251,6 +262,9 @@ namespace Tests
 
             quad.Detector = new Detector(DetectorType.ICE, "ICE");
             Assert.True(display.DetectorNotAvailable);
+            started.Microscope.IsConnected = false;
+            Assert.False(display.MicroscopeIsConnected);
+            Assert.False(display.DetectorNotAvailable);
             display.DetectorChecked = false;
             Assert.Null(quad.Detector);
         }

@@ -184,9 +184,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 var quadViewModel = (SemQuadViewModel)sender;
                 if (QuadForStitching == null && !quadViewModel.Enabled)
                 {
-                    // First throws if no quad is enabled; the fallback in UpdateAvailableQuadsList
-                    // re-enables quad 1 only in a later dispatch.
-                    QuadForStitching = AvailableQuadsForStitching.First(q => q.Enabled);
+                    // With no quad enabled this sets nothing; the fallback in
+                    // UpdateAvailableQuadsList re-enables quad 1 in a later dispatch.
+                    QuadForStitching = AvailableQuadsForStitching.FirstOrDefault(q => q.Enabled);
                 }
             }
         }

@@ -838,7 +838,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 case nameof(IVsAcquisitionParameters.DriftCorrected):
                     OnPropertyChanged("DriftCorrected");
                     break;
-                case "VSAcquisitionParameters":
+                case "VsAcquisitionParameters":
                     BeamMode = VSAcquisitionParameters?.BeamMode;                    
                     InitializeHighVoltage();
                     InitializeBeamCurrents();
@@ -1037,27 +1037,30 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 IBeamModes currentAvailableBeamModes = semMicroscopeManager.GetAvailableElectronBeamModes();
 
                 // Delete the items which are not available now
-                for (int i = AvailableBeamModes.Count - 1; i >= 0; i--)
+                lock (beamModesLock)
                 {
-                    if (!currentAvailableBeamModes.Any(modeDesc => modeDesc.Mode == AvailableBeamModes[i].Mode))
+                    for (int i = AvailableBeamModes.Count - 1; i >= 0; i--)
                     {
-                        if (AvailableBeamModes[i].Mode != BeamMode)
+                        if (!currentAvailableBeamModes.Any(modeDesc => modeDesc.Mode == AvailableBeamModes[i].Mode))
                         {
-                            AvailableBeamModes.RemoveAt(i);
-                            // The item is already gone; the snapshot filter below must not read
-                            // the same index again.
-                            continue;
-                        }                        
-                    }
+                            if (AvailableBeamModes[i].Mode != BeamMode)
+                            {
+                                AvailableBeamModes.RemoveAt(i);
+                                // The item is already gone; the snapshot filter below must not read
+                                // the same index again.
+                                continue;
+                            }                        
+                        }
 
-                    //AlphaRelease..only preset and existing beam modes are enough [12] acceleration and [7] adaptiveBeamTracking are being preset
-                    if (SemAcquisitionParameters?.CurrentJobType == JobType.MapsSnapshot &&
-                        AvailableBeamModes[i].Mode != Rendario.Applications.SAL.BeamMode.Acceleration &&
-                        AvailableBeamModes[i].Mode != Rendario.Applications.SAL.BeamMode.AdaptiveBeamTracking)
-                    {
-                        if (AvailableBeamModes[i].Mode != BeamMode)
+                        //AlphaRelease..only preset and existing beam modes are enough [12] acceleration and [7] adaptiveBeamTracking are being preset
+                        if (SemAcquisitionParameters?.CurrentJobType == JobType.MapsSnapshot &&
+                            AvailableBeamModes[i].Mode != Rendario.Applications.SAL.BeamMode.Acceleration &&
+                            AvailableBeamModes[i].Mode != Rendario.Applications.SAL.BeamMode.AdaptiveBeamTracking)
                         {
-                            AvailableBeamModes.RemoveAt(i);
+                            if (AvailableBeamModes[i].Mode != BeamMode)
+                            {
+                                AvailableBeamModes.RemoveAt(i);
+                            }
                         }
                     }
                 }
@@ -1085,7 +1088,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
             if (BeamMode.HasValue && !AvailableBeamModes.Any(mode => mode.Mode == BeamMode))
             {
-                AvailableBeamModes.Add(new BeamModeDescription(BeamMode.ToString(), BeamMode.Value));
+                lock (beamModesLock)
+                {
+                    AvailableBeamModes.Add(new BeamModeDescription(BeamMode.ToString(), BeamMode.Value));
+                }
                 OnPropertyChanged("BeamMode");
             }
 

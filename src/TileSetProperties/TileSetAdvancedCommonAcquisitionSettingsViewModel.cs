@@ -175,8 +175,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
         {
             base.OnModelChanged(propertyName);
 
-            // Both groups of cases re-run UpdateState. A job type change only affects Visibility,
-            // because enablement for refinement is evaluated on the next UpdateState.
+            // Every group of cases re-runs UpdateState; a job type change also changes the
+            // enablement for refinement.
             switch (propertyName)
             {
                 case "LineIntegration":
@@ -185,6 +185,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                     UpdateState(); break;
                 case "CurrentJobType":
                     OnPropertyChanged("Visibility");
+                    UpdateState();
                     break;
                 case "TileLayerLimits":
                 case "ScanResolution":

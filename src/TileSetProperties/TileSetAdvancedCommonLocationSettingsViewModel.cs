@@ -36,8 +36,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
 		private void OnCurrentLayerSet()
 		{
-			// Notifications are skipped when there are no acquisition parameters, so bindings keep
-			// their previous values until a layer with parameters is set.
+			// The value notifications are skipped when there are no acquisition parameters, so
+			// bindings keep their previous values until a layer with parameters is set; visibility
+			// and the edit flags are raised either way.
 			if (SemAcquisitionParameters != null)
 			{
 				OnPropertyChanged(nameof(OriginX));
@@ -47,11 +48,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 				OnPropertyChanged(nameof(OverlapVertical));
 				OnPropertyChanged(nameof(OverlapVerticalPixels));
 				OnPropertyChanged(nameof(ScanRotation));
-				OnPropertyChanged(nameof(Visibility));
-				OnPropertyChanged(nameof(CanEditPosition));
-				OnPropertyChanged(nameof(CanEditScanRotation));
-				OnPropertyChanged(nameof(PositionResetAvailable));
 			}
+			OnPropertyChanged(nameof(Visibility));
+			OnPropertyChanged(nameof(CanEditPosition));
+			OnPropertyChanged(nameof(CanEditScanRotation));
+			OnPropertyChanged(nameof(PositionResetAvailable));
 		}
 
 		/// <inheritdoc />

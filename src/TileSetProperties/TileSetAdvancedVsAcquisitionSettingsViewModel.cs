@@ -164,7 +164,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                     }
 
                     break;
-                case nameof(VSAcquisitionParameters):
+                case nameof(SemAcquisitionParameters.VsAcquisitionParameters):
                     InitializeDetectors();
                     break;
                 case nameof(ModelConstants.ISemMeaSettingsCheckable.NumberOfEnergyLevels):
@@ -256,9 +256,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 // enabled quad.
                 if (detector != value && value != null)
                 {
-                    // Throws if no quad is enabled, because FirstOrDefault then returns null.
+                    // With no quad enabled, only the selection is kept.
                     VSAcquisitionParameters.Quads
-                        .FirstOrDefault(x => x.Enabled).Detector = value;
+                        .FirstOrDefault(x => x.Enabled)?.Detector = value;
 
                     detector = value;
                 }

@@ -169,6 +169,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
                     TileLayer.TileAcquisitionOrder = value;
                     OnPropertyChanged(nameof(AcquisitionOrder));
+                    OnPropertyChanged(nameof(IsAcqOrderAvailAndSpiralOutSelected));
                     OnPropertyChanged(nameof(ShouldMakeRectBeEnabled));
                     OnPropertyChanged(nameof(MakeRectInfoText));
                 }
@@ -258,7 +259,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             get
             {
                 var msg = String.Empty;
-                if(TileLayer.Columns == 1 || TileLayer.Rows == 1)
+                if(TileLayer != null && (TileLayer.Columns == 1 || TileLayer.Rows == 1))
                 {
                     msg = "This feature is not supported for a tile set with 1 row or 1 column.";
                 }

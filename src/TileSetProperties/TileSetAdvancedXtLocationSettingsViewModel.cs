@@ -53,13 +53,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties 
 		#region private methods
 		/// <summary>
 		/// Runs when the tile layer or the permissions change. A present Z or tilt turns the
-		/// matching stage option on, so the checkboxes follow the model.
+		/// matching stage option on, so the checkboxes follow the model; the stored values stay.
 		/// </summary>
 		private void ReadFromModel() {
 			if (TileLayer != null) {
 				// If the layer has Z or T value, enables the button.
-				UseStageZ = TileLayer.Origin.Z.HasValue;
-				UseStageT = TileLayer.Origin.AT.HasValue;
+				Set(TileLayer.Origin.Z.HasValue, nameof(UseStageZ));
+				Set(TileLayer.Origin.AT.HasValue, nameof(UseStageT));
 
 				// Read the translate state from model to GUI.
 				UpdateState();
@@ -159,8 +159,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties 
 				if (TileLayer != null) {
 					var tilePosition = TileLayer.Origin.ToBaseType();
 
-					// A null tilt clears the value and returns early. This skips the limit check
-					// and also skips the change notification below.
+					// A null tilt clears the value and returns early. This skips the limit check.
 					if (value == null) {
 						TileLayer.Origin = new Rendario.Applications.Perseus.Base.Types.Position(
 							tilePosition.X,
@@ -170,6 +169,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties 
 							null,
 							tilePosition.BT
 						).ToPluginType();
+						OnPropertyChanged(nameof(OriginTilt));
 
 						return;
 					}
