@@ -79,10 +79,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void TileLayerJobParList_ListOfTilelayersChanged(object sender , EventArgs e)
         {
-            // The setter of TileLayerJobs is private and raises nothing, so the change is
-            // announced by hand after the refill.
+            // The setter of TileLayerJobs is private and raises nothing, so the refill announces
+            // the change by hand.
             Fill_ListOfTilelayersJobViewModels();
-            OnPropertyChanged(nameof(TileLayerJobs));
         }
 
         /// <summary>
@@ -106,9 +105,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             // the selection becomes null.
             var selVM = obsCollectionOfViewModels.FirstOrDefault(vm => vm.JobParameters == selectedJobPars); // Find selected viewmodel
 
-            // The collection is assigned before the selection so that the selected item is already
-            // in it when SelectedQueueItem is raised.
+            // The collection is assigned and announced before the selection so that the selected
+            // item is already in it when SelectedQueueItem is raised.
             TileLayerJobs = obsCollectionOfViewModels;
+            OnPropertyChanged(nameof(TileLayerJobs));
             SelectedQueueItem = selVM;
         }
 

@@ -208,10 +208,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private void BringForwardCommandExecute()
         {
             // A delta of -1 moves the job one place toward index 0, the front. Only this item's
-            // flag is raised, so the neighbouring rows' enabled flags are not refreshed here.
+            // flags are raised, so the neighbouring rows' enabled flags are not refreshed here.
             this.tileLayerListService.MoveTilelayerJobInList(this.JobParameters, -1);
             Maps.LoggingService.Log.Trace(this, "Send forward .." + this.JobParameters.DisplayName);
             this.OnPropertyChanged(nameof(this.BringForwardEnabled));
+            this.OnPropertyChanged(nameof(this.BringBackEnabled));
         }
 
         private void BringToFrontCommandExecute()
@@ -219,6 +220,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.tileLayerListService.MoveTilelayerJobToIndex(this.JobParameters, 0);
             Maps.LoggingService.Log.Trace(this, "Send forward .." + this.JobParameters.DisplayName);
             this.OnPropertyChanged(nameof(this.BringForwardEnabled));
+            this.OnPropertyChanged(nameof(this.BringBackEnabled));
         }
 
         private void SendBackCommandExecute()
@@ -226,6 +228,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.tileLayerListService.MoveTilelayerJobInList(this.JobParameters, 1);
             Maps.LoggingService.Log.Trace(this, "Send back .." + this.JobParameters.DisplayName);
             this.OnPropertyChanged(nameof(this.BringBackEnabled));
+            this.OnPropertyChanged(nameof(this.BringForwardEnabled));
         }
 
         private void SendToBackCommandExecute()
@@ -236,6 +239,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 this.tileLayerListService.SbfiModeTilesetsParameters.Count - 1);
             Maps.LoggingService.Log.Trace(this, "Send back .." + this.JobParameters.DisplayName);
             this.OnPropertyChanged(nameof(this.BringBackEnabled));
+            this.OnPropertyChanged(nameof(this.BringForwardEnabled));
         }
 
         private void SendToPositionCommandExecute(int position)

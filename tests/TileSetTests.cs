@@ -47,6 +47,13 @@ namespace Tests
             Assert.Null(Page.TileLayer);
             Assert.False(Page.IsEditable);
             Assert.Null(Page.TileSetDimensionsViewModel.TileLayer);
+
+            Page.Dispose();
+            var changes = 0;
+            Page.PropertyChanged += (sender, e) => changes++;
+            started.Plugin.ProjectHelper.SemProjectSettings.VsJobSettings.NumberOfSlicesToPerform = 5;
+            started.Host.GridDetection.Found(layer);
+            Assert.Equal(0, changes);
         }
 
         [Fact]
@@ -69,6 +76,13 @@ namespace Tests
             Assert.Equal("Beam type is not valid", problem);
             beam.BeamTypeWarningCommand.Execute(null);
             Assert.Equal("Unsupported Acquisition Type", started.Host.Dialogs.Shown.Single().Title);
+            Assert.False(beam.BeamTypeOk);
+            started.Host.Dialogs.Answers.Enqueue(Result.Yes);
+            beam.BeamTypeWarningCommand.Execute(null);
+            Assert.Equal(started.Microscope.CurrentBeamType, Parameters(foreign).BeamType);
+            Assert.True(beam.BeamTypeOk);
+            Assert.False(beam.BeamTypeWarningVisible);
+            Parameters(foreign).BeamType = BeamType.MultiBeam;
 
             foreign.Tiles[0].Acquired = true;
             started.Host.Selection.SelectLayer(foreign);
@@ -113,6 +127,11 @@ namespace Tests
             Assert.Throws<ValidationException>(() => dimensions.TileHfw = Micrometers(5000));
             Assert.Throws<ValidationException>(() => dimensions.Rows = 2000);
             Assert.Equal(3u, layer.Rows);
+
+            var large = SelectTileSet(100, 99);
+            dimensions.TotalHFWLocked = true;
+            Assert.Throws<ValidationException>(() => dimensions.Columns = 101);
+            Assert.Equal((100u, 99u), (large.Columns, large.Rows));
         }
 
         [Fact]
@@ -313,8 +332,11 @@ namespace Tests
         {
             var layer = new TileLayer();
             var parameters = new SemAcquisitionParameters(BeamType.Electron);
-            var started = new Started(new TileSetTemplate(layer, parameters));
-            var template = started.Plugin.TileSetTemplates.Single();
+            var started = new Started(new TileSetTemplate(layer, parameters), new TileSetTemplate(new TileLayer(), new object()));
+            var template = started.Plugin.TileSetTemplates[0];
+            var foreign = started.Plugin.TileSetTemplates[1];
+            foreign.NumberOfFramesChecked = false;
+            Assert.True(foreign.NumberOfFramesChecked);
             var changes = new System.Collections.Generic.List<string>();
             template.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
             started.Microscope.IsConnected = true;

@@ -91,6 +91,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
          set
          {
             var valueStr = Formatter.StringToValue(value, Unit, Format);
+            // Text that does not parse gives NaN; as in the base class, the stored value is shown
+            // again.
+            if (double.IsNaN(valueStr))
+            {
+               OnPropertyChanged(() => Value);
+               OnPropertyChanged(() => ValueStr);
+               return;
+            }
             T valueToSet;
             // For a nullable T, Convert.ChangeType needs the underlying type, because it cannot
             // target Nullable<> directly.

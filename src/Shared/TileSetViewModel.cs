@@ -101,7 +101,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
             }
 
             var gridSelector = serviceFactory.GetService<IGridDetectionService>();
-            gridSelector.GridTileLayersChanged += (o, e) => { UpdateState(); };
+            gridSelector.GridTileLayersChanged += GridSelector_GridTileLayersChanged;
             GridMaskSelectionVm = new GridMaskViewModel(gridSelector, layersManagerService);
 
             // AutoReset is false, so the timer fires once per Start and never repeats on its own.
@@ -112,10 +112,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
             };
             this.updateDiskSpaceDebounceTimer.Elapsed += updateDiskSpaceDebounceTimer_Elapsed;
 
-            // These handlers are removed in OnDispose; the job estimation and grid detection
-            // subscriptions above are not removed there.
+            // These handlers are removed in OnDispose, as are the job estimation and grid
+            // detection subscriptions above.
             SemApi.Current.ExternalDiskSpaceEstimationService.DiskSpaceEstimationChanged += ExternalDiskSpaceEstimationService_DiskSpaceEstimationChanged;
             SemApi.Current.ExternalAcquisitionInfoService.ExternalAcquisitionInfoChanged += ExternalAcquisitionInfoService_ExternalAcquisitionInfoChanged;
+        }
+
+        private void GridSelector_GridTileLayersChanged(object sender, EventArgs e)
+        {
+            UpdateState();
         }
 
         private void ExternalAcquisitionInfoService_ExternalAcquisitionInfoChanged(object sender, EventArgs e)
@@ -343,7 +348,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
                     // slices add tiles × energy levels × slices; for example, 4 tiles, 2 planes, 3
                     // levels and 5 slices give 8 acquired and 8 + 60 = 68 total.
                     TilesAcquired = validTiles * TileLayer.PlaneInfos.Count;
-                    TotalTiles = TilesAcquired + validTiles * SemAcquisitionParameters.MeaSettings.NumberOfUsedEnergyLevels * projectHelper.SemProjectSettings.VsJobSettings.NumberOfSlicesToPerform.GetValueOrDefault();
+                    TotalTiles = TilesAcquired + validTiles * Math.Max(1, SemAcquisitionParameters.MeaSettings.NumberOfUsedEnergyLevels) * projectHelper.SemProjectSettings.VsJobSettings.NumberOfSlicesToPerform.GetValueOrDefault();
                     TilesToAcquire = TotalTiles - TilesAcquired;
                 }
                 else
@@ -412,8 +417,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
                 try
                 {
                     CancelDiskEstimation();
+                    var token = cancellationTokenSource.Token;
 
-                    var dataSize = await Task.Run(() => tileLayerManager.EstimateDataSizeAsync(tileLayer, cancellationTokenSource.Token));
+                    var dataSize = await Task.Run(() => tileLayerManager.EstimateDataSizeAsync(tileLayer, token));
                     // The first value is the space still to write, total minus acquired; for
                     // example, a 10 GB total with 4 GB acquired gives 6 GB.
                     DiskSpaceNeeded = new DiskSpaceInfo(dataSize.Total - dataSize.Acquired, availableSpace, dataSize.Total);
@@ -521,6 +527,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
             {
                 SemApi.Current.ExternalDiskSpaceEstimationService.DiskSpaceEstimationChanged -= ExternalDiskSpaceEstimationService_DiskSpaceEstimationChanged;
                 SemApi.Current.ExternalAcquisitionInfoService.ExternalAcquisitionInfoChanged -= ExternalAcquisitionInfoService_ExternalAcquisitionInfoChanged;
+                jobEstimationService.JobTimeRemainingChanged -= JobEstimationService_JobTimeRemainingChanged;
+                serviceFactory.GetService<IGridDetectionService>().GridTileLayersChanged -= GridSelector_GridTileLayersChanged;
                 cancellationTokenSource.Dispose();
                 // Set to null after disposal, so any later estimation or cancel call on this
                 // instance fails instead of reusing a disposed source.

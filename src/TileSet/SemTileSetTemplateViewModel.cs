@@ -511,7 +511,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
                   // assignment still runs the setter's validation.
                   this.NumberOfFrames = (1).ToString();
                }
-               this.SemAcquisitionParameters.MeaSettings.UseNumberOfFrames = value;
+               this.SemAcquisitionParameters?.MeaSettings?.UseNumberOfFrames = value;
                this.OnPropertyChanged();
                this.OnPropertyChanged(nameof(CanEditNumberOfFramesTextBox));
                this.OnPropertyChanged(nameof(NumberOfFrames));

@@ -183,11 +183,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
             var displayString = $"The acquisition type, {beamTypeString}, is not available on this microscope.  Would you like to resolve?";
             var result = dialogService.ShowMessage("Unsupported Acquisition Type", displayString, MessageDialog.ButtonPreset.YesNo, MessageDialog.DialogIcon.Warning);
 
-            // Only a Yes answer re-runs the state evaluation; any other answer leaves the state
-            // unchanged.
+            // Only a Yes answer resolves: the beam becomes the microscope's current one, as the
+            // template editor does, and the state is evaluated again. Any other answer leaves it.
             if (result != MessageDialog.Result.Yes)
                 return;
             
+            SemAcquisitionParameters.BeamType = semMicroscopeManager.CurrentBeamType;
+            OnPropertyChanged(nameof(SelectedAcquisitionType));
             UpdateState();
         }
 

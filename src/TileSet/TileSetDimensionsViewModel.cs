@@ -263,8 +263,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
 
             CheckTileLayerLimitsExistence();
             // The product check uses Rows, which is the current row count. In the locked branch,
-            // rows are recomputed afterwards, so the final tile count is not checked against
-            // TilesMax again.
+            // rows are recomputed afterwards, and the final tile count is checked again.
             if (newColumns == 0 || newColumns * Rows > TileLayerLimits.TilesMax)
             {
                 throw new ValidationException(
@@ -293,6 +292,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
 
                 uint rows = StagePositioning.GetTileCount(tileHfh, totalHeight,
                     new Percentage(TileLayer.VerticalOverlap * 100));
+                if (newColumns * rows > TileLayerLimits.TilesMax)
+                {
+                    throw new ValidationException(
+                        $"This value would result in too many tiles. The limit is {TileLayerLimits.TilesMax:n0}");
+                }
 
                 // Tile updates are suspended during the resize and tile-width change, so both are
                 // applied together. The finally block turns updates back on even if something
@@ -826,8 +830,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
                     }
                 }
 
-                // If no candidate was accepted, the 0x0 placeholder is applied as the resolution.
-                SetScanResolution(closestFit);
+                // If no candidate was accepted, the 0x0 placeholder is not applied.
+                if (closestFit.Width != 0 && closestFit.Height != 0)
+                {
+                    SetScanResolution(closestFit);
+                }
             }
         }
 

@@ -223,6 +223,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
                     jobDirector.CurrentJobChanged -= JobDirector_CurrentJobChanged;
                     jobDirector.StateChanged -= JobDirector_StateChanged;
                 }
+                projectHelper.SemProjectSettingsChanged -= ProjectHelper_SemProjectSettingsChanged;
 
                 // These are events on the static SemApi.Current. Without removing the handlers,
                 // the services would keep this view model reachable after disposal and keep

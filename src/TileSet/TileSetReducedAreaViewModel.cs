@@ -75,11 +75,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
          // Debounce timer. Each queued request restarts the 100 ms interval, so a burst of origin,
          // rotation or grid changes moves the reduced areas only once, after the changes stop.
          updateReducedAreaTimer = new Timer(100);
-         // Elapsed is raised on a thread-pool thread, not the UI thread, so MoveReducedAreas runs
-         // off the dispatcher.
+         // Elapsed is raised on a thread-pool thread, not the UI thread, so MoveReducedAreas is
+         // handed to the dispatcher.
          updateReducedAreaTimer.Elapsed += (sender, args) =>
          {
-            MoveReducedAreas();
+            dispatcherService.BeginInvoke(() => MoveReducedAreas());
          };
       }
 
