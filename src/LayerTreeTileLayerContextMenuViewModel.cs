@@ -242,7 +242,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 				{
 					var newRotationOffset = this.serviceFactory.GetService<IStitchingService>().GetScanRotationOffset(tileLayer).ToQuantity();
 
-					var currentRotationCorrectionOffsetQ = (Rendario.Common.Quantities.Angle)tileLayerParameters.ScanRotationCorrectionOffset;
+					var currentRotationCorrectionOffsetQ = tileLayerParameters.ScanRotationCorrectionOffset;
 					if (currentRotationCorrectionOffsetQ != null)
 					{
 						// The offset is accumulated onto the layer's stored correction, not

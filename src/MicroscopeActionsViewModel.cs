@@ -36,7 +36,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         protected readonly ISemMicroscopeManager microscopeManager;
         protected readonly SemNavCamManager navCamManager;
-        protected readonly IAcquisitionJobDirector jl;
+        protected readonly IAcquisitionJobDirector acquisitionJobDirector;
         protected readonly Maps.Licensing.Interfaces.ILicenseService licenseService;
         protected readonly IDialogService dialogService;
         protected readonly ISystemLockService systemLockService;
@@ -52,17 +52,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         #endregion
 
-        public MicroscopeActionsViewModel(IServiceLocator services, ISemMicroscopeManager mm, SemNavCamManager navCamManager, ISemSettingsService settingsService)
+        public MicroscopeActionsViewModel(IServiceLocator services, ISemMicroscopeManager microscopeManager, SemNavCamManager navCamManager, ISemSettingsService settingsService)
         {
             this.settingsService = settingsService;
-            jl = services.GetService<IAcquisitionJobDirector>();
+            acquisitionJobDirector = services.GetService<IAcquisitionJobDirector>();
             licenseService = services.GetService<Maps.Licensing.Interfaces.ILicenseService>();
             dialogService = services.GetService<IDialogService>();
             systemLockService = services.GetService<ISystemLockService>();
             dispatcherService = services.GetService<IDispatcherService>();
             applicationService = services.GetService<IApplicationService>();
 
-            this.microscopeManager = mm;
+            this.microscopeManager = microscopeManager;
             this.navCamManager = navCamManager;
 
             ImportNavCamCommand = new MapsCommand(_ => ImportNavCam(), CanImportNavCam, "ImportNavCamCommand");
@@ -75,8 +75,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 microscopeManager.IsConnectedChanged += EventHandlerUpdateState;
             }
             systemLockService.IsLockedChanged += EventHandlerUpdateState;
-            jl.StateChanged += EventHandlerUpdateState;
-            jl.QueuedJobsChanged += EventHandlerUpdateState;
+            acquisitionJobDirector.StateChanged += EventHandlerUpdateState;
+            acquisitionJobDirector.QueuedJobsChanged += EventHandlerUpdateState;
 
             // The initial evaluation sets the enabled state before any event fires.
             UpdateState();
@@ -109,8 +109,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 return microscopeManager != null && microscopeManager.IsConnected
                        && !systemLockService.IsLocked
                        && navCamManager != null
-                       && jl.CanPreemptJob()
-                       && jl.CanQueueJob(new NavcamJobParameters());
+                       && acquisitionJobDirector.CanPreemptJob()
+                       && acquisitionJobDirector.CanQueueJob(new NavcamJobParameters());
             }
             catch (Exception ex)
             {
@@ -126,9 +126,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // Unlike import, a snapshot also needs an idle job director and an open project.
                 return microscopeManager != null && microscopeManager.IsConnected
                        && !systemLockService.IsLocked
-                       && jl.State == JobState.Idle
-                       && jl.CanPreemptJob()
-                       && jl.CanQueueJob(new SnapshotJobParameters())
+                       && acquisitionJobDirector.State == JobState.Idle
+                       && acquisitionJobDirector.CanPreemptJob()
+                       && acquisitionJobDirector.CanQueueJob(new SnapshotJobParameters())
                        && applicationService.CurrentProject != null;
             }
             catch (Exception ex)
@@ -205,7 +205,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 var parameters = Translator.CreateSnapshotJobParameters(settings, null, height);
 
-                jl.PreemptJob(parameters);
+                acquisitionJobDirector.PreemptJob(parameters);
             }
             catch (Exception ex)
             {
@@ -229,13 +229,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 if (settingsService.Settings.Instrument.NavCamIsExternal == null)
                 {
                     // so we can grab the installation configuration
-                    var navcam = dialogService.ShowMessage("Nav-Cam Installed", "Is the Nav-Cam mounted on the chamber door?\n\nClick 'No' if the Nav-Cam is mounted in the standard position.", ButtonPreset.YesNo, DialogIcon.Question);
+                    var answer = dialogService.ShowMessage("Nav-Cam Installed", "Is the Nav-Cam mounted on the chamber door?\n\nClick 'No' if the Nav-Cam is mounted in the standard position.", ButtonPreset.YesNo, DialogIcon.Question);
 
                     // if the user presses esc to ignore, and then attempts to import navcam, we ask again
-                    if (navcam == Result.Yes || navcam == Result.No)
+                    if (answer == Result.Yes || answer == Result.No)
                     {
                         // user pressed button
-                        settingsService.Settings.Instrument.NavCamIsExternal = (navcam == Result.Yes);
+                        settingsService.Settings.Instrument.NavCamIsExternal = (answer == Result.Yes);
                     }
                 }
 

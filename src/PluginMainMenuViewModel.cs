@@ -38,7 +38,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private readonly IServiceLocator serviceFactory;
         private readonly IPluginDescriptor pluginDescriptor;
         private readonly HtmlReportManager htmlReportManager;
-        private readonly HtmlOfflineData htmlofflinedata;
+        private readonly HtmlOfflineData htmlOfflineData;
 
         private readonly ISemParametersSynchronizer parametersSynchronizer;
 
@@ -54,7 +54,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             SemNavCamManager navCamManager,
             IPluginDescriptor pluginDescriptor,
             HtmlReportManager htmlReportManager,
-            HtmlOfflineData htmlofflinedata,
+            HtmlOfflineData htmlOfflineData,
             ISemParametersSynchronizer parametersSynchronizer):
             base(
                 serviceFactory,
@@ -66,12 +66,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.pluginDescriptor = pluginDescriptor;
             this.semMicroscope = microscopeManager;
             this.htmlReportManager = htmlReportManager;
-            this.htmlofflinedata = htmlofflinedata;
+            this.htmlOfflineData = htmlOfflineData;
             this.parametersSynchronizer = parametersSynchronizer;
             this.jobDirector = jobDirector;
 
-            var projectly = serviceFactory.GetService<IApplicationService>();
-            this.CanGetImageFromXTUI = projectly.CurrentProject != null;
+            var applicationService = serviceFactory.GetService<IApplicationService>();
+            this.CanGetImageFromXTUI = applicationService.CurrentProject != null;
 
             SetSamplePlaneCommand = new MapsCommand(
                 _ =>
@@ -399,13 +399,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     }
                 }
             }
-            catch(Exception expt)
+            catch(Exception ex)
             {
                 Log.Error(this, "Exception thrown while trying to get an image from XTUI.", 
-                    expt, "GetImageFromXTUI");
+                    ex, "GetImageFromXTUI");
 
                 throw new Exception("Error occurred trying to grab image" + 
-                    " from XTUI: \n" + expt.Message, expt);
+                    " from XTUI: \n" + ex.Message, ex);
             }
         }
 
@@ -508,11 +508,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             Log.Trace(this, "MENU item: Image Data HTML browser...");
             try
             {
-                if (htmlofflinedata == null)
+                if (htmlOfflineData == null)
                     return;
 
-                htmlofflinedata.RefreshHTMLOfflineData();
-                var file = htmlofflinedata.GetPathForHTMLDataBrowser();
+                htmlOfflineData.RefreshHTMLOfflineData();
+                var file = htmlOfflineData.GetPathForHTMLDataBrowser();
 
                 if (File.Exists(file))
                 {
@@ -535,10 +535,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             try
             {
-                if (htmlofflinedata == null)
+                if (htmlOfflineData == null)
                     return;
 
-                htmlofflinedata.RefreshHTMLOfflineData();
+                htmlOfflineData.RefreshHTMLOfflineData();
                 string file = Path.Combine(
                     Environment.CurrentDirectory, 
                     "Documentation", 

@@ -37,7 +37,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         ///     Initializes a new instance of the <see cref="ToolbarViewModel" /> class.
         /// </summary>
         /// <param name="services">Services.</param>
-        /// <param name="mm">Microscope Manager.</param>
+        /// <param name="microscopeManager">Microscope Manager.</param>
         /// <param name="navCamManager">The nav cam manager.</param>
         /// <param name="appSettingsService">Application settings service.</param>
         /// <seealso cref="ServiceLocator" />
@@ -46,12 +46,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// <seealso cref="ISelectionService"/>
         public ToolbarViewModel(
             IServiceLocator services,
-            ISemMicroscopeManager mm,
+            ISemMicroscopeManager microscopeManager,
             SemNavCamManager navCamManager,
             ISemSettingsService appSettingsService,
             ISelectionService selectionService,
             IZStackBrowserService zStackService)
-            : base(services, mm, navCamManager, appSettingsService)
+            : base(services, microscopeManager, navCamManager, appSettingsService)
         {
             selectionService.CurrentLayerChanged += this.SelectionService_CurrentLayerChanged;
             // The manager's list is used as is. An empty result is replaced below so that index 0
@@ -116,9 +116,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     && this.AvailableBeams.Count > 1;
                 this.ZStackOpenCommand?.RaiseCanExecuteChanged();
             }
-            catch (Exception exp)
+            catch (Exception ex)
             {
-                Log.Error(this, "Error updating toolbar state", exp);
+                Log.Error(this, "Error updating toolbar state", ex);
             }
         }
 

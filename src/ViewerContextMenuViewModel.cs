@@ -55,16 +55,16 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 {
                     try
                     {
-                        var result1 = new SnapshotCommandParameters();
+                        var parsed = new SnapshotCommandParameters();
                         var parameters = value.Split(';');
                         // Fields after the second are ignored, so "1.5;2;9" reads as (1.5, 2).
                         if (parameters.Length >= 2 && !string.IsNullOrEmpty(parameters[0]) && !string.IsNullOrEmpty(parameters[1]))
                         {
-                            result1.MouseClickLocation = 
+                            parsed.MouseClickLocation = 
                                 new Position(double.Parse(parameters[0]), double.Parse(parameters[1]));
                         }
 
-                        return result1;
+                        return parsed;
                     }
                     catch (FormatException)
                     {
@@ -389,8 +389,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             // The layer's scan rotation is passed in degrees to both the energy settings and the
             // job.
             double scanRotation = tileLayer.ScanRotation.ToBaseType().Degrees;
-            IJob job = CreatePreviewJob(resultingParameters, selectedTiles, scanRotation, tileLayer.Guid);
-            return job;
+            return CreatePreviewJob(resultingParameters, selectedTiles, scanRotation, tileLayer.Guid);
         }
 
         /// <summary>
@@ -466,8 +465,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             var cornerTiles = this.GetCornerTiles(tileLayer, resultingParameters);
 
             double scanRotation = tileLayer.ScanRotation.ToBaseType().Degrees;
-            IJob job = CreatePreviewJob(resultingParameters, cornerTiles, scanRotation, tileLayer.Guid);
-            return job;
+            return CreatePreviewJob(resultingParameters, cornerTiles, scanRotation, tileLayer.Guid);
         }
 
         /// <summary>
@@ -630,8 +628,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             var edgeTiles = this.GetEdgeTiles(tileLayer, resultingParameters);
 
             double scanRotation = tileLayer.ScanRotation.ToBaseType().Degrees;
-            IJob job = CreatePreviewJob(resultingParameters, edgeTiles, scanRotation, tileLayer.Guid);
-            return job;
+            return CreatePreviewJob(resultingParameters, edgeTiles, scanRotation, tileLayer.Guid);
         }
 
         public System.Collections.Generic.IList<SnapshotHereOptionViewModel> SnapshotAvailableHfws
