@@ -64,11 +64,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             // The same cast is repeated in each check; a definition that does not implement
             // IAutofunctionDefinitionNoExtDep makes it null and the property access throws.
-            if ((afDef as IAutofunctionDefinitionNoExtDep).BriefSelected && Type == AligningType.Brief)
+            if (afDef.BriefSelected && Type == AligningType.Brief)
                 return true;
-            if ((afDef as IAutofunctionDefinitionNoExtDep).LocalSelected && Type == AligningType.Local)
+            if (afDef.LocalSelected && Type == AligningType.Local)
                 return true;
-            if ((afDef as IAutofunctionDefinitionNoExtDep).OnceSelected && Type == AligningType.Once)
+            if (afDef.OnceSelected && Type == AligningType.Once)
                 return true;
 
             return false;
@@ -169,7 +169,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             // Matches by identity rather than by name, so a renamed list still serves a definition
             // pointing at its Guid.
-            return this.SelectedTileList.Guid == (afDef as IAutofunctionDefinitionNoExtDep).SelectedTilesListGuid;
+            return this.SelectedTileList.Guid == afDef.SelectedTilesListGuid;
         }
 
         #endregion

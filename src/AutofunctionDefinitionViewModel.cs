@@ -321,9 +321,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             get => (AutofunctionDefinition as IAutofunctionDefinitionNoExtDep)?.AlignSelected ?? false;
             set
             {
-                if (((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).AlignSelected != value)
+                if (AutofunctionDefinition.AlignSelected != value)
                 {
-                    ((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).AlignSelected = value;
+                    AutofunctionDefinition.AlignSelected = value;
                     OnPropertyChanged(nameof(AlignSelected));
                 }
             }
@@ -334,9 +334,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             get => (AutofunctionDefinition as IAutofunctionDefinitionNoExtDep)?.BriefSelected ?? false;
             set
             {
-                if (((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).BriefSelected != value)
+                if (AutofunctionDefinition.BriefSelected != value)
                 {
-                    ((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).BriefSelected = value;
+                    AutofunctionDefinition.BriefSelected = value;
                     OnPropertyChanged(nameof(BriefSelected));
                 }
             }
@@ -347,9 +347,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             get => (AutofunctionDefinition as IAutofunctionDefinitionNoExtDep)?.LocalSelected ?? false;
             set
             {
-                if (((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).LocalSelected != value)
+                if (AutofunctionDefinition.LocalSelected != value)
                 {
-                    ((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).LocalSelected = value;
+                    AutofunctionDefinition.LocalSelected = value;
                     OnPropertyChanged(nameof(LocalSelected));
                 }
             }
@@ -360,9 +360,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             get => (AutofunctionDefinition as IAutofunctionDefinitionNoExtDep)?.OnceSelected ?? false;
             set
             {
-                if (((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).OnceSelected != value)
+                if (AutofunctionDefinition.OnceSelected != value)
                 {
-                    ((IAutofunctionDefinitionNoExtDep)AutofunctionDefinition).OnceSelected = value;
+                    AutofunctionDefinition.OnceSelected = value;
                     OnPropertyChanged(nameof(OnceSelected));
                 }
             }
@@ -399,7 +399,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// This uses a direct cast, so it throws when no definition is set or the definition lacks
         /// the NoExtDep interface.
         /// </summary>
-        public Visibility SelectTilesIsVisibility => (AutofunctionDefinition as IAutofunctionDefinitionNoExtDep).SelectedTilesListGuid.HasValue ? Visibility.Visible : Visibility.Hidden;
+        public Visibility SelectTilesIsVisibility => AutofunctionDefinition.SelectedTilesListGuid.HasValue ? Visibility.Visible : Visibility.Hidden;
 
 
         public bool AlignSelectedEnabled => MicroscopeIsConnected && IsCustomMea;
@@ -531,17 +531,17 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// </summary>
         private string CreateUniqueName(string baseName)
         {
-            var lstTest = ModeAvailableItems.Where(item => item.Type == AligningType.ManualTilesList && item.DisplayName.StartsWith(baseName))
+            var usedIds = ModeAvailableItems.Where(item => item.Type == AligningType.ManualTilesList && item.DisplayName.StartsWith(baseName))
                                             .Select(item => item.DisplayName.Substring(baseName.Length))
                                             .ExtractInt32()
                                             .ToList();
-            lstTest.Sort();
-            int iNewId = 1;
+            usedIds.Sort();
+            int newId = 1;
             // The loop stops at the first gap, starting from 1. Zero and negative suffixes never
             // block a number.
-            for (; lstTest.Contains(iNewId); iNewId++) ;
+            for (; usedIds.Contains(newId); newId++) ;
 
-            return String.Format(@"{0} {1}", baseName, iNewId);
+            return String.Format(@"{0} {1}", baseName, newId);
 
         }
 

@@ -177,11 +177,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     // Index of the first used level, counted in optical spacings from the first
                     // energy level. Example: start 60 nm, first level 20 nm, spacing 10 nm gives
                     // 4.
-                    int skipedSlicesInBeginning = (int)Math.Round((SelectedStartingDepth.RawValue - SemAcquisitionParameters.MeaSettings.EnergyLevels.First().Depth.RawValue) / SemAcquisitionParameters.MeaSettings.OpticalSpacing);
+                    int skippedSlicesInBeginning = (int)Math.Round((SelectedStartingDepth.RawValue - SemAcquisitionParameters.MeaSettings.EnergyLevels.First().Depth.RawValue) / SemAcquisitionParameters.MeaSettings.OpticalSpacing);
                     // Step between used levels in units of spacing. Example: optical 30 nm over
                     // spacing 10 nm gives 3, so with 3 energies the flags set are 4, 7 and 10.
                     int usedSlicePosition = (int)Math.Round(OpticalSliceThickness.Value / SemAcquisitionParameters.MeaSettings.OpticalSpacing);
-                    for (int i = skipedSlicesInBeginning; i < skipedSlicesInBeginning + (SelectedEnergyCount * usedSlicePosition); i += usedSlicePosition)
+                    for (int i = skippedSlicesInBeginning; i < skippedSlicesInBeginning + (SelectedEnergyCount * usedSlicePosition); i += usedSlicePosition)
                     {
                         SemAcquisitionParameters.MeaSettings.SetMeaEnergyUseFlag(i, true);
                     }
@@ -508,8 +508,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 var canChangePhysicalSliceThickness = IsEnabled;
                 if (semProjectHelper.CurrentProject != null)
                 {
-                    var tileSetss = semProjectHelper.GetSBFITileLayers();
-                    canChangePhysicalSliceThickness &= tileSetss.Count() <= 1;
+                    var tileSets = semProjectHelper.GetSBFITileLayers();
+                    canChangePhysicalSliceThickness &= tileSets.Count() <= 1;
                 }
                 return canChangePhysicalSliceThickness;
             }

@@ -457,23 +457,23 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     .CreateOpticalSettingsFromISemMeaEnergyLevelSettingParameters(
                     TileLayer.ScanRotation.ToBaseType().Degrees, true);
 
-                Stopwatch sw = new Stopwatch();
-                sw.Start();
+                Stopwatch stopwatch = new Stopwatch();
+                stopwatch.Start();
                 acquisitionManager.SetSemBeamSettings(SemAcquisitionParameters);
                 // The same stopwatch runs on without reset. Each log line shows time elapsed since
                 // the start, not the time for that step.
-                Log.Info(this, $"Scan settings: {sw.Elapsed}");
+                Log.Info(this, $"Scan settings: {stopwatch.Elapsed}");
                 applyColumnsettingsDialog.Content.UpdateProgress(25);
                 acquisitionManager.SetSemImageAcquisitionSettings(SemAcquisitionParameters, TileLayer, semMeaEnergyLevel);
-                Log.Info(this, $"Scan settings: {sw.Elapsed}");
+                Log.Info(this, $"Scan settings: {stopwatch.Elapsed}");
                 applyColumnsettingsDialog.Content.UpdateProgress(35);
                 acquisitionManager.SetBasicEnergySettings(SemAcquisitionParameters.BeamType, semMeaEnergyLevel, opticalSettings);
-                Log.Info(this, $"Basic settings: {sw.Elapsed}");
+                Log.Info(this, $"Basic settings: {stopwatch.Elapsed}");
                 applyColumnsettingsDialog.Content.UpdateProgress(55);
 
                 acquisitionManager.SetSemEnergyLevelOpticalSettings(opticalSettings, SemAcquisitionParameters.BeamType,
                     SemAcquisitionParameters.VsAcquisitionParameters.ReferenceQuad.QuadIndex);
-                Log.Info(this, $"Optical settings: {sw.Elapsed}");
+                Log.Info(this, $"Optical settings: {stopwatch.Elapsed}");
                 applyColumnsettingsDialog.Content.UpdateProgress(70);
                 ReadIllustrationImageJobParameters jobParameters = Create_JobParameters_ReadIllustrationImage(doPositionCorrection: true, saveImage: false);
                 jobtools.JobsFactory.CreateJobFromParameters(jobParameters, jobtools).Process();
@@ -536,9 +536,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     warnings.Add("Optical Use Case (beam mode) differs from the expected one.");
                 }
             }
-            Rendario.Applications.SAL.Detector actualtDetector = actual.VsAcquisitionParameters.ReferenceQuad.Detector;
+            Rendario.Applications.SAL.Detector actualDetector = actual.VsAcquisitionParameters.ReferenceQuad.Detector;
             Rendario.Applications.SAL.Detector expectedDetector = SemAcquisitionParameters.VsAcquisitionParameters.ReferenceQuad.Detector;
-            if (actualtDetector != null && expectedDetector != null && actualtDetector.DetType != expectedDetector.DetType)
+            if (actualDetector != null && expectedDetector != null && actualDetector.DetType != expectedDetector.DetType)
             {
                 warnings.Add("Current detector differs from the expected one.");
             }
@@ -862,10 +862,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private void ViewAligningImages_Execute(object parameter)
         {
             Log.Trace(this, "[Context menu] View Aligning Images");
-            string pth = jobtools.DataStorageSettings.GetTilesetSubDirPath(TileLayer, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current);
-            if (Directory.Exists(pth))
+            string aligningFolder = jobtools.DataStorageSettings.GetTilesetSubDirPath(TileLayer, TilesetSubDirs.MonteCarlo_Aligning, VsVersion.Current);
+            if (Directory.Exists(aligningFolder))
             {
-                Process.Start(pth);
+                Process.Start(aligningFolder);
             }
         }
 

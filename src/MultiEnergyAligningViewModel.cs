@@ -125,9 +125,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else
             {
-                if (this.semJobEngine is IJobEngine jobEngine2)
+                if (this.semJobEngine is IJobEngine jobEngine)
                 {
-                    jobEngine2.StateChanged -= RefreshCommandsExecutabilityHandler;
+                    jobEngine.StateChanged -= RefreshCommandsExecutabilityHandler;
                 }
 
                 if (this.xtuiParameterSynchronizer != null)
@@ -313,11 +313,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // Only ReadyToAlign starts a job; the tileset object is prepared from the current
                 // parameters and the autofunction list is copied with ToSafeList so the job sees a
                 // snapshot taken when the button is pressed.
-                var j = new AlignEnergiesJobParameters(AligningType.WithCurrentMicroscopeStatus, this.TileLayer.PrepareInternalTilesetObjectForAligningEnergies(this.SemAcquisitionParameters, true))
+                var jobParameters = new AlignEnergiesJobParameters(AligningType.WithCurrentMicroscopeStatus, this.TileLayer.PrepareInternalTilesetObjectForAligningEnergies(this.SemAcquisitionParameters, true))
                 {
                     Autofunctions = this.SemAcquisitionParameters.AutofunctionsDefinitions.ToSafeList(),
                 };
-                this.jobtools.EnqueueAndStartSingleJob(j);
+                this.jobtools.EnqueueAndStartSingleJob(jobParameters);
                 this.AlignAllCommand.RaiseCanExecuteChanged();
                 return;
             }
@@ -354,13 +354,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             Log.Trace(this, "[Button] Grab Illustration Image For All Energies");
 
-            var j = new SemTilelayerAcquisitionJobParameters(this.TileLayer, this.semTileLayerManager, this.SemAcquisitionParameters);
-            this.jobtools.JobsFactory.Fill_SemTileLayerAcquisitionJobParameters(j, false);
+            var jobParameters = new SemTilelayerAcquisitionJobParameters(this.TileLayer, this.semTileLayerManager, this.SemAcquisitionParameters);
+            this.jobtools.JobsFactory.Fill_SemTileLayerAcquisitionJobParameters(jobParameters, false);
             // The physical plane is taken from the count of slices already performed, so the test
             // images land on the current slice.
-            j.PhysicalPlane = this.semProjectHelper.SemProjectSettings.VsJobSettings.TotalNumberOfSlicesPerformed;
-            this.SetTestAcquirePublicState(j);
-            this.jobtools.EnqueueAndStartSingleJob(j);
+            jobParameters.PhysicalPlane = this.semProjectHelper.SemProjectSettings.VsJobSettings.TotalNumberOfSlicesPerformed;
+            this.SetTestAcquirePublicState(jobParameters);
+            this.jobtools.EnqueueAndStartSingleJob(jobParameters);
         }
 
         private void SetTestAcquirePublicState(IJob job)
@@ -399,9 +399,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // The list is materialized first so the clears below run over a fixed set of energy
             // levels.
-            var l = this.SemAcquisitionParameters.MeaSettings.EnergyLevels.ToList();
-            l.ForEach(x => { x.SemMeaEnergyLevelOptics.Clear(); });
-            l.ForEach(x => { x.SemMeaAligningResults.Clear(); });
+            var energyLevels = this.SemAcquisitionParameters.MeaSettings.EnergyLevels.ToList();
+            energyLevels.ForEach(x => { x.SemMeaEnergyLevelOptics.Clear(); });
+            energyLevels.ForEach(x => { x.SemMeaAligningResults.Clear(); });
             // Order matters: per-level optics and aligning results are cleared, then the memory,
             // stored plugin data and stage UI corrections, so no earlier alignment survives
             // anywhere.
@@ -427,10 +427,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // The path is checked again here because the folder can vanish between CanExecute and
             // the click; Process.Start on a folder path opens it in the shell.
-            var p = jobtools.DataStorageSettings.GetTilesetSubDirPath(this.TileLayer, TilesetSubDirs.Aligning, VsVersion.Ver2);
-            if (Directory.Exists(p))
+            var aligningFolder = jobtools.DataStorageSettings.GetTilesetSubDirPath(this.TileLayer, TilesetSubDirs.Aligning, VsVersion.Ver2);
+            if (Directory.Exists(aligningFolder))
             {
-                Process.Start(p);
+                Process.Start(aligningFolder);
             }
         }
         #endregion
@@ -447,31 +447,31 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             void TryFillEnergiesListWithCorrectValuesFromColumnPresets(ISemAcquisitionParameters settings, PresetsGroup presets)
             {
-                var magr = settings.MeaSettings;
-                var workingdist = (double)(Quantity)this.jobtools.MicroscopeManager.GetWorkingDistanceReference(settings.BeamType);
+                var meaSettings = settings.MeaSettings;
+                var workingdist = (double)this.jobtools.MicroscopeManager.GetWorkingDistanceReference(settings.BeamType);
 
-                foreach (var x in magr.EnergyLevels)
+                foreach (var x in meaSettings.EnergyLevels)
                 {
-                    var HighVoltage = x.BeamHighVoltage.RawValue;
+                    var highVoltage = x.BeamHighVoltage.RawValue;
                     // A preset is matched by high voltage through Utils.AreVoltagesTheSame rather
                     // than exact equality; levels with no matching preset are left untouched.
-                    var cp = presets.SelectFirst(cp => Utils.AreVoltagesTheSame(cp.HighVoltage, HighVoltage));
+                    var cp = presets.SelectFirst(cp => Utils.AreVoltagesTheSame(cp.HighVoltage, highVoltage));
                     if (cp != null)
                     {
                         EnergyLevelColumnPresetConvertor.FillEnergyLevelByColumnPreset(x, cp, workingdist);
 
-                        var m = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorMode_XTToSAL(cp.DetectorSettings.Mode);
-                        var t = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorType_XTToSAL(cp.DetectorSettings.Type);
+                        var detectorMode = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorMode_XTToSAL(cp.DetectorSettings.Mode);
+                        var detectorType = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorType_XTToSAL(cp.DetectorSettings.Type);
 
                         // Detector mode and type from the preset are written to the microscope
                         // only when the reference quad has no detector of its own; quad index 1 is
                         // used when there is no reference quad.
                         if (settings.VsAcquisitionParameters.ReferenceQuad?.Detector == null)
                         {
-                            var qin = settings.VsAcquisitionParameters.ReferenceQuad != null ? (int)settings.VsAcquisitionParameters.ReferenceQuad.QuadIndex : 1;
-                            var d = this.jobtools.MicroscopeManager.Imaging.GetDetectorSettings(settings.BeamType, qin);
-                            d.Detectormode = m;
-                            d.DetType = t;
+                            var quadIndex = settings.VsAcquisitionParameters.ReferenceQuad != null ? settings.VsAcquisitionParameters.ReferenceQuad.QuadIndex : 1;
+                            var detector = this.jobtools.MicroscopeManager.Imaging.GetDetectorSettings(settings.BeamType, quadIndex);
+                            detector.Detectormode = detectorMode;
+                            detector.DetType = detectorType;
                         }
                     }
                 }
@@ -513,14 +513,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             {
                 var presets = new PresetsGroup();
 
-                var magr = settings.MeaSettings;
-                var workingdist = (double)(Quantity)this.jobtools.MicroscopeManager.GetWorkingDistanceReference(settings.BeamType);
+                var meaSettings = settings.MeaSettings;
+                var workingdist = (double)this.jobtools.MicroscopeManager.GetWorkingDistanceReference(settings.BeamType);
                 this.FillBeamModeAndBeamType(settings, out var beamMode, out var beamType);
-                this.io(settings, out var detectortype, out var detectormode);
+                this.GetDetectorTypeAndMode(settings, out var detectortype, out var detectormode);
 
                 // Presets are named c1, c2, … in energy level order, one per level.
                 var i = 1;
-                foreach (var x in magr.EnergyLevels)
+                foreach (var x in meaSettings.EnergyLevels)
                 {
                     var cp = ColumnPresetFactory.Create($"c{i}", beamMode, beamType);
                     cp.DetectorSettings = new FakeDetectorSettings()
@@ -558,10 +558,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 // The whole preset group is serialized to XML only so it can be written to the
                 // trace log before sending.
-                var SER = new XmlSerializer(typeof(PresetsGroup));
-                var w = new StringWriter();
-                SER.Serialize(w, presets);
-                Log.Trace(this, $"{w}");
+                var serializer = new XmlSerializer(typeof(PresetsGroup));
+                var writer = new StringWriter();
+                serializer.Serialize(writer, presets);
+                Log.Trace(this, $"{writer}");
 
                 // Each preset is sent on its own; an exception stops the loop, so presets already
                 // sent stay on the column.
@@ -609,7 +609,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             return false;
         }
 
-        private void io(ISemAcquisitionParameters settings, out string detectortype, out string detectormode)
+        private void GetDetectorTypeAndMode(ISemAcquisitionParameters settings, out string detectortype, out string detectormode)
         {
             // These defaults are returned unchanged when settings or VsAcquisitionParameters is
             // null.
@@ -626,25 +626,25 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // Getting the detector settings only from the virtual camera (this.TileLayer.VsAcquisitionParameters.DetectorSettings) isn't accurate.
                 // Because client can select track scan and get the wrong settings in the acquisition and in the aligning procedure.
                 // Example of track scan: acquisition was done with In-Column mode, but the aligning was done with the detectors.
-                var d = settings.VsAcquisitionParameters.ReferenceQuad?.Detector;
-                if (d == null)
+                var detector = settings.VsAcquisitionParameters.ReferenceQuad?.Detector;
+                if (detector == null)
                 {
-                    var qin = settings.VsAcquisitionParameters.ReferenceQuad != null ? (int)settings.VsAcquisitionParameters.ReferenceQuad.QuadIndex : 1;
-                    d = this.jobtools.MicroscopeManager.Imaging.GetDetectorSettings(settings.BeamType, qin);
+                    var quadIndex = settings.VsAcquisitionParameters.ReferenceQuad != null ? settings.VsAcquisitionParameters.ReferenceQuad.QuadIndex : 1;
+                    detector = this.jobtools.MicroscopeManager.Imaging.GetDetectorSettings(settings.BeamType, quadIndex);
                 }
 
                 // A last fallback detector is used so the translators below always get a value.
-                if (d == null) // Workaround to prevent crash
+                if (detector == null) // Workaround to prevent crash
                 {
-                    d = new Detector()
+                    detector = new Detector()
                     {
                         DetType = DetectorType.HDBSDZero,
                         Detectormode = DetectorMode.Image,
                     };
                 }
 
-                detectortype = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorType_SALToXT(d.DetType);
-                detectormode = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorMode_SALToXT(d.Detectormode);
+                detectortype = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorType_SALToXT(detector.DetType);
+                detectormode = this.jobtools.MicroscopeManager.DetectorNameTranslator.ConvertDetectorMode_SALToXT(detector.Detectormode);
             }
         }
     }

@@ -128,26 +128,26 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         ISemMeaEnergyLevelSettingParameters SemMeaEnergyLevelOptics => ((ISemMeaEnergyLevelNoExtDep)SemMeaEnergyLevel)?.SemMeaEnergyLevelOptics;
         public Dictionary<AutoFunctionInfo, AutofunctionResult> SemMeaAligningResults => SemMeaEnergyLevel == null
             ? null
-            : ((ISemMeaEnergyLevelNoExtDep)SemMeaEnergyLevel).SemMeaAligningResults;
+            : SemMeaEnergyLevel.SemMeaAligningResults;
         readonly int energyLevelIndex;
         public string HV
         {
             get
             {
-                var refenceTag = "";
+                var referenceTag = "";
 
                 // The reference energy is marked by comparing index positions, so energyLevelIndex
                 // must be the level's position in the same list that ReferenceEnergyIndex refers
                 // to.
-                if (energyLevelIndex == ((ISemMeaSettingsNoExtDep)semMeaSettings).ReferenceEnergyIndex )
+                if (energyLevelIndex == semMeaSettings.ReferenceEnergyIndex )
                 {
-                    refenceTag = " (ref.)";
+                    referenceTag = " (ref.)";
                 }
                 // Unlike the other properties, HV and ResultImage do not check for a missing
                 // energy level and will throw if it is null.
                 return Formatter
                        .ValueToString(SemMeaEnergyLevel.BeamHighVoltage.RawValue, Formats.LandingEnergyUnit, Formats.LandingEnergyFormat)
-                       + refenceTag;
+                       + referenceTag;
             }
         }
 
@@ -295,11 +295,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             {
                 if (lastResultFile != null && lastResultBitmap != null)
                 {
-                    var currFile = new FileInfo(imgPath);
+                    var currentFile = new FileInfo(imgPath);
                     // Only the file size and write time are compared, not the content or the path,
                     // so a different energy whose image matches both would reuse the previous
                     // bitmap.
-                    if (currFile.Length == lastResultFile.Length && currFile.LastWriteTime == lastResultFile.LastWriteTime)
+                    if (currentFile.Length == lastResultFile.Length && currentFile.LastWriteTime == lastResultFile.LastWriteTime)
                     {
                         return lastResultBitmap;
                     }
@@ -307,30 +307,30 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
                 //since we are using consestent pixel width for downscaling we don't have to cache images. This bypasses bug with .net cache loading wrong sized image
                 // https://stackoverflow.com/questions/7665119/bitmapimage-keeping-a-stale-cached-image
-                var myDecodePixelWidth = 256; // downscale image to have small thumbnail (Performance)
+                var decodePixelWidth = 256; // downscale image to have small thumbnail (Performance)
                 // The thumbnail is cached by file length and last write time, so a rewritten file
                 // with the same size and timestamp keeps showing the old bitmap. OnLoad decodes
                 // the whole file during EndInit, so the file is not held open afterwards and can
                 // be overwritten by the next alignment run.
-                var bi = new System.Windows.Media.Imaging.BitmapImage();
-                bi.BeginInit();
-                bi.DecodePixelWidth = myDecodePixelWidth;
-                bi.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
-                bi.UriCachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.BypassCache);
+                var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+                bitmap.BeginInit();
+                bitmap.DecodePixelWidth = decodePixelWidth;
+                bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
+                bitmap.UriCachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.BypassCache);
                 // needed to prevent uri caching (data changes between runs) and added already existing image to cache (only ones loaded before are in cache)
-                bi.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                 // IgnoreImageCache together with the bypassed Uri cache makes every load read the
                 // current file instead of an earlier decode of the same path.
-                bi.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.IgnoreImageCache;
-                bi.UriSource = new Uri(imgPath);
-                bi.EndInit();
+                bitmap.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.IgnoreImageCache;
+                bitmap.UriSource = new Uri(imgPath);
+                bitmap.EndInit();
 
                 // A fresh FileInfo is taken after loading so the next call compares against the
                 // state of the file that was actually decoded.
                 lastResultFile = new FileInfo(imgPath);
-                lastResultBitmap = bi;
+                lastResultBitmap = bitmap;
 
-                return bi;
+                return bitmap;
 
             }
 

@@ -37,7 +37,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 	/// </summary>
 	public class OverviewWorkflowItemViewModel : BindableBase
 	{
-		private readonly IXtuiParametersSynchronizer xtui_parameterSynchronizer;
+		private readonly IXtuiParametersSynchronizer xtuiParameterSynchronizer;
 
 		public IMapsCommand OpenUserGuidanceCommand { get; }
 
@@ -73,7 +73,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 		private readonly IViewerService viewerService;
 
 		public OverviewWorkflowItemViewModel(
-			IXtuiParametersSynchronizer xtui_parameterSynchronizer,
+			IXtuiParametersSynchronizer xtuiParameterSynchronizer,
 			IAcquisitionManager acquisitionManager,
 			ISemProjectHelper semProjectHelper,
 			JobTools jobtools,
@@ -84,7 +84,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 			ITileSetTemplatesService templatesService,
 			IViewerService viewerService)
 		{
-			this.xtui_parameterSynchronizer = xtui_parameterSynchronizer;
+			this.xtuiParameterSynchronizer = xtuiParameterSynchronizer;
 			this.acquisitionManager = acquisitionManager;
 			this.semProjectHelper = semProjectHelper;
 			this.jobtools = jobtools;
@@ -95,7 +95,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 			this.templatesService = templatesService;
 			this.viewerService = viewerService;
 
-			this.xtui_parameterSynchronizer.AvailabilityChanged += Xtui_parameterSynchronizer_AvailabilityChanged;
+			this.xtuiParameterSynchronizer.AvailabilityChanged += XtuiParameterSynchronizer_AvailabilityChanged;
 			jobtools.CurrentJobChanged += Jobtools_JobDirectorStateChanged;
 
 			OpenUserGuidanceCommand = new MapsCommand(_ => OpenUserGuidanceExecute(), OpenUserGuidanceCanExecute, nameof(OpenUserGuidanceCommand), false);
@@ -111,7 +111,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 			RaiseOverviewExecutabilityChange();
 		}
 
-		private void Xtui_parameterSynchronizer_AvailabilityChanged(object sender, EventArgs e)
+		private void XtuiParameterSynchronizer_AvailabilityChanged(object sender, EventArgs e)
 		{
 			dispatcher.BeginInvoke(new Action(() => { OpenUserGuidanceCommand.RaiseCanExecuteChanged(); }));
 		}
@@ -131,14 +131,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
 		private bool OpenUserGuidanceCanExecute()
 		{
-			return xtui_parameterSynchronizer.IsAvailable();
+			return xtuiParameterSynchronizer.IsAvailable();
 		}
 
 		private void OpenUserGuidanceExecute()
 		{
-			var wname = settingsService.Settings.XtuiSettings.ApproachWorkflowName;
-			var wpage = settingsService.Settings.XtuiSettings.ApproachWorkflowPage;
-			xtui_parameterSynchronizer.ShowUserGuidance(wname, wpage);
+			var workflowName = settingsService.Settings.XtuiSettings.ApproachWorkflowName;
+			var workflowPage = settingsService.Settings.XtuiSettings.ApproachWorkflowPage;
+			xtuiParameterSynchronizer.ShowUserGuidance(workflowName, workflowPage);
 		}
 
 		/// <summary>
@@ -239,9 +239,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 		private ISemAcquisitionParameters GetAcqForActiveTemplate()
 		{
 			var template = templatesService.ActivateTemplate;
-			var acqParams = template.PluginParametersObject as ISemAcquisitionParameters;
-
-			return acqParams;
+			return template.PluginParametersObject as ISemAcquisitionParameters;
 		}
 
 		private bool TakeOverviewAndCreateTilesetCanExecute() { return !jobtools.IsSomeJobActive; }
@@ -261,20 +259,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 			// integration and interlacing, so the snapshot matches the current view.
 			acquisitionParameters.Hfw = microscopeManager.GetHfw(acquisitionParameters.BeamType).ToRendarioType();
 			acquisitionParameters.DwellTime = microscopeManager.Acquisition.GetDwellTime(acquisitionParameters.BeamType).ToRendarioType();
-			acquisitionParameters.MeaSettings.ReferenceNumberOfFrames = (int)microscopeManager.Acquisition.GetNumberOfFrames(acquisitionParameters.BeamType);
+			acquisitionParameters.MeaSettings.ReferenceNumberOfFrames = microscopeManager.Acquisition.GetNumberOfFrames(acquisitionParameters.BeamType);
 			acquisitionParameters.LineIntegration = (uint)microscopeManager.Acquisition.GetLineIntegration(acquisitionParameters.BeamType);
 			acquisitionParameters.ScanInterlacing = (uint)microscopeManager.Acquisition.GetScanInterlacing(acquisitionParameters.BeamType);
 
-			var currenResolution = microscopeManager.Acquisition.GetScanResolution(acquisitionParameters.BeamType);
+			var currentResolution = microscopeManager.Acquisition.GetScanResolution(acquisitionParameters.BeamType);
 			// Image height follows the scan aspect ratio, e.g. 100 µm field width at 1024×768
 			// gives 75 µm.
-			Rendario.Types.Length height = acquisitionParameters.Hfw * (currenResolution.Height * 1d / currenResolution.Width);
-			acquisitionParameters.ScanResolution = currenResolution;
+			Rendario.Types.Length height = acquisitionParameters.Hfw * (currentResolution.Height * 1d / currentResolution.Width);
+			acquisitionParameters.ScanResolution = currentResolution;
 
-			var pars = Translator.CreateSnapshotJobParameters(acquisitionParameters, null, height);
+			var jobParameters = Translator.CreateSnapshotJobParameters(acquisitionParameters, null, height);
 
 			// center quad
-			pars.Quad = new Quad(pars.Quad.Index);
+			jobParameters.Quad = new Quad(jobParameters.Quad.Index);
 
 			// Runs when the snapshot job ends; the tile set is built only when the job produced a
 			// field of view.
@@ -284,10 +282,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 				// layer throws.
 				try
 				{
-					if (pars.Fov != null)
+					if (jobParameters.Fov != null)
 					{
 						// show fov
-						viewerService.CenterAndZoomOn(pars.Fov);
+						viewerService.CenterAndZoomOn(jobParameters.Fov);
 
 						// create a tileLayer from snapshot
 
@@ -313,7 +311,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
 			// The command is disabled while this job is active and is refreshed again from
 			// onSnapshotFinished.
-			jobtools.EnqueueAndStartSingleJob(pars, onSnapshotFinished);
+			jobtools.EnqueueAndStartSingleJob(jobParameters, onSnapshotFinished);
 		}
 
 		/// <summary>

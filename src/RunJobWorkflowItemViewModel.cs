@@ -70,9 +70,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // While a job runs, the slice count may not drop below the slice already reached.
                 // For example, at current slice 40, a value of 35 is ignored and 40 or more is
                 // accepted. When no job runs, any non-negative value is accepted.
-                var sbfiJObIsRunning = PublicStates.S.SBFIJob_IsRunning.V;
+                var sbfiJobIsRunning = PublicStates.S.SBFIJob_IsRunning.V;
                 var currentSliceInSbfiJob = semProjectHelper.SemProjectSettings?.VsJobSettings.CurrentSliceInSBFIJob ?? 0;
-                var valueIsPossible = (!sbfiJObIsRunning) || (sbfiJObIsRunning && value >= currentSliceInSbfiJob);
+                var valueIsPossible = (!sbfiJobIsRunning) || (sbfiJobIsRunning && value >= currentSliceInSbfiJob);
 
                 // Negative counts are always rejected. A null value passes this check and can be
                 // stored when no job is running.

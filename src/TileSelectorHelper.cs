@@ -34,7 +34,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             // The validator lambda captures this list and these parameters, so names are checked
             // against them until selection ends.
-            tileSelectionWorkflow.StartTileSelection(tileLayer, ((IAutofunctionDefinitionNoExtDep)autofunctionDefinition).Name, tileList,
+            tileSelectionWorkflow.StartTileSelection(tileLayer, autofunctionDefinition.Name, tileList,
                 (name) => IsTileSelectionNameUnique(name, tileList, acquisitionParameters));
         }
 

@@ -83,12 +83,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             var dialogService = serviceFactory.GetService<IDialogService>();
 
 			var dispatcher = serviceFactory.GetService<IDispatcherService>();			
-			var eventAggregatator = serviceFactory.GetService<IEventAggregator>();
+			var eventAggregator = serviceFactory.GetService<IEventAggregator>();
 			
             // The last argument, false, is passed as given to the alignment view model.
             MultiEnergyAligningViewModel = new MultiEnergyAligningViewModel(selectionService, layersManagerService,
                 layerDataCache,jobTools, semProjectHelper, dispatcher, this.xtuiParameterSynchronizer, mapsJobEngineAdapter,
-                tileLayerManager, energySetupViewModel, eventAggregatator,false);
+                tileLayerManager, energySetupViewModel, eventAggregator,false);
 
             EnergyLevelsViewModel = new EnergyLevelsViewModel(selectionService,
 															layersManagerService,

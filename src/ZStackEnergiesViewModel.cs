@@ -40,13 +40,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private bool CanServe(ITileLayer tileLayer)
         {
             var guid = tileLayer?.PluginGuid;
-            var serveGuid = PluginGuidHolder.Guid;
+            var pluginGuid = PluginGuidHolder.Guid;
             if (!guid.HasValue)
             {
                 return false;
             }
 
-            return !guid.HasValue || guid.Value == serveGuid;
+            return !guid.HasValue || guid.Value == pluginGuid;
         }
         private void ZStackBrowserService_TileLayerChanged(object sender, ZStackTileLayerChangedEventArgs e)
         {
@@ -56,8 +56,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 null;
             // Handlers are detached before Clear so that removed items can no longer trigger plane
             // updates.
-            foreach (var e1 in Energies)
-                e1.PropertyChanged -= EnergyStatus_PropertyChanged;
+            foreach (var energy in Energies)
+                energy.PropertyChanged -= EnergyStatus_PropertyChanged;
             Energies.Clear();
             if (@params != null && e.NewLayer.Planes >= 1u)
             {
@@ -72,13 +72,13 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // the user switches an energy off.
                 var newElements = Enumerable.Range(1, energyLevels).Select(i =>
                 {
-                    var es = new EnergyStatus(i);
-                    es.PropertyChanged += EnergyStatus_PropertyChanged;
-                    return es;
+                    var status = new EnergyStatus(i);
+                    status.PropertyChanged += EnergyStatus_PropertyChanged;
+                    return status;
                 });
                 
-                foreach (var ns in newElements)
-                    Energies.Add(ns);
+                foreach (var status in newElements)
+                    Energies.Add(status);
             }
         }
         private void ZStackBrowserService_ValidatePlane(object sender, ZStackValidatePlaneEventArgs e)
