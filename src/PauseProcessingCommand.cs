@@ -65,7 +65,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else if (this.processingSetupViewModel.IsResetting)
             {
-                this.CannotExecuteReason = MessageReseting;
+                this.CannotExecuteReason = MessageResetting;
             }
             else if (!this.processingSetupViewModel.IsProcessing
                         && !this.processingSetupViewModel.IsTilesetBeingProcessed

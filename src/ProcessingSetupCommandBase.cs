@@ -20,7 +20,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     {
         protected const string MessageLoading = "Loading...";
         protected const string MessageNotAvailable = "Processing service is not availabe";
-        protected const string MessageReseting = "Reseting...";
+        protected const string MessageResetting = "Reseting...";
         protected const string MessagePausing = "Pausing...";
         protected const string MessageProcessing = "Processing...";
         protected const string MessageNoProcessing = "No plane is being processed";

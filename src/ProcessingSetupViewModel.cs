@@ -935,7 +935,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
           int min = tileLayer.FirstPlaneIndex;
           // With a fixed count, max is that count itself. Tracking example: FirstPlaneIndex 3 and
           // Planes 4 give the range 3 to 6.
-          long max = trackNewPlanes ? tileLayer.FirstPlaneIndex + tileLayer.Planes - 1 : (long)planesBackup;
+          long max = trackNewPlanes ? tileLayer.FirstPlaneIndex + tileLayer.Planes - 1 : planesBackup;
 
           // Waits until each expected plane index has an entry; duplicates for one index count
           // once.

@@ -22,7 +22,6 @@ using Plugin.SEM.Model.Project;
 
 namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 {
-    // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/ProcessingStatusViewModel.cs"
     public class ProcessingStatusViewModel : global::Plugin.SEM.Infrastructure.Shared.BindableBase, IZStackBrowserTabContent
     {
         /// <summary>
@@ -91,7 +90,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
         }
     }
-    // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/ProjectMenuViewModel.cs"
     public class ProjectMenuViewModel : NotifyPropertyChanged
     {
         private readonly IProjectManagerService projectManagerService;
@@ -155,7 +153,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         }
     }
 
-    // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/ViewModelHelpers.cs"
     /// <summary>
     /// Informace o vlastnostech objektu a jejich aktualizaci
     /// </summary>
@@ -193,7 +190,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         }
     }
 
-    // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/ConstructSurfaceAreaUtils.cs"
     internal class ConstructSurfaceAreaUtils
     {
         public static double DefaultLength(Rendario.Applications.Perseus.Base.Types.Length? x, double defaultValue)
@@ -213,16 +209,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public static List<Pair<double>> ExtractAllTilelayersCornersInXYStageCoordinates(List<ITileLayer> lstTileLayers, ISemProjectHelper projectHelper)
         {
             var positions = new List<Pair<double>>();
-            foreach (var tilelayer in lstTileLayers)
+            foreach (var tileLayer in lstTileLayers)
             {
-                var tilelayerRect = tilelayer;
-                var cx = DefaultLength(tilelayerRect.Origin.ToBaseType().X, 0); //metres
-                var cy = DefaultLength(tilelayerRect.Origin.ToBaseType().Y, 0);
-                var widthM = tilelayerRect.TotalHfw.Meters;
-                var heightM = tilelayerRect.TotalVfw.Meters;
-                var centerrot = tilelayerRect.ScanRotation.ToBaseType().Degrees;
+                var cx = DefaultLength(tileLayer.Origin.ToBaseType().X, 0); //metres
+                var cy = DefaultLength(tileLayer.Origin.ToBaseType().Y, 0);
+                var widthM = tileLayer.TotalHfw.Meters;
+                var heightM = tileLayer.TotalVfw.Meters;
 
-                var p = new Pair<double>[]
+                var corners = new Pair<double>[]
                 {
                     new Pair<double>(-widthM / 2.0, -heightM / 2.0),
                     new Pair<double>(-widthM / 2.0, +heightM / 2.0),
@@ -231,7 +225,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 };
                 for (int i = 0; i < 4; i++)
                 {
-                    positions.Add(new Pair<double>(p[i].X + cx, p[i].Y + cy));
+                    positions.Add(new Pair<double>(corners[i].X + cx, corners[i].Y + cy));
                 }
             }
             return positions;
@@ -247,10 +241,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             var lstRotated = new List<Pair<double>>();
             foreach (var point in lstCorners)
             {
-                var x_ = point.X;
-                var y_ = point.Y;
-                MathEx.Rotate2DPoint(-alphaDEG, x_, y_, out double newOX, out double newOY);
-                lstRotated.Add(new Pair<double>(newOX, newOY));
+                MathEx.Rotate2DPoint(-alphaDEG, point.X, point.Y, out double rotatedX, out double rotatedY);
+                lstRotated.Add(new Pair<double>(rotatedX, rotatedY));
             }
             // Min and Max run over the turned points, not the input points. That is why the box
             // follows the angle.
@@ -287,7 +279,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // -1 means no candidate has been kept yet. A real area is never negative, so the first
             // angle is always taken.
-            double bestRect = -1; // must be updated
+            double bestArea = -1; // must be updated
 
             for (double alphaDEG = 0; alphaDEG < 180; alphaDEG += 10)
             {
@@ -295,9 +287,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     out double newPrefX, out double newPrefY, out double newPrefWidth, out double newPrefHeight);
 
                 var area = newPrefWidth * newPrefHeight;
-                if (bestRect == -1 || area < bestRect)
+                if (bestArea == -1 || area < bestArea)
                 {
-                    bestRect = area;
+                    bestArea = area;
                     newX = newPrefX;
                     newY = newPrefY;
                     newWidth = newPrefWidth;
@@ -307,7 +299,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
         }
     }
-    // OriginalFile path="Plugins/AutomatedEM/Rendario.Applications.Perseus.Plugin.SEM/ViewModels/DebrisSettingsDetailsViewModel.cs"
     public class DebrisSettingsDetailsViewModel : global::Plugin.SEM.Infrastructure.Shared.BindableBase
     {
         private readonly ISemMicroscopeManager semMicroscopeManager;
@@ -503,8 +494,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private bool AskToContinueIfSurfaceAreaExists()
         {
-            string mess = "Area for surface analysis is already defined.\r\nDo you want to re-create it again?";
-            var result = semProjectHelper.Maps.DialogService.ShowMessage(caption: "Warning", message: mess, buttons: MessageDialog.ButtonPreset.YesNo, icon: MessageDialog.DialogIcon.Warning);
+            string message = "Area for surface analysis is already defined.\r\nDo you want to re-create it again?";
+            var result = semProjectHelper.Maps.DialogService.ShowMessage(caption: "Warning", message: message, buttons: MessageDialog.ButtonPreset.YesNo, icon: MessageDialog.DialogIcon.Warning);
             if (result == MessageDialog.Result.No)
             {
                 return false;
@@ -517,9 +508,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             Log.Trace(this, "[Button] CreateTilesetForDebrisAnalysisFromAllSBFITilesets");
 
-            List<ITileLayer> sbfitilelayers = semProjectHelper.GetSBFITileLayers();
+            List<ITileLayer> sbfiTileLayers = semProjectHelper.GetSBFITileLayers();
             // With no SBFI tile layers, nothing is built and any existing area is left as it is.
-            if (sbfitilelayers.Count <= 0)
+            if (sbfiTileLayers.Count <= 0)
             {
                 return;
             }
@@ -533,8 +524,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // The question is asked only when both the old layer and its parameters exist. If the
             // user says No, the old area stays untouched.
-            var anlayer = semProjectHelper.GetSurfaceAnalysisArea(out ISurfaceAnalysisAreaParameters pold);
-            if (anlayer != null && pold != null)
+            var areaLayer = semProjectHelper.GetSurfaceAnalysisArea(out ISurfaceAnalysisAreaParameters oldParameters);
+            if (areaLayer != null && oldParameters != null)
             {
                 if (!AskToContinueIfSurfaceAreaExists())
                 {
@@ -542,7 +533,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 }
             }
 
-            List<Pair<double>> lstCorners = ConstructSurfaceAreaUtils.ExtractAllTilelayersCornersInXYStageCoordinates(sbfitilelayers, semProjectHelper);
+            List<Pair<double>> lstCorners = ConstructSurfaceAreaUtils.ExtractAllTilelayersCornersInXYStageCoordinates(sbfiTileLayers, semProjectHelper);
 
             double newX; double newY; double newWidth; double newHeight; double theta = 0d;
             // The box either follows the microscope's current scan rotation, or uses the angle
@@ -571,23 +562,23 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // Average over nullable values skips the nulls. If every layer has no R, the result is
             // null and the rotation becomes 0.
-            var rotation = sbfitilelayers.Average(x => x.Origin.ToBaseType().R?.Degrees) ?? 0;
+            var rotation = sbfiTileLayers.Average(x => x.Origin.ToBaseType().R?.Degrees) ?? 0;
 
-            ILayerGroup draw = semProjectHelper.FindOrCreateCanvas(surfaceAnalysisLayerLabel);
+            ILayerGroup canvas = semProjectHelper.FindOrCreateCanvas(surfaceAnalysisLayerLabel);
 
             // The old layer is deleted only after the canvas has been found or created, and before
             // the new layer is added, so only one area layer carries the label.
-            if (anlayer != null)
+            if (areaLayer != null)
             {
-                semProjectHelper.Maps.LayersManagerService.DeleteLayer(anlayer);
+                semProjectHelper.Maps.LayersManagerService.DeleteLayer(areaLayer);
             }
 
             var param = semProjectHelper.SemSettingsService.Settings.DebrisAnalysis;
-            anlayer = semProjectHelper.CreateAnnotationLayer(draw, surfaceAnalysisAreaLabel, newX, newY, rotation, newWidth, newHeight, theta);
+            areaLayer = semProjectHelper.CreateAnnotationLayer(canvas, surfaceAnalysisAreaLabel, newX, newY, rotation, newWidth, newHeight, theta);
 
             var parameters = new SurfaceAnalysisAreaParameters()
             {
-                AreaGuid = anlayer.Guid,
+                AreaGuid = areaLayer.Guid,
                 // From settings
                 BitDepth = param.BitDepth,
                 FrameCount = param.FrameCount,
@@ -598,7 +589,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 PixelSize_NM = param.PixelSize_NMPX,
                 HighVoltage = highestReferenceEnergyParameters.MeaSettings.ReferenceEnergyLevel.BeamHighVoltage.RawValue,
                 LongTermDriftCorrection = new DoublePair(),
-                BeamCurrent = highestReferenceEnergyParameters.VsAcquisitionParameters.UseCustomBeamCurrent ? highestReferenceEnergyParameters.MeaSettings.ReferenceEnergyLevel.BeamCurrent.RawValue : (double?)null,
+                BeamCurrent = highestReferenceEnergyParameters.VsAcquisitionParameters.UseCustomBeamCurrent ? highestReferenceEnergyParameters.MeaSettings.ReferenceEnergyLevel.BeamCurrent.RawValue : null,
                 EnergySettings = new SemMeaEnergyLevelSettingParameters(),
 
             };

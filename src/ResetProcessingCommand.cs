@@ -71,7 +71,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else if(IsExecuting)
             {
-                this.CannotExecuteReason = MessageReseting;
+                this.CannotExecuteReason = MessageResetting;
             }
             else if (this.processingSetupViewModel.IsPausing)
             {

@@ -86,8 +86,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                var x = vsJobSettings?.UserDepthOfCuts ?? 0.0;
-                return FormatDepth(x);
+                return FormatDepth(vsJobSettings?.UserDepthOfCuts ?? 0.0);
             }
         }
 
@@ -95,8 +94,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                var x = vsJobSettings?.FeedLastCuttingPosition ?? 0.0; 
-                return FormatFeedAxis(x);
+                return FormatFeedAxis(vsJobSettings?.FeedLastCuttingPosition ?? 0.0);
             }
         }
 

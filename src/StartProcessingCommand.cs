@@ -75,7 +75,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             }
             else if (this.processingSetupViewModel.IsResetting)
             {
-                this.CannotExecuteReason = MessageReseting;
+                this.CannotExecuteReason = MessageResetting;
             }
             else if (this.processingSetupViewModel.IsTilesetBeingProcessed
                         || (this.IsExecuting && this.processingSetupViewModel.IsAnyNotProcessedPlane))
