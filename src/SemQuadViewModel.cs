@@ -34,7 +34,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// <summary>
         /// This is a resource key, not display text, and it is returned when no detector is stored.
         /// </summary>
-        private const string detctorTextDefault = "QuadSettingsView.StoreDetector";
+        private const string detectorTextDefault = "QuadSettingsView.StoreDetector";
 
         private bool detectorNotAvailable = true;
 
@@ -217,7 +217,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     return this.quadDef.Detector.DisplayName();
                 }
 
-                return detctorTextDefault;
+                return detectorTextDefault;
             }
         }
 

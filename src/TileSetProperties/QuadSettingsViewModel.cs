@@ -52,7 +52,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
         {
             if (e.PropertyName.Equals("CanEditAcquisitionParameters"))
             {
-                UpdatequadSelectionIsEnabled();
+                UpdateQuadSelectionIsEnabled();
             }
         }
 
@@ -66,7 +66,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
         private void ReadFromModel()
         {
-            UpdatequadSelectionIsEnabled();
+            UpdateQuadSelectionIsEnabled();
             // Rebuild only if quads were never created; PopulateQuads also recreates them on layer
             // or job type changes.
             if (VSAcquisitionParameters!=null && Quad1ViewModel == null)
@@ -77,7 +77,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             OnCurrentLayerSet();
         }
 
-        private void UpdatequadSelectionIsEnabled()
+        private void UpdateQuadSelectionIsEnabled()
         {
             QuadSelectionIsEnabled = CanEditAcquisitionParameters && VSAcquisitionParameters != null && SemAcquisitionParameters.AcquisitionType == AcquisitionType.Frame;
         }

@@ -139,9 +139,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                             // stack and the display never disagree.
                             SemAcquisitionParameters.MeaSettings.PropagateBeamCurrentToEnergyStack(value);
                         }
-                        catch (Exception exp)
+                        catch (Exception ex)
                         {
-                            Log.Error(this, "Some error during changing of beamcurrent!", exp, method: "SelectedBeamCurrent");
+                            Log.Error(this, "Some error during changing of beamcurrent!", ex, method: "SelectedBeamCurrent");
                             // Rethrown after logging so the binding sees the failure; the
                             // property-changed notifications below are then skipped.
                             throw;
@@ -248,9 +248,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                             // be shown.
                             HighVoltage.SetValueNoLimitsCheck(voltage);
                         }
-                        catch (Exception exp)
+                        catch (Exception ex)
                         {
-                            Log.Error(this, "Some error during changing of beamenergy!", exp, method: "SelectedHighVoltage");
+                            Log.Error(this, "Some error during changing of beamenergy!", ex, method: "SelectedHighVoltage");
                         }
 
                         // Once a real value is chosen, any extra entry added only to display the
@@ -270,8 +270,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             double? hv = semMicroscopeManager?.GetBeamHighVoltage(SemAcquisitionParameters.BeamType);
             if (hv.HasValue)
             {
-                Volt v = new Volt(hv.Value, VoltUnit.Volts);
-                SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel.BeamHighVoltage = v;
+                SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel.BeamHighVoltage = new Volt(hv.Value, VoltUnit.Volts);
                 SetHighVoltage(hv.Value);
                 OnPropertyChanged("HighVoltageIsSet");
             }
@@ -683,10 +682,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 // set property
                 if (MicroscopeIsConnected)
                 {
-                    var tmpBeamCurrent = semMicroscopeManager.GetBeamCurrent(SemAcquisitionParameters.BeamType);
+                    var microscopeBeamCurrent = semMicroscopeManager.GetBeamCurrent(SemAcquisitionParameters.BeamType);
                     // A stored reference current wins over the instrument value; the instrument
                     // value is used only when no reference level exists.
-                    BeamCurrent.SetValueNoLimitsCheck(SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel?.BeamCurrent.RawValue ?? tmpBeamCurrent);
+                    BeamCurrent.SetValueNoLimitsCheck(SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel?.BeamCurrent.RawValue ?? microscopeBeamCurrent);
                 }
                 else if (SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel != null)
                 {
@@ -1017,8 +1016,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             double? beamCurrent = semMicroscopeManager?.GetBeamCurrent(SemAcquisitionParameters.BeamType);
             if (beamCurrent.HasValue)
             {
-                Ampere ampere = new Ampere(beamCurrent.Value, AmpereUnit.Ampere);
-                SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel.BeamCurrent = ampere;
+                SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel.BeamCurrent = new Ampere(beamCurrent.Value, AmpereUnit.Ampere);
 
                 BeamCurrent.SetValueNoLimitsCheck(beamCurrent.Value);
                 OnPropertyChanged("SelectedBeamCurrent");

@@ -100,7 +100,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
             // Raises change notifications for every bound property, including values that may have
             // been reset above.
-            OnTileayerSet();
+            OnTileLayerSet();
         }
 
         private void UpdateBeamSpecificProperties(Rendario.Common.Metadata.BeamType? beamType)
@@ -158,7 +158,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             return false;
         }
 
-        private void OnTileayerSet()
+        private void OnTileLayerSet()
         {
             OnPropertyChanged("LineIntegration");
             OnPropertyChanged("LineIntegrationEnabled");
@@ -266,7 +266,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
         /// <summary>
         /// The panel is shown only while acquisition parameters exist. It is re-notified from
-        /// OnTileayerSet and on CurrentJobType changes.
+        /// OnTileLayerSet and on CurrentJobType changes.
         /// </summary>
         public bool Visibility
         {

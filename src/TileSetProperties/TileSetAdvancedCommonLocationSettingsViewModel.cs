@@ -24,8 +24,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 		private readonly ISemProjectHelper projectHelper;
 		private readonly IDialogFactoryService messageService;
 
-		public TileSetAdvancedCommonLocationSettingsViewModel(ISelectionService selectionService, ILayersManagerService layersManagerService, Maps.Plugins.Services.Layers.DataCache.ILayerDataCache<global::Plugin.SEM.Model.Project.SemAcquisitionParameters> tileLayerDataCache, ISemTileLayerManager semTileLayerManager, IServiceLocator serviceFactory, ILayerLockService layerLockService, ISemMicroscopeManager microscopeManager, IDispatcherService dispatherService, ISemProjectHelper projectHelper)
-			: base(selectionService, layersManagerService, tileLayerDataCache, layerLockService, serviceFactory, semTileLayerManager, microscopeManager, dispatherService)
+		public TileSetAdvancedCommonLocationSettingsViewModel(ISelectionService selectionService, ILayersManagerService layersManagerService, Maps.Plugins.Services.Layers.DataCache.ILayerDataCache<global::Plugin.SEM.Model.Project.SemAcquisitionParameters> tileLayerDataCache, ISemTileLayerManager semTileLayerManager, IServiceLocator serviceFactory, ILayerLockService layerLockService, ISemMicroscopeManager microscopeManager, IDispatcherService dispatcherService, ISemProjectHelper projectHelper)
+			: base(selectionService, layersManagerService, tileLayerDataCache, layerLockService, serviceFactory, semTileLayerManager, microscopeManager, dispatcherService)
 		{
 			// Notifies before the base state is fully prepared, so the view's visibility binding
 			// reflects whether a layer exists from the start.

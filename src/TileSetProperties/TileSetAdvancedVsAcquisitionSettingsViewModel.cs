@@ -65,12 +65,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             {
                 // Dereferences VsAcquisitionParameters without a null check; Visibility being true
                 // only guarantees SemAcquisitionParameters is set.
-                var det = VSAcquisitionParameters.ReferenceQuad.Detector;
+                var storedDetector = VSAcquisitionParameters.ReferenceQuad.Detector;
 
                 // Detectors are matched by DetType, not by reference, so a stored detector of a
                 // type already listed is not added twice.
                 if (AvailableDetectors == null ||
-                    AvailableDetectors.All(d => d.Key.DetType != det?.DetType))
+                    AvailableDetectors.All(d => d.Key.DetType != storedDetector?.DetType))
                 {
                     var detectors = new List<Detector>();
 
@@ -79,20 +79,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                         detectors.AddRange(AvailableDetectors.Keys);
                     }
 
-                    if (det != null)
+                    if (storedDetector != null)
                     {
-                        detectors.Add(det);
+                        detectors.Add(storedDetector);
                     }
 
                     // ToDictionary throws on duplicate keys, so the list must not contain the same
                     // Detector instance twice.
-                    AvailableDetectors = CreateDectectorsWithCustomNames(detectors);
+                    AvailableDetectors = CreateDetectorsWithCustomNames(detectors);
                     OnPropertyChanged(nameof(AvailableDetectors));
                 }
 
                 // Falls back to the ETD entry when the stored type is absent; detector stays null
                 // if no ETD is listed either.
-                detector = AvailableDetectors.FirstOrDefault(x => x.Key.DetType == det?.DetType).Key;
+                detector = AvailableDetectors.FirstOrDefault(x => x.Key.DetType == storedDetector?.DetType).Key;
                 if (detector == null)
                 {
                     // Default to ETD
@@ -222,7 +222,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 Log.Error(this, "Exception thrown when trying to get available detectors.", ex);
             }
 
-            AvailableDetectors = CreateDectectorsWithCustomNames(availableDetectors);
+            AvailableDetectors = CreateDetectorsWithCustomNames(availableDetectors);
             OnPropertyChanged(nameof(AvailableDetectors));
             OnPropertyChanged(nameof(SomeDetectorIsAvailable));
         }
@@ -232,7 +232,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
         /// </summary>
         /// <param name="detectors"></param>
         /// <returns></returns>
-        private static IDictionary<Detector, string> CreateDectectorsWithCustomNames(
+        private static IDictionary<Detector, string> CreateDetectorsWithCustomNames(
             IEnumerable<Detector> detectors)
         {
             // A null input gives an empty dictionary, never null.
@@ -314,10 +314,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
         {
             get
             {
-                var unitVal = CalculateElectronDose();
-                var formattedVal = string.Format("{0:F1} e/nm²", unitVal);
-
-                return formattedVal;
+                return string.Format("{0:F1} e/nm²", CalculateElectronDose());
             }
         }
 
@@ -342,29 +339,29 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
             // Converts meters to nanometers per pixel so the result is per nm²; e.g. 10 µm HFW
             // over 1000 pixels gives 10 nm, 100 nm². A pixel width of 0 is treated as 1 to avoid
             // dividing by zero.
-            var pixelSizeUM = 1e9 * TileLayer.TileHfw.Meters / (TileLayer.TilePixelWidth == 0 ? 1 : TileLayer.TilePixelWidth);
+            var pixelSizeNM = 1e9 * TileLayer.TileHfw.Meters / (TileLayer.TilePixelWidth == 0 ? 1 : TileLayer.TilePixelWidth);
             var beamCurrent = SemAcquisitionParameters.MeaSettings.ReferenceEnergyLevel.BeamCurrent.RawValue;
             var dwellTime = SemAcquisitionParameters.DwellTime.RawValue;
-            var pixelSizeSquared = pixelSizeUM * pixelSizeUM;
+            var pixelSizeSquared = pixelSizeNM * pixelSizeNM;
             var elementaryCharge = 1.602E-19;
             // Beam current times dwell time is charge per pixel; dividing by the elementary charge
             // gives electrons, by pixel area gives electrons per nm².
             var doseMultiplicationProduct = (beamCurrent * dwellTime) / (pixelSizeSquared * elementaryCharge);
-            double numberOfFramesYValue = 0;
+            double numberOfFrames = 0;
             foreach (var meaEnergyLevel in SemAcquisitionParameters.MeaSettings.UsedEnergyLevels)
             {
                 // Each used energy level contributes frames × line integration; without
                 // UseNumberOfFrames every level counts as one frame. E.g. two levels with 2 and 3
                 // frames and line integration 4 give 20.
-                var oneEnergylevel = (SemAcquisitionParameters.MeaSettings.UseNumberOfFrames ?
+                var levelFrames = (SemAcquisitionParameters.MeaSettings.UseNumberOfFrames ?
                                         meaEnergyLevel.NumberOfFrames :
                                         1) *
                                         lineAverage /
                                         framesPerTile;
-                numberOfFramesYValue += oneEnergylevel;
+                numberOfFrames += levelFrames;
             }
 
-            return numberOfFramesYValue * doseMultiplicationProduct;
+            return numberOfFrames * doseMultiplicationProduct;
         }
     }
 }

@@ -263,7 +263,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties 
 								// cleared in finally. Otherwise a failed read would leave range
 								// checks off for later edits.
 								isZFromMicroscope = true;
-								OriginZ = ((IMicroscopeManager)this.semMicroscopeManager).CurrentStagePosition.Z.GetValueOrDefault().ToRendarioType();
+								OriginZ = this.semMicroscopeManager.CurrentStagePosition.Z.GetValueOrDefault().ToRendarioType();
 							} catch (System.Exception ex) {
 								Log.Error(this, "Exception thrown while trying to read stage Z from microscope.", ex);
 							} finally {
@@ -293,7 +293,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties 
 					if (value) {
 						if (MicroscopeIsConnected) {
 							try {
-								OriginTilt = ((IMicroscopeManager)this.semMicroscopeManager).CurrentStagePosition.AT.GetValueOrDefault().ToRendarioType();
+								OriginTilt = this.semMicroscopeManager.CurrentStagePosition.AT.GetValueOrDefault().ToRendarioType();
 							} catch (Exception ex) {
 								Log.Error(this, "Exception thrown while trying to read stage tilt from microscope.", ex);
 								// Unlike Z, a failed tilt read falls back to 0 degrees, so the

@@ -41,14 +41,14 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
         {
             // Listens to its own notifications so changes to the edit permission also refresh the
             // controls derived from it.
-            this.PropertyChanged += TileSetAdvancedXTAcquisitionSettingsViewModel_PropertyChanged;
+            this.PropertyChanged += TileSetAdvancedXtAcquisitionSettingsViewModel_PropertyChanged;
             RegisterForEventsFrom<IVsAcquisitionParameters>(
                 ModelConstants.SemAcquisitionParameters.VsAcquisitionParameterPropertyName);
             RegisterForEventsFrom<ISemMeaSettingsCheckable>(
                 ModelConstants.SemAcquisitionParameters.MeaSettingsPropertyName);
         }
 
-        private void TileSetAdvancedXTAcquisitionSettingsViewModel_PropertyChanged(
+        private void TileSetAdvancedXtAcquisitionSettingsViewModel_PropertyChanged(
             object sender, 
             PropertyChangedEventArgs e)
         {
