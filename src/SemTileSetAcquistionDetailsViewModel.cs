@@ -15,15 +15,15 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
     /// </summary>
     public class SemTileSetAcquistionDetailsViewModel : DisposableBinadbleBase, IDropTarget
     {
-        private readonly ISemJobParameters acqusitionJob;
+        private readonly ISemJobParameters acquisitionJob;
         private readonly ISemTileLayerListService tileLayerListService;
         private readonly ISemProjectHelper semProjectHelper;
         private TileLayerJobViewModel selectedQueueItem;
-        private ISemTilelayerAcquisitionJobParameters selectedJobPars;
+        private ISemTilelayerAcquisitionJobParameters selectedJobParameters;
 
         public SemTileSetAcquistionDetailsViewModel(ISemJobParameters job, ISemTileLayerListService tileLayerListService, ISemProjectHelper semProjectHelper)
         {
-            acqusitionJob = job;
+            acquisitionJob = job;
             this.tileLayerListService = tileLayerListService; 
             this.semProjectHelper = semProjectHelper;
             RegisterEventAboutTilelayers();
@@ -39,10 +39,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         public string DisplayName
         {
-            get { return acqusitionJob.DisplayName; }
+            get { return acquisitionJob.DisplayName; }
         }
 
-        public Guid JobGuid { get { return acqusitionJob.Guid;  } }
+        public Guid JobGuid { get { return acquisitionJob.Guid;  } }
         
         /// <summary>
         /// gets the Observable collection with TileLayers ViewModels
@@ -62,7 +62,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void RegisterEventAboutTilelayers()
         {
-            acqusitionJob.DisplayNameChanged += Job_DisplayNameChanged;
+            acquisitionJob.DisplayNameChanged += Job_DisplayNameChanged;
             // The list service gets a weak handler, so it does not keep this view model alive. The
             // job's DisplayNameChanged is a strong subscription and is removed only on dispose.
             WeakEventManager<ISemTileLayerListService, EventArgs>.AddHandler(tileLayerListService, nameof(ISemTileLayerListService.ListOfTilelayersChanged) , 
@@ -71,7 +71,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void UnregisterEventAboutTilelayers()
         {
-            acqusitionJob.DisplayNameChanged -= Job_DisplayNameChanged;
+            acquisitionJob.DisplayNameChanged -= Job_DisplayNameChanged;
             WeakEventManager<ISemTileLayerListService, EventArgs>.RemoveHandler(tileLayerListService, nameof(ISemTileLayerListService.ListOfTilelayersChanged),
                 TileLayerJobParList_ListOfTilelayersChanged);
         }
@@ -94,31 +94,31 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             DisposeViewModels(TileLayerJobs);
 
 
-            ObservableCollection<TileLayerJobViewModel> obsCollectionOfViewModels = new ObservableCollection<TileLayerJobViewModel>();
+            ObservableCollection<TileLayerJobViewModel> viewModels = new ObservableCollection<TileLayerJobViewModel>();
             foreach (ISemTilelayerAcquisitionJobParameters parameters in tileLayerListService.SbfiModeTilesetsParameters)
             {
                 TileLayerJobViewModel viewmodel = new TileLayerJobViewModel(parameters, tileLayerListService, semProjectHelper.JobAcquisitionSelectionService);
-                obsCollectionOfViewModels.Add(viewmodel);
+                viewModels.Add(viewmodel);
             }
             // The selection is matched by parameters object, not by view model, because every
             // refill builds new view models. If the selected parameters are gone from the list,
             // the selection becomes null.
-            var selVM = obsCollectionOfViewModels.FirstOrDefault(vm => vm.JobParameters == selectedJobPars); // Find selected viewmodel
+            var selectedViewModel = viewModels.FirstOrDefault(vm => vm.JobParameters == selectedJobParameters); // Find selected viewmodel
 
             // The collection is assigned and announced before the selection so that the selected
             // item is already in it when SelectedQueueItem is raised.
-            TileLayerJobs = obsCollectionOfViewModels;
+            TileLayerJobs = viewModels;
             OnPropertyChanged(nameof(TileLayerJobs));
-            SelectedQueueItem = selVM;
+            SelectedQueueItem = selectedViewModel;
         }
 
-        private void DisposeViewModels(ObservableCollection<TileLayerJobViewModel> lstVM)
+        private void DisposeViewModels(ObservableCollection<TileLayerJobViewModel> viewModels)
         {
-            if(lstVM == null)
+            if(viewModels == null)
             {
                 return;
             }
-            foreach(var vm in lstVM)
+            foreach(var vm in viewModels)
             {
                 vm.Dispose();
             }
@@ -134,7 +134,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     selectedQueueItem = value;
                     // The parameters are stored so the same item can be selected again after the
                     // list is rebuilt.
-                    selectedJobPars = selectedQueueItem?.JobParameters;
+                    selectedJobParameters = selectedQueueItem?.JobParameters;
                     OnPropertyChanged(nameof(SelectedQueueItem));
                 }
             }

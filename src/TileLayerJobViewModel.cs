@@ -22,7 +22,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// Assumed non-null: event registration, the reorder commands and GetCurrentLayerName all
         /// dereference it, even though some getters check it for null.
         /// </summary>
-        private readonly ISemTilelayerAcquisitionJobParameters jobparameters;
+        private readonly ISemTilelayerAcquisitionJobParameters jobParameters;
 
         private readonly ISemTileLayerListService tileLayerListService;
 
@@ -38,22 +38,22 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                return this.jobparameters;
+                return this.jobParameters;
             }
         }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TileLayerJobViewModel"/> class.
         /// </summary>
-        /// <param name="jobparameters">ISemTilelayerAcquisitionJobParameters object.</param>
+        /// <param name="jobParameters">ISemTilelayerAcquisitionJobParameters object.</param>
         /// <param name="tileLayerListService">ISemTileLayerListService service.</param>
         /// <param name="acquisitionSelectionService">The acquisition selection service.</param>
         public TileLayerJobViewModel(
-            ISemTilelayerAcquisitionJobParameters jobparameters,
+            ISemTilelayerAcquisitionJobParameters jobParameters,
             ISemTileLayerListService tileLayerListService,
             IJobAcquisitionSelectionService acquisitionSelectionService)
         {
-            this.jobparameters = jobparameters;
+            this.jobParameters = jobParameters;
             this.tileLayerListService = tileLayerListService;
             this.acquisitionSelectionService = acquisitionSelectionService;
 
@@ -85,9 +85,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                if (this.jobparameters != null)
+                if (this.jobParameters != null)
                 {
-                    return this.jobparameters.DisplayName;
+                    return this.jobParameters.DisplayName;
                 }
 
                 return "Tileset XYZ";
@@ -101,9 +101,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                if (this.jobparameters != null)
+                if (this.jobParameters != null)
                 {
-                    return $"{this.jobparameters.Progress} %";
+                    return $"{this.jobParameters.Progress} %";
                 }
 
                 return "0 %";
@@ -288,9 +288,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             get
             {
-                if (this.jobparameters != null)
+                if (this.jobParameters != null)
                 {
-                    return this.jobparameters.Progress;
+                    return this.jobParameters.Progress;
                 }
 
                 return 0;
@@ -303,7 +303,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             if (disposing)
             {
-                // Only the managed event handlers are removed. Because jobparameters is
+                // Only the managed event handlers are removed. Because jobParameters is
                 // dereferenced, a null job throws here too.
                 this.UnregisterJobEvents();
             }
@@ -314,8 +314,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void UnregisterJobEvents()
         {
-            this.jobparameters.DisplayNameChanged -= this.Job_DisplayNameChanged;
-            this.jobparameters.PropertyChanged -= this.Jobparameters_PropertyChanged;
+            this.jobParameters.DisplayNameChanged -= this.Job_DisplayNameChanged;
+            this.jobParameters.PropertyChanged -= this.JobParameters_PropertyChanged;
             WeakEventManager<IJobAcquisitionSelectionService, EventArgs<ITileLayer>>.RemoveHandler(
                 this.acquisitionSelectionService,
                 nameof(IJobAcquisitionSelectionService.CheckedForAcquisitionChanged),
@@ -324,19 +324,19 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         private void RegisterJobEvents()
         {
-            this.jobparameters.DisplayNameChanged += this.Job_DisplayNameChanged;
-            this.jobparameters.PropertyChanged += this.Jobparameters_PropertyChanged;
+            this.jobParameters.DisplayNameChanged += this.Job_DisplayNameChanged;
+            this.jobParameters.PropertyChanged += this.JobParameters_PropertyChanged;
             WeakEventManager<IJobAcquisitionSelectionService, EventArgs<ITileLayer>>.AddHandler(
                 this.acquisitionSelectionService,
                 nameof(IJobAcquisitionSelectionService.CheckedForAcquisitionChanged),
                 this.AcquisitionSelectionService_CheckedForAcquisitionChanged);
         }
 
-        private void Jobparameters_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void JobParameters_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Progress drives both the numeric CurrentProgress and the formatted text, for example
             // 40 becomes "40 %".
-            if (e.PropertyName == nameof(this.jobparameters.Progress))
+            if (e.PropertyName == nameof(this.jobParameters.Progress))
             {
                 this.OnPropertyChanged(nameof(this.CurrentProgress));
                 this.OnPropertyChanged(nameof(this.Progress));
@@ -346,7 +346,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         /// <inheritdoc />
         public string GetCurrentLayerName()
         {
-            return this.jobparameters.DisplayName;
+            return this.jobParameters.DisplayName;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             // null layer also leads to the null branch.
             if (tileLayer?.PluginGuid == PluginGuidHolder.Guid)
             {
-                acq = semProjectHelper.GetTilesetParameters(tileLayer) as ISemAcquisitionParameters;
+                acq = semProjectHelper.GetTilesetParameters(tileLayer);
             }
             else
             {

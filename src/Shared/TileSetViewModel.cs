@@ -215,7 +215,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
                 // The grid mask list is refreshed later on the dispatcher, not inline, so it may
                 // run after the other updates below.
                 dispatcherService.BeginInvoke(() => GridMaskSelectionVm.UpdateGridMaskList(TileLayer, SemAcquisitionParameters, CanEditAcquisitionParameters));
-                UpdateCanCanEditDisplayName();
+                UpdateCanEditDisplayName();
                 UpdateTileCount();
                 OnPropertyChanged(nameof(DisplayName));
                 UpdateDiskSpaceDebounced();
@@ -223,7 +223,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.Shared
             }
         }
 
-        private void UpdateCanCanEditDisplayName()
+        private void UpdateCanEditDisplayName()
         {
             CanEditDisplayName = CanRenameTileLayer();
         }

@@ -30,7 +30,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
       private readonly ITileSetTemplate template;
       private readonly SemAcquisitionParameters acquisitionParameters;
       private readonly ITileSetTemplatesService templateService;
-      private readonly ISemMicroscopeManager microsopeManager;
+      private readonly ISemMicroscopeManager microscopeManager;
       private readonly ISemProjectHelper projectHelper;
       private Rendario.Applications.SAL.ScanResolution? scanResolution;
 
@@ -44,20 +44,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
       /// <param name="template">
       /// The ITileSetTemplate containing the data to be bound.
       /// </param>
-      public SemTileSetTemplateViewModel(ISemMicroscopeManager microsopeManager,
+      public SemTileSetTemplateViewModel(ISemMicroscopeManager microscopeManager,
                                   IDispatcherService dispatcherService,
                                   ITileSetTemplate template, 
                                   IServiceLocator serviceFactory,
                                   ITileSetTemplatesService templateService,
                                   ISemProjectHelper projectHelper)
-                     : base(microsopeManager,
+                     : base(microscopeManager,
                                  dispatcherService,
                                  serviceFactory)
       {       
          this.template = template;
          this.templateService = templateService;
          this.projectHelper = projectHelper;
-         this.microsopeManager = microsopeManager;
+         this.microscopeManager = microscopeManager;
 
          this.tileLayer = template.TileLayer;
          // The cast yields null when the template carries parameters of another plugin type.
@@ -66,20 +66,20 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
 
          // A stored beam type that the current microscope does not offer is replaced with the
          // current beam, so limits resolve against a real beam.
-         if (this.microsopeManager != null &&
+         if (this.microscopeManager != null &&
              this.SemAcquisitionParameters != null &&
-             !this.microsopeManager.AvailableBeams.Contains(this.SemAcquisitionParameters.BeamType))
+             !this.microscopeManager.AvailableBeams.Contains(this.SemAcquisitionParameters.BeamType))
          {
-            this.SemAcquisitionParameters.BeamType = microsopeManager.CurrentBeamType;
+            this.SemAcquisitionParameters.BeamType = microscopeManager.CurrentBeamType;
          }
 
-         if (this.microsopeManager != null)
+         if (this.microscopeManager != null)
          {
-            this.microsopeManager.WorkingDistanceLimitsChanged += Microscope_WorkingDistanceLimitsChanged;
-            this.microsopeManager.HfwLimitsChanged += Microscope_HfwLimitsChanged;
-            this.microsopeManager.DwellTimeLimitsChanged += Microscope_DwellTimeLimitsChanged;
-            this.microsopeManager.LineIntegrationLimitsChanged += Microscope_LineIntegrationLimitsChanged;
-            this.microsopeManager.ScanInterlacingLimitsChanged += Microscope_ScanInterlacingLimitsChanged;
+            this.microscopeManager.WorkingDistanceLimitsChanged += Microscope_WorkingDistanceLimitsChanged;
+            this.microscopeManager.HfwLimitsChanged += Microscope_HfwLimitsChanged;
+            this.microscopeManager.DwellTimeLimitsChanged += Microscope_DwellTimeLimitsChanged;
+            this.microscopeManager.LineIntegrationLimitsChanged += Microscope_LineIntegrationLimitsChanged;
+            this.microscopeManager.ScanInterlacingLimitsChanged += Microscope_ScanInterlacingLimitsChanged;
          }
 
          if (this.SemAcquisitionParameters != null)

@@ -285,12 +285,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
                 // Tile height is derived from the tile width times the pixel aspect ratio. For
                 // example, a 10 µm tile width at 1024x884 pixels gives a height of about 8.63 µm.
                 Length tileHeightWidth = TileLayer.TileHfw.ToRendarioType() * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
-                Length tileHfh = tileHfw * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
+                Length tileVfw = tileHfw * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
                 Length totalHeight = StagePositioning.GetTotalSize(TileLayer.Rows,
                     tileHeightWidth,
                     new Percentage(TileLayer.VerticalOverlap * 100));
 
-                uint rows = StagePositioning.GetTileCount(tileHfh, totalHeight,
+                uint rows = StagePositioning.GetTileCount(tileVfw, totalHeight,
                     new Percentage(TileLayer.VerticalOverlap * 100));
                 if (newColumns * rows > TileLayerLimits.TilesMax)
                 {

@@ -219,10 +219,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
          }
       }
 
-      private void SelectReducedAreaLayerForEditing(bool editationMode)
+      private void SelectReducedAreaLayerForEditing(bool editMode)
       {
          var reducedArea = layerToReducedAreaLink.GetReducedArea(TileLayer, SemAcquisitionParameters.ReducedAreaParameters.ReducedAreaGuid);
-         if (editationMode)
+         if (editMode)
          {
             // Turning the reduced area on first makes its layer visible, and only then is it
             // selected for editing.
