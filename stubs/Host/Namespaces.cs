@@ -1,4 +1,4 @@
-// The first commit imports these namespaces of the host's SDK, which hold none of the types that it uses:
+// The plug-in imports these namespaces of the host's SDK, which hold none of the types that it uses:
 // one marker each lets those using lines compile.
 namespace Maps.Common.CommonLib.WPF
 {

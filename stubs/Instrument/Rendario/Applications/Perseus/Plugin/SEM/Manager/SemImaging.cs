@@ -100,7 +100,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.Manager
                 ScanSettings = new ScanSettings { ScanRotation = navCam ? null : new Angle(microscope.ScanRotationAngle.Degrees, AngleUnit.Degrees) },
                 Optics = new OpticsSettings
                 {
-                    AccelerationVoltage = navCam ? (double?)null : microscope.GetBeamHighVoltage(beamType),
+                    AccelerationVoltage = navCam ? null : microscope.GetBeamHighVoltage(beamType),
                     FullScanFieldOfView = new PointLength(new Length(hfw, LinearUnit.Meters), new Length(hfw * resolution.Height / resolution.Width, LinearUnit.Meters)),
                 },
             };
