@@ -455,7 +455,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     var highVoltage = x.BeamHighVoltage.RawValue;
                     // A preset is matched by high voltage through Utils.AreVoltagesTheSame rather
                     // than exact equality; levels with no matching preset are left untouched.
-                    var cp = presets.SelectFirst(cp => Utils.AreVoltagesTheSame(cp.HighVoltage, highVoltage));
+                    var cp = presets.SelectFirst(preset => Utils.AreVoltagesTheSame(preset.HighVoltage, highVoltage));
                     if (cp != null)
                     {
                         EnergyLevelColumnPresetConvertor.FillEnergyLevelByColumnPreset(x, cp, workingdist);
