@@ -152,18 +152,18 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels {
         /// Builds a multi-line summary. When the device is unavailable it holds only that line.
         /// </summary>
         private string MakeFullReport() {
-            string r = "";
+            string report = "";
             string eol = Environment.NewLine;
-            r += device_available ? "Available" + eol : "Not Available" + eol;
-            if(!device_available) return r;
+            report += device_available ? "Available" + eol : "Not Available" + eol;
+            if(!device_available) return report;
 
-            r += device_enabled ? "Encoders Enabled" + eol : "Encoders Disabled" + eol;
-            r += "feed state: " + feed_state.ToString() + eol;
-            r += "feed " + FeedAxis_str + eol;
-            r += "knife state: " + knife_state.ToString() + eol;
-            r += "knife " + KnifeAxis_str + eol;
+            report += device_enabled ? "Encoders Enabled" + eol : "Encoders Disabled" + eol;
+            report += "feed state: " + feed_state.ToString() + eol;
+            report += "feed " + FeedAxis_str + eol;
+            report += "knife state: " + knife_state.ToString() + eol;
+            report += "knife " + KnifeAxis_str + eol;
 
-            return r;
+            return report;
         }
 
         /// <summary>
