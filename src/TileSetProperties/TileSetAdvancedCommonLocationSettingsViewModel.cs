@@ -212,7 +212,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 			{
 				// The overlap is kept as a fraction of the tile. Pixels are that fraction times
 				// the tile width, rounded. For example 0.1 × 1024 gives 102.
-				return TileLayer != null ? new int?((int)Math.Round(TileLayer.TilePixelWidth * TileLayer.HorizontalOverlap, 0)) : null;
+				return TileLayer != null ? (int)Math.Round(TileLayer.TilePixelWidth * TileLayer.HorizontalOverlap, 0) : null;
 			}
 			set
 			{
@@ -280,7 +280,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 		{
 			get
 			{
-				return TileLayer != null ? new int?((int)Math.Round(TileLayer.TilePixelHeight * TileLayer.VerticalOverlap, 0)) : null;
+				return TileLayer != null ? (int)Math.Round(TileLayer.TilePixelHeight * TileLayer.VerticalOverlap, 0) : null;
 			}
 			set
 			{
