@@ -70,7 +70,6 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             this.parametersSynchronizer = parametersSynchronizer;
             this.jobDirector = jobDirector;
 
-            var applicationService = serviceFactory.GetService<IApplicationService>();
             this.CanGetImageFromXTUI = applicationService.CurrentProject != null;
 
             SetSamplePlaneCommand = new MapsCommand(
