@@ -231,8 +231,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 				var beamType = tileLayerParameters.BeamType;
 
 				double newHfwCorrectionValue = this.serviceFactory.GetService<IStitchingService>().GetHfwCorrection(tileLayer);
-				double hfwCorrectionMultiplier = tileLayerParameters.HfwCorrectionMultiplier;
-				newHfwCorrectionValue *= hfwCorrectionMultiplier;
+				newHfwCorrectionValue *= tileLayerParameters.HfwCorrectionMultiplier;
 
 				((Manager.SemMicroscopeManager)this.microscopeManager).SetHfwCorrectionMultiplier(beamType, newHfwCorrectionValue);
 

@@ -117,8 +117,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 				{
 					if (semMicroscopeManager.AvailableBeams.Contains(beamType))
 					{
-						var availableRes = semMicroscopeManager.Acquisition.GetAvailableResolutions(beamType);
-						AvailableResolutions = availableRes;
+						AvailableResolutions = semMicroscopeManager.Acquisition.GetAvailableResolutions(beamType);
 	
 						var apiHfwLimits = semMicroscopeManager.GetHfwLimits(beamType);
 						hfwLimits = new Rendario.Applications.SAL.Limits<Rendario.Types.Length>(apiHfwLimits.Min.ToRendarioType(), apiHfwLimits.Max.ToRendarioType());

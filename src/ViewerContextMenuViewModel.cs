@@ -355,8 +355,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             try
             {
-                IJob previewTile = this.CreatePreviewTileJob();
-                this.jobDirector.PreemptJob(previewTile);
+                this.jobDirector.PreemptJob(this.CreatePreviewTileJob());
             }
             catch (Exception ex)
             {
@@ -443,8 +442,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             try
             {
-                IJob previewCornersTile = this.CreatePreviewCornersJob();
-                this.jobDirector.PreemptJob(previewCornersTile);
+                this.jobDirector.PreemptJob(this.CreatePreviewCornersJob());
             }
             catch (Exception ex)
             {
@@ -606,8 +604,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             try
             {
-                IJob edges = this.CreatePreviewEdgesJob();
-                this.jobDirector.PreemptJob(edges);
+                this.jobDirector.PreemptJob(this.CreatePreviewEdgesJob());
             }
             catch (Exception ex)
             {
