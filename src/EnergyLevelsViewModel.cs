@@ -218,8 +218,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     {
                         // If no level has that voltage any more, FirstOrDefault gives null and the
                         // selection is cleared.
-                        EnergyLevelViewModel selectedEnergyLevelViewModel = EnergyLevelViewModels.FirstOrDefault(e => e.SemMeaEnergyLevel.BeamHighVoltage == lastSelectedEnergy.BeamHighVoltage);
-                        SelectedEnergyLevel = selectedEnergyLevelViewModel;
+                        SelectedEnergyLevel = EnergyLevelViewModels.FirstOrDefault(e => e.SemMeaEnergyLevel.BeamHighVoltage == lastSelectedEnergy.BeamHighVoltage);
                     }
                     else
                         SelectedEnergyLevel = null;
