@@ -97,8 +97,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
             ObservableCollection<TileLayerJobViewModel> viewModels = new ObservableCollection<TileLayerJobViewModel>();
             foreach (ISemTilelayerAcquisitionJobParameters parameters in tileLayerListService.SbfiModeTilesetsParameters)
             {
-                TileLayerJobViewModel viewmodel = new TileLayerJobViewModel(parameters, tileLayerListService, semProjectHelper.JobAcquisitionSelectionService);
-                viewModels.Add(viewmodel);
+                viewModels.Add(new TileLayerJobViewModel(parameters, tileLayerListService, semProjectHelper.JobAcquisitionSelectionService));
             }
             // The selection is matched by parameters object, not by view model, because every
             // refill builds new view models. If the selected parameters are gone from the list,
