@@ -331,8 +331,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
             // Read by reflection because not every ISettings exposes Resolution. Settings without
             // that property, or with a value that is not an ImageResolution, add nothing.
-            if (Settings?.GetType().GetProperty(nameof(IScanningAutofunctionSettings.Resolution)) is { } currentResolutionPropretyInfo
-                && currentResolutionPropretyInfo.GetValue(Settings) is ImageResolution currentResolution)
+            if (Settings?.GetType().GetProperty(nameof(IScanningAutofunctionSettings.Resolution)) is { } currentResolutionPropertyInfo
+                && currentResolutionPropertyInfo.GetValue(Settings) is ImageResolution currentResolution)
             {
                 var currentResolutionScanRes = new ScanResolution(currentResolution.Width, currentResolution.Height);
 

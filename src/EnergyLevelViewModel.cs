@@ -232,10 +232,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public bool ManualAlignmentEnabled => SemMeaEnergyLevel != null && !SomeJobIsRunning;
 
         /// <summary>
-        /// The HVenergy argument is not used. Callers use this as a prompt to re-check the tool
+        /// The highVoltage argument is not used. Callers use this as a prompt to re-check the tool
         /// voltage, and IsFromSEMVisible reads it again from the parent.
         /// </summary>
-        public void RefreshFromSemAvailability(double HVenergy)
+        public void RefreshFromSemAvailability(double highVoltage)
         {
             FromSEMCommand.RaiseCanExecuteChanged();
             OnPropertyChanged(nameof(IsFromSEMVisible));

@@ -391,12 +391,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         private void SetCurrentEnergyToSemNonBlocking()
         {
             if (!MicroscopeIsConnected || jobtools.IsSomeJobActive) return;
-            IProgressDialogViewModel<IProgressContentViewModel> settingEnergydialog =
+            IProgressDialogViewModel<IProgressContentViewModel> settingEnergyDialog =
                 MapsServices.GetService<IDialogFactoryService>().CreateProgressDialog("Setting Energy To Microscope", "Setting Energy To Microscope");
-            settingEnergydialog.IsCancelVisible = false;
-            settingEnergydialog.ShowDialog();
-            dialogContent = settingEnergydialog.Content;
-            settingEnergydialog.Content.UpdateProgress(10);
+            settingEnergyDialog.IsCancelVisible = false;
+            settingEnergyDialog.ShowDialog();
+            dialogContent = settingEnergyDialog.Content;
+            settingEnergyDialog.Content.UpdateProgress(10);
             // Progress values 10, 45, 90 and 100 only mark the steps for the user. They are not
             // measured fractions.
             Task.Run(() =>
@@ -406,9 +406,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // - and XTUI recalculates the drawing area -> if you want to acquire, 
                 //   you must stop and apply settings and start again afterwards
                 bool wasImagingRunning = jobtools.MicroscopeManager.Imaging.StopAcquiring(SemAcquisitionParameters.BeamType);
-                settingEnergydialog.Content.UpdateProgress(45);
+                settingEnergyDialog.Content.UpdateProgress(45);
                 SetEnergyOnlyToMicroscopeExecuteBlocking();
-                settingEnergydialog.Content.UpdateProgress(90);
+                settingEnergyDialog.Content.UpdateProgress(90);
                 if (wasImagingRunning)
                     jobtools.MicroscopeManager.Imaging.StartAcquiring(SemAcquisitionParameters.BeamType);
             }).ContinueWith(t =>
@@ -422,8 +422,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                         ButtonPreset.OK,
                         DialogIcon.Error);
                 }
-                settingEnergydialog.Content.UpdateProgress(100);
-                settingEnergydialog.Close();
+                settingEnergyDialog.Content.UpdateProgress(100);
+                settingEnergyDialog.Close();
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         /// <summary>
@@ -436,12 +436,12 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         {
             if (!MicroscopeIsConnected) return;
 
-            IProgressDialogViewModel<IProgressContentViewModel> applyColumnsettingsDialog =
+            IProgressDialogViewModel<IProgressContentViewModel> applyColumnSettingsDialog =
                 MapsServices.GetService<IDialogFactoryService>().CreateProgressDialog("Applying Column Settings", "Applying Column Settings");
-            applyColumnsettingsDialog.IsCancelVisible = false;
-            this.dialogContent = applyColumnsettingsDialog.Content;
-            applyColumnsettingsDialog.ShowDialog();
-            applyColumnsettingsDialog.Content.UpdateProgress(10);
+            applyColumnSettingsDialog.IsCancelVisible = false;
+            this.dialogContent = applyColumnSettingsDialog.Content;
+            applyColumnSettingsDialog.ShowDialog();
+            applyColumnSettingsDialog.Content.UpdateProgress(10);
 
             Task.Run(() =>
             {
@@ -462,21 +462,21 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 // The same stopwatch runs on without reset. Each log line shows time elapsed since
                 // the start, not the time for that step.
                 Log.Info(this, $"Scan settings: {stopwatch.Elapsed}");
-                applyColumnsettingsDialog.Content.UpdateProgress(25);
+                applyColumnSettingsDialog.Content.UpdateProgress(25);
                 acquisitionManager.SetSemImageAcquisitionSettings(SemAcquisitionParameters, TileLayer, semMeaEnergyLevel);
                 Log.Info(this, $"Scan settings: {stopwatch.Elapsed}");
-                applyColumnsettingsDialog.Content.UpdateProgress(35);
+                applyColumnSettingsDialog.Content.UpdateProgress(35);
                 acquisitionManager.SetBasicEnergySettings(SemAcquisitionParameters.BeamType, semMeaEnergyLevel, opticalSettings);
                 Log.Info(this, $"Basic settings: {stopwatch.Elapsed}");
-                applyColumnsettingsDialog.Content.UpdateProgress(55);
+                applyColumnSettingsDialog.Content.UpdateProgress(55);
 
                 acquisitionManager.SetSemEnergyLevelOpticalSettings(opticalSettings, SemAcquisitionParameters.BeamType,
                     SemAcquisitionParameters.VsAcquisitionParameters.ReferenceQuad.QuadIndex);
                 Log.Info(this, $"Optical settings: {stopwatch.Elapsed}");
-                applyColumnsettingsDialog.Content.UpdateProgress(70);
+                applyColumnSettingsDialog.Content.UpdateProgress(70);
                 ReadIllustrationImageJobParameters jobParameters = Create_JobParameters_ReadIllustrationImage(doPositionCorrection: true, saveImage: false);
                 jobtools.JobsFactory.CreateJobFromParameters(jobParameters, jobtools).Process();
-                applyColumnsettingsDialog.Content.UpdateProgress(95);
+                applyColumnSettingsDialog.Content.UpdateProgress(95);
                 if (wasImagingRunning)
                 {
                     jobtools.MicroscopeManager.Imaging.StartAcquiring(SemAcquisitionParameters.BeamType);
@@ -492,8 +492,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                         ButtonPreset.OK,
                         DialogIcon.Error);
                 }
-                applyColumnsettingsDialog.Content.UpdateProgress(100);
-                applyColumnsettingsDialog.Close();
+                applyColumnSettingsDialog.Content.UpdateProgress(100);
+                applyColumnSettingsDialog.Close();
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         /// <summary>
@@ -657,7 +657,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
         #endregion
 
-        #region Comands executability
+        #region Commands executability
 
         /// <summary>
         /// Voltages are treated as the same within a 10 V tolerance. For example, 5000 and 5009
