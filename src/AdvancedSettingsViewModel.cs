@@ -153,8 +153,8 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
         public void ImportSettings()
         {
             // The backing fields are written directly so the import does not set IsDirty.
-            // ProcessingAfterStopEnabled goes through its setter and may set IsDirty, which line
-            // 319 then clears.
+            // ProcessingAfterStopEnabled goes through its setter and may set IsDirty, which the end
+            // of this method then clears.
             xtuiAddress = semAppSettingsService.Settings.XtuiSettings.ServiceAddress;
             xtuiPort = semAppSettingsService.Settings.XtuiSettings.ServicePort;
 

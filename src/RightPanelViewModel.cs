@@ -52,7 +52,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
 
 
 
-        public SbfiProgressViewModel sbfiProgressViewModel;
+        private SbfiProgressViewModel sbfiProgressViewModel;
         public SbfiProgressViewModel SBFIProgressViewModel
         {
             get { return sbfiProgressViewModel; }
