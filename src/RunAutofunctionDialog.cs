@@ -49,9 +49,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                 }
                 progressDialog = MapsServices.GetService<IDialogFactoryService>().CreateProgressDialog(title, title);
                 progressDialog.IsCancelVisible = true;
-                // Registered before job exists, so a cancel pressed before line 65 reaches a null
-                // job and does nothing; the IsCancellationRequested check at line 67 covers that
-                // window instead.
+                // Registered before job exists, so a cancel pressed before the job is created reaches
+                // a null job and does nothing; the IsCancellationRequested check after its creation
+                // covers that window instead.
                 progressDialog.CancellationToken.Register(() => this.job?.Stop(StopType.Abort));
                 progressDialog.ShowDialog();
                 progressDialog.Content.UpdateProgress(10);
