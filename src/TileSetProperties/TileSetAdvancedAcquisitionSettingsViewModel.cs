@@ -225,11 +225,11 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
                 {
                     string valueStr = HighVoltage.ValueStr;
                     String newValueStr = value;
-                    // Presets read from the instrument UI carry a prefix; the fixed Substring(5)
-                    // assumes it sits at the start and is exactly the length of uiString.
-                    if (newValueStr.Contains(uiString))
+                    // Presets read from the instrument UI carry a prefix, which is assumed to sit at
+                    // the start.
+                    if (newValueStr.Contains(xtuiPrefix))
                     {
-                        newValueStr = newValueStr.Substring(5);
+                        newValueStr = newValueStr.Substring(xtuiPrefix.Length);
                     }
 
                     // Compared as formatted strings, so two voltages that format alike count as
@@ -1120,7 +1120,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSetProperties
 
         private const String exceptionMessage = "Unable to reset alignment data. Value was not accepted.";
         private readonly object beamModesLock = new object();
-        private const String uiString = "XTUI ";
+        private const String xtuiPrefix = "XTUI ";
         private ISemMicroscopeManager semMicroscopeManager;
         private ISemTileLayerManager semTileLayerManager;
         private IDialogService dialogService;
