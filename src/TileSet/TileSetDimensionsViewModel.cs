@@ -284,10 +284,10 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
 
                 // Tile height is derived from the tile width times the pixel aspect ratio. For
                 // example, a 10 µm tile width at 1024x884 pixels gives a height of about 8.63 µm.
-                Length tileHeightWidth = TileLayer.TileHfw.ToRendarioType() * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
+                Length currentTileVfw = TileLayer.TileHfw.ToRendarioType() * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
                 Length tileVfw = tileHfw * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
                 Length totalHeight = StagePositioning.GetTotalSize(TileLayer.Rows,
-                    tileHeightWidth,
+                    currentTileVfw,
                     new Percentage(TileLayer.VerticalOverlap * 100));
 
                 uint rows = StagePositioning.GetTileCount(tileVfw, totalHeight,
@@ -428,9 +428,9 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels.TileSet
             // width.
             if (totalHfwLocked)
             {
-                Length tileHeightWidth = TileLayer.TileHfw.ToRendarioType() * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
+                Length currentTileVfw = TileLayer.TileHfw.ToRendarioType() * TileLayer.TilePixelHeight / TileLayer.TilePixelWidth;
                 Length totalHeight = StagePositioning.GetTotalSize(TileLayer.Rows,
-                    tileHeightWidth,
+                    currentTileVfw,
                     new Percentage(TileLayer.VerticalOverlap * 100));
 
                 Length totalWidth = StagePositioning.GetTotalSize(TileLayer.Columns,
