@@ -223,7 +223,7 @@ namespace Rendario.Applications.Perseus.Plugin.SEM.ViewModels
                     new Pair<double>(+widthM / 2.0, -heightM / 2.0),
                     new Pair<double>(+widthM / 2.0, +heightM / 2.0),
                 };
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < corners.Length; i++)
                 {
                     positions.Add(new Pair<double>(corners[i].X + cx, corners[i].Y + cy));
                 }
